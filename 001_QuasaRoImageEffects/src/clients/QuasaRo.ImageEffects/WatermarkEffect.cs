@@ -1,0 +1,76 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Xml.Serialization;
+using ImageConverterService.ImageEffects;
+using ImageStoreNET.Classes.Interfaces;
+using Leadtools;
+using Leadtools.Codecs;
+using Leadtools.Drawing;
+using Leadtools.ImageProcessing;
+using Leadtools.ImageProcessing.Effects;
+using ImageFormat = System.Drawing.Imaging.ImageFormat;
+using RectangleF = System.Drawing.RectangleF;
+using Size = System.Drawing.Size;
+
+namespace QuasaRo.ImageEffects
+{
+    public class WatermarkEffect: IRasterImageEffect, IImageEffect
+    {
+
+        [XmlIgnore]
+        public Bitmap MaskImage { get; set; }
+
+        [XmlElement("MaskImage")]
+        [System.ComponentModel.Browsable(false)]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        public byte[] MaskImageSerialized
+        {
+            get
+            {
+                if (MaskImage == null) return null;
+                using (var ms = new MemoryStream())
+                {
+                    MaskImage.Save(ms, ImageFormat.Png);
+                    return ms.ToArray();
+                }
+            }
+            set
+            {
+                if (value == null)
+                {
+                    MaskImage = null;
+                    return;
+                }
+                using (var ms = new MemoryStream(value))
+                    MaskImage = new Bitmap(ms);
+            }
+        }
+
+        public void ApplyEffect(RasterImage image, RasterCodecs codec)
+        {
+            RasterImage maskImage;
+            using (var ms = new MemoryStream(MaskImageSerialized))
+	        {
+		        maskImage = codec.Load(ms);
+	        }
+
+	        var maskImageRatio = (double) maskImage.Width/maskImage.Height;
+			var inputImageRatio = (double)image.Width / image.Height;
+	        if (maskImageRatio < inputImageRatio)
+	        {
+		        var newWidth = (int)(image.Height*maskImageRatio);
+		        var newOffsetX = (image.Width - newWidth)/2;
+		        new SizeCommand(newWidth, image.Height, RasterSizeFlags.Bicubic).Run(maskImage);
+		        new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(newOffsetX, 0, maskImage.Width, maskImage.Height), maskImage.CreateAlphaImage()).Run(image);
+	        }
+	        else
+	        {
+		        var newHeight = (int) (image.Width / maskImageRatio);
+		        var newOffsetY = (image.Height - newHeight) / 2;
+		        new SizeCommand(image.Width, newHeight, RasterSizeFlags.Bicubic).Run(maskImage);
+		        new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(0, newOffsetY, maskImage.Width, maskImage.Height), maskImage.CreateAlphaImage()).Run(image);
+	        }
+        }
+    }
+}

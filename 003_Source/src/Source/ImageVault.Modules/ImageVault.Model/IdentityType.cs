@@ -1,0 +1,8 @@
+namespace ImageVault
+{
+    public enum IdentityType : int
+    {
+        User=1,
+        Group=2
+    }
+}

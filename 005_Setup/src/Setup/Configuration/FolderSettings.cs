@@ -1,0 +1,6 @@
+namespace Installation.Configuration {
+    public class FolderSettings {
+        public FolderSettings() {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ImageStoreNET.Developer.Core
+{
+    public interface IFileSource
+    {
+        IVFileData CurrentFile { get; }
+    }
+}

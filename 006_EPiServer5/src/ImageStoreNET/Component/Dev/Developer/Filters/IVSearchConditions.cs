@@ -1,0 +1,11 @@
+namespace ImageStoreNET.Developer.Filters
+{
+    public enum IVSearchConditions
+    {
+        And,
+        Or,
+        StartsWith,
+        EndsWith,
+        Like
+    }
+}

@@ -1,0 +1,8 @@
+namespace ImageStoreNET.Developer.Security
+{
+    public enum IVAccessLevel
+    {
+        IgnoreAccess,
+        ReadAccess
+    }
+}

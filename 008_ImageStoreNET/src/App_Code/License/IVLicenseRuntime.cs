@@ -1,0 +1,23 @@
+using System;
+using System.Web.UI;
+using ImageStoreNET.CMS.Util;
+using log4net;
+
+namespace ImageStoreNET.License
+{
+    public class IVLicenseRuntime {
+
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Meridium.License.LicenseRuntime));
+
+        public static void ValidateLicense(string licenseName) {
+            try {
+                Meridium.License.LicenseRuntime.ValidateLicense(licenseName);
+            } catch (Exception ex) {
+                if (!Classes.Data.DataFactory.Instance.ISecurity.HasValidEPiCreateLicense()) {
+                    Log.Error(ex.Message);
+                    throw;
+                }
+            }
+        }        
+    }
+}

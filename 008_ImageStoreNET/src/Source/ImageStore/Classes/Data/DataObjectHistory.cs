@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+
+namespace ImageStoreNET.Classes.Data
+{
+    [DebuggerDisplay("{FileName} (id = {ID})")]
+    public class DataObjectHistory : DataObjectBase
+    {
+        private readonly int _historyID;
+        private readonly Meridium.NullableDateTime _dateChanged;
+
+        public int HistoryID
+        {
+            get { return _historyID; }
+        }
+
+        public Meridium.NullableDateTime DateChanged
+        {
+            get { return _dateChanged; }
+        }
+
+        public override string Format
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(base.Format))
+                    return OriginalFileExtension != null ? OriginalFileExtension.ToUpper() : "";
+
+                return base.Format;
+            }
+        }
+
+        public DataObjectHistory(int historyId, int dataObjectId, string filename, string originalFilename, Meridium.NullableDateTime dateChanged, DataObjectFormatInformation formatInfo)
+            : base(dataObjectId, filename, originalFilename, formatInfo)
+        {
+            _historyID = historyId;
+            _dateChanged = dateChanged;
+        }
+    }
+}

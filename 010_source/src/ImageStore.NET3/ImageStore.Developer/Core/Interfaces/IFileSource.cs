@@ -1,0 +1,6 @@
+namespace ImageStoreNET.Developer.Core
+{
+    public interface IFileSource{
+        IVFileData CurrentFile{get;}
+    }
+}

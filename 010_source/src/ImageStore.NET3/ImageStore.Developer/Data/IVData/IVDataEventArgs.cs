@@ -1,0 +1,6 @@
+using ImageStoreNET.CMS.Data;
+
+namespace ImageStoreNET.Developer
+{
+    public delegate void IVDataEventHandler(object source, IVDataEventArgs e);
+}

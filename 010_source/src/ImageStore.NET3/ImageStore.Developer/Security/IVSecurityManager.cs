@@ -1,0 +1,8 @@
+using System.Security.Principal;
+
+
+namespace ImageStoreNET.Developer.Security
+{
+    public enum IVAccessLevel { IgnoreAccess, ReadAccess };
+
+}

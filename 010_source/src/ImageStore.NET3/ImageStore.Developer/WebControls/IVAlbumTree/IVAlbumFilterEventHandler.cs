@@ -1,0 +1,4 @@
+namespace ImageStoreNET.Developer.WebControls
+{
+    public delegate void IVAlbumFilterEventHandler(object sender, ImageStoreNET.Developer.Filters.IVAlbumFilterEventArgs e);
+}

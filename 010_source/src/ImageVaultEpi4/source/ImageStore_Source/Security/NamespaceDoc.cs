@@ -1,0 +1,9 @@
+namespace ImageStoreNET.Developer.Security
+{
+	class NamespaceDoc
+	{
+		public NamespaceDoc()
+		{
+		}
+	}
+}

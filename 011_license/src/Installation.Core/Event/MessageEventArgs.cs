@@ -1,0 +1,4 @@
+namespace Se.AlteTec.Event
+{
+	public delegate void MessageEventHandler(object sender,MessageEventArgs e);
+}

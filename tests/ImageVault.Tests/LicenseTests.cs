@@ -1,0 +1,55 @@
+using System;
+using System.Reflection;
+using System.Reflection.Emit;
+using Se.AlteTec.License;
+using Se.AlteTec.License.RestrictionTypes;
+using Xunit;
+
+namespace ImageVault.Tests
+{
+	// The licence check stays in force: no key and no licence file are made here; these are the refusals.
+	public class LicenseTests
+	{
+		[Fact]
+		public void ACallerWithoutLicenseSettingsIsRefused()
+		{
+			LicenseException ex = Assert.Throws<LicenseException>(() => LicenseRuntime.ValidateLicense(null));
+			Assert.Contains("exactly one LicenseSettingsAttribute, this has 0", ex.Message);
+		}
+
+		[Fact]
+		public void ACallerWhoseKeyResourceIsMissingIsRefused()
+		{
+			// A caller assembly made on the fly that names a key resource no assembly holds.
+			AssemblyBuilder ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("LicensedCaller"), AssemblyBuilderAccess.Run);
+			ab.SetCustomAttribute(new CustomAttributeBuilder(typeof(LicenseSettingsAttribute).GetConstructors()[0],
+				new object[] { "Missing.publicKey.xml", "ImageVault", "ImageVault.license" }));
+			TypeBuilder tb = ab.DefineDynamicModule("LicensedCaller").DefineType("Caller", TypeAttributes.Public);
+			ILGenerator il = tb.DefineMethod("Run", MethodAttributes.Public | MethodAttributes.Static).GetILGenerator();
+			il.Emit(OpCodes.Ldnull);
+			il.Emit(OpCodes.Call, typeof(LicenseRuntime).GetMethod("ValidateLicense"));
+			il.Emit(OpCodes.Ret);
+			MethodInfo run = tb.CreateType().GetMethod("Run");
+			TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => run.Invoke(null, null));
+			Assert.IsType<LicenseException>(ex.InnerException);
+			Assert.Contains("Cannot get publicKey resource", ex.InnerException.Message);
+		}
+
+		[Fact]
+		public void AnExpiredValidToDateIsRefused()
+		{
+			ValidToRestriction restriction = new ValidToRestriction();
+			restriction.ValidToString = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss");
+			LicenseException ex = Assert.Throws<LicenseException>(() => restriction.Validate());
+			Assert.Contains("expired", ex.Message);
+		}
+
+		[Fact]
+		public void AnIPAddressThatIsNotThisMachinesIsRefused()
+		{
+			IPAddressRestriction restriction = new IPAddressRestriction();
+			restriction.Address = "192.0.2.1";
+			Assert.Throws<LicenseException>(() => restriction.Validate());
+		}
+	}
+}

@@ -4,7 +4,7 @@ using System.Web;
 using System.Collections.Generic;
 using ImageStoreNET.Developer.Core;
 using ImageStoreNET.Developer.Security;
-using Beldavia;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Developer.WebControls
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using EPiServer.Core;
 using EPiServer.Core.Transfer;
 using ImageStoreNET.Classes.Data;
-using Meridium;
+using Se.AlteTec;
 using System.IO;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Handlers;

@@ -121,7 +121,7 @@ namespace ImageStoreNET.Plugins{
 				// Validates the license
 				ImageStoreNET.License.IVLicenseRuntime.ValidateLicense(null);
 			}
-			catch (Beldavia.License.LicenseException lex)
+			catch (Se.AlteTec.License.LicenseException lex)
 			{
 				// Write the error message
 				this.Response.Write(lex.Message);

@@ -5,8 +5,7 @@ using EPiServer.Core.Transfer;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using Beldavia;
-using Beldavia.Providers.Mirroring;
+using Se.AlteTec;
 
 namespace ImageVault.EPiServer5.Mirroring
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Meridium.Web;
+using Se.AlteTec.Web;
 using log4net;
 using System.Web.Security;
 using ImageStoreNET.EPiServer5.Data;
@@ -347,8 +347,8 @@ namespace ImageVault.EPiServer5 {
             }
         }
 
-        public Meridium.License.LicenseData GetEPiLicenseData() {
-            Meridium.License.LicenseData licensedata = new Meridium.License.LicenseData();
+        public Se.AlteTec.License.LicenseData GetEPiLicenseData() {
+            Se.AlteTec.License.LicenseData licensedata = new Se.AlteTec.License.LicenseData();
             LicenseData epiLicense = GetCreateLicense();
             licensedata.Name = epiLicense.Name;
             licensedata.LicenseId = Int32.Parse(epiLicense.MetaData["LicenseNumber"]);

@@ -12,8 +12,8 @@ using System.Text;
 using System.IO;
 using System.Web.Caching;
 using System.Security.Principal;
-using Meridium;
-using Meridium.Web;
+using Se.AlteTec;
+using Se.AlteTec.Web;
 using ImageVault.Providers;
 using ImageVault.Models;
 

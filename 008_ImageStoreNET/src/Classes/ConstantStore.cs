@@ -155,7 +155,7 @@ namespace ImageStoreNET.Classes.Data
 			if (returnValue == null)
 				return ReturnValues.None;
 
-			int iReturnValue = Meridium.StringUtil.ToInt(returnValue, -1);
+			int iReturnValue = Se.AlteTec.StringUtil.ToInt(returnValue, -1);
 			if (iReturnValue > -1)
 				return (ReturnValues) iReturnValue;
 

@@ -4,7 +4,7 @@ using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Controls;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Edit
 {

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Xml.Serialization;
-using Meridium.Utility;
 using EPiServer.Security;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;

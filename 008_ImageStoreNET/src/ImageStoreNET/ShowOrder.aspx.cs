@@ -25,7 +25,7 @@ namespace ImageStoreNET.Edit
 			{
 				if(_orderID<0)
 				{
-					_orderID = Meridium.StringUtil.ToInt32(Request[PARAMETER_ORDERID], 0);
+					_orderID = Se.AlteTec.StringUtil.ToInt32(Request[PARAMETER_ORDERID], 0);
 				}
 				return _orderID;
 			}
@@ -40,7 +40,7 @@ namespace ImageStoreNET.Edit
 					_orderRowIDs = new int[_orderRowIDs_str.Length];
 					for(int i=0;i<_orderRowIDs_str.Length;i++)
 					{
-						_orderRowIDs[i] = Meridium.StringUtil.ToInt32(_orderRowIDs_str[i], 0);
+						_orderRowIDs[i] = Se.AlteTec.StringUtil.ToInt32(_orderRowIDs_str[i], 0);
 					}
 				}
 				return _orderRowIDs;
@@ -52,7 +52,7 @@ namespace ImageStoreNET.Edit
 			{
 				if(_appMode<0 && Request[PARAMETER_APPLICATIONMODE]!=null)
 				{
-					_appMode = Meridium.StringUtil.ToInt32(Request[PARAMETER_APPLICATIONMODE], -1);
+					_appMode = Se.AlteTec.StringUtil.ToInt32(Request[PARAMETER_APPLICATIONMODE], -1);
 					if(_appMode<0)
 					{
 						_appMode = (int)ApplicationMode;

@@ -1,5 +1,5 @@
 using System;
-using Beldavia;
+using Se.AlteTec;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;

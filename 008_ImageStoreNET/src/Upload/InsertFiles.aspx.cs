@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Security;
-using Meridium.Utility;
 using EPiServer.Security;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Utility;

@@ -1,6 +1,6 @@
 using System;
 using ImageStoreNET.Classes.Data;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Util_
 {

@@ -9,7 +9,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.Services;
-using Meridium;
+using Se.AlteTec;
 using System.Web.Services.Protocols;
 using log4net;
 using ImageStoreNET.WS.Ajax;
@@ -635,7 +635,7 @@ try{
         /// </summary>
         public string AppendNeccessaryParametersToUrl(string url)
         {
-            Meridium.UriUtil uriUtil = new Meridium.UriUtil(url);
+            Se.AlteTec.UriUtil uriUtil = new Se.AlteTec.UriUtil(url);
             AppendNeccessaryParametersToUrl(uriUtil);
 
             if (Request[BaseForm.PARAMETER_IMAGEID] != null)
@@ -660,7 +660,7 @@ try{
         }
 
 
-        public void AppendNeccessaryParametersToUrl(Meridium.UriUtil uriUtil)
+        public void AppendNeccessaryParametersToUrl(Se.AlteTec.UriUtil uriUtil)
         {
             string reqPath = uriUtil.VirtualUrl.Path.ToLower();
             string reqQueryString = Request.QueryString.ToString().ToLower();

@@ -8,7 +8,7 @@ using Se.AlteTec.Data;
 
 namespace Se.AlteTec
 {
-	public class StringUtil
+	public partial class StringUtil
 	{
 		private static RandomNumberGenerator rand = null;
 

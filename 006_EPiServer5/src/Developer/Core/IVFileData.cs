@@ -6,11 +6,10 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Developer.Caching;
 using System.IO;
-using Beldavia;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Handlers;
 using EPiServer.Core;
 using ImageStoreNET.Classes.Util;
-using Beldavia.Providers.Mirroring;
 
 namespace ImageStoreNET.Developer.Core
 {

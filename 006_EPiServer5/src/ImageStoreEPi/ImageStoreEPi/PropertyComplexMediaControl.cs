@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
-using Meridium;
+using Se.AlteTec;
 using PropertyControl = EPiServer.Web.PropertyControls.PropertyStringControl;
 using EPiServer.Core;
 using EPiServer.Web.PropertyControls;

@@ -5,7 +5,7 @@ using EPiServer.Core.Transfer;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Handlers;
-using Beldavia;
+using Se.AlteTec;
 
 namespace ImageVault.EPiServer5.Mirroring
 {

@@ -42,13 +42,13 @@ namespace ImageConverterService
         }
 
         [WebMethod]
-        public Meridium.Xml.XMLSerializableDictionary GetImageIPTCandExifData(string fullFilename)
+        public Se.AlteTec.Xml.XMLSerializableDictionary GetImageIPTCandExifData(string fullFilename)
         {
             return this.ImageConverter.GetImageIPTCandExifData(fullFilename);
         }
 
         [WebMethod]
-        public bool UpdateImageIPTCData(string fullFilename, Meridium.Xml.XMLSerializableDictionary keyValueList)
+        public bool UpdateImageIPTCData(string fullFilename, Se.AlteTec.Xml.XMLSerializableDictionary keyValueList)
         {
             return this.ImageConverter.UpdateImageIPTCData(fullFilename, keyValueList);
         }

@@ -7,11 +7,11 @@ namespace ImageStoreNET.License
 {
     public class IVLicenseRuntime {
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(Meridium.License.LicenseRuntime));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Se.AlteTec.License.LicenseRuntime));
 
         public static void ValidateLicense(string licenseName) {
             try {
-                Meridium.License.LicenseRuntime.ValidateLicense(licenseName);
+                Se.AlteTec.License.LicenseRuntime.ValidateLicense(licenseName);
             } catch (Exception ex) {
                 if (!Classes.Data.DataFactory.Instance.ISecurity.HasValidEPiCreateLicense()) {
                     Log.Error(ex.Message);

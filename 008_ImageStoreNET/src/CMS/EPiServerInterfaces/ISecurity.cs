@@ -1,6 +1,6 @@
 using System.Security.Principal;
 using ImageStoreNET.CMS.Data;
-using Meridium.License;
+using Se.AlteTec.License;
 
 namespace ImageStoreNET.CMS.EPiServerInterfaces {
     public interface ISecurity {

@@ -7,7 +7,7 @@ using System.IO;
 using System.Reflection;
 using ImageStoreNET.Classes.Setup;
 using ImageStoreNET.Classes.Handlers;
-using Meridium.Data;
+using Se.AlteTec.Data;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.CMS.EPiServerInterfaces;
 using ImageStoreNET.Exceptions;
@@ -34,7 +34,7 @@ namespace ImageStoreNET.Classes.Data
                 string sql = "select DataObject_id from IS_DataObjects where DateAdded < '" + dtThresholdDate.ToString( "yyyy-MM-dd" ) + "' and Album_id is null";   
                 try
                 {
-                    PrepareSqlUtil( sql, true, delegate( Meridium.Data.SqlUtil sqlUtil ) 
+                    PrepareSqlUtil( sql, true, delegate( Se.AlteTec.Data.SqlUtil sqlUtil ) 
                     {
                         while ( sqlUtil.Read() )
                         {
@@ -159,7 +159,7 @@ namespace ImageStoreNET.Classes.Data
             return this.GetImages( albumId, archivedOption, searchString, categories, searchCondition, metaData, iptcOptions, addedBySearchString, addedBySearchOption, populateCategories, populateMetadata, username, searchingUser, recursive, -1 );
         }
 
-        private static DataObject ReadDataObject( Meridium.Data.SqlUtil sqlUtil, int albumId )
+        private static DataObject ReadDataObject( Se.AlteTec.Data.SqlUtil sqlUtil, int albumId )
         {
             int dataObjectId = sqlUtil.GetInt32( "DataObject_id" );
             string path = sqlUtil.GetString( "Path" );
@@ -220,7 +220,7 @@ and		f.DataObject_id = o.DataObject_id";
             try
             {
                 StringBuilder dataObjectsIds = new StringBuilder(); 
-                PrepareSqlUtil( sql, delegate( Meridium.Data.SqlUtil sqlUtilel )
+                PrepareSqlUtil( sql, delegate( Se.AlteTec.Data.SqlUtil sqlUtilel )
                 {
                     list = new DataObjectList();
                     while ( sqlUtilel.Read() )
@@ -440,7 +440,7 @@ and		f.DataObject_id = o.DataObject_id";
 
                 if ( addedBySearchStringArray.Length > 0 )
                 {
-                    Meridium.StringList sl_usernames = new Meridium.StringList();
+                    Se.AlteTec.StringList sl_usernames = new Se.AlteTec.StringList();
                     foreach ( string as_item in addedBySearchStringArray )
                     {
                         if ( as_item != null && as_item.Trim().Length > 0 )
@@ -612,7 +612,7 @@ WHERE 1 = 1" );
             try
             {
                 StringBuilder dataObjectsIds = new StringBuilder();
-                PrepareSqlUtil( sql, delegate( Meridium.Data.SqlUtil sqlUtil ) 
+                PrepareSqlUtil( sql, delegate( Se.AlteTec.Data.SqlUtil sqlUtil ) 
                 {   
                     images = new DataObjectList();
                     while ( sqlUtil.Read() )
@@ -637,7 +637,7 @@ WHERE 1 = 1" );
                         "INNER JOIN IS_Categories ON IS_Categories.Category_id = IS_DataObjectCategories.Category_id\r\n" +
                         "WHERE Y.DataObject_id = IS_DataObjectCategories.DataObject_id\r\n" +
                         "ORDER BY Y.DataObject_id" + maxDegreeOfParallelismStr;
-                    PrepareSqlUtil( sqlCats, delegate( Meridium.Data.SqlUtil sqlUtil ) 
+                    PrepareSqlUtil( sqlCats, delegate( Se.AlteTec.Data.SqlUtil sqlUtil ) 
                     {
                         DataObject dataObject = images[0];
                         while ( sqlUtil.Read() )
@@ -670,7 +670,7 @@ WHERE 1 = 1" );
 						WHERE Y.DataObject_id = IS_MetaDataLinkDataObjects.DataObject_id
 						ORDER BY Y.[DataObject_id]" + maxDegreeOfParallelismStr;
 
-                    PrepareSqlUtil( sqlMetaData, delegate( Meridium.Data.SqlUtil sqlUtil )
+                    PrepareSqlUtil( sqlMetaData, delegate( Se.AlteTec.Data.SqlUtil sqlUtil )
                     {
                         DataObject dataObject = null;
                         MetaData lastMetaData = null;

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using ImageStoreNET.Classes.Interfaces;
 using ImageStoreNET.CMS;
-using Meridium.Xml.Serialization;
+using Se.AlteTec.Xml.Serialization;
 using System.IO;
 
 namespace ImageStoreNET.Classes.Data {

@@ -17,7 +17,7 @@ namespace ImageStoreNET.Classes.Data
 				string[] lRows = searchFormFormatedData.Split('=');
 				if (lRows.Length == 2)
 				{
-					ID = Meridium.StringUtil.ToInt32(lRows[0]);
+					ID = Se.AlteTec.StringUtil.ToInt32(lRows[0]);
 					SearchValue = lRows[1];
 				}
 			}

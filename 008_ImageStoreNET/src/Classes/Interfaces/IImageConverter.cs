@@ -1,6 +1,6 @@
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
-using Meridium.Xml;
+using Se.AlteTec.Xml;
 
 namespace ImageStoreNET.Classes.Interfaces {
     public interface IImageConverter {

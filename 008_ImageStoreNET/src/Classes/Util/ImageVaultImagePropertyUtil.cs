@@ -1,7 +1,7 @@
 #region
 
 using System;
-using Meridium;
+using Se.AlteTec;
 
 #endregion
 

@@ -13,7 +13,7 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Controls;
-using Meridium.Web;
+using Se.AlteTec.Web;
 
 namespace ImageStoreNET.MasterPages {
     public class IVEditMaster : IVMasterBase {
@@ -134,7 +134,7 @@ namespace ImageStoreNET.MasterPages {
                             if (item != null) {
                                 item = item.Trim();
                                 if (item.Length > 0) {
-                                    int id = Meridium.StringUtil.ToInt(item);
+                                    int id = Se.AlteTec.StringUtil.ToInt(item);
                                     if (id > 0 && !ids.Contains(id)) {
                                         ids.Add(id);
                                     }

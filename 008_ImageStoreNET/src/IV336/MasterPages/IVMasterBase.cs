@@ -7,8 +7,8 @@ namespace ImageStoreNET.MasterPages {
         protected System.Web.UI.HtmlControls.HtmlForm form1;
         protected System.Web.UI.WebControls.ContentPlaceHolder ContentPlaceHolder1;
 
-        private readonly Meridium.StringList _ajaxScriptServices = new Meridium.StringList();
-        internal Meridium.StringList AjaxScriptServices {
+        private readonly Se.AlteTec.StringList _ajaxScriptServices = new Se.AlteTec.StringList();
+        internal Se.AlteTec.StringList AjaxScriptServices {
             get {
                 return this._ajaxScriptServices;
             }
@@ -18,7 +18,7 @@ namespace ImageStoreNET.MasterPages {
         public ApplicationModes2 ApplicationMode2 {
             get {
                 if (!this._applicationMode2.HasValue) {
-                    this._applicationMode2 = (ApplicationModes2)Meridium.StringUtil.ToInt(Request["ApplicationMode2"], 0);
+                    this._applicationMode2 = (ApplicationModes2)Se.AlteTec.StringUtil.ToInt(Request["ApplicationMode2"], 0);
                 }
 
                 return this._applicationMode2.Value;
@@ -26,14 +26,14 @@ namespace ImageStoreNET.MasterPages {
         }
 
         private readonly object _onLoadScriptLockKey = new object();
-        private Meridium.StringList _onLoadClientScriptCalls;
-        internal Meridium.StringList OnLoadClientScriptCalls {
+        private Se.AlteTec.StringList _onLoadClientScriptCalls;
+        internal Se.AlteTec.StringList OnLoadClientScriptCalls {
 
             get {
                 if (this._onLoadClientScriptCalls == null) {
                     lock (this._onLoadScriptLockKey) {
                         if (this._onLoadClientScriptCalls == null) {
-                            this._onLoadClientScriptCalls = new Meridium.StringList {
+                            this._onLoadClientScriptCalls = new Se.AlteTec.StringList {
                                 "window.IVApplicationMode = "+ (int) ApplicationMode2 +";"
                             };
                         }

@@ -5,7 +5,7 @@ using log4net;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.CMS.Data;
-using Meridium.Reflection;
+using Se.AlteTec.Reflection;
 
 namespace ImageStoreNET.WS {
     [WebService(Namespace = "http://www.vendor.example/imagestorews")]

@@ -6,9 +6,8 @@ using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Properties;
-using Meridium;
-using Meridium.Core.Configuration;
-using Meridium.Web.UI;
+using Se.AlteTec;
+using Se.AlteTec.Web.UI;
 
 namespace ImageStoreNET.Controls
 {
@@ -18,7 +17,7 @@ namespace ImageStoreNET.Controls
     public abstract class AlbumTreeControl : BaseControl
     {
         protected System.Web.UI.WebControls.Label Label1;
-        protected Meridium.Web.UI.TreeView TreeView1;
+        protected Se.AlteTec.Web.UI.TreeView TreeView1;
 
         public TreeViewNode RootNode
         {

@@ -8,7 +8,7 @@ namespace ImageStoreNET.Controls
     using System.Web.UI.HtmlControls;
     using ImageStoreNET.Classes.Data;
     using ImageStoreNET.CMS.Data;
-    using Meridium;
+    using Se.AlteTec;
 
     public abstract class BaseControl : UserControl
     {
@@ -36,7 +36,7 @@ namespace ImageStoreNET.Controls
             {
                 if (!_applicationMode2.HasValue)
                 {
-                    _applicationMode2 = (ApplicationModes2)Meridium.StringUtil.ToInt(this.Request["ApplicationMode2"], 0);
+                    _applicationMode2 = (ApplicationModes2)Se.AlteTec.StringUtil.ToInt(this.Request["ApplicationMode2"], 0);
                 }
                 return _applicationMode2.Value;
             }

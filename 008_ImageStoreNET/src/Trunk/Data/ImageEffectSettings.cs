@@ -1,5 +1,5 @@
 using ImageStoreNET.Classes.Handlers;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Classes.Data 
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 

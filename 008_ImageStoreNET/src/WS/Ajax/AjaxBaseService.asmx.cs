@@ -5,8 +5,7 @@ using System.Web.Services;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
-using Meridium;
-using Meridium.Extensions;
+using Se.AlteTec;
 
 namespace ImageStoreNET.WS.Ajax
 {

@@ -1,5 +1,5 @@
 using System;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Edit;
 

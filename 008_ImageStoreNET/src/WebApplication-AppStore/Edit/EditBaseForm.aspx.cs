@@ -6,7 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 

@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes.Data;
-using Meridium.Web.UI.WebControls;
 
 namespace ImageStoreNET.Admin
 {
@@ -48,7 +47,7 @@ namespace ImageStoreNET.Admin
 				{
 					if ( Request[AdminBaseForm.PARAMETER_ALBUMID] != null )
 					{
-						AlbumId = Meridium.StringUtil.ToInt32( Request[AdminBaseForm.PARAMETER_ALBUMID], 0 );
+						AlbumId = Se.AlteTec.StringUtil.ToInt32( Request[AdminBaseForm.PARAMETER_ALBUMID], 0 );
 					}
 					else if ( this.ViewState[AdminBaseForm.PARAMETER_ALBUMID] != null )
 					{

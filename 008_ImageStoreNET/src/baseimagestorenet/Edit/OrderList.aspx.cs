@@ -6,10 +6,10 @@ namespace ImageStoreNET.Edit
     using ImageStoreNET.Classes.Data;
     using ImageStoreNET.Classes.Util;
     using RightsType = ImageStoreNET.Classes.Data.RightsType;
-    using Meridium;
+    using Se.AlteTec;
     using ImageStoreNET.Classes;
-    using MeridiumWebTools = Meridium;
-    using Meridium.IO;
+    using MeridiumWebTools = Se.AlteTec;
+    using Se.AlteTec.IO;
 
 	public class OrderList : EditBaseForm
 	{
@@ -505,7 +505,7 @@ namespace ImageStoreNET.Edit
             script += "window.location=\"OrderList.aspx" +
                 "?activeOrderID=" + orderId + "\";";
 
-            ((Meridium.Web.UI.JScriptPage)(this.Page)).RegisterClientScriptEndBlock("startOrder", script);
+            ((Se.AlteTec.Web.UI.JScriptPage)(this.Page)).RegisterClientScriptEndBlock("startOrder", script);
         }
 
         #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.MasterPages;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;

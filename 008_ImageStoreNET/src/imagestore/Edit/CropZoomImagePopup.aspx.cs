@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Web.UI;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 

@@ -11,10 +11,7 @@ using ImageStoreNET.Classes.Handlers;
 using Se.AlteTec;
 using Se.AlteTec.Data;
 using Se.AlteTec.Drawing;
-using Se.AlteTec.Globalization;
 using Se.AlteTec.IO;
-using Se.AlteTec.Messaging;
-using Se.AlteTec.Runtime;
 using Se.AlteTec.Xml;
 
 namespace ImageStoreNET.Classes.Data

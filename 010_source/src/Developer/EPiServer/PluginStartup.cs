@@ -518,7 +518,7 @@ namespace ImageStoreNET {
 													imageStyle = imageStyle.ToLower();
 													if (imageStyle.IndexOf("width") > -1 || imageStyle.IndexOf("height") > -1)
 													{
-														BeldaviaHTMLStyleList mhsl = Se.AlteTec.Web.HTMLElements.BeldaviaHTMLStyleList.Parse(imageStyle);
+														Se.AlteTec.Web.HTMLElements.BeldaviaHTMLStyleList mhsl = Se.AlteTec.Web.HTMLElements.BeldaviaHTMLStyleList.Parse(imageStyle);
 														widthString = mhsl.GetValueByName("width");
 														heightString = mhsl.GetValueByName("height");
 													}

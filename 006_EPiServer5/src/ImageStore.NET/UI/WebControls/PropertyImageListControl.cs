@@ -5,8 +5,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Web.Security;
-using Meridium;
-using Meridium.Web;
+using Se.AlteTec;
+using Se.AlteTec.Web;
 using IS = ImageStoreNET.Classes.Data.DataFactory;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes;
@@ -429,7 +429,7 @@ namespace ImageStoreNET
 			this.Controls.Add(img_preview);
 			this.Controls.Add(new LiteralControl("</td></tr><tr><td></td></tr></table></td></tr><tr><td>"));
 
-			JScriptUtil.RegisterClientScriptIncludeBlock(typeof(Meridium.Web.JScript.Functions), DataFactory.Instance.IConfig.HostUrl() + "Embed.aspx", page);
+			JScriptUtil.RegisterClientScriptIncludeBlock(typeof(Se.AlteTec.Web.JScript.Functions), DataFactory.Instance.IConfig.HostUrl() + "Embed.aspx", page);
 
 			if (!this.Page.ClientScript.IsClientScriptBlockRegistered(CID))
 			{

@@ -9,7 +9,7 @@ using ImageStoreNET.Classes.Util;
 
 using System.IO;
 using ImageStoreNET.Classes.Handlers;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageVault.EPiServer5.Mirroring
 {

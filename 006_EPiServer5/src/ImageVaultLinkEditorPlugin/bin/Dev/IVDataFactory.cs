@@ -8,7 +8,7 @@ using ImageStoreNET.Developer.Security;
 using ImageStoreNET.Developer.Filters;
 using ImageStoreNET.Classes.Data;
 
-using Beldavia;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Developer
 {

@@ -8,7 +8,7 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
 using log4net;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Scheduler
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
@@ -51,7 +51,7 @@ namespace ImageStoreNET.Edit
             {
                 if (_currentWidth < 0)
                 {
-                    _currentWidth = Meridium.StringUtil.ToInt32(Request["width"], -1);
+                    _currentWidth = Se.AlteTec.StringUtil.ToInt32(Request["width"], -1);
                 }
                 return _currentWidth;
             }
@@ -62,7 +62,7 @@ namespace ImageStoreNET.Edit
             {
                 if (_currentHeight < 0)
                 {
-                    _currentHeight = Meridium.StringUtil.ToInt32(Request["height"], -1);
+                    _currentHeight = Se.AlteTec.StringUtil.ToInt32(Request["height"], -1);
                 }
                 return _currentHeight;
             }

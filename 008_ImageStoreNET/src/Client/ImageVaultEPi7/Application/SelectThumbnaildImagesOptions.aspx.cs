@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
 
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Web;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Classes.Data
 {

@@ -1,5 +1,5 @@
 using System.Web;
-using Beldavia.Web;
+using Se.AlteTec.Web;
 using ImageStoreNET.Classes.Data;
 
 namespace ImageStoreNET.Classes

@@ -15,7 +15,7 @@ using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Classes.Util;
 using ImageVault;
 using ImageVault.Providers;
-using Meridium.IO;
+using Se.AlteTec.IO;
 using log4net;
 
 namespace ImageStoreNET.Classes.Handlers

@@ -231,12 +231,12 @@ namespace ImageStoreNET.Classes.ImageVaultNETServices {
 
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.vendor.example/imagestorews/GetImageIPTCData", RequestNamespace="http://www.vendor.example/imagestorews", ResponseNamespace="http://www.vendor.example/imagestorews", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        public Beldavia.Xml.XMLSerializableDictionaryItem[] GetImageIPTCData(string Filename, bool Temp, string SessionID) {
+        public Se.AlteTec.Xml.XMLSerializableDictionaryItem[] GetImageIPTCData(string Filename, bool Temp, string SessionID) {
             object[] results = this.Invoke("GetImageIPTCData", new object[] {
                         Filename,
                         Temp,
                         SessionID});
-            return ((Beldavia.Xml.XMLSerializableDictionaryItem[])(results[0]));
+            return ((Se.AlteTec.Xml.XMLSerializableDictionaryItem[])(results[0]));
         }
 
         /// <remarks/>
@@ -248,9 +248,9 @@ namespace ImageStoreNET.Classes.ImageVaultNETServices {
         }
 
         /// <remarks/>
-        public Beldavia.Xml.XMLSerializableDictionaryItem[] EndGetImageIPTCData(System.IAsyncResult asyncResult) {
+        public Se.AlteTec.Xml.XMLSerializableDictionaryItem[] EndGetImageIPTCData(System.IAsyncResult asyncResult) {
             object[] results = this.EndInvoke(asyncResult);
-            return ((Beldavia.Xml.XMLSerializableDictionaryItem[])(results[0]));
+            return ((Se.AlteTec.Xml.XMLSerializableDictionaryItem[])(results[0]));
         }
     }
 }

@@ -16,7 +16,7 @@ using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Plugins;
 using ImageStoreNET.CMS.Handlers;
 using ImageStoreNET.WS.Ajax;
-using Beldavia;
+using Se.AlteTec;
 
 
 namespace ImageStoreNET.Edit
@@ -43,7 +43,7 @@ namespace ImageStoreNET.Edit
 		protected int ImageID {
 			get {
 				if (_imageID < 0) {
-					_imageID = Beldavia.StringUtil.ToInt32(Request[PARAMETER_IMAGEID], 0);
+					_imageID = Se.AlteTec.StringUtil.ToInt32(Request[PARAMETER_IMAGEID], 0);
 				}
 				return _imageID;
 			}

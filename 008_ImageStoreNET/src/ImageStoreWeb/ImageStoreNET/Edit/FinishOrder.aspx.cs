@@ -88,7 +88,7 @@ namespace ImageStoreNET.Edit
 				ActiveOrderId = 0;
 				FinishLabel.Visible = false;
 				OkMessageLabel.Visible = true;
-				((Beldavia.Web.UI.JScriptPage)Page).RegisterClientScriptEndBlock("startOrder", "\r\nvar cart = parent.getShoppingCart();\r\nif( cart ){\r\n\tcart.location = '' + cart.location;\r\n}\r\nparent.location='"+"EditMainFrameset.aspx?showpage=OrderList.aspx&activeOrderID=0';");
+				((Se.AlteTec.Web.UI.JScriptPage)Page).RegisterClientScriptEndBlock("startOrder", "\r\nvar cart = parent.getShoppingCart();\r\nif( cart ){\r\n\tcart.location = '' + cart.location;\r\n}\r\nparent.location='"+"EditMainFrameset.aspx?showpage=OrderList.aspx&activeOrderID=0';");
 			}
 		}
 

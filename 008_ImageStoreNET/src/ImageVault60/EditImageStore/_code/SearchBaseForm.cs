@@ -9,7 +9,7 @@ namespace ImageStoreNET.Edit
 	using Classes.Data;
 	using Classes.Web.UI;
 
-	using Meridium;
+	using Se.AlteTec;
 
 	#endregion
 

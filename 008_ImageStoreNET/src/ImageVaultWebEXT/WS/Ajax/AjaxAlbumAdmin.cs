@@ -19,7 +19,7 @@ using log4net;
 using IdentityType = ImageVault.IdentityType;
 using IS_AlbumIdentityConversionFormatsViewRight = ImageVault.Models.IS_AlbumIdentityConversionFormatsViewRight;
 using IS_AlbumIdentityViewRight = ImageVault.Models.IS_AlbumIdentityViewRight;
-using StringUtil = Meridium.StringUtil;
+using StringUtil = Se.AlteTec.StringUtil;
 
 namespace ImageStoreNET.WS.Ajax
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Web;
 using ImageStoreNET.Exceptions;
-using Meridium.Core.Json;
 using ImageVault;
 
 namespace ImageStoreNET.Classes.Data

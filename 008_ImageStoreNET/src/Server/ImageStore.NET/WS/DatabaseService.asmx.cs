@@ -56,7 +56,7 @@ namespace ImageStoreNET.WS
             User identity = DataFactory.Instance.GetIdentityBySession(SessionID);
 			if (identity == null)
 			{
-                throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\n" +
+                throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\n" +
                     "The user (" + SessionID + ")is not authenticated.");
 			}
 			ImageStoreNET.Classes.Data.DataObject o;

@@ -1,7 +1,7 @@
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using Meridium.Data;
+using Se.AlteTec.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;

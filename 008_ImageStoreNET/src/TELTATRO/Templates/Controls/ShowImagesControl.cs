@@ -11,7 +11,7 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Edit;
 using ImageStoreNET.Dialogs;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Controls
 {

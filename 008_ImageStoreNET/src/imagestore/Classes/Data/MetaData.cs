@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml.Serialization;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Classes.Data
 {

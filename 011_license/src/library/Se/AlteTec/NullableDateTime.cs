@@ -57,5 +57,13 @@ namespace Se.AlteTec
 		{
 			return _isNull ? "" : _dateTime.ToString();
 		}
+
+		/// <summary>
+		/// The date written with format, or "" if the date is null.
+		/// </summary>
+		public string ToString(string format)
+		{
+			return _isNull ? "" : _dateTime.ToString(format);
+		}
 	}
 }

@@ -3,7 +3,7 @@ using System.Web;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using System.Text.RegularExpressions;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Handlers;
 using ImageVault;
 using log4net;

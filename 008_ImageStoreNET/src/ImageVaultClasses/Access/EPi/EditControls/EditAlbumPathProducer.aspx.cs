@@ -1,6 +1,5 @@
 using System;
 using ImageStoreNET.Classes.Data;
-using Se.AlteTec.Enterprise;
 using Se.AlteTec;
 using ImageStoreNET.Classes.Util;
 

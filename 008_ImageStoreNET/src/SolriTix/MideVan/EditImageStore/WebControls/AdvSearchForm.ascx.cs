@@ -12,7 +12,7 @@ namespace ImageStoreNET.Edit
 	using ImageStoreNET.Classes.Data;
 	using ImageStoreNET.Classes.Web.UI;
 
-	using Meridium.Web.HTMLElements;
+	using Se.AlteTec.Web.HTMLElements;
 
 	using Translate=ImageStoreNET.Classes.Web.UI.Translate;
 
@@ -143,7 +143,7 @@ namespace ImageStoreNET.Edit
             {
                 if (this._selectedAlbumID == int.MinValue)
                 {
-                    this._selectedAlbumID = this.Request[SearchBaseForm.PARAMETER_ALBUMID] != null ? Meridium.StringUtil.ToInt(this.Request[SearchBaseForm.PARAMETER_ALBUMID], 0) : 0;
+                    this._selectedAlbumID = this.Request[SearchBaseForm.PARAMETER_ALBUMID] != null ? Se.AlteTec.StringUtil.ToInt(this.Request[SearchBaseForm.PARAMETER_ALBUMID], 0) : 0;
                 }
 
                 return this._selectedAlbumID;

@@ -19,8 +19,8 @@ namespace ImageStoreNET.Classes.Data
         private MetaDataList _metaData;
         private MetaDataList _albumMetaData;
         private readonly string _metaDataDefaultValue;
-        private Meridium.NullableDateTime _archivedBefore;
-        private Meridium.NullableDateTime _archivedAfter;
+        private Se.AlteTec.NullableDateTime _archivedBefore;
+        private Se.AlteTec.NullableDateTime _archivedAfter;
         private IptcValueList _iptcData;
         private string _altText;
         private DataObjectHistoryList _history;
@@ -192,13 +192,13 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
-        public Meridium.NullableDateTime ArchivedBefore
+        public Se.AlteTec.NullableDateTime ArchivedBefore
         {
             get
             {
                 if (ReferenceEquals(_archivedBefore, null))
                 {
-                    _archivedBefore = new Meridium.NullableDateTime();
+                    _archivedBefore = new Se.AlteTec.NullableDateTime();
                     foreach (MetaData md in MetaData)
                     {
                         if (md.MetaDataType.MetaDataTypeEnum == MetaDataTypes.ArchivedBefore)
@@ -211,13 +211,13 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
-        public Meridium.NullableDateTime ArchivedAfter
+        public Se.AlteTec.NullableDateTime ArchivedAfter
         {
             get
             {
                 if (ReferenceEquals(_archivedAfter, null))
                 {
-                    _archivedAfter = new Meridium.NullableDateTime();
+                    _archivedAfter = new Se.AlteTec.NullableDateTime();
                     foreach (MetaData md in MetaData)
                     {
                         if (md.MetaDataType.MetaDataTypeEnum == MetaDataTypes.ArchivedAfter)

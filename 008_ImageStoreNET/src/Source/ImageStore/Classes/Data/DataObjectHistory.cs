@@ -7,14 +7,14 @@ namespace ImageStoreNET.Classes.Data
     public class DataObjectHistory : DataObjectBase
     {
         private readonly int _historyID;
-        private readonly Meridium.NullableDateTime _dateChanged;
+        private readonly Se.AlteTec.NullableDateTime _dateChanged;
 
         public int HistoryID
         {
             get { return _historyID; }
         }
 
-        public Meridium.NullableDateTime DateChanged
+        public Se.AlteTec.NullableDateTime DateChanged
         {
             get { return _dateChanged; }
         }
@@ -30,7 +30,7 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
-        public DataObjectHistory(int historyId, int dataObjectId, string filename, string originalFilename, Meridium.NullableDateTime dateChanged, DataObjectFormatInformation formatInfo)
+        public DataObjectHistory(int historyId, int dataObjectId, string filename, string originalFilename, Se.AlteTec.NullableDateTime dateChanged, DataObjectFormatInformation formatInfo)
             : base(dataObjectId, filename, originalFilename, formatInfo)
         {
             _historyID = historyId;

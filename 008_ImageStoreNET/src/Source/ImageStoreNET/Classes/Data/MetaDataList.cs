@@ -67,7 +67,7 @@ namespace ImageStoreNET.Classes.Data
                 string[] stringMdArray = csvMetaDataId.Split(',');
                 foreach (string stringMd in stringMdArray)
                 {
-                    var metaDataId = Beldavia.StringUtil.ToInt32(stringMd);
+                    var metaDataId = Se.AlteTec.StringUtil.ToInt32(stringMd);
                     var type = DataFactory.Instance.MetaData.GetMetaDataByMetaDataId(metaDataId);
                     if (type != null && GetMetaDataByMetaDataId(metaDataId) == null)
                     {

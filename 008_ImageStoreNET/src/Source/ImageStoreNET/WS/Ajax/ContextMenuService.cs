@@ -65,7 +65,7 @@ namespace ImageStoreNET.WS.Ajax
 				{
 					html.Append(GenerateMenuItem("albumMenuDelete",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/DeleteButton"), "return deleteAlbum", albumID));
 					html.Append(GenerateMenuItem("albumMenuCut",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/CutButton"), "return cutAlbum", albumID));
-					html.Append(GenerateMenuItem("albumMenuRename",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/RenameButton"), "return renameAlbum", albumID, "'" + Meridium.Web.JScriptUtil.EscapeQuotes(album.Name) + "'"));
+					html.Append(GenerateMenuItem("albumMenuRename",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/RenameButton"), "return renameAlbum", albumID, "'" + Se.AlteTec.Web.JScriptUtil.EscapeQuotes(album.Name) + "'"));
 				}
 				html.Append(GenerateMenuItem("albumMenuPaste",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/PasteButton"), "return pasteAlbum", albumID));
 				html.Append(GenerateMenuItem("albumMenuRefresh",TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/RefreshButton"), "return refresh", albumID));

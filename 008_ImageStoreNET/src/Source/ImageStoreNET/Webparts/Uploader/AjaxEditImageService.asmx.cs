@@ -23,8 +23,8 @@ namespace ImageStoreNET.WS.Ajax
     using ImageVault;
     using ImageVault.Providers;
     using log4net;
-    using Meridium;
-    using Meridium.Reflection;
+    using Se.AlteTec;
+    using Se.AlteTec.Reflection;
     using System.Runtime.CompilerServices;
 
     /// <summary>
@@ -602,7 +602,7 @@ namespace ImageStoreNET.WS.Ajax
                 CMS.Data.User user = DataFactory.Instance.ISecurity.CurrentUser();
                 if (!DataFactory.Instance.ISecurity.IsCurrentUserAuthenticated())
                 {
-                    throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
+                    throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
                 }
 
                 //set storage type
@@ -658,7 +658,7 @@ namespace ImageStoreNET.WS.Ajax
                 CMS.Data.User user = DataFactory.Instance.ISecurity.CurrentUser();
                 if (!DataFactory.Instance.ISecurity.IsCurrentUserAuthenticated())
                 {
-                    throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
+                    throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
                 }
 
                 //set storage type
@@ -703,7 +703,7 @@ namespace ImageStoreNET.WS.Ajax
                 CMS.Data.User user = DataFactory.Instance.ISecurity.CurrentUser();
                 if (!DataFactory.Instance.ISecurity.IsCurrentUserAuthenticated())
                 {
-                    throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
+                    throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\n" + TranslateClass.Translate("/ImageStoreEPi/Application/NoAccess"));
                 }
 
                 ConversionFormat newFormat = new ConversionFormat(0, null, ConversionFormatTypeFactory.GetConversionFormatType(Format), Height, Width, dpi, keepAspectRatio, unsharpMask, true);

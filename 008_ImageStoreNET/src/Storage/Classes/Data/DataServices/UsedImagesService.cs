@@ -2,18 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
-using Meridium.Data;
+using Se.AlteTec.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Services;
 using log4net;
 using System.Text;
 using System.Runtime.CompilerServices;
-using Meridium.Core.Configuration;
 using System.Web;
-using Meridium.Core.Xml;
 using System.IO;
-using Meridium.Core.Common;
 
 namespace ImageStoreNET.Classes.Data
 {

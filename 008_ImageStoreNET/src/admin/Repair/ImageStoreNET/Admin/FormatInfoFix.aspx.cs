@@ -4,7 +4,7 @@ using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ImageStoreNET.Classes.Data;
-using Meridium.Data;
+using Se.AlteTec.Data;
 
 namespace ImageStoreNET.Admin
 {

@@ -4,7 +4,7 @@ using ImageStoreNET.Controls;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.MasterPages;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Edit
 {

@@ -7,7 +7,7 @@ using EPiServer.Global;
 using EPiServer.Core;
 using EPiServer.Security;
 using System.Data.SqlClient;
-using Beldavia.Data;
+using Se.AlteTec.Data;
 
 namespace Se.Beldavia.EPiServer.Data
 {

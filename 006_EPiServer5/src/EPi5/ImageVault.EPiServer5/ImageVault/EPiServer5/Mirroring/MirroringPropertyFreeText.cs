@@ -6,11 +6,11 @@ namespace ImageVault.EPiServer5.Mirroring
     using ImageStoreNET.Classes.Data;
     using ImageStoreNET.Classes.Handlers;
     using ImageStoreNET.Classes.Util;
-    using Meridium.Web.MILHtml;
+    using Se.AlteTec.Web.MILHtml;
     using System;
     using System.IO;
     using EPiServer.Core;
-    using Meridium;
+    using Se.AlteTec;
 
     internal class MirroringPropertyFreeText : IMirroringProperty
     {
@@ -267,7 +267,7 @@ namespace ImageVault.EPiServer5.Mirroring
 
                     if (attribute != null)
                     {
-                        attribute.Value = attribute.Value + "?exp=" + Meridium.UriUtil.EnsureSlashAtEnd(DataFactory.Instance.MirroringVirtualPath) + filename;
+                        attribute.Value = attribute.Value + "?exp=" + Se.AlteTec.UriUtil.EnsureSlashAtEnd(DataFactory.Instance.MirroringVirtualPath) + filename;
                         rawProperty.Value = document.HTML;
 
                         return rawProperty;

@@ -4,7 +4,7 @@ using EPiServer.Core.Transfer;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using System.IO;
-using Beldavia;
+using Se.AlteTec;
 using ImageStoreNET.Classes.Handlers;
 
 namespace ImageVault.EPiServer5.Mirroring

@@ -1,5 +1,5 @@
 using System;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Classes.Data {
 	/// <summary>
@@ -19,7 +19,7 @@ namespace ImageStoreNET.Classes.Data {
 		private int _id;
 		private string _username;
 		private ImageStoreNET.CMS.Data.User _user;
-		private Meridium.NullableDateTime _createDate;
+		private Se.AlteTec.NullableDateTime _createDate;
 		private int _nrOfFiles;
 		private int _status;
 		private bool _active;
@@ -45,7 +45,7 @@ namespace ImageStoreNET.Classes.Data {
 		/// <param name="zipPath">The name of the zip file.</param>
 		/// <param name="zipSize">The zip size.</param>
 		/// <param name="deliveryAdress">The delivery adress.</param>
-		public ShoppingOrder(int id, string username, Meridium.NullableDateTime createDate, int nrOfFiles, int status, bool active, bool sendCD, string statusName, string zipPath,
+		public ShoppingOrder(int id, string username, Se.AlteTec.NullableDateTime createDate, int nrOfFiles, int status, bool active, bool sendCD, string statusName, string zipPath,
 			long zipSize, string deliveryAdress) {
 			_id = id;
 			_username = username;
@@ -89,7 +89,7 @@ namespace ImageStoreNET.Classes.Data {
 		/// <summary>
 		/// The date and time the order was created.
 		/// </summary>
-		public Meridium.NullableDateTime CreateDate {
+		public Se.AlteTec.NullableDateTime CreateDate {
 			get { return _createDate; }
 		}
 		

@@ -1,5 +1,5 @@
 using System.IO;
-using Meridium;
+using Se.AlteTec;
 using System;
 using System.Drawing;
 using System.Globalization;
@@ -116,7 +116,7 @@ namespace ImageStoreNET.Classes.Util {
 					Directory.CreateDirectory(di.FullName);
 				}
 				if(randomizeName) {
-					result = Meridium.IO.IOUtil.GetNewUniqueFileInfo(
+					result = Se.AlteTec.IO.IOUtil.GetNewUniqueFileInfo(
 						di,
 						20,
 						tempFilename.Substring(tempFilename.LastIndexOf(".")));
@@ -370,7 +370,7 @@ namespace ImageStoreNET.Classes.Util {
 		public static string ConvertImageToFormat(string filename, ConversionFormat format, ImageStorageTypes type, string scope) {
 			ImageStoreNET.CMS.Data.User user = DataFactory.ISecurity.CurrentUser();
 			if(!DataFactory.ISecurity.IsCurrentUserAuthenticated()) {
-				throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
+				throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
 			}
 			return Data.DataFactory.Instance.ConvertImage(filename, format, type, user, UrlBuilder.ParseImageScopes(scope));
 		}
@@ -378,7 +378,7 @@ namespace ImageStoreNET.Classes.Util {
 		public static DataObjectFormatInformation GetImageInformation(string filename, bool temp) {
 			ImageStoreNET.CMS.Data.User user = DataFactory.ISecurity.CurrentUser();
 			if(!DataFactory.ISecurity.IsCurrentUserAuthenticated()) {
-				throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
+				throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
 			}
 			ImageStorageTypes type = ImageStorageTypes.Original;
 			if(temp) {
@@ -394,7 +394,7 @@ namespace ImageStoreNET.Classes.Util {
 		public static string CopyToTempFile(string filename, string scope, System.Web.HttpServerUtility server) {
 			ImageStoreNET.CMS.Data.User user = DataFactory.ISecurity.CurrentUser();
 			if(!DataFactory.ISecurity.IsCurrentUserAuthenticated()) {
-				throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
+				throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + user.Name + ") is not authenticated.");
 			}
 			FileInfo file = new FileInfo(filename);
 			if(!file.Exists) {
@@ -408,7 +408,7 @@ namespace ImageStoreNET.Classes.Util {
 
 		public static string GetImagePaths(int imageId) {
 			if(!DataFactory.ISecurity.IsCurrentUserAuthenticated()) {
-				throw new ApplicationException(Meridium.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + DataFactory.ISecurity.CurrentUser().Name + ") is not authenticated.");
+				throw new ApplicationException(Se.AlteTec.Reflection.ReflectionUtil.GetMethodFullName() + "\nThe user (" + DataFactory.ISecurity.CurrentUser().Name + ") is not authenticated.");
 			}
 			DataObject dataObject;
 			DataFactory.GetDataObject(imageId, out dataObject);

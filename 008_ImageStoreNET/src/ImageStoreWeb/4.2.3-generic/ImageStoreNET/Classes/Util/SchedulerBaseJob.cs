@@ -1,5 +1,5 @@
 using System.Threading;
-using Beldavia;
+using Se.AlteTec;
 
 namespace ImageStoreNET.Classes.Util
 {

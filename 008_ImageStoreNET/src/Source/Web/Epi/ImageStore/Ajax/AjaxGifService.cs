@@ -13,7 +13,7 @@ using System.ComponentModel;
 
 
 using System.Web.Script.Serialization;
-using Meridium;
+using Se.AlteTec;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;

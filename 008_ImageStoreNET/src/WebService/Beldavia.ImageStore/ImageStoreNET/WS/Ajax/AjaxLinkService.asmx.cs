@@ -5,7 +5,7 @@ using System.Web.Services;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using Meridium;
+using Se.AlteTec;
 
 namespace ImageStoreNET.WS.Ajax
 {

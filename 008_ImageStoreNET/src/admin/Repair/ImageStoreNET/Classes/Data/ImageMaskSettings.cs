@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using Meridium;
+using Se.AlteTec;
 using log4net;
 
 namespace ImageStoreNET.Classes.Data

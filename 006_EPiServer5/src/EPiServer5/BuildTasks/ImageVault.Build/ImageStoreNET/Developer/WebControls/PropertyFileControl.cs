@@ -41,7 +41,7 @@ namespace ImageStoreNET.Developer.WebControls
 				{
 					if( base.PropertyData.Value != null )
 					{
-						_dataObjectID = Beldavia.StringUtil.ToInt( base.PropertyData.Value.ToString() );
+						_dataObjectID = Se.AlteTec.StringUtil.ToInt( base.PropertyData.Value.ToString() );
 					}
 					else
 					{

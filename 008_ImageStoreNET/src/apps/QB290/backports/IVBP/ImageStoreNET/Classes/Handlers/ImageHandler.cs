@@ -14,10 +14,10 @@ using System.Web.Caching;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
-using Meridium;
+using Se.AlteTec;
 using log4net;
-using Meridium.IO;
-using Meridium.IO.Compress.Zip;
+using Se.AlteTec.IO;
+using Se.AlteTec.IO.Compress.Zip;
 using ImageVault;
 
 namespace ImageStoreNET.Classes.Handlers
@@ -292,10 +292,10 @@ namespace ImageStoreNET.Classes.Handlers
 						context.Response.AddHeader("IV-Disk", drive);
 
 						var sizeObject = disk["Size"] ?? 0;
-						context.Response.AddHeader("IV-DiskSize", DataFactory.ConvertFileSize(Meridium.StringUtil.ToLong(sizeObject.ToString())) + " (" + sizeObject + ")");
+						context.Response.AddHeader("IV-DiskSize", DataFactory.ConvertFileSize(Se.AlteTec.StringUtil.ToLong(sizeObject.ToString())) + " (" + sizeObject + ")");
 
 						sizeObject = disk["FreeSpace"] ?? 0;
-						context.Response.AddHeader("IV-DiskFreeSpace", DataFactory.ConvertFileSize(Meridium.StringUtil.ToLong(sizeObject.ToString())) + " (" + sizeObject + ")");
+						context.Response.AddHeader("IV-DiskFreeSpace", DataFactory.ConvertFileSize(Se.AlteTec.StringUtil.ToLong(sizeObject.ToString())) + " (" + sizeObject + ")");
 
 						disk.Dispose();
 					}

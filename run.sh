@@ -1,15 +1,18 @@
 #!/usr/bin/env bash
-# Starts ImageVault on this machine: the site (web/) in fastcgi-mono-server4 behind nginx on 127.0.0.1.
+# Starts ImageVault on this machine: the SQL Server stand-in (stubs/SqlServer) with the ImageVault database, then
+# the site (web/) in fastcgi-mono-server4 behind nginx on 127.0.0.1.
 #   ./run.sh         start and stay in the foreground (Ctrl-C stops)
 #   ./run.sh start   start in the background and return once the site answers
 #   ./run.sh stop    stop what "start" started
-# Ports: IV_HTTP_PORT (8080), IV_FASTCGI_PORT (9000).
+# Ports: IV_HTTP_PORT (8080), IV_FASTCGI_PORT (9000), IV_SQL_PORT (14330); the data lives in $IV_STATE_DIR.
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
 HTTP_PORT=${IV_HTTP_PORT:-8080}
 FASTCGI_PORT=${IV_FASTCGI_PORT:-9000}
+SQL_PORT=${IV_SQL_PORT:-14330}
 STATE=${IV_STATE_DIR:-/tmp/imagevault-run}
+CONNECTION="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=ImageVault;User ID=sa;Password=imagevault"
 
 stop() {
 	for p in "$STATE"/*.pid; do
@@ -21,6 +24,26 @@ stop() {
 stop
 mkdir -p "$STATE/nginx"
 [ -f web/bin/ImageStoreNET.dll ] || dotnet build ImageVault.sln >/dev/null
+[ -f stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll ] || dotnet build stubs/SqlServer/SqlServer.csproj >/dev/null
+
+# The SQL Server stand-in; a new database is made from the install scripts with the product's own SqlUtil.
+new_db=0; [ -f "$STATE/imagevault.db" ] || new_db=1
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$SQL_PORT" "$STATE/imagevault.db" > "$STATE/sql.log" 2>&1 &
+echo $! > "$STATE/sql.pid"
+for i in $(seq 1 50); do (echo > /dev/tcp/127.0.0.1/"$SQL_PORT") 2>/dev/null && break; sleep 0.2; done
+if [ $new_db = 1 ]; then
+	for dir in web/App_Data/ImageVault stubs/EPiServer/Database web/App_Data/ImageVault.EPiServer; do
+		csharp -r:"$ROOT/web/bin/Se.AlteTec.dll" -r:System.Data -e "if (!Se.AlteTec.Data.SqlUtil.RunInstallationScript(new System.Data.SqlClient.SqlConnection(\"$CONNECTION\"), new System.IO.DirectoryInfo(\"$ROOT/$dir\"))) Environment.Exit(1);" \
+			|| { echo "run.sh: installing $dir failed" >&2; stop; exit 1; }
+	done
+fi
+# The site's connection strings point at the stand-in.
+cat > web/App_Data/ConnectionStrings.config <<CONF
+<connectionStrings>
+	<add name="ImageVault" connectionString="$CONNECTION" providerName="System.Data.SqlClient" />
+	<add name="EPiServerDB" connectionString="$CONNECTION" providerName="System.Data.SqlClient" />
+</connectionStrings>
+CONF
 
 cat > "$STATE/nginx.conf" <<CONF
 daemon off;

@@ -2,8 +2,8 @@ using System.ComponentModel;
 using System.Drawing;
 
 using System.Windows.Forms;
-using Beldavia;
-using Beldavia.Installation;
+using Se.AlteTec;
+using Se.AlteTec.Installation;
 using Installation.Configuration;
 
 namespace Installation.Controls {

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
-using Beldavia;
-using Beldavia.Installation;
-using Beldavia.Threading;
+using Se.AlteTec;
+using Se.AlteTec.Installation;
+using Se.AlteTec.Threading;
 using Installation.Configuration;
 using Installation.Controls;
 

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using Beldavia.Installation;
-using Beldavia.Data;
+using Se.AlteTec.Installation;
+using Se.AlteTec.Data;
 
 #pragma warning disable 
 

@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Beldavia.Installation;
-using Beldavia.Threading;
+using Se.AlteTec.Installation;
+using Se.AlteTec.Threading;
 
 namespace Installation.Controls
 {
@@ -20,10 +20,10 @@ namespace Installation.Controls
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.Container components = null;
-		private Beldavia.Installation.IInstallationWizardStep _nextStep;
-		private Beldavia.Installation.IInstallationWizardStep _previousStep;
+		private Se.AlteTec.Installation.IInstallationWizardStep _nextStep;
+		private Se.AlteTec.Installation.IInstallationWizardStep _previousStep;
 		private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
-		private Beldavia.DirectoryServices.IIs.IIsWebServer _createdServer;
+		private Se.AlteTec.DirectoryServices.IIs.IIsWebServer _createdServer;
 
 		public IInstallationWizardStep NextStep
 		{
@@ -62,7 +62,7 @@ namespace Installation.Controls
 			get{ return this; }
 		}
 
-		public Beldavia.DirectoryServices.IIs.IIsWebServer CreatedServer
+		public Se.AlteTec.DirectoryServices.IIs.IIsWebServer CreatedServer
 		{
 			get{ return _createdServer; }
 			set{ _createdServer = value; }
@@ -212,11 +212,11 @@ namespace Installation.Controls
 
 			System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path);
 			if (di == null) throw new System.ApplicationException(string.Format("Illegal path {0}",path));
-			if (!di.Exists) Beldavia.IO.IOUtil.CreateDirectoryRecursive(di);
+			if (!di.Exists) Se.AlteTec.IO.IOUtil.CreateDirectoryRecursive(di);
 			di.Refresh();
 			if (!di.Exists) throw new System.ApplicationException(string.Format("Directory {0} doesn't exists",di.FullName));
 
-			Beldavia.DirectoryServices.IIs.ServerBinding binding = new Beldavia.DirectoryServices.IIs.ServerBinding(System.Net.IPAddress.Any,80,hostname);
+			Se.AlteTec.DirectoryServices.IIs.ServerBinding binding = new Se.AlteTec.DirectoryServices.IIs.ServerBinding(System.Net.IPAddress.Any,80,hostname);
 
 			_createdServer = SelectWebSiteControl.WebService.CreateNewSite( description, binding, di.FullName );
 
@@ -244,7 +244,7 @@ namespace Installation.Controls
 			tb_description.Focus();
         }
 
-		public void PerformInstallationStep(InstallationProcedureSteps step, Beldavia.Threading.BackgroundWorker worker)
+		public void PerformInstallationStep(InstallationProcedureSteps step, Se.AlteTec.Threading.BackgroundWorker worker)
 		{
 		}
 		#endregion

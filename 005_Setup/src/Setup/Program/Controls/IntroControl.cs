@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Beldavia.Installation;
+using Se.AlteTec.Installation;
 
 namespace Installation.Controls
 {
@@ -92,7 +92,7 @@ namespace Installation.Controls
 
 		public void Activated()
 		{
-			rtb_greetingMessage.DefaultFocusControl = Beldavia.Installation.InstallationHelper.DefaultControl;
+			rtb_greetingMessage.DefaultFocusControl = Se.AlteTec.Installation.InstallationHelper.DefaultControl;
 		}
 	}
 }

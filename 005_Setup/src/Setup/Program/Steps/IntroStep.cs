@@ -1,6 +1,6 @@
 using System;
-using Beldavia.Installation;
-using Beldavia.Threading;
+using Se.AlteTec.Installation;
+using Se.AlteTec.Threading;
 using System.Windows.Forms;
 using Installation.Controls;
 using Installation.Configuration;

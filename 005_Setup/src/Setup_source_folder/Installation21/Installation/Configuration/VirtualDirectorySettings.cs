@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
-using Beldavia.Xml.Serialization;
-using Beldavia.Data;
+using Se.AlteTec.Xml.Serialization;
+using Se.AlteTec.Data;
 
 namespace Installation.Configuration
 {

@@ -9,14 +9,14 @@ using System.Diagnostics;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Threading;
-using Beldavia;
-using Beldavia.Collections;
-using Beldavia.Data;
-using Beldavia.DirectoryServices.IIs;
-using Beldavia.Installation;
-using Beldavia.Installation.Event;
-using Beldavia.IO;
-using Beldavia.Threading;
+using Se.AlteTec;
+using Se.AlteTec.Collections;
+using Se.AlteTec.Data;
+using Se.AlteTec.DirectoryServices.IIs;
+using Se.AlteTec.Installation;
+using Se.AlteTec.Installation.Event;
+using Se.AlteTec.IO;
+using Se.AlteTec.Threading;
 using Installation.Configuration;
 using Installation.Steps;
 using System.Xml;
@@ -510,7 +510,7 @@ namespace Installation.Controls
 
 		#region IInstallationWizardStep Members
 
-		public void PerformInstallationStep(InstallationProcedureSteps step, BackgroundWorker worker)
+		public void PerformInstallationStep(InstallationProcedureSteps step, Se.AlteTec.Threading.BackgroundWorker worker)
 		{
 			BackgroundWorkerMessage msg;
 			switch (step)
@@ -568,7 +568,7 @@ namespace Installation.Controls
 						System.Collections.Generic.List<string> failedToCopyFiles = new System.Collections.Generic.List<string>();
 
 						//Copy files in file\www folder
-						string WFolder = Application.StartupPath + "\\Files\\www";
+						string WFolder = Application.StartupPath + "/Files/www";
 						IOUtil.CopyDirectory(WFolder, InstallationHelper.SelectedWebFolder.PhysicalPath, true, true, failedToCopyFiles);
 
 						if (failedToCopyFiles.Count > 0)
@@ -748,7 +748,7 @@ namespace Installation.Controls
 			_createNewSiteStep = new CreateNewWebSiteControl();
 			_createNewSiteStep.NextStep = this;
 			_createNewSiteStep.PreviousStep = this;
-			Beldavia.Installation.InstallationHelper.SetCurrentStep(_createNewSiteStep);
+			Se.AlteTec.Installation.InstallationHelper.SetCurrentStep(_createNewSiteStep);
 		}
 	}
 }

@@ -428,20 +428,17 @@ namespace Se.AlteTec.License.RestrictionTypes
                 throw new LicenseException("Cannot restrict to an empty MacAddress");
             }
 
-            ManagementClass objectClass = new ManagementClass("Win32_NetworkAdapter");
-            ManagementObjectCollection col = objectClass.GetInstances();
-
+            // The adapters are read through System.Net.NetworkInformation (WMI's Win32_NetworkAdapter is not on Mono)
             try
             {
-                foreach (ManagementObject adapter in col)
+                foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    object obj = adapter["MacAddress"];
-                    if (obj != null && adapter["Manufacturer"] != null)
+                    byte[] obj = adapter.GetPhysicalAddress().GetAddressBytes();
+                    if (obj.Length > 0)
                     {
-                        string manufacturer = adapter["Manufacturer"].ToString();
-                        if (manufacturer != "Microsoft")
+                        if (adapter.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
                         {
-                            string macaddress = obj.ToString();
+                            string macaddress = BitConverter.ToString(obj).Replace("-", ":");
                             //Fix some NIC's which insert a w where they should have 2 `
                             if (macaddress.ToLower() == MACAddress.ToLower())
                             {
@@ -464,7 +461,6 @@ namespace Se.AlteTec.License.RestrictionTypes
             }
             finally
             {
-                col.Dispose();
             }
 
             base.Setup();

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Reflection.Emit;
 using Se.AlteTec.License;
@@ -50,6 +52,23 @@ namespace ImageVault.Tests
 			IPAddressRestriction restriction = new IPAddressRestriction();
 			restriction.Address = "192.0.2.1";
 			Assert.Throws<LicenseException>(() => restriction.Validate());
+		}
+
+		[Fact]
+		public void AMacAddressOrDomainThatIsNotThisMachinesIsRefused()
+		{
+			Assert.Contains("restricted to macAddress", Assert.Throws<LicenseException>(() => new MACRestriction("02-00-5E-00-00-01").Validate()).Message);
+			Assert.Contains("restricted to the domain", Assert.Throws<LicenseException>(() => new DomainRestriction("example.invalid").Validate()).Message);
+			// The same rules pass for this machine's own adapter and host name.
+			foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+			{
+				byte[] mac = adapter.GetPhysicalAddress().GetAddressBytes();
+				if (mac.Length > 0 && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+				{
+					new MACRestriction(BitConverter.ToString(mac)).Validate();
+				}
+			}
+			new DomainRestriction(Dns.GetHostName()).Validate();
 		}
 	}
 }

@@ -140,8 +140,9 @@ namespace QuasaRo.Uploader.Util
                 }
                 request.BeginGetRequestStream(new AsyncCallback(OnRequestCallback), request);
             }
-            catch
+            catch (Exception ex)
             {
+                OnError(ex.Message);
             }
         }
 
@@ -171,6 +172,8 @@ namespace QuasaRo.Uploader.Util
 
         private void OnRequestCallback(IAsyncResult asynchronousResult) 
         { 
+            try
+            {
                 var request = (HttpWebRequest)asynchronousResult.AsyncState; 
 
                 // Get reference to the request stream
@@ -190,6 +193,11 @@ namespace QuasaRo.Uploader.Util
                 // Begin reading the response of the POST
                 // Send the HTTP request to the server
                 request.BeginGetResponse(OnResponseCallback, request); 
+            }
+            catch (Exception ex)
+            {
+                OnError(ex.Message);
+            }
         }
 
         private void OnResponseCallback(IAsyncResult asynchronousResult) 
@@ -231,8 +239,9 @@ namespace QuasaRo.Uploader.Util
                 // continue upload
                 UploadData();
             }
-            catch
+            catch (Exception ex)
             {
+                OnError(ex.Message);
             }
         }
 

@@ -22,6 +22,7 @@ using Se.AlteTec.Web.JScript;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
+using DataFactory = ImageStoreNET.Classes.Data.DataFactory;
 
 namespace ImageStoreNET
 {

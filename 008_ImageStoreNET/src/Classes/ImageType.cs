@@ -23,6 +23,8 @@ using Se.AlteTec.Web.JScript;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
+using DataFactory = ImageStoreNET.Classes.Data.DataFactory;
+using UrlBuilder = ImageStoreNET.Classes.Util.UrlBuilder;
 
 namespace ImageStoreNET
 {

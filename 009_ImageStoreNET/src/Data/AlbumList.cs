@@ -168,73 +168,127 @@ namespace ImageStoreNET.Classes.Data
 		}
 	}
 
-	public class AlbumTranslatedNameComparer : IComparer
+	/// <summary>
+	/// This class is used to enumerate the album hierarchy. All albums in the hierarchy
+	/// with subalbums will be included when the MoveNext() method is called on a
+	/// AlbumEnumerator created with the recursive flag turned on.
+	/// </summary>
+	public class AlbumEnumerator : IEnumerator
 	{
-		public AlbumTranslatedNameComparer()
+		private AlbumList RootList = null;
+		private AlbumList AlbumPath = new AlbumList();
+		private ArrayList PathPositions = new ArrayList();
+		private bool Recursive = false;
+		private int CurrentPos = -1;
+		private AlbumList CurrentAlbumList = null;
+		private int _level = 0;
+
+		/// <summary>
+		/// Creates an AlbumEnumerator from the supplied list of albums.
+		/// </summary>
+		/// <param name="list">is the list of albums to enumerate.</param>
+		/// <param name="recursive">enumerates the album hierarchy if true and not only the supplied list.</param>
+		public AlbumEnumerator(AlbumList list, bool recursive)
 		{
+			RootList = list;
+			Recursive = recursive;
 		}
 
-		public int Compare(object a, object b)
+		public object Current
 		{
-			if (a is Album && b is Album)
+			get
 			{
-				return Compare((Album) a, (Album) b);
-			}
-			return a.ToString().CompareTo(b.ToString());
-		}
-		public int Compare(Album a, Album b)
-		{
-			if (a.TranslatedName != null && b.TranslatedName != null)
-			{
-				return a.TranslatedName.CompareTo(b.TranslatedName);
-			}
-			else if (a.TranslatedName == null && b.TranslatedName == null)
-			{
-				return a.Id.CompareTo(b.Id);
-			}
-			else if (a.TranslatedName == null)
-			{
-				return -1;
-			}
-			else
-			{
-				return 1;
+				return CurrentAlbum;
 			}
 		}
-	}
-
-	public class AlbumTranslatedPathComparer : IComparer
-	{
-		public AlbumTranslatedPathComparer()
+		/// <summary>
+		/// Get the current album.
+		/// </summary>
+		public Album CurrentAlbum
 		{
+			get
+			{
+				if (CurrentAlbumList != null && CurrentPos >= 0 && CurrentPos < CurrentAlbumList.Count)
+				{
+					return CurrentAlbumList[CurrentPos];
+				}
+				return null;
+			}
 		}
 
-		public int Compare(object a, object b)
+		public int Level
 		{
-			if (a is Album && b is Album)
+			get
 			{
-				return Compare((Album) a, (Album) b);
+				return _level;
 			}
-			return a.ToString().CompareTo(b.ToString());
 		}
-		public int Compare(Album a, Album b)
+
+		/// <summary>
+		/// Steps the enumerator to the next album. If no more albums, the result is false.
+		/// Must be called before requesting the first album.
+		/// </summary>
+		/// <returns></returns>
+		public bool MoveNext()
 		{
-			if (a.AlbumTranslatedPath != null && b.AlbumTranslatedPath != null)
+			if (CurrentAlbum == null)
 			{
-				return a.AlbumTranslatedPath.CompareTo(b.AlbumTranslatedPath);
+				if (RootList != null && RootList.Count > 0)
+				{
+					CurrentAlbumList = RootList;
+					CurrentPos = 0;
+					_level = 0;
+					return true;
+				}
+				return false;
 			}
-			else if (a.AlbumTranslatedPath == null && b.AlbumTranslatedPath == null)
+			if (Recursive && CurrentAlbum.ChildAlbums != null && CurrentAlbum.ChildAlbums.Count > 0)
 			{
-				return a.Id.CompareTo(b.Id);
+				PathPositions.Add(CurrentPos);
+				AlbumPath.Add(CurrentAlbum);
+				_level++;
+				CurrentAlbumList = CurrentAlbum.ChildAlbums;
+				CurrentPos = 0;
+				return true;
 			}
-			else if (a.AlbumTranslatedPath == null)
+			CurrentPos++;
+			while (CurrentPos >= CurrentAlbumList.Count)
 			{
-				return -1;
+				if (Level > 0)
+				{
+					_level--;
+					if (Level == 0)
+					{
+						CurrentAlbumList = RootList;
+					}
+					else
+					{
+						Album a = AlbumPath[Level];
+						CurrentAlbumList = a.ParentAlbum.ChildAlbums;
+					}
+					AlbumPath.RemoveAt(Level);
+					CurrentPos = (int) PathPositions[Level];
+					PathPositions.RemoveAt(Level);
+					CurrentPos++;
+				}
+				else
+				{
+					return false;
+				}
 			}
-			else
-			{
-				return 1;
-			}
+			return true;
+		}
+		/// <summary>
+		/// Sets the enumerator to its initial position, which is before
+		/// the first album (i.e. MoveNext must be called next).
+		/// </summary>
+		public void Reset()
+		{
+			_level = 0;
+			CurrentPos = -1;
+			CurrentAlbumList = null;
+			PathPositions = new ArrayList();
+			AlbumPath = new AlbumList();
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -13,7 +14,8 @@ namespace ImageStoreNET.Classes.Data
 		private int _rights;
 		private int _sID;
 		private int _ePiID;
-		private Identity _identity;
+		private string _username;
+		private User _identity;
 		private bool _isUser;
 		private RightsList _rightsList;
 
@@ -63,15 +65,30 @@ namespace ImageStoreNET.Classes.Data
         
 
 		/// <summary>
+		/// The name of the user/group
+		/// </summary>
+		public string Username
+		{
+			get
+			{
+				return _username;
+			}
+			set
+			{
+				_username = value;
+			}
+		}
+
+		/// <summary>
 		/// The identity information for the user/group
 		/// </summary>
-		public Identity Identity
+		public User Identity
 		{
 			get
 			{
 				if (_identity == null)
 				{
-					_identity = IsUser ? DataFactory.Instance.Users.GetIdentityByIdentityId(SID) : DataFactory.Instance.Groups.GetIdentityByIdentityId(SID);
+					_identity = DataFactory.Instance.ISecurity.GetUser(Username);
 				}
 				return _identity;
 			}
@@ -126,103 +143,6 @@ namespace ImageStoreNET.Classes.Data
 			_sID = sid; 
 			_isUser = isUser; 
 			_ePiID = epiId;
-		}
-	}
-    
-	public class AlbumRightsList : CollectionBase
-	{
-		private RightsList _availableRights;
-
-		public AlbumRights this[int i]
-		{
-			get
-			{
-				return (AlbumRights) List[i];
-			}
-			set
-			{
-				List[i] = value;
-			}
-		}
-        
-		public RightsList AvailableRights { get { return _availableRights; } set { _availableRights = value; } }
-
-		public AlbumRightsList()
-		{
-		}
-
-		public int Add(AlbumRights albumRights)
-		{
-			return List.Add(albumRights);
-		}
-
-		public void Remove(AlbumRights albumRights)
-		{
-			List.Remove(albumRights);
-		}
-
-		public int GetIndex(AlbumRights albumRights)
-		{
-			for (int i = 0; i < Count; i++)
-			{
-				if (this[i] == albumRights)
-				{
-					return i;
-				}
-			}
-			return -1;
-		}
-
-		public void Insert(int index, AlbumRights albumRights)
-		{
-			List.Insert(index, albumRights);
-		}
-
-		/// <summary>
-		/// Returns the total rights as an integer
-		/// </summary>
-		public int ToInt()
-		{
-			int totalRights = 0;
-			foreach(AlbumRights albumRights in this)
-			{
-				totalRights |= albumRights.Rights;
-			}
-			return totalRights;
-		}
-
-		// Type-specific enhancements.
-
-		protected override void OnInsert(int index, object value)
-		{
-			if (! (value is AlbumRights))
-			{
-				throw new ArgumentException("value must be of type AlbumRights.", "value");
-			}
-		}
-
-		protected override void OnRemove(int index, object value)
-		{
-			if (! (value is AlbumRights))
-			{
-				throw new ArgumentException("value must be of type AlbumRights.", "value");
-			}
-		}
-
-		protected override void OnSet(int index, object oldValue, object newValue)
-		{
-			if (! (newValue is AlbumRights))
-			{
-				throw new ArgumentException("newValue must be of type AlbumRights.", "newValue");
-			}
-		}
-
-		protected override void OnValidate(object value)
-		{
-			if (! (value is AlbumRights))
-			{
-				throw new ArgumentException("value must be of type AlbumRights.");
-			}
 		}
 	}
 }

@@ -182,7 +182,7 @@ namespace ImageStoreNET.Developer.WebControls
 		{
 			if(CurrentFile != null) 
 			{
-				UrlBuilder urlBuilder = new UrlBuilder();
+				UrlBuilder urlBuilder = UrlBuilder.Create();
 				urlBuilder.Id = CurrentFile.Id;
 				urlBuilder.Width = ImageWidth;
 				urlBuilder.Height = ImageHeight;
@@ -195,11 +195,11 @@ namespace ImageStoreNET.Developer.WebControls
 
 				if(CurrentFile.IsImage) 
 				{
-					urlBuilder.ConversionFormatType = ConversionFormatTypeFactory.GetConversionFormatType(ImageFormat, ConversionFormatTypes.None);
+					urlBuilder.ConversionFormatType = ConversionFormatTypeFactory.GetConversionFormatType(ImageFormat, ConversionFormatTypes.WebSafe);
 				}
 				else
 				{
-					urlBuilder.AddImageScope(ImageScopes.Original);
+					urlBuilder.AddImageScope(ImageScopes.IconThumbnail);
 				}
 
 				return urlBuilder.ToString();

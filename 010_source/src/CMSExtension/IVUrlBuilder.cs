@@ -64,7 +64,7 @@ namespace ImageStoreNET.Developer
 
         public IVUrlBuilder()
         {
-            _urlBuilder = new UrlBuilder();
+            _urlBuilder = UrlBuilder.Create();
         }
 
         private IVUrlBuilder(UrlBuilder ub)
@@ -90,9 +90,9 @@ namespace ImageStoreNET.Developer
 
         public static string GetDownloadUrl(int fileId)
         {
-            UrlBuilder downloadUrl = new UrlBuilder();
+            UrlBuilder downloadUrl = UrlBuilder.Create();
             downloadUrl.Id = fileId;
-            downloadUrl.AddImageScope(ImageScopes.IV_FileDownload);
+            downloadUrl.AddImageScope(ImageScopes.Download);
             return downloadUrl.ToString();
         }
     }

@@ -102,8 +102,8 @@ namespace ImageStoreNET.Developer.WebControls
 					    "\t\t\t\t\tfunction " + container.ClientID + "onAlbumBrowser(thisform){\r\n" +
 					    "\t\t\t\t\t\tvar url = '" + ImageStoreNET.Classes.Data.DataFactory.Instance.IConfig.RootDir() + 
 						"ImageStoreNet/Util/AlbumBrowserDialog.aspx?showclearbutton=true&AlbumRights=" + 
-						((int) IVAlbumRight.ReadAccess) + "&ApplicationMode2=" + 
-						((int) ImageStoreNET.Classes.Data.ApplicationModeRights2.ShowInNonDragDialogs) + "&preSelectedAlbumId='+document.getElementById('" + imp.ClientID + "').value;\r\n" +
+						((int) EffectiveAlbumRights.Use) + "&ApplicationMode2=" + 
+						((int) ImageStoreNET.Classes.Data.ApplicationModes2.DisableInsertImageSizeCheck) + "&preSelectedAlbumId='+document.getElementById('" + imp.ClientID + "').value;\r\n" +
 						"\t\t\t\t\t\tIV.OpenDialog(url, " + container.ClientID + "CallBack, null, 'width=320,height=464,resizable=no,scrollbars=no', '" + this.CurrentUICultureName + "');\r\n\t\t\t\t\t}\r\n" +
 						"\t\t\t\t\tfunction " + container.ClientID + "CallBack( ret ){\r\n" +
 						"\t\t\t\t\t\tif( ret && ret.ID > 0){\r\n" +

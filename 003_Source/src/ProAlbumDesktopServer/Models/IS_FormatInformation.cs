@@ -1,4 +1,4 @@
-namespace QuasaRo.Models
+namespace ImageVault.Models
 {
 	using System.Data.Linq;
 	using System.Data.Linq.Mapping;

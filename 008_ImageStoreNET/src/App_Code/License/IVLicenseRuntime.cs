@@ -1,6 +1,5 @@
 using System;
 using System.Web.UI;
-using ImageStoreNET.CMS.Util;
 using log4net;
 
 namespace ImageStoreNET.License

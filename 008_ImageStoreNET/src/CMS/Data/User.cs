@@ -3,7 +3,6 @@ using System.Web;
 using EPiServer.Core;
 using EPiServer.Security;
 using ImageStoreNET.CMS.EPiServerInterfaces;
-using CMSUI = ImageStoreNET.CMS.UI;
 
 namespace ImageStoreNET.CMS.Data {
     public enum UserType

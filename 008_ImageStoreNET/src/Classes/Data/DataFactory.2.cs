@@ -6,8 +6,6 @@ using System.IO;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Configuration;
-using Avesta.Common.Data;
-using Avesta.Common.SysTables;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
@@ -19,17 +17,12 @@ using ImageStoreNET.CMS;
 using ImageStoreNET.CMS.EPiServerInterfaces;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Interfaces;
-using ImageStoreNET.Classes.EPiServerImplementation;
-using ImageStoreNET.Classes.Utility;
-using ImageStoreNET.Localization;
-using ImageStoreNET.WS.API.Util;
-using iv = ImageStoreData;
-using ImageVaultOfficeData;
 
 namespace ImageStoreNET.Classes.Data {
     public enum AddedBySearchOptions {
         MatchEachWord = 1,
         MatchExactFrase = 2,
+        MatchCompleteString = MatchExactFrase,
         Invalid = 0xff
     }
 
@@ -191,6 +184,7 @@ namespace ImageStoreNET.Classes.Data {
     }
 
     public enum ImageStorageTypes {
+        Undefined = -1,
         Original = 0,
         Edited = 1,
         Converted = 2,

@@ -5,12 +5,10 @@ using System.Diagnostics;
 using System.Text;
 using System.IO;
 using System.Reflection;
-using ImageStoreNET.Classes.Setup;
 using ImageStoreNET.Classes.Handlers;
 using Se.AlteTec.Data;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.CMS.EPiServerInterfaces;
-using ImageStoreNET.Exceptions;
 
 namespace ImageStoreNET.Classes.Data
 {

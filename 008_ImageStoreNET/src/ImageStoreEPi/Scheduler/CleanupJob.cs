@@ -43,7 +43,7 @@ namespace ImageStoreNET.Scheduler
             try
             {
                 var shoppingOrder = new ShoppingOrderList();
-                DataFactory.Instance.GetOrderList(null, (int)ShoppingOrder.OrderStateOption.Finished, true, shoppingOrder);
+                DataFactory.Instance.GetOrderList(null, (int)ShoppingOrderStatus.Finished, true, shoppingOrder);
                 for (int i = shoppingOrder.Count - 1; i >= 0; i--)
                 {
                     var sObj = shoppingOrder[i];
@@ -59,7 +59,7 @@ namespace ImageStoreNET.Scheduler
                     }
                 }
 
-                foreach (var sObj in shoppingOrder)
+                foreach (ShoppingOrder sObj in shoppingOrder)
                 {
                     ImageUtil.DeleteShoppingOrder(sObj.Id);
                     removed++;

@@ -36,7 +36,7 @@ namespace ImageStoreNET.Scheduler
         {
 			string msgOut = "";
 			int exportMetaDataID = 1; //Alt
-			MetaDataDefinitionList metaDataDefinitionList = DataFactory.Instance.MetaData;
+			MetaDataList metaDataDefinitionList = DataFactory.Instance.MetaData;
             if (DataFactory.Instance.FileListExportPath == null || "" == DataFactory.Instance.FileListExportPath)
             {
                 throw new Exception("Invalid export file path");

@@ -1,7 +1,6 @@
 using ImageVaultOfficeData;
 using log4net;
 using System.Text.RegularExpressions;
-using ImageVaultFacade;
 using System.IO;
 using System;
 using System.Web;

@@ -18,6 +18,7 @@ using Se.AlteTec.Text;
 using Se.AlteTec;
 using EPiServer.SpecializedProperties;
 using EPiServer.DataAbstraction.RuntimeModel;
+using DataFactory = ImageStoreNET.Classes.Data.DataFactory;
 
 namespace ImageStoreNET
 {
@@ -87,9 +88,9 @@ namespace ImageStoreNET
 
                 if (data.IsPropertyData)
                 {
-                    if (data is ImageVault.Common.Data.ImageType)
+                    if (data is ImageType)
                     {
-                        ImageVault.Common.Data.ImageType imageData = (ImageVault.Common.Data.ImageType)data;
+                        ImageType imageData = (ImageType)data;
                         object val = imageData.Value;
                         string dataString = "";
 
@@ -126,7 +127,7 @@ namespace ImageStoreNET
 
                             if (imageId != 0)
                             {
-                                images.Add(new UsedImage(-1, pageId, workPageId, pageDefintionId, imageId, ""));
+                                images.Add(new UsedImage(-1, UsedImage.GetPageIdentity(pageId, workPageId, pageDefintionId), imageId, ""));
                             }
                         }
                     }
@@ -181,7 +182,7 @@ namespace ImageStoreNET
 
                         if (imageId != 0)
                         {
-                            images.Add(new UsedImage(-1, pageId, workPageId, pageDefintionId, imageId, ""));
+                            images.Add(new UsedImage(-1, UsedImage.GetPageIdentity(pageId, workPageId, pageDefintionId), imageId, ""));
                         }
                     }
                     else if (data is PropertyString)
@@ -204,7 +205,7 @@ namespace ImageStoreNET
             for (int i = 0; i < usedImages.Count; i++)
             {
                 UsedImage usedImg = usedImages[i];
-                UsedImage imgToRemove = images.GetMatchingImage(-1, usedImg.PageId, usedImg.WorkPageId, usedImg.PageDefinitionId, usedImg.Url);
+                UsedImage imgToRemove = images.GetMatchingImage(-1, usedImg.PageIdentity, usedImg.Url);
 
                 if (imgToRemove != null)
                 {
@@ -230,7 +231,7 @@ namespace ImageStoreNET
 
             foreach (UrlBuilder builder in builders)
             {
-                images.Add(new UsedImage(-1, pageId, workPageId, pageDefinitionId, builder.Id, builder.ToString()));
+                images.Add(new UsedImage(-1, UsedImage.GetPageIdentity(pageId, workPageId, pageDefinitionId), builder.Id, builder.ToString()));
             }
         }
 
@@ -412,7 +413,7 @@ namespace ImageStoreNET
                     PropertyData data = savedPage.Property[i];
 
                     if (data.IsPropertyData &&
-                        !(data is ImageVault.Common.Data.ImageType) &&
+                        !(data is ImageType) &&
                         !(data is PropertyImageList) &&
                         data is PropertyLongString)
                     {
@@ -767,7 +768,7 @@ namespace ImageStoreNET
 
             if (ub != null)
             {
-                UserSid user = DataFactory.SystemUser;
+                ImageStoreNET.CMS.Data.User user = DataFactory.Instance.SystemUser;
 
                 DataObjectBase data = null;
 
@@ -992,7 +993,7 @@ namespace ImageStoreNET
                 ub.ConversionFormatType = ConversionFormatTypeFactory.MergeFormatTypes(ub.ConversionFormatType, ConversionFormatTypes.WebSafe);
             }
 
-            ConversionFormat subParameterFormat = new ConversionFormat(0, null, ub.ConversionFormatType, ub.Height, ub.Width, ub.Dpi, ub.PreserveAspectRatio, true);
+            ConversionFormat subParameterFormat = new ConversionFormat(0, null, ub.ConversionFormatType, ub.Height, ub.Width, ub.Dpi, ub.PreserveAspectRatio, ub.UnsharpMask, true);
             subParameterFormat.Download = ub.Download;
             conversionFormat = conversionFormat.Merge(subParameterFormat);
                     
@@ -1032,7 +1033,7 @@ namespace ImageStoreNET
             return image.OriginalFileExtension.ToLower().Equals("gif");
         }
 
-        private static FileInfo GetFile(string filename, ImageStorageTypes type, UserSid user, int storageID)
+        private static FileInfo GetFile(string filename, ImageStorageTypes type, ImageStoreNET.CMS.Data.User user, int storageID)
 		{
 			FileInfo fil = null;
 
@@ -1073,7 +1074,7 @@ namespace ImageStoreNET
 			}
 		}
 
-        private static string GetFolderPath(ImageStorageTypes type, UserSid user, int id)
+        private static string GetFolderPath(ImageStorageTypes type, ImageStoreNET.CMS.Data.User user, int id)
         {
             switch (type)
             {

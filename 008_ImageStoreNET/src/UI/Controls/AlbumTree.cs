@@ -9,11 +9,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.EPiServerImplementation;
 using ImageStoreNET.CMS;
 using ImageStoreNET.CMS.Data;
-using ImageStoreNET.Localization;
-using ImageStoreNET.WS.API.Classes.Core.Album;
 
 namespace ImageStoreNET.Controls {
     [Flags]

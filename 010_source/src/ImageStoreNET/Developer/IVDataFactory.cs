@@ -456,7 +456,7 @@ namespace ImageStoreNET.Developer
 						throw new ApplicationException("The specified album could not be found");
 					else
 					{
-						IVDataEventArgs vent = new IVDataEventArgs(albumId, IVDataEventArgs.IVEventTypes.DeleteAlbumEvent);
+						IVDataEventArgs vent = new IVDataEventArgs(albumId, IVDataEventArgs.IVEventTypes.DeleteAlbum);
 						OnDeleteAlbumEvent(vent);
 					}
 				}
@@ -729,7 +729,7 @@ namespace ImageStoreNET.Developer
 		public static int UploadFile(CMS.Data.User addUser, HttpPostedFile file)
 		{
 			Rights effectiveRights =
-				ImageStoreNET.Classes.Data.DataFactory.Instance.GetEffectiveRights(RightsType.Album_Upload, addUser);
+				ImageStoreNET.Classes.Data.DataFactory.Instance.GetEffectiveRights(RightsType.UploadAlbumRight, addUser);
 
 			if (effectiveRights.Value == 0)
 			{
@@ -759,7 +759,7 @@ namespace ImageStoreNET.Developer
 		public static int UploadFile(CMS.Data.User addUser, FileInfo file)
 		{
 			Rights effectiveRights =
-				ImageStoreNET.Classes.Data.DataFactory.Instance.GetEffectiveRights(RightsType.Album_Upload, addUser);
+				ImageStoreNET.Classes.Data.DataFactory.Instance.GetEffectiveRights(RightsType.UploadAlbumRight, addUser);
 
 			if (effectiveRights.Value == 0)
 			{
@@ -799,7 +799,7 @@ namespace ImageStoreNET.Developer
 				if (file.AlbumId == UploadAlbumID)
 				{
 					rights =
-						DataFactory.Instance.GetEffectiveRights(RightsType.Album_Upload, cmsuser);
+						DataFactory.Instance.GetEffectiveRights(RightsType.UploadAlbumRight, cmsuser);
 
 					if (rights.Value == 0)
 					{
@@ -1045,14 +1045,14 @@ namespace ImageStoreNET.Developer
                 images =
                     DataFactory.Instance.GetImages(
                         albumId,
-                        ImageStoreNET.Classes.Data.ArchiveSearchOptions.All,
+                        ImageStoreNET.Classes.Data.ArchiveSearchOptions.NotArchived,
                         searchQuery,
                         categories,
                         categorySearch,
                         metaData,
                         null,
                         null,
-                        ImageStoreNET.Classes.Data.AddedBySearchOptions.AllImagesAndFiles,
+                        ImageStoreNET.Classes.Data.AddedBySearchOptions.Invalid,
                         false,
                         false,
                         string.Empty,

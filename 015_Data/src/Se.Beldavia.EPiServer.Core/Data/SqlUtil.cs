@@ -8,7 +8,7 @@ using System.Collections;
 
 namespace Se.AlteTec.Data
 {
-	public class SqlUtil 
+	public class SqlUtil : IDisposable
 	{
 
 		private const string SQLSCRIPT_PRE_BEGIN="--BEGIN PreInstallation";
@@ -94,6 +94,8 @@ namespace Se.AlteTec.Data
 			}
 			else return false;
 		}
+
+		public void Dispose() { Close(); }
 
 		public void Close() 
 		{

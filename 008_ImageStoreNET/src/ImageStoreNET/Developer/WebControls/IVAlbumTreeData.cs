@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Web.UI;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Classes.Core;
 using ImageStoreNET.Developer.Core;
 
 namespace ImageStoreNET.Developer.WebControls

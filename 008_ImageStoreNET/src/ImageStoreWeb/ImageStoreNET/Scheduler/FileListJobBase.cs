@@ -22,7 +22,7 @@ namespace ImageStoreNET.Scheduler
 			//Export-fieldname
 			int iExportMetadataId = 1;
 
-			ImageStoreNET.Classes.Data.MetaDataConfig mdConfig = ImageStoreNET.Classes.Data.DataFactory.Instance.MetaData;
+			ImageStoreNET.Classes.Data.MetaDataList mdConfig = ImageStoreNET.Classes.Data.DataFactory.Instance.MetaData;
 			if (ImageStoreNET.Classes.Data.DataFactory.Instance.FileListExportPath == null || ImageStoreNET.Classes.Data.DataFactory.Instance.FileListExportPath == "")
 			{
 				throw new Exception("Invalid export file path");

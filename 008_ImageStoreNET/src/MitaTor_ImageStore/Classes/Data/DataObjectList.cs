@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Web;
-using ImageStoreNET.Exceptions;
 using ImageVault;
 
 namespace ImageStoreNET.Classes.Data

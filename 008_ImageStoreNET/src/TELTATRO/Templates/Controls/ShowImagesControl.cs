@@ -11,6 +11,7 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Edit;
 using ImageStoreNET.Dialogs;
+using ViewModes = ImageStoreNET.Classes.Data.ViewModes;
 using Se.AlteTec;
 
 namespace ImageStoreNET.Controls

@@ -1,6 +1,6 @@
 using System.Web;
 using System.Xml.XPath;
-using EPiServer.Global;
+using static EPiServer.Global;
 
 namespace ImageStoreNET.Classes
 {

@@ -41,7 +41,7 @@ namespace ImageStoreNET.Developer.Core
         internal IVAlbumData(int albumId)
 		{
             Album album = 
-                DataFactory.Instance.GetAlbum(albumId, DataFactory.Instance.SystemUser, EffectiveAlbumRights.ReadAccess, true);
+                DataFactory.Instance.GetAlbum(albumId, DataFactory.Instance.SystemUser, EffectiveAlbumRights.View, true);
 
             if (album == null)
             {
@@ -215,7 +215,7 @@ namespace ImageStoreNET.Developer.Core
 		public IFileHandler[] GetFiles()
 		{
 			ArrayList fileArray = new ArrayList();
-			DataObjectList list = DataFactory.Instance.GetImages(_album.Id,ArchiveSearchOptions.SearchCurrent,0, false, true, DataFactory.Instance.SystemUser,true);
+			DataObjectList list = DataFactory.Instance.GetImages(_album.Id,ArchiveSearchOptions.Both,0, false, true, DataFactory.Instance.SystemUser,true);
 			foreach(DataObject dataObject in list)
 			{
 				fileArray.Add(new IVFileData(dataObject));
@@ -258,7 +258,7 @@ namespace ImageStoreNET.Developer.Core
             {
                 case IVAccessLevel.ReadAccess:
                     {
-                        return ( (rights & (int) EffectiveAlbumRights.ReadAccess) == (int) EffectiveAlbumRights.ReadAccess);
+                        return ( (rights & (int) EffectiveAlbumRights.View) == (int) EffectiveAlbumRights.View);
                     }
 
             }

@@ -1,9 +1,7 @@
-using ImageStoreNET.Classes.Admin;
 using EPiServer.Core;
 using System.Web;
 using ImageStoreNET.Classes.Data;
 using System.Web.Hosting;
-using ImageStoreNET.Classes.Global;
 using ImageStoreNET.Developer.Core;
 
 namespace ImageStoreNET.Developer.Filters

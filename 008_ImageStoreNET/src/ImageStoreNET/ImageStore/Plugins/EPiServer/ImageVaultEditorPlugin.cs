@@ -6,7 +6,7 @@ using EPiServer.Core;
 using EPiServer.Editor.Tools;
 using EPiServer.Editor;
 using EPiServer.Security;
-using EPiServer.Global;
+using static EPiServer.Global;
 using Se.AlteTec;
 using Se.AlteTec.Web.JScript;
 using ImageStoreNET.Classes;

@@ -20,7 +20,6 @@ using Se.AlteTec;
 
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
-using ImageStoreNET.Classes.Constants;
 
 namespace ImageStoreNET.Developer.WebControls {
 	[PageDefinitionTypePlugIn]

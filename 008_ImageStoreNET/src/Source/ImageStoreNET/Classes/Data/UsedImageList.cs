@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ImageVault.Data;
 
 namespace ImageStoreNET.Classes.Data
 {

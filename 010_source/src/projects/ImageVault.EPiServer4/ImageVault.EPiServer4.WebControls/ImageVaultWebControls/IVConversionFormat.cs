@@ -58,7 +58,7 @@ namespace ImageStoreNET.Developer.Core
 			{
 				if(_linkURL == null)
 				{
-					UrlBuilder ub = new UrlBuilder();
+					UrlBuilder ub = UrlBuilder.Create();
 					ub.Id = _fileId;
 					ub.ConversionFormatId = ConversionFormatId;
 					_linkURL = ub.ToString();

@@ -354,7 +354,7 @@ namespace ImageStoreNET.Developer.WebControls
                                 string definition = complexMediaDefinition.MediaDefinition;
                                 if (definition != null)
                                 {
-                                    UrlBuilder ub = new UrlBuilder();
+                                    UrlBuilder ub = UrlBuilder.Create();
                                     ub.Id = this.DataObject.Id;
                                     string fileUrl = ub.ToString();
                                     definition = definition.Replace("$URL$", fileUrl);

@@ -1,7 +1,7 @@
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAccess;
-using EPiServer.Global;
+using static EPiServer.Global;
 using EPiServer.Security;
 using ImageStoreNET.CMS;
 using ImageStoreNET.CMS.EPiServerInterfaces;

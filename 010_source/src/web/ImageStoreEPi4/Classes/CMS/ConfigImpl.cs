@@ -4,7 +4,7 @@ using EPiServer;
 using EPiServer.WebServices;
 using EPiServer.Core;
 using EPiServer.Security;
-using EPiServer.Global;
+using static EPiServer.Global;
 using System.Web;
 using EPiServer.SettingsConfiguration;
 using ImageStoreNET.CMS.EPiServerInterfaces;

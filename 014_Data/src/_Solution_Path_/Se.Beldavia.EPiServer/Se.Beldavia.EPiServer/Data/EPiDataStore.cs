@@ -3,7 +3,7 @@ using System.Text;
 using System.Configuration;
 using System.Web;
 using EPiServer;
-using EPiServer.Global;
+using static EPiServer.Global;
 using EPiServer.Core;
 using EPiServer.Security;
 using System.Data.SqlClient;

@@ -1,6 +1,6 @@
 using System;
 using EPiServer.Core;
-using EPiServer.Global;
+using static EPiServer.Global;
 
 namespace Se.Beldavia.EPiServer.Data
 {

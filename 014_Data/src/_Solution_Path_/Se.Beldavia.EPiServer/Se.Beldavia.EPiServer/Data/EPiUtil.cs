@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Web.Mail;
-using EPiServer.Global;
+using static EPiServer.Global;
 using EPiServer.Personalization;
 using EPiServer.Scheduler;
 using System.Reflection;

@@ -49,6 +49,14 @@ namespace ImageStoreNET.Classes.Data
         {
         }
 
+        /// <summary>
+        /// Returns the PageIdentity of a property on a version of a CMS page.
+        /// </summary>
+        public static string GetPageIdentity(int pageId, int workPageId, int pageDefinitionId)
+        {
+            return "id=" + pageId + "&workid=" + workPageId + "&pagedefinitionid=" + pageDefinitionId;
+        }
+
         public UsedImage(int usedImageId, string pageIdentity, int originalId, string url)
         {
             UsedImageId = usedImageId;

@@ -79,7 +79,7 @@ namespace ImageStoreNET.Developer.Core {
                 throw new System.ArgumentException( "MetaData was not found", "id" );
             }
             _metaData = md.Clone();
-            _metaData.Value = value;
+            _metaData[null] = value;
         }
         #endregion
     }

@@ -1,0 +1,6 @@
+namespace ImageStoreNET.CMS.Data
+{
+	public class IVBeforeConversionEventArgs : IVConversionEventArgs
+	{
+	}
+}

@@ -46,7 +46,7 @@ namespace Leadtools.ImageProcessing
 		public override void Run(RasterImage image)
 		{
 			Bitmap sized = new Bitmap(mWidth, mHeight, PixelFormat.Format32bppArgb);
-			sized.SetResolution(image.Bitmap.HorizontalResolution, image.Bitmap.VerticalResolution);
+			if (image.Bitmap.HorizontalResolution > 0 && image.Bitmap.VerticalResolution > 0) sized.SetResolution(image.Bitmap.HorizontalResolution, image.Bitmap.VerticalResolution);
 			using (Graphics g = Graphics.FromImage(sized))
 			using (ImageAttributes attributes = new ImageAttributes()) {
 				g.CompositingMode = CompositingMode.SourceCopy;

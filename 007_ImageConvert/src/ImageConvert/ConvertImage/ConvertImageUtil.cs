@@ -29,8 +29,7 @@ namespace ImageConverter
                         } else {
                             transparentPoint = GifUtil.GetFirstTransparentPoint(picture);
                         }
-                        Color transColor = picture.GetPixel(transparentPoint.X, transparentPoint.Y);
-                        if (transColor.A == 0)
+                        if (transparentPoint.X > -1)
                         {
                             saveOptions = saveOptions + " Transparent=" + transparentPoint.X + "," + transparentPoint.Y + " Palette=Exact Depth=256";
                         }

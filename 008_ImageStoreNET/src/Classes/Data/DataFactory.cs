@@ -572,7 +572,7 @@ WHERE 1 = 1" );
             }
 
             int ao = (int)(ArchiveSearchOptions.Invalid == archivedOption ? ArchiveSearchOptions.NotArchived : archivedOption);
-            if ( (int)ArchiveSearchOptions.Invalid > ao )
+            if ( (int)ArchiveSearchOptions.Both > ao )
             {
                 string dtToStr = DateTime.Now.ToString( "yyyy-MM-dd" );
                 if ( ao == (int)ArchiveSearchOptions.NotArchived )

@@ -12,7 +12,7 @@ namespace ImageStoreNET.Classes.Data
 	public class ImageVaultConfigurationHandler 
 	{
 		private bool dbSettingsInitialized = false; 
-		private NameValueCollection values = null; 
+		private ImageVaultConfigurationSection values = null; 
 		private Hashtable _dBHash = null;
 		private Hashtable _iDHash = null; 
 		private ImageVaultConfigurationSettingList _databaseSettings = null; 
@@ -85,13 +85,13 @@ namespace ImageStoreNET.Classes.Data
 
 		public ImageVaultConfigurationHandler()
 		{
-			this.values = (NameValueCollection) System.Configuration.ConfigurationSettings.GetConfig("se.beldavia.epiServer.extensions/imageVault");
+			this.values = System.Configuration.ConfigurationManager.GetSection("se.beldavia.epiServer.extensions/imageVault") as ImageVaultConfigurationSection;
 			InitDBSettings();
 		}
 
 		private void InitDBSettings()
 		{
-			string connStr = (values == null ? null : values["ImageVaultConnStr"]);
+			string connStr = (values == null ? null : DataFactory.ImageVaultConnStr);
 			if (connStr != null)
 			{
 				SqlConnection conn = new SqlConnection(connStr);

@@ -16,7 +16,7 @@ namespace ImageVault.EPiServer4.Data
 			_name = ImageStoreNET.Classes.Data.DataFactory.Instance.ISecurity.UserPrefix() + sid.Name;
 			
 			_description = sid.Description;
-			_userType = sid.Type;
+			_userType = (ImageStoreNET.CMS.Data.UserType)sid.Type;
 
 			if(sid is UserSid)
 			{
@@ -37,7 +37,7 @@ namespace ImageVault.EPiServer4.Data
 
             _name = ImageStoreNET.Classes.Data.DataFactory.Instance.ISecurity.UserPrefix() + sid.Name;
 			_description = sid.Description;
-			_userType = sid.Type;
+			_userType = (ImageStoreNET.CMS.Data.UserType)sid.Type;
 			if(sid is UserSid)
 			{
 				UserSid userSid = (UserSid) sid;

@@ -53,7 +53,7 @@ namespace ImageVault.EPiServer4
 			foreach (int id in ids) 
 			{
 				EPiServer.DataAbstraction.Sid sid = EPiServer.DataAbstraction.Sid.Load(id);
-				if (sid is EPiServer.DataAbstraction.UserSid) 
+				if (sid is EPiServer.DataAbstraction.UserSid || sid.Name == EPiServer.Security.AnonymousRole.RoleName) 
 				{
 					return new Data.UserImpl(sid.ID);
 				}
@@ -228,12 +228,12 @@ namespace ImageVault.EPiServer4
 		{
             switch (userType)
             {
-                case ImageStoreNET.CMS.Data.UserType.Role:
+                case ImageStoreNET.CMS.Data.UserType.AnyGroupSid:
                     return GetAllGroups();
-                case ImageStoreNET.CMS.Data.UserType.User:
+                case ImageStoreNET.CMS.Data.UserType.AnyUserSid:
                     return GetAllUsers();
                 default:
-                    EPiServer.DataAbstraction.SidCollection list = EPiServer.DataAbstraction.Sid.List(userType);
+                    EPiServer.DataAbstraction.SidCollection list = EPiServer.DataAbstraction.Sid.List((EPiServer.Security.SecurityIdentityType)userType);
                     ImageStoreNET.CMS.Data.UserList users = new ImageStoreNET.CMS.Data.UserList();
                     foreach (EPiServer.DataAbstraction.Sid user in list)
                         users.Add(new Data.UserImpl(user));
@@ -268,7 +268,7 @@ namespace ImageVault.EPiServer4
 			}            
 
 			ImageStoreNET.CMS.Data.UserList users = new ImageStoreNET.CMS.Data.UserList();
-			EPiServer.DataAbstraction.SidCollection list = EPiServer.DataAbstraction.Sid.Search(type, builtin, userName, firstName, lastName, email, company);
+			EPiServer.DataAbstraction.SidCollection list = EPiServer.DataAbstraction.Sid.Search((EPiServer.Security.SecurityIdentityType)type, builtin, userName, firstName, lastName, email, company);
 			foreach (EPiServer.DataAbstraction.Sid user in list)
 				users.Add(new Data.UserImpl(user));
 			return users;
@@ -301,9 +301,9 @@ namespace ImageVault.EPiServer4
             ConfigImpl group = new ConfigImpl();
 			switch(userType)
 			{
-				case ImageStoreNET.CMS.Data.UserType.User:
+				case ImageStoreNET.CMS.Data.UserType.AnyUserSid:
                     return group.HostUrl() + "/util/images/SIDTypeNTUser.gif";
-				case ImageStoreNET.CMS.Data.UserType.Role:
+				case ImageStoreNET.CMS.Data.UserType.AnyGroupSid:
                     return group.HostUrl() + "/util/images/SIDTypeLocalGroup.gif";//globalgroup icon isn't working well in EPi cms 50, changed to localgroup icon
                 default:
 					throw new NotImplementedException("GetUserIcon(UserType) is not implemented for UserType " + userType);
@@ -322,6 +322,21 @@ namespace ImageVault.EPiServer4
             else
                 return EPiServer.Global.EPConfig["EPsLanguage"] as string;
 		}
+
+        public bool ValidateUser(string username, string password)
+        {
+            return System.Web.Security.Membership.ValidateUser(username, password);
+        }
+
+        public bool LoginUser(string username, string password)
+        {
+            if (ValidateUser(username, password))
+            {
+                System.Web.Security.FormsAuthentication.SetAuthCookie(username, false);
+                return true;
+            }
+            return false;
+        }
 
         public bool HasValidEPiCreateLicense()
         {

@@ -89,6 +89,20 @@ namespace ImageStoreNET.Developer
                 BeforeInsertFile(null, e);
         }
 
+        public static event EventHandler<IVBeforeConversionEventArgs> BeforeConversion;
+        internal static void OnBeforeConversion(IVBeforeConversionEventArgs e)
+        {
+            if (BeforeConversion != null)
+                BeforeConversion(null, e);
+        }
+
+        public static event EventHandler<IVAfterConversionEventArgs> AfterConversion;
+        internal static void OnAfterConversion(IVAfterConversionEventArgs e)
+        {
+            if (AfterConversion != null)
+                AfterConversion(null, e);
+        }
+
 		private IVDataFactory()
 		{
 		}

@@ -1,5 +1,6 @@
 -- Conversion formats. Format is a ConversionFormatTypes name (Jpeg, Gif, Png, Tiff, Eps, WebSafe, Original);
 -- NULL width, height or DPI means "keep". SystemFormat 1 marks the formats the program makes for itself.
+-- ImageEffects holds the format's image effects (ConversionFormat.ImageEffects) as XML, NULL for none.
 IF OBJECT_ID('IS_ConversionFormats') IS NULL
 CREATE TABLE IS_ConversionFormats (
 	ConversionFormatId int IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -13,7 +14,8 @@ CREATE TABLE IS_ConversionFormats (
 	ICCProfile varchar(255) NULL,
 	UnsharpMask bit NOT NULL DEFAULT 0,
 	CompressionQuality int NOT NULL DEFAULT 0,
-	AspectRatio decimal(18, 6) NOT NULL DEFAULT 0
+	AspectRatio decimal(18, 6) NOT NULL DEFAULT 0,
+	ImageEffects nvarchar(max) NULL
 )
 GO
 --BEGIN PostInstallation

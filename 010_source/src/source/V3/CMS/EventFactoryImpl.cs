@@ -5,7 +5,7 @@ using ImageStoreNET.CMS.Data;
 using ImageStoreNET.CMS.EPiServerInterfaces;
 using ImageStoreNET.Developer;
 
-namespace ImageVault.EPiServer5
+namespace ImageVault.EPiServer4
 {
     public class EventFactoryImpl : IIVEventFactory
     {
@@ -98,6 +98,16 @@ namespace ImageVault.EPiServer5
         public void BeforeInsertFile(IVDataEventArgs eventArgs)
         {
             IVDataFactory.OnBeforeInsertFile(eventArgs);
+        }
+
+        public void BeforeConversion(IVBeforeConversionEventArgs eventArgs)
+        {
+            IVDataFactory.OnBeforeConversion(eventArgs);
+        }
+
+        public void AfterConversion(IVAfterConversionEventArgs eventArgs)
+        {
+            IVDataFactory.OnAfterConversion(eventArgs);
         }
 
         #endregion

@@ -71,7 +71,12 @@ namespace ImageVault.EPiServer4
  
         }
 
-        public void NotifyListeners(int type, int id)
+        public void NotifyListeners(CachUpdateTypes type, int id)
+        {
+            NotifyListeners(type, id, null);
+        }
+
+        public void NotifyListeners(CachUpdateTypes type, int id, string data)
         {
             RemoteSitesConfigurationElementCollection sites = DataFactory.Instance.RemoteSites;
             CacheClientList cacheClients = new CacheClientList();
@@ -80,15 +85,7 @@ namespace ImageVault.EPiServer4
             {
                 foreach (RemoteSitesConfigurationElement element in sites)
                 {
-                    RemoteSite site = new RemoteSite();
-
-                    site.Url = element.Url;
-                    site.Name = element.Name;
-                    site.UserName = element.UserName;
-                    site.Password = element.Password;
-                    site.IsTrusted = true;
-
-                    cacheClients.Add(new CacheClient(site, "/ImageStoreNET/WS/AuthenticationService/AuthenticationService.asmx"));
+                    cacheClients.Add(new CacheClient(element.Url, element.Name, element.UserName, element.Password));
                 }
             }
             else
@@ -100,7 +97,7 @@ namespace ImageVault.EPiServer4
             {
                 if (cacheClients[i].RemoteSiteName != null)
                 {
-                    cacheClients[i].BeginRemove(type, id, null, null);
+                    cacheClients[i].BeginRemove(DataFactory.Instance.DatabaseGuid, (int)type, id, data, null, null);
                 }
             }
         }
@@ -109,7 +106,7 @@ namespace ImageVault.EPiServer4
         {
             get 
             {
-                CacheClientList cacheClients = (CacheClientList)HttpContext.Current.Cache[CACHELISTENERKEY];
+                CacheClientList cacheClients = (CacheClientList)HttpRuntime.Cache[CACHELISTENERKEY];
 
                 if (cacheClients == null)
                 {
@@ -123,14 +120,14 @@ namespace ImageVault.EPiServer4
                         {
                             string name = cacheListenerUrls[i];
                             RemoteSite s = EPDataFactory.LookupRemoteSite(name);
-                            CacheClient cacheClient = new CacheClient(s);
+                            CacheClient cacheClient = new CacheClient(s.Url, s.Name, s.UserName, s.Password);
                             cacheClients.Add(cacheClient);
                         }
                     }
                     else
                         cacheClients = new CacheClientList();
 
-                    HttpContext.Current.Cache.Add(CACHELISTENERKEY, cacheClients, null, DateTime.Now.AddSeconds(30), TimeSpan.Zero,
+                    HttpRuntime.Cache.Add(CACHELISTENERKEY, cacheClients, null, DateTime.Now.AddSeconds(30), TimeSpan.Zero,
                                                   System.Web.Caching.CacheItemPriority.Normal, null);
 
                 }
@@ -170,6 +167,31 @@ namespace ImageVault.EPiServer4
         public void SetLanuage(string lang)
         {
             EPiServer.Core.LanguageContext.Current.CurrentUILanguageID = lang;
+        }
+
+        public string BaseDirectory()
+        {
+            return EPiServer.Global.BaseDirectory;
+        }
+
+        public bool GlobalizationEnabled()
+        {
+            return EPConfig.EnableGlobalizationSupport;
+        }
+
+        public string EPiScriptPath()
+        {
+            return HostUrl() + "/util/javascript/";
+        }
+
+        public System.Collections.Generic.List<System.Globalization.CultureInfo> GetLanguages()
+        {
+            System.Collections.Generic.List<System.Globalization.CultureInfo> languages = new System.Collections.Generic.List<System.Globalization.CultureInfo>();
+            foreach (EPiServer.DataAbstraction.LanguageBranch lang in EPiServer.DataAbstraction.LanguageBranch.ListEnabled())
+            {
+                languages.Add(lang.Culture);
+            }
+            return languages;
         }
 
         #endregion

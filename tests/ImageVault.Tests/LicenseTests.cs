@@ -38,6 +38,14 @@ namespace ImageVault.Tests
 		}
 
 		[Fact]
+		public void ImageVaultIsRefusedWhenEPiServersLicenseRefusesToo()
+		{
+			// The site's own caller: no key is in the licence runtime, and the EPiServer 4 bridge has no Create+ licence.
+			LicenseException ex = Assert.Throws<LicenseException>(() => ImageStoreNET.License.IVLicenseRuntime.ValidateLicense(null));
+			Assert.Contains("publicKeyResource:Se.AlteTec.License.publicKey.xml", ex.Message);
+		}
+
+		[Fact]
 		public void AnExpiredValidToDateIsRefused()
 		{
 			ValidToRestriction restriction = new ValidToRestriction();

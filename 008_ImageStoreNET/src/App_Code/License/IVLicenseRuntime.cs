@@ -2,6 +2,9 @@ using System;
 using System.Web.UI;
 using log4net;
 
+// The licence runtime reads the key, the default licence name and the licence file from the assembly that calls it.
+[assembly: Se.AlteTec.License.LicenseSettings("Se.AlteTec.License.publicKey.xml", "ImageVault", "ImageVault.license")]
+
 namespace ImageStoreNET.License
 {
     public class IVLicenseRuntime {

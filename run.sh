@@ -4,7 +4,8 @@
 #   ./run.sh         start and stay in the foreground (Ctrl-C stops)
 #   ./run.sh start   start in the background and return once the site answers
 #   ./run.sh stop    stop what "start" started
-# Ports: IV_HTTP_PORT (8080), IV_FASTCGI_PORT (9000), IV_SQL_PORT (14330); the data lives in $IV_STATE_DIR.
+# Ports: IV_HTTP_PORT (8080), IV_FASTCGI_PORT (9000), IV_SQL_PORT (14330); the data lives in $IV_STATE_DIR; the site
+# root is web/ (or $IV_SITE_DIR).
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -12,6 +13,7 @@ HTTP_PORT=${IV_HTTP_PORT:-8080}
 FASTCGI_PORT=${IV_FASTCGI_PORT:-9000}
 SQL_PORT=${IV_SQL_PORT:-14330}
 STATE=${IV_STATE_DIR:-/tmp/imagevault-run}
+SITE=${IV_SITE_DIR:-$ROOT/web}
 CONNECTION="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=ImageVault;User ID=sa;Password=imagevault"
 
 stop() {
@@ -38,7 +40,7 @@ if [ $new_db = 1 ]; then
 	done
 fi
 # The site's connection strings point at the stand-in.
-cat > web/App_Data/ConnectionStrings.config <<CONF
+cat > "$SITE/App_Data/ConnectionStrings.config" <<CONF
 <connectionStrings>
 	<add name="ImageVault" connectionString="$CONNECTION" providerName="System.Data.SqlClient" />
 	<add name="EPiServerDB" connectionString="$CONNECTION" providerName="System.Data.SqlClient" />
@@ -58,7 +60,7 @@ http {
 	client_max_body_size 100m;
 	server {
 		listen 127.0.0.1:$HTTP_PORT;
-		root $ROOT/web;
+		root $SITE;
 		index Default.aspx;
 		location / {
 			include /etc/nginx/fastcgi_params;
@@ -70,7 +72,7 @@ http {
 }
 CONF
 
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$ROOT/web" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
+MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
 	> "$STATE/fastcgi.log" 2>&1 &
 echo $! > "$STATE/fastcgi.pid"
 nginx -c "$STATE/nginx.conf" -p "$STATE/nginx" > "$STATE/nginx.log" 2>&1 &

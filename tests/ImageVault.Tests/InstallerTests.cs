@@ -252,12 +252,12 @@ namespace ImageVault.Tests
 			return webConfig.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']/@value").Value;
 		}
 
-		private static string RepositoryFolder
+		internal static string RepositoryFolder
 		{
 			get { return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..")); }
 		}
 
-		private static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -269,7 +269,7 @@ namespace ImageVault.Tests
 		/// <summary>
 		/// The SQL Server stand-in (stubs/SqlServer, built here if it is not), once it listens.
 		/// </summary>
-		private static Process StartSqlServer(int port, string dataFile)
+		internal static Process StartSqlServer(int port, string dataFile)
 		{
 			string project = Path.Combine(RepositoryFolder, "stubs/SqlServer");
 			string program = Path.Combine(project, "bin/Debug/net10.0/SqlServer.dll");

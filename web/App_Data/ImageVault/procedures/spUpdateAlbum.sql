@@ -1,5 +1,6 @@
 -- Adds an album (@Album_id 0 or less) as the last child of @ParentAlbumId, or updates one and moves it
--- with its sub albums when @ParentAlbumId changes; keeps Lft/Rgt. Returns the album id in @Album_id.
+-- with its sub albums when @ParentAlbumId changes (a move into itself is refused before anything changes); keeps Lft/Rgt.
+-- Returns the album id in @Album_id.
 IF OBJECT_ID('spUpdateAlbum') IS NOT NULL
 	DROP PROCEDURE spUpdateAlbum
 GO
@@ -35,21 +36,20 @@ BEGIN
 	RETURN 0
 END
 
-UPDATE IS_Albums
-SET AlbumName = @Name, AlbumDescription = @Description, Personal = @Personal,
-	NotifyDaysBeforeArchive = @NotifyDaysBeforeArchive, FileSizeRestriction = @FileSizeRestriction, ChangedDate = GETDATE()
-WHERE Album_id = @Album_id
-
 SELECT @lft = Lft, @rgt = Rgt, @oldParentId = ParentAlbumId FROM IS_Albums WHERE Album_id = @Album_id
-IF @ParentAlbumId IS NULL OR @ParentAlbumId = ISNULL(@oldParentId, 0)
-	RETURN 0
-
 SELECT @parentLft = Lft, @parentRgt = Rgt FROM IS_Albums WHERE Album_id = @ParentAlbumId
-IF @parentRgt IS NULL OR (@parentLft >= @lft AND @parentLft <= @rgt)
+IF @ParentAlbumId IS NOT NULL AND @ParentAlbumId <> ISNULL(@oldParentId, 0) AND (@parentRgt IS NULL OR (@parentLft >= @lft AND @parentLft <= @rgt))
 BEGIN
 	RAISERROR('spUpdateAlbum: an album can only be moved to an album outside itself', 16, 1)
 	RETURN -1
 END
+
+UPDATE IS_Albums
+SET AlbumName = @Name, AlbumDescription = @Description, Personal = @Personal,
+	NotifyDaysBeforeArchive = @NotifyDaysBeforeArchive, FileSizeRestriction = @FileSizeRestriction, ChangedDate = GETDATE()
+WHERE Album_id = @Album_id
+IF @ParentAlbumId IS NULL OR @ParentAlbumId = ISNULL(@oldParentId, 0)
+	RETURN 0
 
 -- Take the album and its sub albums out (marked by negative Lft/Rgt) and close the gap they leave.
 SET @width = @rgt - @lft + 1

@@ -3,6 +3,6 @@ using System.Security.Principal;
 
 namespace ImageStoreNET.Developer.Security
 {
-    public enum IVAccessLevel { IgnoreAccess, ReadAccess, NoAccess };
+    public enum IVAccessLevel { IgnoreAccess, ReadAccess, NoAccess = IgnoreAccess };
 
 }

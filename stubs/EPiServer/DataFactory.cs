@@ -91,6 +91,11 @@ namespace EPiServer
 				}
 				PageData copy = version.Copy();
 				copy.ACL = stored.ACL.Copy();
+				// the page is handed out with its address in PageLinkURL
+				if (String.IsNullOrEmpty((string)copy.Property["PageLinkURL"].Value))
+				{
+					copy.LinkURL = copy.LinkURL;
+				}
 				return copy;
 			}
 		}

@@ -1,20 +1,63 @@
-// Stand-in for EPiServer CMS 4.6/5 (not the real product): the site-wide statics (Global), the settings read from
-// web.config (ApplicationConfiguration), page events and the base page classes.
+// Stand-in for EPiServer CMS 4.6/5 (not the real product): the site-wide statics (Global, the site's application
+// class, which starts the scheduler), the settings read from web.config (ApplicationConfiguration), page events and
+// the base page classes.
 using System;
 using System.Configuration;
 using System.IO;
+using System.Threading;
 using System.Web;
 using System.Web.UI;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 
 namespace EPiServer
 {
 	/// <summary>
-	/// The site-wide objects of EPiServer 4: settings, the page store and the translations.
+	/// The site-wide objects of EPiServer 4: settings, the page store and the translations. As the site's application
+	/// class (Global.asax) it starts the scheduler, which runs the due scheduled jobs every SchedulerInterval.
 	/// </summary>
 	public class Global : HttpApplication
 	{
+		private static readonly TimeSpan SchedulerInterval = TimeSpan.FromSeconds(15);
+
+		private static readonly object _schedulerLock = new object();
+		private static Timer _scheduler;
+		private static int _schedulerRunning;
 		private static ApplicationConfiguration _config;
+
+		public override void Init()
+		{
+			base.Init();
+			lock (_schedulerLock)
+			{
+				if (_scheduler == null)
+				{
+					_scheduler = new Timer(RunDueJobs, null, SchedulerInterval, SchedulerInterval);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs the scheduled jobs that are due, unless the previous run is still going.
+		/// </summary>
+		private static void RunDueJobs(object state)
+		{
+			if (Interlocked.Exchange(ref _schedulerRunning, 1) == 1)
+			{
+				return;
+			}
+			try
+			{
+				ScheduledJob.ExecuteDueJobs();
+			}
+			catch (Exception)
+			{
+			}
+			finally
+			{
+				Interlocked.Exchange(ref _schedulerRunning, 0);
+			}
+		}
 
 		public static ApplicationConfiguration EPConfig
 		{

@@ -16,12 +16,16 @@ namespace ImageVault.Tests
 		public const int HttpPort = 18080;
 		public readonly string Root;
 		readonly string _state = Path.Combine(Path.GetTempPath(), "iv-site-" + Guid.NewGuid().ToString("N"));
+		readonly string _connectionStrings;
+		readonly string _oldConnectionStrings;
 
 		public SiteFixture()
 		{
-			Root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(Root, "ImageVault.sln")))
-				Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+			Root = InstallerTests.RepositoryFolder;
+			// run.sh points the site's connection strings at its database: a site already running on web/ gets its own back
+			_connectionStrings = Path.Combine(Root, "web/App_Data/ConnectionStrings.config");
+			if (File.Exists(_connectionStrings))
+				_oldConnectionStrings = File.ReadAllText(_connectionStrings);
 			RunScript("start");
 		}
 
@@ -29,6 +33,8 @@ namespace ImageVault.Tests
 		{
 			RunScript("stop");
 			Directory.Delete(_state, true);
+			if (_oldConnectionStrings != null)
+				File.WriteAllText(_connectionStrings, _oldConnectionStrings);
 		}
 
 		void RunScript(string command)
@@ -40,7 +46,11 @@ namespace ImageVault.Tests
 			info.EnvironmentVariables["IV_FASTCGI_PORT"] = "18090";
 			info.EnvironmentVariables["IV_SQL_PORT"] = "18433";
 			info.EnvironmentVariables["IV_STATE_DIR"] = _state;
-			Process.Start(info).WaitForExit();
+			using (Process process = Process.Start(info))
+			{
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
 		}
 
 		/// <summary>

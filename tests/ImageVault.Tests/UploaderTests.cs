@@ -4,7 +4,10 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Threading;
+using System.Windows;
+using QuasaRo.Uploader.ExternDataServiceProxy;
 using QuasaRo.Uploader.Util;
 using Xunit;
 
@@ -71,6 +74,120 @@ namespace ImageVault.Tests
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			return port;
+		}
+	}
+
+	/// <summary>
+	/// 013's ExternDataService proxy and UploadUtil against the running site, as the uploader's host uses them.
+	/// </summary>
+	[Collection("Site")]
+	public class UploaderSiteTests
+	{
+		private readonly SiteFixture mSite;
+		private readonly AutoResetEvent mDone = new AutoResetEvent(false);
+		private System.ComponentModel.AsyncCompletedEventArgs mCompleted;
+
+		public UploaderSiteTests(SiteFixture site)
+		{
+			mSite = site;
+		}
+
+		[Fact]
+		public void AWrongPasswordIsRefused()
+		{
+			ExternDataServiceSoapClient client = NewClient();
+			client.LoginAsync(SiteClient.Encrypt(mSite, SiteClient.Admin), SiteClient.Encrypt(mSite, "not the password"));
+			Assert.True(string.IsNullOrEmpty(Wait<LoginCompletedEventArgs>().Result));
+		}
+
+		[Fact]
+		public void TheAlbumsAreListed()
+		{
+			int album = SiteClient.LogOn(mSite, SiteClient.Admin).NewAlbum("Listed", SiteClient.RootAlbumId);
+			ExternDataServiceSoapClient client = NewClient();
+			LogOn(client);
+
+			client.GetAlbumsAsync();
+			List<string> albums = new List<string>();
+			foreach (ExternAlbumData a in Wait<GetAlbumsCompletedEventArgs>().Result)
+			{
+				albums.Add(a.AlbumID + " " + a.Name + " " + a.ParentAlbumID);
+			}
+			Assert.Contains(album + " Listed " + SiteClient.RootAlbumId, albums);
+			Assert.Contains(SiteClient.RootAlbumId + " ImageVault 0", albums);
+		}
+
+		[Fact]
+		public void AnUploadedFileIsFoundInItsAlbum()
+		{
+			int album = SiteClient.LogOn(mSite, SiteClient.Admin).NewAlbum("Uploads", SiteClient.RootAlbumId);
+			ExternDataServiceSoapClient client = NewClient();
+			string sessionId = LogOn(client);
+
+			string path = Path.Combine(Path.GetTempPath(), "iv-uploaded-" + Guid.NewGuid().ToString("N") + ".png");
+			File.WriteAllBytes(path, ServiceTests.NewImage(150, 90));
+			List<int> imageIDs = null;
+			string error = null;
+			try
+			{
+				Application.Current.Host.Source = new Uri("http://127.0.0.1:" + SiteFixture.HttpPort + "/");
+				UploadUtil upload = new UploadUtil(new FileInfo[] { new FileInfo(path) }, sessionId, string.Empty);
+				upload.UploadFinshed += delegate(object sender, UploadUtil.FilesUploadedArgs e) { imageIDs = e.ImageID; mDone.Set(); };
+				upload.UploadError += delegate(object sender, UploadUtil.ErrorArgs e) { error = e.ErrorDescription; mDone.Set(); };
+				upload.UploadFiles();
+				Assert.True(mDone.WaitOne(60000), "the upload did not finish");
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+			Assert.Null(error);
+			int image = imageIDs[0];
+
+			client.UpdateImageAsync(image, album, null, null);
+			Assert.True(Wait<UpdateImageCompletedEventArgs>().Result);
+			client.GetImagesByAlbumAsync(album);
+			List<string> files = new List<string>();
+			foreach (ExternImageData file in Wait<GetImagesByAlbumCompletedEventArgs>().Result)
+			{
+				files.Add(file.ImageID + " " + file.OriginalFilename);
+			}
+			Assert.Equal(new string[] { image + " " + Path.GetFileName(path) }, files);
+		}
+
+		private ExternDataServiceSoapClient NewClient()
+		{
+			// the service keeps the login in the forms and session cookies
+			BasicHttpBinding binding = new BasicHttpBinding();
+			binding.AllowCookies = true;
+			ExternDataServiceSoapClient client = new ExternDataServiceSoapClient(binding,
+				new EndpointAddress("http://127.0.0.1:" + SiteFixture.HttpPort + "/ImageStoreNET/WS/ExternDataService.asmx"));
+			client.LoginCompleted += OnCompleted;
+			client.GetAlbumsCompleted += OnCompleted;
+			client.UpdateImageCompleted += OnCompleted;
+			client.GetImagesByAlbumCompleted += OnCompleted;
+			return client;
+		}
+
+		private string LogOn(ExternDataServiceSoapClient client)
+		{
+			client.LoginAsync(SiteClient.Encrypt(mSite, SiteClient.Admin), SiteClient.Encrypt(mSite, SiteClient.Password(mSite, SiteClient.Admin)));
+			string sessionId = Wait<LoginCompletedEventArgs>().Result;
+			Assert.False(string.IsNullOrEmpty(sessionId));
+			return sessionId;
+		}
+
+		private void OnCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+		{
+			mCompleted = e;
+			mDone.Set();
+		}
+
+		private T Wait<T>() where T : System.ComponentModel.AsyncCompletedEventArgs
+		{
+			Assert.True(mDone.WaitOne(60000), "the service did not answer");
+			Assert.Null(mCompleted.Error);
+			return (T)mCompleted;
 		}
 	}
 }

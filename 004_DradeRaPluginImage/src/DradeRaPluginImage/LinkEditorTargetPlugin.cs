@@ -1,6 +1,6 @@
 using System;
 using ImageStoreNET.Classes.Data;
-using DradeRa.Tools;
+using DradeRa.Edit.Beldavia.DradeRa;
 
 namespace ImageVaultLinkEditorPlugin
 {

@@ -61,7 +61,7 @@ namespace ImageVault.EPiServer5.Mirroring
 					{
 						UrlBuilder builder = UrlBuilder.Create();
 						builder.Id = imageVaultId;
-						file = ImageHandler.ParseUrlAndGetImage(builder.ToString()).File;
+						file = ImageStoreNET.PluginStartup.ParseUrlAndGetImage(builder.ToString());
 					}
 					return file;
 				}
@@ -194,7 +194,7 @@ namespace ImageVault.EPiServer5.Mirroring
 
 		public ImageStorageTypes GetImportImageStorageTypes(RawProperty rawProperty)
 		{
-			return ImageStorageTypes.FullSizeImage;
+			return ImageStorageTypes.Original;
 		}
 
 		public ConversionFormat GetExportConversionFormat(RawProperty rawProperty)

@@ -7,12 +7,10 @@ using EPiServer.Configuration;
 using EPiServer.Core;
 
 using ImageStoreNET;
-using ImageStoreNET.PluginProviders;
 
 using ImageStoreNET.CMS.EPiServerInterfaces;
 using log4net;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Class;
 
 using DataFactory = EPiServer.DataFactory;
 using EPiServer.DataAbstraction;
@@ -71,6 +69,20 @@ namespace ImageVault.EPiServer5
         }
         public void NotifyListeners(CachUpdateTypes type, int id, string data) {
             PluginStartup.NotifyListeners(type, id, data);
+        }
+
+        /// <summary>
+        /// True when the remote sender is one of the remote sites of the configuration
+        /// </summary>
+        public bool VerifyRemoteSender(string remoteAddress) {
+            if (remoteAddress != null) {
+                foreach (RemoteSitesConfigurationElement site in ImageStoreNET.Classes.Data.DataFactory.Instance.RemoteSites) {
+                    if (site.Url.IndexOf(remoteAddress) > -1) {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         public void SetLanuage(string lang) {

@@ -29,7 +29,7 @@ namespace ImageVault.EPiServer5.Mirroring
             try {
                 UrlBuilder urlBuilder = UrlBuilder.Create();
                 urlBuilder.Id = Int32.Parse(rawProperty.Value.Substring(0, rawProperty.Value.IndexOf(",")));
-                return ImageHandler.ParseUrlAndGetImage(urlBuilder.ToString()).File;
+                return ImageStoreNET.PluginStartup.ParseUrlAndGetImage(urlBuilder.ToString());
             } catch {
                 return null;
             }

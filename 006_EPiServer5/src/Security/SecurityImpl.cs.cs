@@ -165,7 +165,7 @@ namespace ImageVault.EPiServer5 {
             }
 
             foreach (string role in Roles.GetRolesForUser(tmpName)) {
-                retVal.Add(new UserImpl(role));
+                retVal.Add(new UserImpl(role, false));
             }
 
             if (!retVal.Contains(EPiServer.Security.EveryoneRole.RoleName))
@@ -192,8 +192,8 @@ namespace ImageVault.EPiServer5 {
         /// </summary>
         public UserList GetAll() {
             UserList retVal = new UserList();
-            retVal.AddRange(this.GetAll(UserType.Both));
-            retVal.AddRange(this.GetAll(UserType.Role));
+            retVal.AddRange(this.GetAll(UserType.AnyUserSid));
+            retVal.AddRange(this.GetAll(UserType.AnyGroupSid));
             return retVal;
         }
 
@@ -203,13 +203,13 @@ namespace ImageVault.EPiServer5 {
         public UserList GetAll(UserType userType) {
             UserList retVal = new UserList();
             switch (userType) {
-                case UserType.Both:MembershipUserCollection users = Membership.GetAllUsers();
+                case UserType.AnyUserSid:MembershipUserCollection users = Membership.GetAllUsers();
                     foreach (MembershipUser currUser in users) {
                         retVal.Add(new UserImpl(currUser));
                     }
                     break;
 
-                case UserType.Role:
+                case UserType.AnyGroupSid:
                     string[] roles = Roles.GetAllRoles();
                     foreach (string role in roles)
                         retVal.Add(new UserImpl(role, false));
@@ -285,8 +285,8 @@ namespace ImageVault.EPiServer5 {
             ConfigImpl config = new ConfigImpl();
             string baseFolder = config.RootDir() + "App_Themes/Default/Images/SecurityTypes/";
             switch (userType) {
-                case UserType.Both: return baseFolder + "User.gif";
-                case UserType.Role: return baseFolder + "Role.gif";
+                case UserType.AnyUserSid: return baseFolder + "User.gif";
+                case UserType.AnyGroupSid: return baseFolder + "Role.gif";
                 default:
                     throw new NotImplementedException("GetUserIcon(UserType) is not implemented for UserType " + userType);
             }
@@ -357,7 +357,7 @@ namespace ImageVault.EPiServer5 {
             licensedata.MetaData.Add("LicensedCompany", epiLicense.MetaData["LicensedCompany"]);
             licensedata.MetaData.Add("LicensedTo", epiLicense.MetaData["LicensedTo"]);
 
-            licensedata.Restrictions.Clear();
+            licensedata.Restrictions.InnerList.Clear();
 
             return licensedata;
         }

@@ -21,6 +21,14 @@ namespace ImageStoreNET.Classes.Data
 		public const int SearchResultAlbumID = -7;
 		public const int PreSelectedFilesAlbumID = -8;
 
+		public enum SpecialAlbums
+		{
+			UploadAlbum = UploadAlbumID,
+			ArchiveAlbum = ArchiveAlbumID,
+			ShoppingCartAlbum = ShoppingAlbumID,
+			PersonalAlbum = PersonalAlbumID
+		}
+
 		public const int MetadataMaxLength = 2000;
 	    public const int SqlDateFormat = 121;
 		

@@ -50,7 +50,7 @@ namespace ImageStoreNET.Classes.Handlers
 			{
 				Log.Error("Error uploading image", ex);
 				response.StatusCode = 500;
-				response.StatusDescription = "Server error occured " + ex.Message + "\n" + ex.StackTrace;
+				response.StatusDescription = ("Server error occured " + ex.Message).Replace("\r", " ").Replace("\n", " ");
 			}
 			finally
 			{

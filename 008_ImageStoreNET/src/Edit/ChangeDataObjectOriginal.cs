@@ -4,7 +4,6 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using Se.AlteTec;
 using ImageStoreNET.Classes.Web.UI;
-using ImageStoreNET.Classes.Communication;
 using ImageStoreNET.Classes.Handlers;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;

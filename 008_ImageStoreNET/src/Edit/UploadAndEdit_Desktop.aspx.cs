@@ -11,10 +11,7 @@ using System.Xml.Serialization;
 using EPiServer.Security;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.Utility;
-using ImageStoreNET.Classes.EPiServerImplementation;
 using ImageStoreNET.CMS;
-using ImageStoreNET.CMS.UI;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Controls;
 

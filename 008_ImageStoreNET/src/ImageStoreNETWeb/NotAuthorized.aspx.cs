@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Classes.Navigation;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Handlers;
 

@@ -33,6 +33,11 @@ namespace ImageStoreNET
         }
 
         #region -- Events/Overrides --
+        public override IPropertyControl CreatePropertyControl()
+        {
+            return new PropertyImageListControl();
+        }
+
         public override void InitializeData(EPiServer.ApplicationConfiguration config, EPiServer.Core.PropertyDataCollection properties)
         {
             base.InitializeData(config, properties);

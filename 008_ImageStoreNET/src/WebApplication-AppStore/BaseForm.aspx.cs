@@ -23,7 +23,7 @@ using ImageStoreNET.License;
 
 namespace ImageStoreNET
 {
-	public partial class BaseForm : System.Web.UI.Page
+	public partial class BaseForm : Se.AlteTec.Web.UI.JScriptPage
 	{
         #region Constants
         public const string BASEPATH = "ImageStoreNet/";

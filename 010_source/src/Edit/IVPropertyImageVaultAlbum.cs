@@ -125,5 +125,10 @@ namespace ImageStoreNET.Developer.WebControls
 					break;
 			}
 		}
+
+		public override IPropertyControl CreatePropertyControl()
+		{
+			return new PropertyAlbumControl();
+		}
 	}
 }

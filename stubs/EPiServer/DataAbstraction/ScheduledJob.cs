@@ -21,15 +21,14 @@ namespace EPiServer.DataAbstraction
 
 	/// <summary>
 	/// A method the scheduler calls: TypeName.MethodName in AssemblyName (static, or on a new instance), every
-	/// IntervalLength IntervalType from NextExecution on. Each class with [ScheduledPlugIn] in the loaded
-	/// assemblies has a job (its static Execute), disabled until it is given an interval and enabled.
+	/// IntervalLength IntervalType from NextExecution on. The store holds the jobs that were saved; a class with
+	/// [ScheduledPlugIn] that no saved job calls gets a new, disabled job for its static Execute from Load.
 	/// </summary>
 	[Serializable]
 	public class ScheduledJob
 	{
 		private static readonly object _lock = new object();
 		private static readonly Dictionary<Guid, ScheduledJob> _store = new Dictionary<Guid, ScheduledJob>();
-		private static int _assembliesSeen;
 
 		private Guid _id = Guid.Empty;
 		private string _name;
@@ -146,7 +145,6 @@ namespace EPiServer.DataAbstraction
 
 		public static ScheduledJobCollection List()
 		{
-			AddPlugInJobs();
 			ScheduledJobCollection jobs = new ScheduledJobCollection();
 			lock (_lock)
 			{
@@ -160,7 +158,6 @@ namespace EPiServer.DataAbstraction
 
 		public static ScheduledJob Load(Guid id)
 		{
-			AddPlugInJobs();
 			lock (_lock)
 			{
 				ScheduledJob job;
@@ -169,7 +166,8 @@ namespace EPiServer.DataAbstraction
 		}
 
 		/// <summary>
-		/// The job that calls that method, or null.
+		/// The saved job that calls that method; else, for the static Execute of a [ScheduledPlugIn] class, a new
+		/// job for it (not saved, disabled); else null.
 		/// </summary>
 		public static ScheduledJob Load(string methodName, string typeName, string assemblyName)
 		{
@@ -180,46 +178,24 @@ namespace EPiServer.DataAbstraction
 					return job;
 				}
 			}
-			return null;
-		}
-
-		/// <summary>
-		/// Gives each [ScheduledPlugIn] class of the loaded assemblies a job, unless one calls it already.
-		/// </summary>
-		private static void AddPlugInJobs()
-		{
-			int count = AppDomain.CurrentDomain.GetAssemblies().Length;
-			lock (_lock)
+			if (methodName != "Execute")
 			{
-				if (count == _assembliesSeen)
-				{
-					return;
-				}
-				_assembliesSeen = count;
+				return null;
 			}
 			foreach (PlugInDescriptor plugIn in PlugInLocator.Search(typeof(ScheduledPlugInAttribute)))
 			{
 				Type type = plugIn.PlugInType;
-				lock (_lock)
+				if (type.FullName == typeName && String.Compare(type.Assembly.GetName().Name, assemblyName, true) == 0)
 				{
-					bool known = false;
-					foreach (ScheduledJob job in _store.Values)
-					{
-						known |= job._typeName == type.FullName;
-					}
-					if (known)
-					{
-						continue;
-					}
+					ScheduledJob plugInJob = new ScheduledJob();
+					plugInJob._name = plugIn.Attribute.DisplayName ?? type.Name;
+					plugInJob._typeName = typeName;
+					plugInJob._assemblyName = type.Assembly.GetName().Name;
+					plugInJob._methodName = methodName;
+					return plugInJob;
 				}
-				ScheduledJob plugInJob = new ScheduledJob();
-				plugInJob._name = plugIn.Attribute.DisplayName ?? type.Name;
-				plugInJob._typeName = type.FullName;
-				plugInJob._assemblyName = type.Assembly.GetName().Name;
-				plugInJob._methodName = "Execute";
-				plugInJob._isStaticMethod = true;
-				plugInJob.Save();
 			}
+			return null;
 		}
 
 		/// <summary>

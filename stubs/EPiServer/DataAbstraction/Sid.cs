@@ -1,5 +1,6 @@
 // Stand-in for EPiServer CMS 4.6/5 (not the real product): the directory of users and groups (security ids),
-// kept in memory, with the built-in groups Everyone, Anonymous and Administrators; and the user profile
+// kept in memory, with the built-in groups Everyone, Anonymous and Administrators and the site's users (see
+// SidMembershipProvider); and the user profile
 // (EPiServer.Personalization) read from it.
 using System;
 using System.Collections;
@@ -28,6 +29,7 @@ namespace EPiServer.DataAbstraction
 			new GroupSid(0, SecurityIdentityType.BuiltIn, EveryoneRole.RoleName, "Every visitor").Save();
 			new GroupSid(0, SecurityIdentityType.BuiltIn, AnonymousRole.RoleName, "Visitors not logged in").Save();
 			new GroupSid(0, SecurityIdentityType.LocalGroup, "Administrators", "Administrators").Save();
+			SidMembershipProvider.LoadSiteUsers();
 		}
 
 		protected Sid(int id, SecurityIdentityType type, string name, string description)

@@ -39,7 +39,7 @@ namespace ImageVault.EPiServer5.Mirroring
 				return null;
 			}
 			else {
-				return ImageHandler.ParseUrlAndGetImage(rawProperty.Value).File;
+				return ImageStoreNET.PluginStartup.ParseUrlAndGetImage(rawProperty.Value);
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace ImageVault.EPiServer5.Mirroring
 				}
 				UrlBuilder builder = UrlBuilder.ParseUrl(url);
             
-				if(builder.StorageType == ImageStorageTypes.EPiExport) {
+				if(builder.StorageType == ImageStorageTypes.External) {
 					// This is an exported document, needs to update the ID to the
 					// new one in the new IV project
 					builder.Filename = newId;
@@ -110,11 +110,11 @@ namespace ImageVault.EPiServer5.Mirroring
 			if(!string.IsNullOrEmpty(rawProperty.Value)	&& rawProperty.Value.Contains("ImageVaultHandler.aspx")) {
 				string url = rawProperty.Value;
 				UrlBuilder builder = UrlBuilder.ParseUrl(url);
-				if(builder.StorageType == ImageStorageTypes.EPiExport) {
-					return ImageStorageTypes.EPiExport;
+				if(builder.StorageType == ImageStorageTypes.External) {
+					return ImageStorageTypes.External;
 				}
 			}
-			return ImageStorageTypes.ImageVault; // Default ImageVault "library document"
+			return ImageStorageTypes.Original; // Default ImageVault "library document"
 		}
 
 		public ConversionFormat GetExportConversionFormat(RawProperty rawProperty) {

@@ -12,7 +12,6 @@ using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.CMS.Data;
-using ImageStoreNET.CMS.Util;
 using System.Security.Cryptography;
 using System.IO;
 using log4net;
@@ -26,8 +25,8 @@ namespace ImageStoreNET.WS
     public class ExternDataService : System.Web.Services.WebService, IExternDataService
     {
         private static ILog Log = LogManager.GetLogger(typeof(ExternDataService));
-        private static string CryptoKey = "CRYPTO_KEY_PLACEHOLDER";
-        private static string CryptoIV = "CRYPTO_IV_PLACEHOLDER";
+        private static string CryptoKey = DataFactory.ConfigReader.GetString("CryptoKey");
+        private static string CryptoIV = DataFactory.ConfigReader.GetString("CryptoIV");
 
         public ExternDataService() {  }
 

@@ -20,5 +20,6 @@ namespace ImageStoreNET.CMS.EPiServerInterfaces {
         bool GlobalizationEnabled();
         string EPiScriptPath();
         List<CultureInfo> GetLanguages();
+        bool VerifyRemoteSender(string remoteAddress);
     }
 }

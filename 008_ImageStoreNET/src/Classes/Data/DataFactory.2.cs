@@ -45,6 +45,18 @@ namespace ImageStoreNET.Classes.Data {
         NoLinks = 0x2000,
         AddNoneImages = 0x4000,
         InsertImagesOnly = 0x8000,
+        AddMode = Add,
+        ViewUploaded = UploadedImages,
+        EditImage = 0x10000,
+        Upload = 0x20000,
+        UploadAlbum = 0x40000,
+        ImagesFromOrders = 0x80000,
+        ShowImageForOrder = 0x100000,
+        RemoveImage = 0x200000,
+        AddToLog = 0x400000,
+        ImageBrowser = 0x800000,
+        GeneralImageChooser = 0x1000000,
+        Widget = 0x2000000,
         DefaultEdit = 0x40b,
         DefaultArchive = 40,
         DefaultApplication = 0x503,
@@ -68,7 +80,19 @@ namespace ImageStoreNET.Classes.Data {
         [Obsolete("Use DisableNonWebsafeConversionFormats instead")]
         DisableNoneWebsafeConversionFormats = 0x40,
         DisableInsertImageSizeCheck = 0x80,
-        DisableImageMaps = 0x100
+        DisableImageMaps = 0x100,
+        uploadAllowed = 0x200,
+        uploadInCurrentAlbumAllowed = 0x400,
+        addAlbumAllowed = 0x800,
+        addCategoryAllowed = 0x1000,
+        caddyActionsAllowed = 0x2000,
+        paste = 0x4000,
+        // The link editor's ImageVault plug-ins (004): the dialog opens on the image's edit window, hands the chosen
+        // image (or, edit only, the edited image) straight back, or hands back a link to the file for the target
+        OpenEditImageWindow = 0x8000,
+        ImageDirect = 0x10000,
+        ImageDirectEditOnly = 0x20000,
+        ImageEngine = 0x40000
     }
 
     public enum ArchiveSearchOptions {
@@ -110,7 +134,10 @@ namespace ImageStoreNET.Classes.Data {
         Delete = 8,
         View = 0x10,
         Administer = 0x20,
-        All = 0x3f
+        All = 0x3f,
+        Denied = None,
+        Folder = 0x40,
+        IncludeGroup = 0x80
     }
 
     public enum FileListSortTypes {
@@ -125,6 +152,7 @@ namespace ImageStoreNET.Classes.Data {
     }
 
     public enum GroupByTypes {
+        None = -1,
         Album = 0,
         User = 1
     }

@@ -491,22 +491,7 @@ WHERE o.DataObject_id = " + dataObjectId;
             {
                 throw new ArgumentNullException( "user" );
             }
-            DirectoryInfo folder = GetUserTempFolder( user.Name );
-            if ( uploadId == null )
-            {
-                return IOUtil.GetNewUniqueFileInfo( folder, 20, filename != null ? Path.GetExtension( filename ) : null );
-            }
-
-            FileInfo file = new FileInfo( Path.Combine( folder.FullName, uploadId ) );
-            if ( !file.FullName.StartsWith( folder.FullName + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase ) )
-            {
-                throw new ArgumentException( "Upload file " + uploadId + " is not located in the upload folder" );
-            }
-            if ( !file.Exists )
-            {
-                throw new IOException( "Upload file " + file.FullName + " doesn't exist" );
-            }
-            return file;
+            return GetUploadFile( user.Name, uploadId, filename );
         }
 
         /// <summary>

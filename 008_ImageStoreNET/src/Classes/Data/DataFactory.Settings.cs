@@ -54,7 +54,7 @@ namespace ImageStoreNET.Classes.Data
         /// <summary>
         /// Reads a setting from the configuration section, else from the settings kept in the database
         /// </summary>
-        private static ImageVaultConfigurationHandler ConfigReader
+        internal static ImageVaultConfigurationHandler ConfigReader
         {
             get
             {

@@ -257,7 +257,7 @@ namespace ImageStoreNET.Edit
 			get
 			{
 				if (this._preURL == null)
-					this._preURL = UrlBuilder.PreUrl;
+					this._preURL = LegacyUrlBuilder.PreUrl;
 
 				return this._preURL;
 			}
@@ -274,7 +274,7 @@ namespace ImageStoreNET.Edit
 			get
 			{
 				if (this._postURL == null)
-					this._postURL = UrlBuilder.PostUrl;
+					this._postURL = LegacyUrlBuilder.PostUrl;
 
 				return this._postURL;
 			}
@@ -781,7 +781,7 @@ namespace ImageStoreNET.Edit
 		{
 			bool hasImage = false;
 
-			UrlBuilder urlBuilder = new UrlBuilder();
+			UrlBuilder urlBuilder = UrlBuilder.Create();
 			urlBuilder.ConversionFormatType = Classes.Data.ConversionFormatTypes.WebSafe;
 			urlBuilder.AddImageScope(ImageStoreNET.Classes.Handlers.ImageScopes.SmallThumbnail);
 			

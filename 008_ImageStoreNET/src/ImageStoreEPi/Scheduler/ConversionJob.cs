@@ -148,7 +148,7 @@ namespace ImageStoreNET.Scheduler
                                 // if not changed, skip it
                                 if (null != convertedImage && !convertedImage.Changed)
                                 {
-                                    if (File.Exists(DataFactory.Instance.ConversionFormatImageFolder.FullName + "\\" + conversionFormat.ConversionFormatId + "\\" + convertedImage.Path))
+                                    if (File.Exists(Path.Combine(Path.Combine(DataFactory.Instance.ConversionFormatImageFolder.FullName, conversionFormat.ConversionFormatId.ToString()), convertedImage.Path)))
                                     {
                                         if (_log.IsDebugEnabled) _log.Debug("Object found in cache:  DataObjectId=" + convertedImage.DataObjectId + " ConversionFormatId=" + convertedImage.ConversionFormatId);
                                         continue;
@@ -161,7 +161,7 @@ namespace ImageStoreNET.Scheduler
                             {
                                 if (null != convertedImage)
                                 {
-                                    if (!File.Exists(DataFactory.Instance.ConversionFormatImageFolder.FullName + "\\" + conversionFormat.ConversionFormatId + "\\" + convertedImage.Path))
+                                    if (!File.Exists(Path.Combine(Path.Combine(DataFactory.Instance.ConversionFormatImageFolder.FullName, conversionFormat.ConversionFormatId.ToString()), convertedImage.Path)))
                                         continue;
                                     if (_log.IsDebugEnabled) _log.Debug("Removing converted file DataObjectId=" + dataObject.Id + " ConversionFormatId=" + conversionFormat.ConversionFormatId);
                                     ImageUtil.RemoveConvertedDataObject(conversionFormat.ConversionFormatId, dataObject.Id);

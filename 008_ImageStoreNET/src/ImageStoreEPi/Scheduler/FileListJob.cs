@@ -46,7 +46,7 @@ namespace ImageStoreNET.Scheduler
 			if (DataFactory.Instance.FileListExportPath.EndsWith("\\"))
 				FilePath = DataFactory.Instance.FileListExportPath;
 			else
-				FilePath = DataFactory.Instance.FileListExportPath + "\\";
+				FilePath = DataFactory.Instance.FileListExportPath + System.IO.Path.DirectorySeparatorChar;
 
 			//Add filename
 			FilePath +=  "iv_filelist_" + System.DateTime.Now.ToString("yyyyMMdd_HHmm") + ".txt" ;

@@ -2,7 +2,6 @@ namespace ImageStoreNET.Admin
 {
 	using System;
 	using EPiServer.Configuration;
-	using EPiServer.Global;
 	using ImageStoreNET.Classes.Data;
 	using Se.AlteTec.Web.JScript;
 	using ImageStoreNET.Classes;
@@ -152,7 +151,7 @@ namespace ImageStoreNET.Admin
             tb_delete.Visible = false;
             tb_refresh.Visible = true;
 
-            if (AlbumAdminMode == AlbumAdminModes.Regular)
+            if (AlbumAdminMode == AlbumAdminModes.Albums)
             {
                 tb_newFolder.Visible = true;
                 tb_delete.Visible = true;
@@ -164,7 +163,7 @@ namespace ImageStoreNET.Admin
 
         private void ShowExtendedMenu()
         {
-            this.extendedAdminTree.TreeNodeStateImagePath = EPConfig.RootDir + "ImageStoreNET/Images/Tree/";
+            this.extendedAdminTree.TreeNodeStateImagePath = EPiServer.Global.EPConfig.RootDir + "ImageStoreNET/Images/Tree/";
             this.extendedAdminTree.ShowRegularAlbums = true;
             this.extendedAdminTree.RootAlbum = RootAlbum;
             this.extendedAdminTree.RootAlbumID = RootAlbum.Id;

@@ -8,7 +8,6 @@ namespace ImageStoreNET.Admin
     using ImageStoreNET.Classes.Data;
     using ImageStoreNET.Classes;
     using Se.AlteTec;
-    using ImageStoreNET.Classes.Data.DataProviders;
     using System.Text;
 
     public class Categories : AdminBaseForm

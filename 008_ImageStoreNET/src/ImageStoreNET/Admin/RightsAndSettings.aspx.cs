@@ -200,10 +200,10 @@ namespace ImageStoreNET.Admin
                             
                                 lblSecuritySettings.Text += 
                                      "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                    security[i].UserID +
+                                    security[i].SID +
                                     ":EID=" + 
-                                    security[i].UserID + "\"" + 
-                                    " eid=\"" + security[i].UserID + "\"" +
+                                    security[i].SID + "\"" + 
+                                    " eid=\"" + security[i].SID + "\"" +
                                     " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                     " value=\"" + rights[ j ].RightsId + "\"" +
                                     ((rig != null) ? " checked" : "") + ">" + 
@@ -255,41 +255,41 @@ namespace ImageStoreNET.Admin
 
                             lblSecuritySettings.Text += 
                                 "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                security[i].UserID + ":EID=" + 
-                                security[i].UserID + "\"" + 
-                                " value=\"1\" eid=\"" + security[i].UserID + "\"" +
+                                security[i].SID + ":EID=" + 
+                                security[i].SID + "\"" + 
+                                " value=\"1\" eid=\"" + security[i].SID + "\"" +
                                 " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                 ((rigVal & 1) > 0 ? " checked" : "") + "></td>\n";
 
                             lblSecuritySettings.Text += 
                                 "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                security[i].UserID + ":EID=" + 
-                                security[i].UserID + "\"" + 
-                                " value=\"2\" eid=\"" + security[i].UserID + "\"" +
+                                security[i].SID + ":EID=" + 
+                                security[i].SID + "\"" + 
+                                " value=\"2\" eid=\"" + security[i].SID + "\"" +
                                 " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                 ((rigVal & 2) > 0 ? " checked" : "") + "></td>\n";
 
                             lblSecuritySettings.Text += 
                                 "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                security[i].UserID + ":EID=" + 
-                                security[i].UserID + "\"" + 
-                                " value=\"4\" eid=\"" + security[i].UserID + "\"" +
+                                security[i].SID + ":EID=" + 
+                                security[i].SID + "\"" + 
+                                " value=\"4\" eid=\"" + security[i].SID + "\"" +
                                 " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                 ((rigVal & 4) > 0 ? " checked" : "") + "></td>\n";
 
                             lblSecuritySettings.Text += 
                                 "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                security[i].UserID + ":EID=" + 
-                                security[i].UserID + "\"" + 
-                                " value=\"8\" eid=\"" + security[i].UserID + "\"" +
+                                security[i].SID + ":EID=" + 
+                                security[i].SID + "\"" + 
+                                " value=\"8\" eid=\"" + security[i].SID + "\"" +
                                 " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                 ((rigVal & 8) > 0 ? " checked" : "") + "></td>\n";
 
                             lblSecuritySettings.Text += 
                                 "<td align=\"middle\"><input type=\"checkbox\" name=\"type=" + sidType + "SID=" + 
-                                security[i].UserID + ":EID=" + 
-                                security[i].UserID + "\"" + 
-                                " value=\"16\" eid=\"" + security[i].UserID + "\"" +
+                                security[i].SID + ":EID=" + 
+                                security[i].SID + "\"" + 
+                                " value=\"16\" eid=\"" + security[i].SID + "\"" +
                                 " sidType=\"" + (security[i].IsUser ? "U" : "G") + "\"" +
                                 ((rigVal & 16) > 0 ? " checked" : "") + "></td>\n";
 
@@ -405,7 +405,7 @@ namespace ImageStoreNET.Admin
 
                     if ( type != null )
                     {
-                        security.UserID = eid;
+                        security.SID = eid;
                         security.IsUser = type.ToUpper().Equals( "USER" );
 
                         if ( sid == 0 )
@@ -415,11 +415,11 @@ namespace ImageStoreNET.Admin
                             {
                                 continue;
                             }
-                            security.Identity = id;
+                            security.Username = id.Name;
                             sid = id.ID;
                         }
                         
-                        security.UserID = sid;
+                        security.SID = sid;
                         
                         int rigVal = 0;
 

@@ -49,6 +49,12 @@ namespace ImageStoreNET
 
             DataExporter.Exporting += new EventHandler(ImageVault_OnExportingPage);
 
+            // on EPiServer 5 the bridge's mirroring handlers carry the files of the ImageVault properties along
+            if (DataFactory.Instance.IConfig is ImageVault.EPiServer5.ConfigImpl)
+            {
+                ImageVault.EPiServer5.Mirroring.MirroringHandler.Register();
+            }
+
             if (!scheduleJobsRegistered)
             {
                 try
@@ -68,6 +74,20 @@ namespace ImageStoreNET
             EPiServer.Global.EPDataFactory.CreatedPage -= ImageVault_OnSavedPageHandler;
             EPiServer.Global.EPDataFactory.SavedPage -= ImageVault_OnSavedPageHandler;
             EPiServer.Global.EPDataFactory.DeletedPage -= ImageVault_OnDeletedPageHandler;
+            EPiServer.Global.EPDataFactory.SavingPage -= ImageVault_OnSavePageHandler;
+            DataExporter.Exporting -= new EventHandler(ImageVault_OnExportingPage);
+        }
+
+        /// <summary>
+        /// Tells the remote sites of the configuration (RemoteSites) that an item of their caches has changed
+        /// </summary>
+        public static void NotifyListeners(CachUpdateTypes type, int id, string data)
+        {
+            foreach (RemoteSitesConfigurationElement element in DataFactory.Instance.RemoteSites)
+            {
+                ImageStoreNET.WS.CacheClient cacheClient = new ImageStoreNET.WS.CacheClient(element.Url, element.Name, element.UserName, element.Password);
+                cacheClient.BeginRemove(DataFactory.Instance.DatabaseGuid, (int)type, id, data, null, null);
+            }
         }
 
         private void UpdateUsedImages(EPiServer.Core.PageData page)
@@ -643,7 +663,7 @@ namespace ImageStoreNET
                                                                                 fil.Extension;
 
                                                                             DirectoryInfo destDir = new DirectoryInfo(DataFactory.Instance.MirroringPhysicalPath);
-                                                                            FileInfo destFil = new FileInfo(destDir.FullName + "\\" + newFileName);
+                                                                            FileInfo destFil = new FileInfo(Path.Combine(destDir.FullName, newFileName));
                                                                             ValidatePath(destDir.FullName, destFil.FullName);
 
                                                                             if (!destFil.Exists)
@@ -702,7 +722,7 @@ namespace ImageStoreNET
                                                                                 fil.Extension;
 
                                                                             DirectoryInfo destDir = new DirectoryInfo(DataFactory.Instance.MirroringPhysicalPath);
-                                                                            FileInfo destFil = new FileInfo(destDir.FullName + "\\" + newFileName);
+                                                                            FileInfo destFil = new FileInfo(Path.Combine(destDir.FullName, newFileName));
                                                                             ValidatePath(destDir.FullName, destFil.FullName);
 
                                                                             if (!destFil.Exists)
@@ -756,7 +776,7 @@ namespace ImageStoreNET
             }
         }
 
-        private static FileInfo ParseUrlAndGetImage(string url)
+        internal static FileInfo ParseUrlAndGetImage(string url)
         {
             FileInfo fil = null;
             if (url == null)
@@ -1047,9 +1067,9 @@ namespace ImageStoreNET
             }
             else
             {
-                ValidatePath(folder, folder + "\\" + filename);
+                ValidatePath(folder, Path.Combine(folder, filename));
 
-                fil = new FileInfo(folder + "\\" + filename);
+                fil = new FileInfo(Path.Combine(folder, filename));
             }
 
 			if(!fil.Exists)
@@ -1081,17 +1101,17 @@ namespace ImageStoreNET
                 case ImageStorageTypes.Original:
                     return DataFactory.Instance.ImageFolder.FullName;
                 case ImageStorageTypes.Converted:
-                    return DataFactory.Instance.ImageFolder.FullName + "\\ConversionFormats\\" + id;
+                    return DataFactory.Instance.ConversionFormatImageFolder.FullName + Path.DirectorySeparatorChar + id;
                 case ImageStorageTypes.Edited:
                     return DataFactory.Instance.EditedImageFolder.FullName;
                 case ImageStorageTypes.External:
                     return DataFactory.Instance.ExternalImageFolder.FullName;
                 case ImageStorageTypes.Temporary:
-                    return DataFactory.Instance.TempImageFolder.FullName + "\\" + user.Name;
+                    return Path.Combine(DataFactory.Instance.TempImageFolder.FullName, user.Name);
                 case ImageStorageTypes.ShoppingOrder:
-                    return DataFactory.Instance.ShoppingOrderFolder.FullName + "\\" + id;
+                    return DataFactory.Instance.ShoppingOrderFolder.FullName + Path.DirectorySeparatorChar + id;
                 case ImageStorageTypes.Extensions:
-                    return DataFactory.Instance.ImageFolder.FullName + "\\Extensions";
+                    return Path.Combine(DataFactory.Instance.ImageFolder.FullName, "Extensions");
                 default:
                     throw new NotSupportedException("ImageStorageType " + type + " is not supported");
             }

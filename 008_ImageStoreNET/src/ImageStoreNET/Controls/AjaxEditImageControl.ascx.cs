@@ -7,15 +7,12 @@ using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Classes.Data.License;
 using ImageStoreNET.Edit;
 using System.IO;
 using Se.AlteTec.Web;
 using Se.AlteTec;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.Export;
 using Se.AlteTec.IO.Compress;
-using ImageStoreNET.FileAdapters;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.WS.Ajax;
 

@@ -165,7 +165,7 @@ namespace ImageStoreNET.Edit
 		{
 			get
 			{
-				if(_albumRights == 0 && (Sid)CurrentUser != null)
+				if(_albumRights == 0 && CurrentUser != null)
 				{
 					int currentAlbumID = this.CurrentAlbumID;
 

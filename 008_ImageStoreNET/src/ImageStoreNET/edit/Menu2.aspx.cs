@@ -10,6 +10,7 @@ using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Web.UI;
 using ImageStoreNET.Controls;
 using ImageStoreNET.Classes;
+using DataFactory = ImageStoreNET.Classes.Data.DataFactory;
 
 
 
@@ -18,7 +19,7 @@ namespace ImageStoreNET.Edit
 	/// <summary>
 	/// Left side menu (tree control)
 	/// </summary>
-	public class Menu2 : Classes.Web.UI.EditBaseForm
+	public class Menu2 : ImageStoreNET.Edit.EditBaseForm
 	{
 		protected System.Web.UI.HtmlControls.HtmlTableCell MenuData;
 		protected System.Web.UI.WebControls.Panel pnlAddImage;

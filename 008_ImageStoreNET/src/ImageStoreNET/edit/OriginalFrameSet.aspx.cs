@@ -6,7 +6,7 @@ using System.Web.UI.HtmlControls;
 
 namespace ImageStoreNET.Edit
 {
-	public class OriginalFrameSet : Classes.Web.UI.EditBaseForm
+	public class OriginalFrameSet : ImageStoreNET.Edit.EditBaseForm
 	{
 		public string ImageID
 		{ 

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 
 using ImageStoreNET.Classes;
-using ImageStoreNET.Classes.Mapping;
 using ImageStoreNET.CMS.Data;
 using System.Web.UI.WebControls;
 

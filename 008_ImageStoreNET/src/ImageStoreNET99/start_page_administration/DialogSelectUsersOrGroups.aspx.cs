@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using ImageStoreNET.Classes.Mapping;
 using ImageStoreNET.Controls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;

@@ -3,7 +3,6 @@ using Se.AlteTec;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ImageStoreNET.Classes;
-using ImageStoreNET.Classes.Navigation;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Data;
 

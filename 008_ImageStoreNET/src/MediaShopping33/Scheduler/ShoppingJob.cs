@@ -106,8 +106,8 @@ namespace ImageStoreNET.Scheduler
 
 			foreach (ShoppingOrderRow shoppingOrderRow in orderRows)
 			{
-				srcPath = directory.FullName + "\\" + shoppingOrderRow.ImagePath;
-				thumbPath = directory.FullName + "\\" + shoppingOrderRow.ThumbNailPath;
+				srcPath = Path.Combine(directory.FullName, shoppingOrderRow.ImagePath);
+				thumbPath = Path.Combine(directory.FullName, shoppingOrderRow.ThumbNailPath ?? "");
 
 				if (File.Exists(srcPath))
 				{

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Properties;
 using Se.AlteTec;
 using Se.AlteTec.Web.UI;
 
@@ -119,7 +118,7 @@ namespace ImageStoreNET.Controls
                 }
 
                 string name = "";
-                if ((displayFlags & AlbumTreeFlags.DisplayLocalName) > 0)
+                if ((displayFlags & AlbumTreeFlags.DisplayOriginalName) > 0)
                 {
                     name += organisationUnit.Name;
                     if ((displayFlags & AlbumTreeFlags.DisplayTranslatedName) > 0 && organisationUnit.Name != organisationUnit.TranslatedName)
@@ -138,7 +137,7 @@ namespace ImageStoreNET.Controls
 
                 name = Server.HtmlEncode(name);
 
-                if ((displayFlags & AlbumTreeFlags.DisplayBold) > 0)
+                if ((displayFlags & AlbumTreeFlags.DisplayBoldName) > 0)
                 {
                     name = "<b>" + name + "</b>";
                 }
@@ -257,7 +256,7 @@ namespace ImageStoreNET.Controls
                         }
 
                         name = "";
-                        if ((displayFlags & AlbumTreeFlags.DisplayLocalName) > 0)
+                        if ((displayFlags & AlbumTreeFlags.DisplayOriginalName) > 0)
                         {
                             name += category.Name;
                             if ((displayFlags & AlbumTreeFlags.DisplayTranslatedName) > 0 && category.Name != category.TranslatedName)
@@ -276,7 +275,7 @@ namespace ImageStoreNET.Controls
 
                         name = Server.HtmlEncode(name);
 
-                        if ((displayFlags & AlbumTreeFlags.DisplayBold) > 0)
+                        if ((displayFlags & AlbumTreeFlags.DisplayBoldName) > 0)
                         {
                             name = "<b>" + name + "</b>";
                         }

@@ -11,6 +11,7 @@ namespace ImageStoreNET.Admin
 	using ImageStoreNET.Classes;
 	
 	using EPiServer;
+	using DataFactory = ImageStoreNET.Classes.Data.DataFactory;
 
 	/// <summary>
 	/// Prompts the user to edit an album according to several options.
@@ -326,7 +327,7 @@ namespace ImageStoreNET.Admin
 				if (AlbumId == 0 && album.ParentAlbumId == DataFactory.Instance.RootAlbum.Id)
 				{
 					AlbumRightsList rights = new AlbumRightsList();
-					AlbumRights r = new AlbumRights(16 + 8 + 4 + 2 + 1, ((EPiServer.DataAbstraction.Sid) CurrentUser).ID, true);
+					AlbumRights r = new AlbumRights(16 + 8 + 4 + 2 + 1, 0, true) { Username = CurrentUser.Name };
 					rights.Add(r);
 					DataFactory.Instance.SetAlbumRights(album.Id, rights, false, false);
 				}

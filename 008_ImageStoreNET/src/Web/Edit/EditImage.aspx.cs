@@ -355,7 +355,7 @@ namespace ImageStoreNET.Edit
                             }
                             if( metaData != null )
                             {
-                                metaData.Value = Request[ tmp[ i ] ];
+                                metaData[null] = Request[ tmp[ i ] ];
                             }
                         }
                     }
@@ -596,14 +596,14 @@ namespace ImageStoreNET.Edit
                 MetaData md = RequestMetaData.GetMetaDataByMetaDataId(l[i].MetaDataId);
                 if (md != null)
                 {
-                    l[i].Value = md.Value;
+                    l[i][null] = md.Value;
                 }
                 else
                 {
                     MetaData original = Image.MetaData.GetMetaDataByMetaDataId(l[i].MetaDataId);
                     if (original != null)
                     {
-                        l[i].Value = original.Value;
+                        l[i][null] = original.Value;
                     }
                 }
             }
@@ -1107,7 +1107,7 @@ namespace ImageStoreNET.Edit
 					if( cvMemberPair.HasChanged ){
 						MetaData iMeta = new MetaData();
 						iMeta.MetaDataId = md.MetaDataId;
-						iMeta.Value = cvMemberPair.NewValue;
+						iMeta[null] = cvMemberPair.NewValue;
 						metaData.Add( iMeta );				
 					}
 				}
@@ -1363,7 +1363,7 @@ window.parent.parent.frames[""IS_Menu""].document.location = menuURL;
 		private MultiSourceInputControl mcMeta;
 		private MultiSourceInputControl mcCategory;
 
-        private int GetAlbumRights( UserSid user , DataObject image ){
+        private int GetAlbumRights( ImageStoreNET.CMS.Data.User user , DataObject image ){
             int albumRights = 0;
 
             if( image.AlbumId > 0 ){

@@ -31,6 +31,12 @@ namespace ImageStoreNET.Edit
         public const string PARAMETER_IMAGENAME = "imageName";
         /// HTTP parameter containing the value to reload the menu frame. Pass the album-id.
         public const string PARAMETER_RELOADMENUALBUM = "reloadMenuAlbum";
+        /// Session key of the album last shown in the image list.
+        public const string SESSION_SELECTEDALBUMID = "IVSelectedAlbumId";
+        /// Session key of the category last shown in the image list.
+        public const string SESSION_SELECTEDCATEGORYID = "IVSelectedCategoryId";
+        /// Session key of the user whose uploaded files were last shown.
+        public const string SESSION_SELECTEDUPLOADUSERID = "IVSelectedUploadUserID";
         #endregion
         #region Properties
         /// <summary>
@@ -46,6 +52,33 @@ namespace ImageStoreNET.Edit
                 }
                 return _reloadMenuAlbum;
             }
+        }
+
+        /// <summary>
+        /// The album last shown in the image list (kept in the session, 0 when none).
+        /// </summary>
+        public int SelectedAlbumId
+        {
+            get { return GetSessionInt(SESSION_SELECTEDALBUMID); }
+            set { Session[SESSION_SELECTEDALBUMID] = value; }
+        }
+
+        /// <summary>
+        /// The category last shown in the image list (kept in the session, 0 when none).
+        /// </summary>
+        public int SelectedCategoryId
+        {
+            get { return GetSessionInt(SESSION_SELECTEDCATEGORYID); }
+            set { Session[SESSION_SELECTEDCATEGORYID] = value; }
+        }
+
+        /// <summary>
+        /// The user whose uploaded files were last shown in the upload album (kept in the session, 0 when all).
+        /// </summary>
+        public int SelectedUploadUserID
+        {
+            get { return GetSessionInt(SESSION_SELECTEDUPLOADUSERID); }
+            set { Session[SESSION_SELECTEDUPLOADUSERID] = value; }
         }
 
         /// <summary>
@@ -127,6 +160,12 @@ namespace ImageStoreNET.Edit
         private int _reloadMenuAlbum = int.MinValue;
         #endregion
         #region Methods
+        private int GetSessionInt(string key)
+        {
+            object value = Session[key];
+            return value is int ? (int)value : 0;
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             if (!CurrentUserIsEditor)

@@ -120,6 +120,8 @@ namespace ImageStoreNET.Admin
 					return AlbumAdminModes.ConversionFormatForm;
 				case "metadata":
 					return AlbumAdminModes.MetaData;
+				case "databaseupdater":
+					return AlbumAdminModes.DataBaseUpdater;
 				default:
 					return AlbumAdminModes.Albums;
 			}

@@ -169,7 +169,7 @@ namespace ImageStoreNET.Admin
 			ConversionFormat conversionFormat;
 			if(conversionFormatID == 0) 
 			{
-			    conversionFormat = new ConversionFormat(0, "", ConversionFormatTypes.Jpeg, 0, 0, 0, true, false);
+			    conversionFormat = new ConversionFormat(0, "", ConversionFormatTypes.Jpeg, 0, 0, 0, true, false, false);
 			} 
 			else 
 			{
@@ -306,7 +306,7 @@ namespace ImageStoreNET.Admin
             
             
 			ConversionFormat cf = new ConversionFormat(SelectedConversionFormatID, tb_name.Text, 
-				cft , height, width, dpi, cb_keepAspectRatio.Checked, false, ICCProfile, compressionQuality);
+				cft , height, width, dpi, cb_keepAspectRatio.Checked, false, false, ICCProfile, compressionQuality, 0m);
 
 			return cf;
 		}

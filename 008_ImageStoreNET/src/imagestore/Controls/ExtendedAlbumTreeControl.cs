@@ -756,8 +756,8 @@ namespace ImageStoreNET.Controls
 		}
 
 
-		UserSid _currentUser;
-		protected UserSid CurrentUser {
+		ImageStoreNET.CMS.Data.User _currentUser;
+		protected ImageStoreNET.CMS.Data.User CurrentUser {
 			get {
 				if (_currentUser == null)
 				{

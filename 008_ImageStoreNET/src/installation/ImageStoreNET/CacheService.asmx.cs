@@ -45,7 +45,7 @@ namespace ImageStoreNET.WS
 		public void Remove(int type, int id)
 		{
 			if (AuthenticateRequest())
-				DataFactory.Instance.UpdateCache(type, id);
+				DataFactory.Instance.UpdateCache((CachUpdateTypes)type, id);
 		}
 		#endregion
 

@@ -190,6 +190,12 @@ namespace ImageStoreNET.Classes.Data
 			return (val != null && val.ToLower().Equals("true"));
 		}
 
+		public bool GetBool(string key, bool defaultValue)
+		{
+			string val = this[key];
+			return val != null ? val.ToLower().Equals("true") : defaultValue;
+		}
+
 		public string GetString(string key)
 		{
 			return GetString(key, null); 

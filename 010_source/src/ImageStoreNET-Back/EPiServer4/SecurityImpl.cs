@@ -33,7 +33,7 @@ namespace ImageVault.EPiServer4
 
 		public bool IsCurrentUserInRole(ImageStoreNET.CMS.Data.UserList groupList) 
 		{
-			ImageStoreNET.CMS.Data.UserList roles = GetUserRoles(CurrentUserSid.Name);
+			ImageStoreNET.CMS.Data.UserList roles = GetUserRoles(CurrentUserSid == null ? EPiServer.Security.AnonymousRole.RoleName : CurrentUserSid.Name);
 			foreach (ImageStoreNET.CMS.Data.User role in roles)
 				if (groupList.Contains(role)) 
 				{
@@ -44,7 +44,7 @@ namespace ImageVault.EPiServer4
 
 		public ImageStoreNET.CMS.Data.User CurrentUser() 
 		{
-			return new Data.UserImpl(CurrentUserSid.ID);
+			return CurrentUserSid == null ? Anonymous() : new Data.UserImpl(CurrentUserSid.ID);
 		}
 
 		public ImageStoreNET.CMS.Data.User Anonymous() 
@@ -317,7 +317,7 @@ namespace ImageVault.EPiServer4
 
         public string GetCurrentUserLanguage()
         {
-            if (!string.IsNullOrEmpty(CurrentUserSid.Language))
+            if (CurrentUserSid != null && !string.IsNullOrEmpty(CurrentUserSid.Language))
                 return CurrentUserSid.Language;
             else
                 return EPiServer.Global.EPConfig["EPsLanguage"] as string;

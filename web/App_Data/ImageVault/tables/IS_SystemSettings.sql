@@ -34,6 +34,8 @@ BEGIN
 	INSERT INTO IS_SystemSettings (settingName, settingValue, systemSettingType_id, systemsettinggroup_id)
 		SELECT 'AddIdToContentDisposition', 'false', 2, systemsettinggroup_id FROM IS_SystemSettingGroups WHERE name = 'General'
 	INSERT INTO IS_SystemSettings (settingName, settingValue, systemSettingType_id, systemsettinggroup_id)
+		SELECT 'EnableShoppingOrderCD', 'false', 2, systemsettinggroup_id FROM IS_SystemSettingGroups WHERE name = 'General'
+	INSERT INTO IS_SystemSettings (settingName, settingValue, systemSettingType_id, systemsettinggroup_id)
 		SELECT 'LinkIconWidth', '16', 5, systemsettinggroup_id FROM IS_SystemSettingGroups WHERE name = 'Images'
 	INSERT INTO IS_SystemSettings (settingName, settingValue, systemSettingType_id, systemsettinggroup_id)
 		SELECT 'LinkIconHeight', '16', 5, systemsettinggroup_id FROM IS_SystemSettingGroups WHERE name = 'Images'

@@ -27,7 +27,7 @@ namespace ImageVault.EPiServer5.Mirroring
 
         public FileInfo GetExportingFile(RawProperty rawProperty)
         {
-            return ImageHandler.ParseUrlAndGetImage(rawProperty.Value).File;
+            return ImageStoreNET.PluginStartup.ParseUrlAndGetImage(rawProperty.Value);
         }
 
         public string GetVirtualFilename(RawProperty rawProperty)
@@ -64,7 +64,7 @@ namespace ImageVault.EPiServer5.Mirroring
 
             UrlBuilder ub = UrlBuilder.ParseUrl(val);
             
-            if (ub.StorageType != ImageStorageTypes.Database)
+            if (ub.StorageType != ImageStorageTypes.Original)
             {
                 // Change file name to possible new destination.
                 if (querystring.Contains("~" + ub.Id + "~"))
@@ -133,10 +133,10 @@ namespace ImageVault.EPiServer5.Mirroring
             }
 
             UrlBuilder ub = UrlBuilder.ParseUrl(val);
-            if (ub.StorageType == ImageStorageTypes.File)
-                return ImageStorageTypes.File;
+            if (ub.StorageType == ImageStorageTypes.External)
+                return ImageStorageTypes.External;
             else
-                return ImageStorageTypes.Database;
+                return ImageStorageTypes.Original;
         }
 
         public ConversionFormat GetExportConversionFormat(RawProperty rawProperty)

@@ -73,7 +73,7 @@ namespace ImageVault.EPiServer5.Mirroring
 				return rawProperty;
 			}
 			int albumId = int.Parse(rawProperty.Value);
-			Album a = DataFactory.Instance.GetAlbum(albumId, DataFactory.Instance.SystemUser, EffectiveAlbumRights.Invalid, false);
+			Album a = DataFactory.Instance.GetAlbum(albumId, DataFactory.Instance.SystemUser, EffectiveAlbumRights.None, false);
 			string n = a.Name;
 			while (a.ParentAlbum != null)
 			{
@@ -85,7 +85,7 @@ namespace ImageVault.EPiServer5.Mirroring
 		}
 		public ImageStorageTypes GetImportImageStorageTypes(RawProperty rawProperty)
 		{
-			return ImageStorageTypes.Default;
+			return ImageStorageTypes.Original;
 		}
 
 		public ConversionFormat GetExportConversionFormat(RawProperty rawProperty)

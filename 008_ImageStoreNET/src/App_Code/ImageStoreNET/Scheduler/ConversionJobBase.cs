@@ -140,8 +140,8 @@ namespace ImageStoreNET.Scheduler
                                     if(convertedDataObject != null && !convertedDataObject.Changed)
                                     {
                                         // Check also that the file really exists in the file system.
-                                        var filename = DataFactory.Instance.ConversionFormatImageFolder.FullName + "\\" +
-                                                       conversionFormat.ConversionFormatId + "\\" + convertedDataObject.Path;
+                                        var filename = DataFactory.Instance.ConversionFormatImageFolder.FullName + "/" +
+                                                       conversionFormat.ConversionFormatId + "/" + convertedDataObject.Path;
                                         if (File.Exists(filename))
                                         {
                                             if (Log.IsDebugEnabled)
@@ -160,8 +160,8 @@ namespace ImageStoreNET.Scheduler
                                     }
 
                                     // Check if file exists in Storage.
-                                    var filename = DataFactory.Instance.ConversionFormatImageFolder.FullName + "\\" +
-                                                   conversionFormat.ConversionFormatId + "\\" + convertedDataObject.Path;
+                                    var filename = DataFactory.Instance.ConversionFormatImageFolder.FullName + "/" +
+                                                   conversionFormat.ConversionFormatId + "/" + convertedDataObject.Path;
                                     if (!File.Exists(filename))
                                     {
                                         continue;

@@ -4,10 +4,8 @@ using Se.AlteTec;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.Exceptions;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.MasterPages;
-using Log4NetX;
 
 namespace ImageStoreNET.Edit
 {

@@ -13,11 +13,9 @@ using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using ImageStoreNET.Classes.Exceptions;
 using ImageStoreNET.Controls;
 using ImageStoreNET.MasterPages;
 
-using Log4NetX;
 using ImageVaultOfficeData;
 
 namespace ImageStoreNET.Edit

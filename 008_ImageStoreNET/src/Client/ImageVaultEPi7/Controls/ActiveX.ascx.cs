@@ -9,7 +9,6 @@ using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
 using ImageStoreNET.Classes.Util;
-using ImageStoreNET.Controls.Dialogs;
 
 namespace ImageStoreNET.Controls 
 {

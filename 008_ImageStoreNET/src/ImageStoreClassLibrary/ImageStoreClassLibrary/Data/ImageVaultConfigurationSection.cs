@@ -291,6 +291,19 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
+        [ConfigurationProperty("CryptoIV", DefaultValue = "CRYPTO_IV_PLACEHOLDER", IsRequired = false)]
+        public string CryptoIV
+        {
+            get
+            {
+                return (string)this["CryptoIV"];
+            }
+            set
+            {
+                this["CryptoIV"] = value;
+            }
+        }
+
         [ConfigurationProperty("ExportImageVaultProperties", IsRequired = false)]
         [StringValidator(InvalidCharacters = "~!@#$%^&*()[]{}/;'\"|", MinLength = 0, MaxLength = 255)]
         public string ExportImageVaultProperties

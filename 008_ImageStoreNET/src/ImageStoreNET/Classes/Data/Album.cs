@@ -7,6 +7,12 @@ namespace ImageStoreNET.Classes.Data
 {
 	public class Album
 	{
+		public const int UploadAlbumIndex = ConstantStore.UploadAlbumID;
+		public const int ArchiveAlbumIndex = ConstantStore.ArchiveAlbumID;
+		public const int ShoppingAlbumIndex = ConstantStore.ShoppingAlbumID;
+		public const int MyFilesAlbumIndex = ConstantStore.PersonalAlbumID;
+		public const int FavoriteAlbumIndex = ConstantStore.FavoritesAlbumID;
+
         private int _nrOfCategories = Int32.MinValue;
 		private int _notifyDaysBeforeArchive = -1;
 		private int _parentAlbumId = -1;

@@ -437,12 +437,12 @@ namespace ImageStoreNET.Classes.Handlers
                 int imgSize = img.Width > img.Height ? img.Width : img.Height;
                 ImageRight rights = GetRights(dataObjectId, -1, imgSize);
 
-                if (rights == ImageRight.None)
+                if (rights == ImageRight.Forbidden)
                 {
                     EditedViewRightCache[filePath] = false;
                     throw new ForbiddenException("Authentication missing.");
                 }
-                if ((rights & ImageRight.ViewOriginal) > 0)
+                if ((rights & ImageRight.EveryoneAllowed) > 0)
                 {
                     EditedViewRightCache[filePath] = true;
                 }
@@ -474,7 +474,7 @@ namespace ImageStoreNET.Classes.Handlers
 
             ImageRight rights = GetRights(dataObjectId, conversionFormatId);
 
-            if (rights == ImageRight.None)
+            if (rights == ImageRight.Forbidden)
             {
                 try
                 {
@@ -509,12 +509,12 @@ namespace ImageStoreNET.Classes.Handlers
 
             }
 
-            if (rights == ImageRight.None)
+            if (rights == ImageRight.Forbidden)
             {
                 ViewRightCache.Set(dataObjectId, conversionFormatId, false);
                 throw new ForbiddenException("Authentication missing.");
             }
-            else if ((rights & ImageRight.ViewOriginal) > 0)
+            else if ((rights & ImageRight.EveryoneAllowed) > 0)
             {
                 ViewRightCache.Set(dataObjectId, conversionFormatId, true);
             }
@@ -534,7 +534,7 @@ namespace ImageStoreNET.Classes.Handlers
             res.Clear();
             res.ClearHeaders();
             res.StatusCode = code;
-            res.StatusDescription = description;
+            res.StatusDescription = description.Replace("\r", " ").Replace("\n", " ");
             res.ContentType = "text/html";
         }
 

@@ -8,10 +8,8 @@ namespace ImageStoreNET.Edit
 	using System.Web.SessionState;
 	using System.Security.Principal;
 	using ImageStoreNET.Controls;
-	using ImageStoreNET.Controls.ImageGeneratorEditor.Editor;
 	using ImageStoreNET.Classes;
 	using ImageStoreNET.Classes.Data;
-	using ImageStoreNET.Classes.Configuration;
 	using ImageStoreNET.Classes.Util;
 	using ImageStoreNET.Classes.Web.UI;
 	using System.Collections;
@@ -23,7 +21,7 @@ namespace ImageStoreNET.Edit
 	/// <summary>
 	/// Summary description for ShowImage.
 	/// </summary>
-	public class ShowImage2 : ImageStoreNET.Classes.Web.UI.EditBaseForm
+	public class ShowImage2 : ImageStoreNET.Edit.EditBaseForm
 	{
 		private string _completeQueryString;
 		private string _helpUrl;

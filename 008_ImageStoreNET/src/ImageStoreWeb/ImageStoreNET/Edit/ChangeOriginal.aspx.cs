@@ -13,8 +13,6 @@ using ImageStoreNET.MasterPages;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.Plugins;
-using ImageStoreNET.CMS.Handlers;
 using ImageStoreNET.WS.Ajax;
 using Se.AlteTec;
 

@@ -36,7 +36,7 @@ namespace ImageStoreNET.Scheduler
 			}
 			else
 			{
-				FilePath = ImageStoreNET.Classes.Data.DataFactory.Instance.FileListExportPath + "\\";
+				FilePath = ImageStoreNET.Classes.Data.DataFactory.Instance.FileListExportPath + System.IO.Path.DirectorySeparatorChar;
 			}
 			FilePath += "iv_filelist_" + DateTime.Now.ToString("yyyyMMdd_HHmm") + ".txt";
 

@@ -102,7 +102,7 @@ namespace ImageStoreNET.Edit
 			                        if (searchMetadata != null)
 			                        {
 			                            searchMetadata = new MetaData(searchMetadata.MetaDataId, searchMetadata.DataObjectId, searchMetadata.Name, searchMetadata.Description, searchMetadata.MustBeEntered, searchMetadata.DefaultShow, searchMetadata.MetaDataType.MetaDataTypeId);
-			                            searchMetadata.Value = metadataValue;
+			                            searchMetadata[null] = metadataValue;
                                         searchMetadata.SearchCondition = SearchConditions.GreaterOrEqual;
 
 			                            this._metaDataSearchCondition.Add(searchMetadata);
@@ -136,7 +136,7 @@ namespace ImageStoreNET.Edit
 			                        if (searchMetadata != null)
 			                        {
 			                            searchMetadata = new MetaData(searchMetadata.MetaDataId, searchMetadata.DataObjectId, searchMetadata.Name, searchMetadata.Description, searchMetadata.MustBeEntered, searchMetadata.DefaultShow, searchMetadata.MetaDataType.MetaDataTypeId);
-			                            searchMetadata.Value = metadataValue;
+			                            searchMetadata[null] = metadataValue;
 			                            searchMetadata.SearchCondition = SearchConditions.LesserOrEqual;
 
 			                            this._metaDataSearchCondition.Add(searchMetadata);
@@ -155,7 +155,7 @@ namespace ImageStoreNET.Edit
 			                        if (searchMetadata != null)
 			                        {
 			                            searchMetadata = new MetaData(searchMetadata.MetaDataId, searchMetadata.DataObjectId, searchMetadata.Name, searchMetadata.Description, searchMetadata.MustBeEntered, searchMetadata.DefaultShow, searchMetadata.MetaDataType.MetaDataTypeId);
-			                            searchMetadata.Value = metadataValue;
+			                            searchMetadata[null] = metadataValue;
 			                            if (this.Request.Params[PARAMETER_METADATACONDITIONKEY + metadataId] != null)
 			                            {
 			                                searchMetadata.SearchCondition = ConstantStore.GetSearchCondition(this.Request.Params[PARAMETER_METADATACONDITIONKEY + metadataId]);							

@@ -8,10 +8,8 @@ namespace ImageStoreNET.Edit
 	using System.Web.Hosting;
 	using System.Web.SessionState;
 	using ImageStoreNET.Controls;
-	using ImageStoreNET.Controls.ImageGeneratorEditor.Editor;
 	using ImageStoreNET.Classes;
 	using ImageStoreNET.Classes.Data;
-	using ImageStoreNET.Classes.Configuration;
 	using ImageStoreNET.Classes.Util;
 	using ImageStoreNET.Classes.Web.UI;
 	using Se.AlteTec;
@@ -20,7 +18,7 @@ namespace ImageStoreNET.Edit
 	/// <summary>
 	/// Summary description for ShowImages.
 	/// </summary>
-	public class ShowImages : ImageStoreNET.Classes.Web.UI.EditBaseForm
+	public class ShowImages : ImageStoreNET.Edit.EditBaseForm
 	{
 		protected System.Web.UI.WebControls.Label ImagesLabel;
 		protected System.Web.UI.WebControls.Label lblErrorMessage;
@@ -166,7 +164,7 @@ namespace ImageStoreNET.Edit
 						SelectedUploadUserID = AlbumId;
 						if ( DataFactory.Instance.GetEffectiveRights( RightsType.UploadAlbumAdmin, CurrentUser ).Value == 0 )
 						{
-							SelectedUploadUserID = CurrentUser.ID;
+							SelectedUploadUserID = 0; // GetImages keeps a user without UploadAlbumAdmin rights to his own uploads
 						}
 						else if ( CategoryId > 0 )
 						{

@@ -14,7 +14,7 @@ namespace ImageStoreNET.Edit
 	/// <summary>
 	/// Summary description for Top.
 	/// </summary>
-	public class Top : ImageStoreNET.Classes.Web.UI.EditBaseForm
+	public class Top : ImageStoreNET.Edit.EditBaseForm
 	{
 
 		protected ImageStoreNET.Classes.Web.UI.Translate Translate1;

@@ -10,7 +10,6 @@ using ImageStoreNET.Classes.Util;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Edit;
-using ImageStoreNET.Dialogs;
 using ViewModes = ImageStoreNET.Classes.Data.ViewModes;
 using Se.AlteTec;
 

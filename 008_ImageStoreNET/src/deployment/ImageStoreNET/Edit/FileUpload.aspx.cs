@@ -173,7 +173,7 @@ namespace ImageStoreNET.Edit
 
 					if ((ApplicationMode & ApplicationModes.ImageBrowser) > 0 && !SaveToImageVault)
 					{
-						UrlBuilder builder = new UrlBuilder();
+						UrlBuilder builder = UrlBuilder.Create();
 						builder.StorageType = ImageStorageTypes.Temporary;
 						builder.Filename = targetFile.Name;
 						string url = "EditMainFrameset.aspx?showPage=ShowImage2.aspx&applicationMode=" + (int)ApplicationMode;
@@ -187,7 +187,7 @@ namespace ImageStoreNET.Edit
 					else
 					{
 						//save new upload-image
-						ImageID = DataFactory.Instance.FinalizeUpload(targetFile, CurrentUser.ID, origialFileName);
+						ImageID = DataFactory.Instance.FinalizeUpload(targetFile, CurrentUser.Name, origialFileName);
 						pnlLoadUploadAlbum.Visible = true;
 					}
 				}

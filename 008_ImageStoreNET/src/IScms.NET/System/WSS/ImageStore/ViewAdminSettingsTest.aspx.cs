@@ -2,13 +2,9 @@ using System;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Util;
 using ImageStoreNET.CMS.Data;
-using ImageStoreNET.CMS.Data.CmsDataType;
-using ImageStoreNET.Interfaces;
-using ImageVaultFacade;
 using ImageStoreNET.Classes.Handlers;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using ImageStoreNET.Classes.Data.Filters;
 using System.Web.UI;
 
 namespace ImageStoreNET
@@ -35,12 +31,12 @@ namespace ImageStoreNET
 
             string rights = "<tr>" +
                 "<td>" + album.AlbumTranslatedPath + "</td>" +
-                "<td>" + ((AlbumRights.AccessRight & effectiveRights) > 0) + "</td>" +
-                "<td>" + ((AlbumRights.Edit & effectiveRights) > 0) + "</td>" +
-                "<td>" + ((AlbumRights.Upload & effectiveRights) > 0) + "</td>" +
-                "<td>" + ((AlbumRights.Download & effectiveRights) > 0) + "</td>" +
-                "<td>" + ((AlbumRights.Publish & effectiveRights) > 0) + "</td>" +
-                "<td>" + ((AlbumRights.Readonly & effectiveRights) > 0) + "</td>" + 
+                "<td>" + ((EffectiveAlbumRights.Use & effectiveRights) > 0) + "</td>" +
+                "<td>" + ((EffectiveAlbumRights.Change & effectiveRights) > 0) + "</td>" +
+                "<td>" + ((EffectiveAlbumRights.Move & effectiveRights) > 0) + "</td>" +
+                "<td>" + ((EffectiveAlbumRights.View & effectiveRights) > 0) + "</td>" +
+                "<td>" + ((EffectiveAlbumRights.Administer & effectiveRights) > 0) + "</td>" +
+                "<td>" + ((EffectiveAlbumRights.View & effectiveRights) > 0) + "</td>" + 
                 "</tr>";
 
             return rights;

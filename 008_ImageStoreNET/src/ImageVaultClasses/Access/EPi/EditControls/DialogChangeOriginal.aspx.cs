@@ -264,7 +264,7 @@ namespace ImageStoreNET.Edit
 						NewFile = newFileInfo.Name;
 						
 						postedFile.SaveAs( newFileInfo.FullName );
-						ImageStoreNET.Classes.Util.UrlBuilder urlB = new ImageStoreNET.Classes.Util.UrlBuilder();
+						ImageStoreNET.Classes.Util.UrlBuilder urlB = ImageStoreNET.Classes.Util.UrlBuilder.Create();
 						urlB.Filename = newFileInfo.Name;
 						urlB.ConversionFormatId = ImageStoreNET.Classes.Data.DataFactory.Instance.BigThumbnailFormat.ConversionFormatId;
 						urlB.StorageType = ImageStoreNET.Classes.Data.ImageStorageTypes.Temporary;

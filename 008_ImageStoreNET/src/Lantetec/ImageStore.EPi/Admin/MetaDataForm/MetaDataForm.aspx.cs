@@ -5,8 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Data;
-using ImageStoreNET.Classes.FileHandling;
-using ImageStoreNET.Classes.ImageHandling;
 using ImageStoreNET.Classes.Web.UI;
 using Se.AlteTec;
 

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes;
 using ImageStoreNET.Classes.Handlers;
-using ImageStoreNET.Classes.ImageManipulation;
 using ImageStoreNET.CMS;
 using System.Collections;
 

@@ -49,7 +49,7 @@ namespace ImageStoreNET.Admin
 						// to handle. At least child albums.
 						_requestedAlbum = new Album(lazy.Name, lazy.Id);
 						_requestedAlbum.Left = lazy.Left;
-						_requestedAlbum.Rights = Rights.View;
+						_requestedAlbum.Rights = (byte)EffectiveAlbumRights.View;
 						_requestedAlbum.TranslatedName = lazy.TranslatedName;
 						_requestedAlbum.ParentAlbumId = lazy.ParentAlbumId; // Horizontal level: 0
 
@@ -58,7 +58,7 @@ namespace ImageStoreNET.Admin
 						foreach (Album child in lazyChildAlbums)
 						{
 							Album localChild = new Album(child.Name, child.Id);
-							localChild.Rights = Rights.View;
+							localChild.Rights = (byte)EffectiveAlbumRights.View;
 							localChild.NrOfCategories = 0;
 							localChild.TranslatedName = child.TranslatedName;
 							localChild.Left = child.Left;

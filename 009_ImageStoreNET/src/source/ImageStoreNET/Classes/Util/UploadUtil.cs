@@ -5,6 +5,7 @@ using System.Web;
 using System.Web.UI;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Classes.Handlers;
+using ImageStoreNET.CMS.Data;
 
 
 namespace ImageStoreNET.Classes.Util {
@@ -24,10 +25,10 @@ namespace ImageStoreNET.Classes.Util {
         /// <param name="filename"></param>
         /// <param name="user"></param>
         /// <returns></returns>
-        public static string BeginUpload(string filename, Identity user) {           
+        public static string BeginUpload(string filename, User user) {           
             FileInfo file = DataFactory.Instance.GetUploadFile(user, null, filename);
             try {
-                System.Web.HttpRuntime.Cache.Add(user.EPiUsername+"_upload_" + file.Name, filename, null, DateTime.Now.AddDays(1), TimeSpan.Zero, System.Web.Caching.CacheItemPriority.Normal, null);
+                System.Web.HttpRuntime.Cache.Add(user.Name+"_upload_" + file.Name, filename, null, DateTime.Now.AddDays(1), TimeSpan.Zero, System.Web.Caching.CacheItemPriority.Normal, null);
                 //persist the file on disk
                 FileStream fs = new FileStream(file.FullName, FileMode.CreateNew);
                 fs.Close();
@@ -38,7 +39,7 @@ namespace ImageStoreNET.Classes.Util {
 			return file.Name;
         }
 
-        public static void UploadChunk(string uploadID, byte[] dataBuffer, ImageStoreNET.Classes.Data.Identity user) {
+        public static void UploadChunk(string uploadID, byte[] dataBuffer, User user) {
             BinaryWriter writer = null;
             try {
                 FileInfo file = DataFactory.Instance.GetUploadFile(user, uploadID, null);
@@ -51,6 +52,25 @@ namespace ImageStoreNET.Classes.Util {
                     writer.Close();
                 }
             }
+        }
+
+        /// <summary>
+        /// Ends an upload begun with BeginUpload: stores the uploaded file under the name it was begun with.
+        /// Returns the id of the new data object.
+        /// </summary>
+        /// <param name="uploadID"></param>
+        /// <param name="user"></param>
+        /// <returns></returns>
+        public static int FinalizeUpload(string uploadID, User user) {
+            FileInfo file = DataFactory.Instance.GetUploadFile(user, uploadID, null);
+            string key = user.Name + "_upload_" + file.Name;
+            string originalFilename = System.Web.HttpRuntime.Cache[key] as string;
+            if (originalFilename == null) {
+                originalFilename = file.Name;
+            }
+            int id = DataFactory.Instance.FinalizeUpload(file, user.Name, Path.GetFileName(originalFilename));
+            System.Web.HttpRuntime.Cache.Remove(key);
+            return id;
         }
     }
 }

@@ -382,6 +382,11 @@ namespace ImageStoreNET.Developer.WebControls
             }
         }
 
+        public override IPropertyControl CreatePropertyControl()
+        {
+            return new PropertyComplexMediaControl();
+        }
+
         public EPiServer.Core.TableRowLayout RowLayout
         {
             get

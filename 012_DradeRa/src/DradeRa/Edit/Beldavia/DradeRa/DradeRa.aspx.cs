@@ -760,7 +760,7 @@ namespace DradeRa.Edit.Beldavia.DradeRa
 <script language=JavaScript>
 	var callback = eval( 'parent." + CallbackFunction +@"' );
 	if( callback ){
-		callback( '" + JsStringEncode(Convert.ToString(pd.Property["PageLinkURL"])) +@"' );
+		callback( '" + JsStringEncode(pd == null ? null : Convert.ToString(pd.Property["PageLinkURL"])) +@"' );
 	}
 </script>
 "));

@@ -41,7 +41,7 @@ namespace DradeRa.Edit.Beldavia.DradeRa
 		void IInitializableTool.Initialize(HtmlEditor editor)
 		{ 
 
-			LEConfig.CurrentUserLanguage = CultureInfo.CurrentCulture.Name;
+			LEConfig.CurrentUserLanguage = CultureInfo.CurrentUICulture.Name;
 			
 
 			int pageFolderID = 0;
@@ -76,10 +76,10 @@ namespace DradeRa.Edit.Beldavia.DradeRa
 			string hideLinkImages = "false";
 			string hideLInkText = "false";
 
-			if (editor.CurrentPage.Property[editor.ID + "HideImageLinks"] != null)
+			if (editor.CurrentPage != null && editor.CurrentPage.Property[editor.ID + "HideImageLinks"] != null)
 				hideLinkImages = "true";
 
-			if (editor.CurrentPage.Property[editor.ID + "HideTextLinks"] != null)
+			if (editor.CurrentPage != null && editor.CurrentPage.Property[editor.ID + "HideTextLinks"] != null)
 				hideLInkText = "true";
 
 			ClientSideOnClick = string.Format(

@@ -17,7 +17,7 @@ namespace DradeRa.Edit.Beldavia.DradeRa
 
 		bool IToolValidator.ValidateToolCreation(HtmlEditor editor, ToolBase tool) 
 		{
-			if( editor.CurrentPage.Property[editor.ID + "HideBeldaviaLinkEditor"] != null && (tool as DradeRaPlugin) != null)
+			if( editor.CurrentPage != null && editor.CurrentPage.Property[editor.ID + "HideBeldaviaLinkEditor"] != null && (tool as DradeRaPlugin) != null)
 			{
 				return false;
 			}

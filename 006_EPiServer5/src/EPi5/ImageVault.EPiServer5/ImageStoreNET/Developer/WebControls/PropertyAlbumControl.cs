@@ -1,7 +1,6 @@
 namespace ImageStoreNET.Developer.WebControls
 {
     using ImageStoreNET;
-    using ImageStoreNET.Administration.WebControls;
     using ImageStoreNET.Classes.Data;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;

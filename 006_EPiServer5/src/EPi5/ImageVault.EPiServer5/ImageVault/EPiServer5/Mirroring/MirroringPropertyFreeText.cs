@@ -78,18 +78,18 @@ namespace ImageVault.EPiServer5.Mirroring
                         UrlBuilder ub = UrlBuilder.ParseUrl(attribute.Value);
 
                         FileInfo tempFI;
-                        if (ub.Id > 0 && ub.StorageType != ImageStorageTypes.Disk)
+                        if (ub.Id > 0 && ub.StorageType != ImageStorageTypes.External)
                         {
                             UrlBuilder newUb = UrlBuilder.Create();
                             newUb.Id = ub.Id;
 
-                            var iii = ImageHandler.ParseUrlAndGetImage(newUb.ToString());
-                            tempFI = iii.File;
+                            var iii = ImageStoreNET.PluginStartup.ParseUrlAndGetImage(newUb.ToString());
+                            tempFI = iii;
                         }
                         else
                         {
-                            var iii = ImageHandler.ParseUrlAndGetImage(ub.ToString());
-                            tempFI = iii.File;
+                            var iii = ImageStoreNET.PluginStartup.ParseUrlAndGetImage(ub.ToString());
+                            tempFI = iii;
                         }
 
                         return tempFI;
@@ -163,7 +163,7 @@ namespace ImageVault.EPiServer5.Mirroring
                     {
                         attribute.Value = attribute.Value.Substring(0, attribute.Value.IndexOf("?exp="));
                         UrlBuilder ub = UrlBuilder.ParseUrl(attribute.Value);
-                        if (ub.StorageType == ImageStorageTypes.Disk)
+                        if (ub.StorageType == ImageStorageTypes.External)
                         {
                             ub.Filename = newId;
                             ub.Id = -1;
@@ -171,7 +171,7 @@ namespace ImageVault.EPiServer5.Mirroring
                         }
                         else
                         {
-                            ub.StorageType = ImageStorageTypes.DataBase;
+                            ub.StorageType = ImageStorageTypes.Original;
                             ub.Filename = "";
                             try
                             {
@@ -306,18 +306,18 @@ namespace ImageVault.EPiServer5.Mirroring
 
                     attribute.Value = attribute.Value.Substring(0, attribute.Value.IndexOf("?exp="));
                     UrlBuilder ub = UrlBuilder.ParseUrl(attribute.Value);
-                    if (ub.StorageType == ImageStorageTypes.Disk)
+                    if (ub.StorageType == ImageStorageTypes.External)
                     {
                         return ub.StorageType;
                     }
                     else
                     {
-                        return ImageStorageTypes.DataBase;
+                        return ImageStorageTypes.Original;
                     }
                 }
             }
 
-            return ImageStorageTypes.DataBase;
+            return ImageStorageTypes.Original;
         }
 
         public ConversionFormat GetExportConversionFormat(EPiServer.Core.RawProperty rawProperty)

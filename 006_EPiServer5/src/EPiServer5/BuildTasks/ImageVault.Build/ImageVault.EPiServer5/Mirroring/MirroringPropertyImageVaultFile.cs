@@ -34,7 +34,7 @@ namespace ImageVault.EPiServer5.Mirroring
 			{
 				UrlBuilder ub = UrlBuilder.Create();
 				ub.Id = id;
-				file = ImageHandler.ParseUrlAndGetImage( ub.ToString() ).File;
+				file = ImageStoreNET.PluginStartup.ParseUrlAndGetImage( ub.ToString() );
 			}
 
 			return file;

@@ -124,7 +124,7 @@ namespace ImageStoreNET.Classes.Util {
 						Log.Debug("Name randomized '" + result.FullName + "'");
 					}					
 				}
-				string sourceFilePath = DataFactory.TempImageFolder.FullName + "\\" + SystemSessionID + "\\" + tempFilename;
+				string sourceFilePath = DataFactory.TempImageFolder.FullName + "/" + SystemSessionID + "/" + tempFilename;
 				if (!File.Exists(result.FullName)) {
 					File.Move(sourceFilePath, result.FullName);
 				}
@@ -401,7 +401,7 @@ namespace ImageStoreNET.Classes.Util {
 				file = new FileInfo(server.MapPath(filename));
 			}
 			if(!file.Exists) {
-				file = new FileInfo(DataFactory.ImageFolder.FullName + "\\" + filename);
+				file = new FileInfo(DataFactory.ImageFolder.FullName + "/" + filename);
 			}
 			return Data.DataFactory.Instance.CopyToTemp(file, user.Name, UrlBuilder.ParseImageScopes(scope)).Name;
 		}

@@ -429,7 +429,7 @@ namespace ImageStoreNET.WS.Ajax
 
 					UrlBuilder ub = UrlBuilder.Create();
 					ub.Filename = pathToImage;
-					ub.StorageType = (copyToEdited) ? ImageStorageTypes.Editing : ImageStorageTypes.ShowWizard; // ShowWizard = Temp (same temp path as when editing cropping and zooming)
+					ub.StorageType = (copyToEdited) ? ImageStorageTypes.Edited : ImageStorageTypes.Temporary; // ShowWizard = Temp (same temp path as when editing cropping and zooming)
 					ub.Id = fileID;
 					ub.ConversionFormatType = cFormat.ConversionFormatType;
 

@@ -149,6 +149,10 @@ namespace ImageStoreNET.Developer.WebControls {
             }
         }
 
+        public override IPropertyControl CreatePropertyControl() {
+            return new PropertyFileControl();
+        }
+
         public TableRowLayout RowLayout {
             get {
                 return TableRowLayout.Default;

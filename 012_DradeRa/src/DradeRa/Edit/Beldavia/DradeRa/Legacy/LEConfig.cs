@@ -19,7 +19,10 @@ namespace DradeRa.Edit.Beldavia.DradeRa.Legacy
 			get
 			{
 
-			   if(!String.IsNullOrEmpty(_currentUserLanguage))
+			   System.Web.HttpCookie own = System.Web.HttpContext.Current == null ? null : System.Web.HttpContext.Current.Request.Cookies[PARAMETER_LANG];
+			   if(own != null && !String.IsNullOrEmpty(own.Value))
+					return own.Value;
+			   else if(!String.IsNullOrEmpty(_currentUserLanguage))
 					return _currentUserLanguage;
 				else
 					return "en";
@@ -27,9 +30,9 @@ namespace DradeRa.Edit.Beldavia.DradeRa.Legacy
 			set
 			{
 				System.Web.HttpCookieCollection c =  System.Web.HttpContext.Current.Request.Cookies;
-				if( c[PARAMETER_LANG] == null || value != _currentUserLanguage)
+				if( c[PARAMETER_LANG] == null || value != c[PARAMETER_LANG].Value)
 				{
-					System.Web.HttpCookie cookie = new System.Web.HttpCookie(PARAMETER_LANG,CultureInfo.CurrentUICulture.Name);
+					System.Web.HttpCookie cookie = new System.Web.HttpCookie(PARAMETER_LANG,value);
 					cookie.Expires = System.DateTime.Now.Add(new System.TimeSpan(1, 0, 0, 0));
 					System.Web.HttpContext.Current.Response.Cookies.Add(cookie);
 				}
@@ -76,7 +79,14 @@ namespace DradeRa.Edit.Beldavia.DradeRa.Legacy
 
 		public static PageData GetPage(EPiServer.Core.PageReference pr)
 		{
-			return EPiServer.Global.EPDataFactory.GetPage(pr, AccessControlList.NoAccess);
+			try
+			{
+				return EPiServer.Global.EPDataFactory.GetPage(pr, AccessControlList.NoAccess);
+			}
+			catch (PageNotFoundException)
+			{
+				return null;
+			}
 		}
 
 		public static string EpiScriptPath 

@@ -211,7 +211,7 @@ namespace ImageStoreNET.Classes.Handlers
 
 				int options = (int)ivDebugEx.Options;
 
-				if ((options & (int)InternalIVDebugOptions.WebServiceURL) > 0)
+				if ((options & (int)InternalIVDebugOptions.WSURL) > 0)
 				{
 					string url = DataFactory.Instance.RealWebServiceURL;
 					context.Response.AddHeader("IV-WS-URL", url ?? "");
@@ -235,7 +235,7 @@ namespace ImageStoreNET.Classes.Handlers
 					context.Response.AddHeader("IV-ImagePathOriginal", DataFactory.Instance.ImagePath);
 				}
 
-				if ((options & (int)InternalIVDebugOptions.ShoppingCartPath) > 0)
+				if ((options & (int)InternalIVDebugOptions.ShoppingPath) > 0)
 				{
 					context.Response.AddHeader("IV-ShoppingOrderPath", DataFactory.Instance.ShoppingOrderFolder.FullName);
 				}
@@ -250,7 +250,7 @@ namespace ImageStoreNET.Classes.Handlers
 					context.Response.AddHeader("IV-EditorGroups", DataFactory.Instance.ImageVaultEditorGroups.ToString(", "));
 				}
 
-				if ((options & (int)InternalIVDebugOptions.Version) > 0)
+				if ((options & (int)InternalIVDebugOptions.IVVersion) > 0)
 				{
 					Type x = GetType();
 					context.Response.AddHeader("IV-Version", x.Assembly.GetName().Version.ToString());
@@ -305,7 +305,7 @@ namespace ImageStoreNET.Classes.Handlers
 					}
 				}
 
-				if ((options & (int)InternalIVDebugOptions.All) > 0)
+				if ((options & (int)InternalIVDebugOptions.WebSettings) > 0)
 				{
 					ImageStoreNET.Classes.Data.ImageVaultConfigurationSettingList configSettings = ImageStoreNET.Classes.Data.DataFactory.Instance.WebSettings;
 					if (configSettings != null)
@@ -357,7 +357,7 @@ namespace ImageStoreNET.Classes.Handlers
 					context.Response.Clear();
 					context.Response.ClearHeaders();
 					context.Response.StatusCode = 404;
-					context.Response.StatusDescription = "File not found" + (internalIVDebug ? ": " + ex.Message : "");
+					context.Response.StatusDescription = "File not found" + (internalIVDebug ? ": " + ex.Message.Replace("\r", " ").Replace("\n", " ") : "");
 				}
 				catch (Exception ex2)
 				{
@@ -694,7 +694,7 @@ namespace ImageStoreNET.Classes.Handlers
 								{
 									var names = new List<string>();
 									for (int i = 0; i < albumRights.Count; i++)
-										if ((albumRights[i].Rights & (int)RoleRights.ReadFile) == (int)RoleRights.ReadFile)
+										if ((albumRights[i].Rights & (int)EffectiveAlbumRights.View) == (int)EffectiveAlbumRights.View)
 											names.Add(albumRights[i].Username.ToLower().Replace("'", ""));
 
 									if (names.Count > 0)
@@ -841,7 +841,7 @@ namespace ImageStoreNET.Classes.Handlers
                             throw new ApplicationException("No dataObject with the id " + ub.Id + " was found");
 						ub.Filename = dataObject.Filename;
 					}
-					else if (ub.StorageType == ImageStorageTypes.Undefined)
+					else if (ub.StorageType == ImageStorageTypes.Undefined || ub.Filename == null)
 					{
                         if (dataObject == null || !(dataObject is DataObject))
                             throw new ApplicationException("No dataObject with the id " + ub.Id + " was found");

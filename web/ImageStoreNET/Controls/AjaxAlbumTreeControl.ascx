@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="ImageStoreNET.Controls.AjaxAlbumTreeControl" %>
+<div id="<%= ClientID %>"></div>

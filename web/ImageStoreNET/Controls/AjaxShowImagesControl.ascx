@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="ImageStoreNET.Controls.AjaxShowImagesControl" %>
+<div id="<%= ClientID %>"></div>

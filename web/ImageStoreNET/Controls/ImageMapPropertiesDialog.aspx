@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="ImageStoreNET.Controls.ImageMapPropertiesDialog" %>
+<html>
+<head><title>ImageVault</title></head>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>

@@ -1,0 +1,4 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="ImageStoreNET.Edit.AddLinks" MasterPageFile="~/ImageStoreNET/MasterPages/IVEditMaster.Master" %>
+<asp:Content ContentPlaceHolderID="FullContent" runat="server">
+	<asp:PlaceHolder ID="plhImages" runat="server" />
+</asp:Content>

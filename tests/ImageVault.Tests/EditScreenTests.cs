@@ -7,7 +7,7 @@ namespace ImageVault.Tests
 {
 	/// <summary>
 	/// The edit-mode screens (issue 12) in the running site: every page opens, and the rules the pages run before the
-	/// licence check of BaseForm.OnLoad (or without it) answer. The site has no login, so a request comes from an
+	/// licence check of BaseForm.OnLoad (or without it) answer. A request without a login comes from an
 	/// anonymous visitor: EditBaseForm turns a visitor outside the ImageVault editor groups away before BaseForm's
 	/// licence check, AdminBaseForm sends one outside the admin groups to NotAuthorized.aspx.
 	/// </summary>
@@ -60,6 +60,20 @@ namespace ImageVault.Tests
 			{
 				Assert.True(HttpStatusCode.OK == mSite.Request("/" + page, null, out body), page + ": " + body);
 				Assert.Contains("<form method=\"post\"", body);
+			}
+		}
+
+		[Fact]
+		public void AnEditorLoggedOnMeetsTheLicenceMessageAndNothingBehindIt()
+		{
+			SiteClient editor = SiteClient.LogOn(mSite, SiteClient.Admin);
+			foreach (string page in new string[] { "/ImageStoreNET/Edit/Top.aspx", "/ImageStoreNET/Edit/ShowImages.aspx?albumId=1" })
+			{
+				byte[] data;
+				Assert.Equal(HttpStatusCode.OK, editor.Get(page, out data));
+				string body = System.Text.Encoding.UTF8.GetString(data);
+				Assert.Contains(LicenceMessage, body);
+				Assert.DoesNotContain("<form", body);
 			}
 		}
 

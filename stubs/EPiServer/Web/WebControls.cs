@@ -270,50 +270,8 @@ namespace EPiServer.WebControls
 	/// Shows the property PropertyName of the current page (EPiServer 4): the property adds its controls
 	/// to this one, in edit mode when EditMode is set.
 	/// </summary>
-	public class Property : CompositeControl
+	public class Property : EPiServer.Web.WebControls.Property
 	{
-		private string _propertyName;
-		private bool _editMode;
-		private PageData _pageData;
-
-		public string PropertyName
-		{
-			get { return _propertyName; }
-			set { _propertyName = value; }
-		}
-
-		public bool EditMode
-		{
-			get { return _editMode; }
-			set { _editMode = value; }
-		}
-
-		/// <summary>
-		/// The page shown: set, else the CurrentPage of the page this control is on.
-		/// </summary>
-		public PageData PageData
-		{
-			get
-			{
-				if (_pageData == null && Page is PageBase)
-				{
-					_pageData = ((PageBase)Page).CurrentPage;
-				}
-				return _pageData;
-			}
-			set { _pageData = value; }
-		}
-
-		public PropertyData InnerProperty
-		{
-			get { return PageData == null ? null : PageData.Property[PropertyName]; }
-		}
-
-		protected override HtmlTextWriterTag TagKey
-		{
-			get { return HtmlTextWriterTag.Span; }
-		}
-
 		protected override void CreateChildControls()
 		{
 			PropertyData property = InnerProperty;

@@ -183,7 +183,8 @@ namespace ImageVault.Tests
 
 				Assert.Equal("", Errors(Perform(step, InstallationProcedureSteps.Database_RunInstallationScript)));
 				Assert.Equal(0, SqlUtil.GetScalarIntValue("SELECT COUNT(*) FROM IS_DataObjects", new System.Data.SqlClient.SqlConnection(step.ConnectionString)));
-				Assert.Equal(step.ConnectionString, Setting(Load(Path.Combine(site, "web.config")), "ImageVaultConnStr"));
+				Assert.Equal(step.ConnectionString, Load(Path.Combine(site, "App_Data/ConnectionStrings.config"))
+					.SelectSingleNode("/connectionStrings/add[@name='ImageVault']/@connectionString").Value);
 			}
 			finally
 			{

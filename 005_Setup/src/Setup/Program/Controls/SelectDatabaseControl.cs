@@ -14,8 +14,8 @@ namespace Installation.Controls
 {
 	/// <summary>
 	/// The SQL Server and its database to install into. The installation runs the installation script of the site
-	/// (App_Data/ImageVault) in the database and stores the connection string in the site's web.config under the key
-	/// WebConfigKey_CustomDatabaseConnectionString.
+	/// (App_Data/ImageVault) in the database and stores the connection string where the site's web.config reads it
+	/// (App_Data/ConnectionStrings.config). The step is shown when WebConfigKey_CustomDatabaseConnectionString is set.
 	/// </summary>
 	public class SelectDatabaseControl : System.Windows.Forms.UserControl, IInstallationWizardStep
 	{
@@ -272,13 +272,20 @@ namespace Installation.Controls
 				if (!SqlUtil.RunInstallationScript(new SqlConnection(ConnectionString), scripts))
 					throw new ApplicationException("The installation script in " + scripts.FullName + " failed");
 
+				// The site's web.config reads its connection strings from App_Data/ConnectionStrings.config; the ImageVault
+				// section names the connection string ImageVault, and the EPiServer host's database is the same one here.
 				XmlDocument doc = new XmlDocument();
-				XmlElement data = doc.CreateElement("configuration");
-				XmlElement setting = doc.CreateElement("add");
-				setting.SetAttribute("key", ConfigurationFactory.Current.WebConfigKey_CustomDatabaseConnectionString);
-				setting.SetAttribute("value", ConnectionString);
-				data.AppendChild(doc.CreateElement("appSettings")).AppendChild(setting);
-				InstallationHelper.WebConfigurationUtil.MergeXmlData(data);
+				XmlElement data = doc.CreateElement("connectionStrings");
+				foreach (string name in new string[] { "ImageVault", "EPiServerDB" })
+				{
+					XmlElement connection = doc.CreateElement("add");
+					connection.SetAttribute("name", name);
+					connection.SetAttribute("connectionString", ConnectionString);
+					connection.SetAttribute("providerName", "System.Data.SqlClient");
+					data.AppendChild(connection);
+				}
+				doc.AppendChild(data);
+				doc.Save(Path.Combine(scripts.Parent.FullName, "ConnectionStrings.config"));
 
 				msg.MessageType = MessageTypes.Ok;
 				worker.SendMessage(msg);

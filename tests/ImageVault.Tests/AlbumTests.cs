@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.Developer;
 using ImageStoreNET.Developer.Core;
@@ -51,7 +52,7 @@ namespace ImageVault.Tests
 			Album intoItsOwnSubAlbum = DataFactory.Instance.RootAlbum.GetIndexedAlbum(paris);
 			intoItsOwnSubAlbum.Name = "Paris renamed";
 			intoItsOwnSubAlbum.ParentAlbumId = louvre;
-			Assert.False(DataFactory.Instance.UpdateAlbum(intoItsOwnSubAlbum));
+			Assert.Throws<SqlException>(() => DataFactory.Instance.UpdateAlbum(intoItsOwnSubAlbum));
 			Assert.Equal("Travel >Paris >>Louvre", Outline(travel));
 		}
 
@@ -61,10 +62,10 @@ namespace ImageVault.Tests
 			int archive = IVDataFactory.NewAlbum("Old", IVDataFactory.RootAlbumId, null);
 			int year = IVDataFactory.NewAlbum("1999", archive, null);
 			int file = _database.AddFile("party.png");
-			DataFactory.Instance.UpdateImage(file, year, null, null);
+			DataFactory.Instance.MoveImage(file, year);
 
 			Assert.Throws<ApplicationException>(() => IVDataFactory.DeleteAlbum(archive));
-			Assert.False(DataFactory.Instance.DeleteAlbum(IVDataFactory.RootAlbumId));
+			DataFactory.Instance.DeleteAlbum(IVDataFactory.RootAlbumId);
 			Assert.NotNull(DataFactory.Instance.RootAlbum.GetIndexedAlbum(year));
 			Assert.True(DataFactory.Instance.DeleteAlbum(archive));
 

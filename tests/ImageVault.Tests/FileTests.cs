@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using ImageStoreNET.Classes.Data;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.Developer;
@@ -67,7 +68,7 @@ namespace ImageVault.Tests
 			DataObject file;
 			DataFactory.Instance.GetDataObject(id, out file);
 			Assert.Equal(album, file.AlbumId);
-			Assert.Equal(new string[] { "Motor", "Sail" }, new string[] { file.Categories[0].Name, file.Categories[1].Name });
+			Assert.Equal(new string[] { "Motor", "Sail" }, new string[] { file.Categories[0].Name, file.Categories[1].Name }.OrderBy(name => name));
 			Assert.Equal("Two boats", file.MetaData.GetMetaDataByMetaDataId(1).Value);
 			Assert.Equal("Two boats", IVDataFactory.GetFile(id, IVAccessLevel.IgnoreAccess).Title);
 		}
@@ -99,11 +100,12 @@ namespace ImageVault.Tests
 			Assert.Equal("first.png", former.OriginalFilename);
 			Assert.Equal(Path.GetFileName(first), former.Filename);
 
-			Assert.True(DataFactory.Instance.DeleteDataObject(id));
-			Assert.False(DataFactory.Instance.GetDataObject(id, out file));
+			Assert.True(DataFactory.Instance.DeleteDataObject(id, DataFactory.Instance.SystemUser));
+			DataFactory.Instance.GetDataObject(id, out file);
+			Assert.Null(file);
 			Assert.False(File.Exists(first));
 			Assert.False(File.Exists(second));
-			Assert.False(DataFactory.Instance.DeleteDataObject(id));
+			Assert.False(DataFactory.Instance.DeleteDataObject(id, DataFactory.Instance.SystemUser));
 		}
 	}
 }

@@ -111,7 +111,7 @@ namespace ImageVault.Tests
 
 			int album = IVDataFactory.NewAlbum("Converted", IVDataFactory.RootAlbumId, null);
 			int file = _database.AddFile("convert.png");
-			DataFactory.Instance.UpdateImage(file, album, null, null);
+			DataFactory.Instance.MoveImage(file, album);
 			string conversion = Run("ConversionJob");
 			Assert.True(conversion == "ConversionJob finished OK", conversion);
 			ConvertedDataObjectList converted = new ConvertedDataObjectList(true);
@@ -141,7 +141,10 @@ namespace ImageVault.Tests
 			DataObject image;
 			DataFactory.Instance.GetDataObject(file, out image);
 			int order;
-			Assert.True(DataFactory.Instance.AddOrder(DataFactory.Instance.SystemUser, out order));
+			// a user orders in a session that ImageVault's pages logged on
+			User buyer = Database.NewUser("olle");
+			Assert.True(DataFactory.Instance.Logon(buyer, "shopping-session"));
+			Assert.True(DataFactory.Instance.AddOrder(buyer, out order));
 			DirectoryInfo orderFolder = DataFactory.Instance.GetShoppingOrderFolder(order);
 			File.Copy(_database.NewImage("order/ordered.png", 30), Path.Combine(orderFolder.FullName, image.Filename));
 			Assert.True(DataFactory.Instance.AddOrderRow(image, 0, order));
@@ -315,7 +318,7 @@ namespace ImageVault.Tests
 			Database.GrantAlbumRights(AnonymousRole.RoleName, album, EffectiveAlbumRights.View);
 			foreach (string name in new string[] { "red.png", "blue.png" })
 			{
-				DataFactory.Instance.UpdateImage(_database.AddFile(name), album, null, null);
+				DataFactory.Instance.MoveImage(_database.AddFile(name), album);
 			}
 			IVFileList list = new IVFileList();
 			list.AlbumId = album;

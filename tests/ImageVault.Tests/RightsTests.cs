@@ -29,7 +29,7 @@ namespace ImageVault.Tests
 			User viewer = Database.NewUser("vera", "Viewers");
 			User stranger = Database.NewUser("otto");
 			int file = _database.AddFile("shared.png");
-			DataFactory.Instance.UpdateImage(file, shared, null, null);
+			DataFactory.Instance.MoveImage(file, shared);
 
 			Assert.Equal((int)(EffectiveAlbumRights.View | EffectiveAlbumRights.Use), DataFactory.Instance.GetDirectUserRights(shared, viewer));
 			Assert.Equal(0, DataFactory.Instance.GetDirectUserRights(secret, viewer));

@@ -49,7 +49,8 @@ namespace ImageVault.Tests
 				Assert.False(DataFactory.Instance.IsDataObjectInUse(file));
 				IVDataFactory.DeleteFile(file);
 				DataObject deleted;
-				Assert.False(DataFactory.Instance.GetDataObject(file, out deleted));
+				DataFactory.Instance.GetDataObject(file, out deleted);
+				Assert.Null(deleted);
 			}
 			finally
 			{

@@ -145,4 +145,101 @@ namespace ImageStoreNET.Classes.Data
 			_ePiID = epiId;
 		}
 	}
+    
+	public class AlbumRightsList : CollectionBase
+	{
+		private RightsList _availableRights;
+
+		public AlbumRights this[int i]
+		{
+			get
+			{
+				return (AlbumRights) List[i];
+			}
+			set
+			{
+				List[i] = value;
+			}
+		}
+        
+		public RightsList AvailableRights { get { return _availableRights; } set { _availableRights = value; } }
+
+		public AlbumRightsList()
+		{
+		}
+
+		public int Add(AlbumRights albumRights)
+		{
+			return List.Add(albumRights);
+		}
+
+		public void Remove(AlbumRights albumRights)
+		{
+			List.Remove(albumRights);
+		}
+
+		public int GetIndex(AlbumRights albumRights)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				if (this[i] == albumRights)
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
+		public void Insert(int index, AlbumRights albumRights)
+		{
+			List.Insert(index, albumRights);
+		}
+
+		/// <summary>
+		/// Returns the total rights as an integer
+		/// </summary>
+		public int ToInt()
+		{
+			int totalRights = 0;
+			foreach(AlbumRights albumRights in this)
+			{
+				totalRights |= albumRights.Rights;
+			}
+			return totalRights;
+		}
+
+		// Type-specific enhancements.
+
+		protected override void OnInsert(int index, object value)
+		{
+			if (! (value is AlbumRights))
+			{
+				throw new ArgumentException("value must be of type AlbumRights.", "value");
+			}
+		}
+
+		protected override void OnRemove(int index, object value)
+		{
+			if (! (value is AlbumRights))
+			{
+				throw new ArgumentException("value must be of type AlbumRights.", "value");
+			}
+		}
+
+		protected override void OnSet(int index, object oldValue, object newValue)
+		{
+			if (! (newValue is AlbumRights))
+			{
+				throw new ArgumentException("newValue must be of type AlbumRights.", "newValue");
+			}
+		}
+
+		protected override void OnValidate(object value)
+		{
+			if (! (value is AlbumRights))
+			{
+				throw new ArgumentException("value must be of type AlbumRights.");
+			}
+		}
+	}
 }

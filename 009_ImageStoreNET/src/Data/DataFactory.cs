@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -9,6 +10,7 @@ using Se.AlteTec.Data;
 using Se.AlteTec.IO;
 using Se.AlteTec.Xml;
 using WebSupergoo.ImageGlue5;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -102,9 +104,9 @@ namespace ImageStoreNET.Classes.Data
 
             if (albumId > 0) {
                 var sql = @"select * from (
-							select user_id as sid, rights, 1 as isUser, album_id from is_imagestoreusers
+							select user_id as sid, rights, 1 as isUser, album_id, (select ID from IS_Users where IS_Users.User_id = is_imagestoreusers.User_id) as identityName from is_imagestoreusers
 							union
-							select group_id as sid, rights, 0 as isUser, album_id from is_imagestoregroups
+							select group_id as sid, rights, 0 as isUser, album_id, (select ID from IS_Groups where IS_Groups.Group_id = is_imagestoregroups.Group_id) as identityName from is_imagestoregroups
 							) as apa where album_id = " + albumId + " order by isUser";
 
                 SqlConnection connection = ImageVaultConnection;
@@ -116,6 +118,7 @@ namespace ImageStoreNET.Classes.Data
                     r = cmd.ExecuteReader();
                     while (r.Read()) {
                         list.Add(new AlbumRights(r.GetByte(1), r.GetInt32(0), r.GetInt32(2) == 1));
+                        list[list.Count - 1].Username = r.IsDBNull(4) ? null : r.GetString(4);
                     }
                 } catch (Exception ex) {
                     var errmsg = ex.Message;
@@ -130,11 +133,11 @@ namespace ImageStoreNET.Classes.Data
                 GetRightsOfType(albumId, availableRights);
                 list.AvailableRights = availableRights;
 
-                var sql = @"select sid, value, isUser, rightsid from (
-								select user_id as sid, 1 as isUser, is_userrights.rightsid as rightsid, name, typeid, value from is_rights 
+                var sql = @"select sid, value, isUser, rightsid, identityName from (
+								select user_id as sid, 1 as isUser, is_userrights.rightsid as rightsid, name, typeid, value, (select ID from IS_Users where IS_Users.User_id = is_userrights.User_id) as identityName from is_rights 
 								inner join is_userrights on is_userrights.rightsid = is_rights.rightsid
 								union
-								select group_id as sid, 0 as isUser, is_grouprights.rightsid as rightsid, name, typeid, value from is_rights 
+								select group_id as sid, 0 as isUser, is_grouprights.rightsid as rightsid, name, typeid, value, (select ID from IS_Groups where IS_Groups.Group_id = is_grouprights.Group_id) as identityName from is_rights 
 								inner join is_grouprights on is_grouprights.rightsid = is_rights.rightsid
 								) as apa where typeid = " + albumId + " order by isUser, sid desc";
 
@@ -155,6 +158,7 @@ namespace ImageStoreNET.Classes.Data
 
                         if (sid != lastSid) {
                             list.Add(new AlbumRights(value, sid, isUser));
+                            list[list.Count - 1].Username = r.IsDBNull(4) ? null : r.GetString(4);
                             var rights = availableRights.GetRightsByRightsId(rid);
                             rights.Value = value;
                             list[list.Count - 1].RightsList.Add(rights);
@@ -177,7 +181,7 @@ namespace ImageStoreNET.Classes.Data
             return list;
         }
 
-        public int GetAlbumRightsForUser(Identity user, int albumId) {
+        public int GetAlbumRightsForUser(User user, int albumId) {
             var album = GetAlbum(albumId, user, EffectiveAlbumRights.View, false);
             if (album != null)
                 return album.Rights;
@@ -206,11 +210,11 @@ namespace ImageStoreNET.Classes.Data
 
                         if (albumRightsList[i].IsUser) {
                             cmd.CommandText = "spAddImageStoreUser";
-                            cmd.Parameters.Add("@UserID", albumRightsList[i].SID);
+                            cmd.Parameters.Add("@UserID", GetIdentityId(connection, albumRightsList[i]));
                             userids.Add("" + albumRightsList[i].SID);
                         } else {
                             cmd.CommandText = "spAddImageStoreGroup";
-                            cmd.Parameters.Add("@GroupID", albumRightsList[i].SID);
+                            cmd.Parameters.Add("@GroupID", GetIdentityId(connection, albumRightsList[i]));
                             groupids.Add("" + albumRightsList[i].SID);
                         }
 
@@ -259,7 +263,7 @@ namespace ImageStoreNET.Classes.Data
                             cmd.CommandText = "spSetRightsForUser";
                             for (int j = 0; j < albumRightsList[i].RightsList.Count; j++) {
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add("@User_Id", albumRightsList[i].SID);
+                                cmd.Parameters.Add("@User_Id", GetIdentityId(connection, albumRightsList[i]));
                                 cmd.Parameters.Add("@RightsId", albumRightsList[i].RightsList[j].RightsId);
                                 cmd.Parameters.Add("@Value", albumRightsList[i].RightsList[j].Value);
                                 cmd.ExecuteNonQuery();
@@ -270,7 +274,7 @@ namespace ImageStoreNET.Classes.Data
 
                             for (int j = 0; j < albumRightsList[i].RightsList.Count; j++) {
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add("@Group_Id", albumRightsList[i].SID);
+                                cmd.Parameters.Add("@Group_Id", GetIdentityId(connection, albumRightsList[i]));
                                 cmd.Parameters.Add("@RightsId", albumRightsList[i].RightsList[j].RightsId);
                                 cmd.Parameters.Add("@Value", albumRightsList[i].RightsList[j].Value);
                                 cmd.ExecuteNonQuery();
@@ -285,8 +289,6 @@ namespace ImageStoreNET.Classes.Data
                 throw new ApplicationException("Exception in DataFactory.SetAlbumRights: " + errmsg, ex);
             }
             finally {
-                Users = null;
-                Groups = null;
                 cmd.Dispose();
                 connection.Close();
             }
@@ -309,9 +311,9 @@ namespace ImageStoreNET.Classes.Data
 
             for (int i = 0; i < list.Count; i++) {
                 if (list[i].IsUser)
-                    userids.Add("" + list[i].SID);
+                    userids.Add("" + GetIdentityId(list[i]));
                 else
-                    groupids.Add("" + list[i].SID);
+                    groupids.Add("" + GetIdentityId(list[i]));
             }
 
             SqlConnection connection = ImageVaultConnection;
@@ -379,11 +381,11 @@ namespace ImageStoreNET.Classes.Data
                         if (list[i].IsUser)
                         {
                             cmd.CommandText = "spDecreaseUserAlbumRights";
-                            cmd.Parameters.Add("@user_id", list[i].SID);
+                            cmd.Parameters.Add("@user_id", GetIdentityId(connection, list[i]));
                         } else
                         {
                             cmd.CommandText = "spDecreaseGroupAlbumRights";
-                            cmd.Parameters.Add("@group_id", list[i].SID);
+                            cmd.Parameters.Add("@group_id", GetIdentityId(connection, list[i]));
                         }
                         cmd.Parameters.Add("@album_id", albumId);
                         cmd.Parameters.Add("@rights", MathUtil.InvertBits(list[i].Rights, 5));
@@ -397,11 +399,11 @@ namespace ImageStoreNET.Classes.Data
                         if (list[i].IsUser)
                         {
                             cmd.CommandText = "spIncreaseUserAlbumRights";
-                            cmd.Parameters.Add("@user_id", list[i].SID);
+                            cmd.Parameters.Add("@user_id", GetIdentityId(connection, list[i]));
                         } else
                         {
                             cmd.CommandText = "spIncreaseGroupAlbumRights";
-                            cmd.Parameters.Add("@group_id", list[i].SID);
+                            cmd.Parameters.Add("@group_id", GetIdentityId(connection, list[i]));
                         }
                         cmd.Parameters.Add("@album_id", albumId);
                         cmd.Parameters.Add("@rights", list[i].Rights);
@@ -436,7 +438,7 @@ namespace ImageStoreNET.Classes.Data
         #region Image Databse
 
         #region Addnewimages
-        public int AddNewImageToDatabase(string filename, string originalFilename, string formatInfo, int userId, XMLSerializableDictionary iptcData)
+        public int AddNewImageToDatabase(string filename, string originalFilename, DataObjectFormatInformation formatInfo, string username, XMLSerializableDictionary iptcData)
         {
             var returnInt = 0;
             SqlConnection connection = ImageVaultConnection;
@@ -449,12 +451,11 @@ namespace ImageStoreNET.Classes.Data
                 SqlParameter p = cmd.Parameters.Add("@DataObject_id", SqlDbType.Int);
                 p.Direction = ParameterDirection.InputOutput;
                 p.Value = 0;
-                cmd.Parameters.Add("@User_id", userId);
+                cmd.Parameters.Add("@Username", username);
                 cmd.Parameters.Add("@path", filename);
                 cmd.Parameters.Add("@Type_id", 1); //Image
                 cmd.Parameters.Add("@Album_id", DBNull.Value);
                 cmd.Parameters.Add("@Name", originalFilename);
-                cmd.Parameters.Add("@FormatInfo", formatInfo);
 
                 connection.Open();
                 cmd.ExecuteNonQuery();
@@ -463,6 +464,9 @@ namespace ImageStoreNET.Classes.Data
 
                 if (returnInt > 0)
                 {
+                    formatInfo.DataObjectID = returnInt;
+                    StoreFormatInformation(connection, formatInfo);
+
                     //Add default metadata
                     cmd.Parameters.Clear();
                     cmd.CommandText = "spAddMetaDataForDataObjects";
@@ -507,7 +511,7 @@ namespace ImageStoreNET.Classes.Data
                     {
                         MetaData md2 = new MetaData();
                         md2.MetaDataId = md.MetaDataId;
-                        md2.Value = item.Value;
+                        md2[null] = item.Value;
                         mdList.Add(md2);
                     }
                 }
@@ -609,12 +613,20 @@ namespace ImageStoreNET.Classes.Data
 
                 foreach (MetaData md in metaData)
                 {
-                    cmd.Parameters.Clear();
-                    cmd.Parameters.Add("@DataObject_id", imageId);
-                    cmd.Parameters.Add("@MetaData_id", md.MetaDataId);
-                    cmd.Parameters.Add("@MetaDataValue", (md.Value == null ? "" : md.Value));
+                    // the value of each language the metadata holds
+                    List<string> languages = md.GetDefinedLanguages();
+                    if (languages.Count == 0)
+                        languages.Add("");
+                    foreach (string language in languages)
+                    {
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.Add("@DataObject_id", imageId);
+                        cmd.Parameters.Add("@MetaData_id", md.MetaDataId);
+                        cmd.Parameters.Add("@MetaDataValue", (md[language] == null ? "" : md[language]));
+                        cmd.Parameters.Add("@Language", language);
 
-                    cmd.ExecuteNonQuery();
+                        cmd.ExecuteNonQuery();
+                    }
                 }
                 cmd.Dispose();
             }
@@ -661,7 +673,7 @@ namespace ImageStoreNET.Classes.Data
 
 		#region Migration
 
-		public int FinalizeUpload(FileInfo uploadFile, int userId, string originalFilename)
+		public int FinalizeUpload(FileInfo uploadFile, string username, string originalFilename)
         {           
             uploadFile.Refresh();
 
@@ -681,22 +693,21 @@ namespace ImageStoreNET.Classes.Data
             uploadFile.CopyTo(newFile.FullName, true);
 
             XMLSerializableDictionary iptcData = null;
-            string formatInfo = null;
+            DataObjectFormatInformation formatInfo = GetImageInformation(newFile);
             if (formatType != null)
             {
                 iptcData = GetImageIPTCData(newFile.Name, ImageStorageTypes.Original, null);
-                formatInfo = GetImageInformation(newFile);
             }
 
-            var returnInt = AddNewImageToDatabase(newFile.Name, originalFilename, formatInfo, userId, iptcData);
+            var returnInt = AddNewImageToDatabase(newFile.Name, originalFilename, formatInfo, username, iptcData);
 
             return returnInt;
         }
 
-        public int FinalizeUpload(string uploadId, Identity user, string originalFilename)
+        public int FinalizeUpload(string uploadId, User user, string originalFilename)
         {
             FileInfo uploadFile = GetUploadFile(user, uploadId, null);
-            return FinalizeUpload(uploadFile, user.IdentityId, originalFilename);
+            return FinalizeUpload(uploadFile, user.Name, originalFilename);
         }
 
         public void RemoveCompressableConvertedImages()
@@ -728,60 +739,18 @@ namespace ImageStoreNET.Classes.Data
         #endregion
 
         #region Imageinformation
-        public string ImageServiceGetImageInformation(string filename, ImageStorageTypes type, Identity user)
+        public DataObjectFormatInformation ImageServiceGetImageInformation(string filename, ImageStorageTypes type, User user)
         {
             FileInfo file = GetFile(filename, type, user);
 
             return GetImageInformation(file);
         }
 
-        internal string GetImageInformation(FileInfo file)
+        internal DataObjectFormatInformation GetImageInformation(FileInfo file)
         {
             file.Refresh();
 
-            XmlDocument xml = new XmlDocument();
-            XmlNode node;
-            Graphic gInfo = new Graphic();
-            gInfo.SetFile(file.FullName);
-
-            xml.LoadXml("<Image></Image>");
-
-            //Format
-            node = xml.CreateNode(XmlNodeType.Element, "Format", "");
-            node.InnerText = gInfo.Format;
-            xml.DocumentElement.AppendChild(node);
-            if (gInfo.Count > 0)
-            {
-                //Width
-                node = xml.CreateNode(XmlNodeType.Element, "Width", "");
-                node.InnerText = gInfo[1].Width.ToString();
-                xml.DocumentElement.AppendChild(node);
-
-                //Height
-                node = xml.CreateNode(XmlNodeType.Element, "Height", "");
-                node.InnerText = gInfo[1].Height.ToString();
-                xml.DocumentElement.AppendChild(node);
-            }
-
-            //Size
-            node = xml.CreateNode(XmlNodeType.Element, "Filesize", "");
-            node.InnerText = ConvertFileSize(file.Length);
-            xml.DocumentElement.AppendChild(node);
-
-            if (gInfo.Count > 0)
-            {
-                //Depth
-                node = xml.CreateNode(XmlNodeType.Element, "Depth", "");
-                node.InnerText = gInfo[1].Depth;
-                xml.DocumentElement.AppendChild(node);
-
-                //Resolution
-                node = xml.CreateNode(XmlNodeType.Element, "Resolution", "");
-                node.InnerText = gInfo[1].Resolution + " dpi";
-                xml.DocumentElement.AppendChild(node);
-            }
-
-            return xml.OuterXml.ToString();
+            return LoadDataObjectFormatInformation(file);
         }
 
         public string GetPhysicalFileInformation(FileInfo file)

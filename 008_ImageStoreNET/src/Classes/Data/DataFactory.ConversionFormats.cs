@@ -53,60 +53,9 @@ namespace ImageStoreNET.Classes.Data
             set { _imageConverter = value; }
         }
 
-        /// <summary>
-        /// Converts a file to a conversion format (through the image converter) into the user's temp folder.
-        /// </summary>
-        /// <param name="filename">The file to convert</param>
-        /// <param name="format">The format to convert to</param>
-        /// <param name="type">The folder of the file</param>
-        /// <param name="user">The user whose temp folder gets the converted file</param>
-        /// <param name="scope">The scope of the image (its image mask)</param>
-        /// <returns>The name of the converted file in the user's temp folder</returns>
-        public string ConvertImage( string filename, ConversionFormat format, ImageStorageTypes type, User user, ImageScopes scope )
-        {
-            FileInfo originalFile = GetFile( filename, type, user );
-            string extension = ConversionFormatTypeFactory.GetFormatExtension( format.ConversionFormatType, originalFile );
-            if ( extension == null )
-            {
-                throw new NotSupportedException( "Can not convert to format " + format.ConversionFormatType + ". Operation aborted." );
-            }
-
-            FileInfo convertedFile = GetTempFile( user, extension );
-            string result = ImageConverter.ConvertImage( format, originalFile.FullName, convertedFile.FullName, scope );
-            if ( Log.IsDebugEnabled )
-            {
-                Log.Debug( "ConvertImage(" + originalFile.FullName + ", " + format.ToString() + ") = " + result );
-            }
-            return string.IsNullOrEmpty( result ) ? convertedFile.Name : Path.GetFileName( result );
-        }
-
         #endregion
 
         #region Conversion formats
-
-        /// <summary>
-        /// All conversion formats, the system formats with them.
-        /// </summary>
-        public ConversionFormatList AllConversionFormats
-        {
-            get
-            {
-                ConversionFormatList conversionFormats = _allConversionFormats;
-                if ( conversionFormats == null )
-                {
-                    lock ( ConversionFormatsLock )
-                    {
-                        conversionFormats = _allConversionFormats;
-                        if ( conversionFormats == null )
-                        {
-                            conversionFormats = LoadConversionFormats();
-                            _allConversionFormats = conversionFormats;
-                        }
-                    }
-                }
-                return conversionFormats;
-            }
-        }
 
         /// <summary>
         /// The format of the icon thumbnails.
@@ -130,59 +79,6 @@ namespace ImageStoreNET.Classes.Data
         public ConversionFormat BigThumbnailFormat
         {
             get { return GetSystemConversionFormat( BigThumbnailFormatName ); }
-        }
-
-        /// <summary>
-        /// Adds (id 0 or less) or updates a conversion format; a new format gets its id.
-        /// </summary>
-        /// <param name="conversionFormat">The conversion format</param>
-        /// <returns>True if it was stored</returns>
-        public bool SetConversionFormat( ConversionFormat conversionFormat )
-        {
-            bool isNew = conversionFormat.ConversionFormatId <= 0;
-            if ( conversionFormat.Name == null )
-            {
-                conversionFormat.Name = SystemConversionFormatName;
-            }
-            lock ( ConversionFormatsLock )
-            {
-                try
-                {
-                    PrepareProcedure( "spUpdateConversionFormat", delegate( SqlCommand cmd )
-                    {
-                        SqlParameter id = cmd.Parameters.Add( "@ConversionFormatId", SqlDbType.Int );
-                        id.Direction = ParameterDirection.InputOutput;
-                        id.Value = conversionFormat.ConversionFormatId;
-                        cmd.Parameters.AddWithValue( "@Name", conversionFormat.Name );
-                        cmd.Parameters.AddWithValue( "@Width", conversionFormat.Width < 1 ? (object)DBNull.Value : conversionFormat.Width );
-                        cmd.Parameters.AddWithValue( "@Height", conversionFormat.Height < 1 ? (object)DBNull.Value : conversionFormat.Height );
-                        cmd.Parameters.AddWithValue( "@DPI", conversionFormat.DPI < 1 ? (object)DBNull.Value : conversionFormat.DPI );
-                        cmd.Parameters.AddWithValue( "@Format", conversionFormat.ConversionFormatType.ToString() );
-                        cmd.Parameters.AddWithValue( "@KeepAspectRatio", conversionFormat.KeepAspectRatio ? (byte)1 : (byte)0 );
-                        cmd.Parameters.AddWithValue( "@SystemFormat", conversionFormat.SystemFormat ? (byte)1 : (byte)0 );
-                        cmd.Parameters.AddWithValue( "@ICCProfile", (object)conversionFormat.ICCProfile ?? DBNull.Value );
-                        cmd.Parameters.AddWithValue( "@UnsharpMask", conversionFormat.UnsharpMask );
-                        cmd.Parameters.AddWithValue( "@CompressionQuality", conversionFormat.CompressionQuality );
-                        cmd.Parameters.AddWithValue( "@AspectRatio", conversionFormat.AspectRatio );
-                        cmd.Parameters.AddWithValue( "@ImageEffects", (object)SerializeImageEffects( conversionFormat.ImageEffects ) ?? DBNull.Value );
-                        cmd.ExecuteNonQuery();
-                        conversionFormat.ConversionFormatId = Convert.ToInt32( id.Value );
-                    } );
-                    AllConversionFormats.Update( conversionFormat );
-                }
-                catch ( Exception ex )
-                {
-                    _allConversionFormats = null;
-                    ErrorHandler.Log( "Exception in DataFactory.SetConversionFormat: " + ex.Message, ex );
-                    return false;
-                }
-            }
-            if ( !isNew )
-            {
-                // the albums keep copies of their formats
-                RootAlbum.ClearCachedConversionFormats();
-            }
-            return true;
         }
 
         /// <summary>
@@ -212,76 +108,6 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// Fills a list with copies of the conversion formats chosen for an album.
-        /// </summary>
-        /// <param name="conversionFormats">The list to add to</param>
-        /// <param name="albumId">The album</param>
-        /// <returns>True if the formats could be read</returns>
-        public bool GetConversionFormats( ConversionFormatList conversionFormats, int albumId )
-        {
-            string sql = @"SELECT IS_ConversionFormats.ConversionFormatId
-FROM IS_ConversionFormats
-INNER JOIN IS_AlbumConversionFormats ON IS_AlbumConversionFormats.ConversionFormatId = IS_ConversionFormats.ConversionFormatId
-WHERE IS_AlbumConversionFormats.Album_id = " + albumId + @"
-ORDER BY IS_ConversionFormats.Name";
-            try
-            {
-                ConversionFormatList allConversionFormats = AllConversionFormats;
-                PrepareSqlUtil( sql, true, delegate( SqlUtil sqlUtil )
-                {
-                    while ( sqlUtil.Read() )
-                    {
-                        ConversionFormat conversionFormat = allConversionFormats.GetConversionFormatByConversionFormatId( sqlUtil.GetInt32( "ConversionFormatId" ) );
-                        if ( conversionFormat != null )
-                        {
-                            conversionFormats.Add( conversionFormat.Clone() );
-                        }
-                    }
-                } );
-                return true;
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( "Exception in DataFactory.GetConversionFormats(" + albumId + "): " + ex.Message, ex );
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// Marks the formats of a list that are chosen for an album as Selected (and the others not).
-        /// </summary>
-        /// <param name="conversionFormats">The formats</param>
-        /// <param name="albumId">The album</param>
-        /// <returns>True if the album's formats could be read</returns>
-        public bool PopulateConversionFormatsWithAlbumSelection( ConversionFormatList conversionFormats, int albumId )
-        {
-            for ( int i = 0; i < conversionFormats.Count; i++ )
-            {
-                conversionFormats[i].Selected = false;
-            }
-            try
-            {
-                PrepareSqlUtil( "SELECT ConversionFormatId FROM IS_AlbumConversionFormats WHERE Album_id = " + albumId, true, delegate( SqlUtil sqlUtil )
-                {
-                    while ( sqlUtil.Read() )
-                    {
-                        ConversionFormat conversionFormat = conversionFormats.GetConversionFormatByConversionFormatId( sqlUtil.GetInt32( "ConversionFormatId" ) );
-                        if ( conversionFormat != null )
-                        {
-                            conversionFormat.Selected = true;
-                        }
-                    }
-                } );
-                return true;
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( "Exception in DataFactory.PopulateConversionFormatsWithAlbumSelection(" + albumId + "): " + ex.Message, ex );
-                return false;
-            }
-        }
-
-        /// <summary>
         /// The definitions of how files that are no images are shown on a page, by file extension.
         /// </summary>
         public ComplexMediaDefinitionList ComplexMediaDefinitions
@@ -304,40 +130,6 @@ ORDER BY IS_ConversionFormats.Name";
                 }
                 return definitions;
             }
-        }
-
-        /// <summary>
-        /// Reads all conversion formats.
-        /// </summary>
-        private ConversionFormatList LoadConversionFormats()
-        {
-            ConversionFormatList conversionFormats = new ConversionFormatList();
-            string sql = @"SELECT ConversionFormatId, Name, Format, ISNULL(Height, 0) AS Height, ISNULL(Width, 0) AS Width, ISNULL(DPI, 0) AS DPI,
-	KeepAspectRatio, ISNULL(SystemFormat, 0) AS SystemFormat, ICCProfile, UnsharpMask, CompressionQuality, AspectRatio, ImageEffects
-FROM IS_ConversionFormats
-ORDER BY Name";
-            PrepareSqlUtil( sql, true, delegate( SqlUtil sqlUtil )
-            {
-                while ( sqlUtil.Read() )
-                {
-                    ConversionFormat conversionFormat = new ConversionFormat(
-                        sqlUtil.GetInt32( "ConversionFormatId" ),
-                        sqlUtil.GetString( "Name" ),
-                        ConversionFormatTypeFactory.GetConversionFormatType( sqlUtil.GetString( "Format" ) ),
-                        sqlUtil.GetInt32( "Height" ),
-                        sqlUtil.GetInt32( "Width" ),
-                        sqlUtil.GetInt32( "DPI" ),
-                        sqlUtil.GetTinyInt( "KeepAspectRatio" ) > 0,
-                        sqlUtil.GetBit( "UnsharpMask" ),
-                        sqlUtil.GetTinyInt( "SystemFormat" ) > 0,
-                        sqlUtil.GetString( "ICCProfile" ),
-                        sqlUtil.GetInt32( "CompressionQuality" ),
-                        sqlUtil.GetDecimal( "AspectRatio" ) );
-                    conversionFormat.ImageEffects = DeserializeImageEffects( sqlUtil.GetString( "ImageEffects" ) );
-                    conversionFormats.Add( conversionFormat );
-                }
-            } );
-            return conversionFormats;
         }
 
         /// <summary>
@@ -467,43 +259,19 @@ ORDER BY Name";
         }
 
         /// <summary>
-        /// Records the converted image of a file in a conversion format; an empty path forgets it.
+        /// Deletes the converted images of a file and/or a conversion format (-1: all), their files with them.
         /// </summary>
-        /// <param name="imageId">The file</param>
-        /// <param name="conversionFormatId">The conversion format</param>
-        /// <param name="convertedImagePath">The name of the converted file in the format's folder</param>
-        /// <returns>True if it was stored</returns>
-        public bool SetConvertedImage( int imageId, int conversionFormatId, string convertedImagePath )
+        public void DeleteConvertedDataObject( int dataObjectId, int conversionFormatId )
         {
-            bool remove = string.IsNullOrEmpty( convertedImagePath );
-            try
+            foreach ( ConvertedDataObject convertedDataObject in GetConvertedDataObjects( Math.Max( dataObjectId, 0 ), Math.Max( conversionFormatId, 0 ) ) )
             {
-                PrepareProcedure( remove ? "spDeleteConvertedImage" : "spAddConvertedImage", delegate( SqlCommand cmd )
+                SetConvertedImage( convertedDataObject.DataObjectId, convertedDataObject.ConversionFormatId, null );
+                if ( !string.IsNullOrEmpty( convertedDataObject.Path ) )
                 {
-                    cmd.Parameters.AddWithValue( "@imageId", imageId );
-                    cmd.Parameters.AddWithValue( "@conversionFormatId", conversionFormatId );
-                    cmd.Parameters.AddWithValue( "@path", convertedImagePath ?? string.Empty );
-                    cmd.ExecuteNonQuery();
-                } );
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( "Exception in DataFactory.SetConvertedImage(" + imageId + ", " + conversionFormatId + "): " + ex.Message, ex );
-                return false;
-            }
-
-            if ( imageId > 0 && conversionFormatId > 0 )
-            {
-                if ( remove )
-                {
-                    ConvertedDataObjectCache.RemoveCache( imageId, conversionFormatId );
-                }
-                else if ( !DisableCache )
-                {
-                    ConvertedDataObjectCache.Insert( new ConvertedDataObject( imageId, conversionFormatId, convertedImagePath ) );
+                    string folder = Path.Combine( ConversionFormatImageFolder.FullName, convertedDataObject.ConversionFormatId.ToString() );
+                    DeleteFile( new FileInfo( Path.Combine( folder, convertedDataObject.Path ) ), "DeleteConvertedDataObject" );
                 }
             }
-            return true;
         }
 
         /// <summary>
@@ -556,22 +324,6 @@ ORDER BY Name";
                 }
                 return _webServiceIsOnDedicatedServer.Value;
             }
-        }
-
-        /// <summary>
-        /// A client of the image web service (ImageService.asmx under the WebServiceURL setting).
-        /// </summary>
-        public static ImageService GetImageService()
-        {
-            string serviceUrl = GetStringSetting( "WebServiceURL" );
-            if ( serviceUrl.Length == 0 )
-            {
-                throw new InvalidOperationException( "The image web service has no address (the WebServiceURL setting)" );
-            }
-            ImageService imageService = new ImageService();
-            imageService.Url = serviceUrl.TrimEnd( '/' ) + "/ImageService.asmx";
-            imageService.Credentials = CredentialCache.DefaultCredentials;
-            return imageService;
         }
 
         /// <summary>

@@ -157,6 +157,7 @@ namespace ImageStoreNET.Classes.Data
                 }
                 return list;
             }
+            set { }
         }
 
         /// <summary>
@@ -189,137 +190,6 @@ namespace ImageStoreNET.Classes.Data
                 return false;
             }
             return true;
-        }
-
-        /// <summary>
-        /// Reads the metadata of a data object into obj.MetaData: every field it has a value in when getAllMetaDataForTheObject,
-        /// otherwise the fields of its album (with the values it has), a value per language
-        /// </summary>
-        public bool PopulateMetaData( DataObject obj, bool getAllMetaDataForTheObject )
-        {
-            string sql;
-            if ( getAllMetaDataForTheObject )
-            {
-                sql = @"SELECT IS_MetaData.MetaData_id, IS_MetaData.MetaData, IS_MetaData.Description, IS_MetaData.MustBeEntered, IS_MetaData.DefaultShow, 
-	IS_MetaData.MetaDataTypeId, IS_MetaData.IptcKey_id, ISNULL(IS_MetaData.UseAsAltText, CAST(0 AS bit)) AS UseAsSystemAltText, 
-	CAST(ISNULL(IS_MetaDataLinkAlbums.MustBeEntered, 0) AS int) AS AlbumMustBeEntered, ISNULL(IS_MetaDataLinkAlbums.UseAsAltText, CAST(0 AS bit)) AS UseAsAlbumAltText, 
-	ISNULL(IS_MetaDataLinkDataObjects.Language, '') AS Language, ISNULL(IS_MetaDataLinkDataObjects.MetaDataValue, '') AS MetaDataValue 
-	FROM IS_MetaDataLinkDataObjects 
-	INNER JOIN IS_MetaData ON IS_MetaData.MetaData_id = IS_MetaDataLinkDataObjects.MetaData_id 
-	INNER JOIN IS_DataObjects ON IS_DataObjects.DataObject_id = IS_MetaDataLinkDataObjects.DataObject_id 
-	LEFT OUTER JOIN IS_MetaDataLinkAlbums ON IS_MetaDataLinkAlbums.MetaData_id = IS_MetaData.MetaData_id AND IS_MetaDataLinkAlbums.Album_id = IS_DataObjects.Album_id 
-	WHERE IS_MetaDataLinkDataObjects.DataObject_id = " + obj.Id + @" 
-	ORDER BY IS_MetaData.MetaData_id, Language";
-            }
-            else
-            {
-                sql = @"SELECT IS_MetaData.MetaData_id, IS_MetaData.MetaData, IS_MetaData.Description, IS_MetaData.MustBeEntered, IS_MetaData.DefaultShow, 
-	IS_MetaData.MetaDataTypeId, IS_MetaData.IptcKey_id, ISNULL(IS_MetaData.UseAsAltText, CAST(0 AS bit)) AS UseAsSystemAltText, 
-	CAST(IS_MetaDataLinkAlbums.MustBeEntered AS int) AS AlbumMustBeEntered, ISNULL(IS_MetaDataLinkAlbums.UseAsAltText, CAST(0 AS bit)) AS UseAsAlbumAltText, 
-	ISNULL(IS_MetaDataLinkDataObjects.Language, '') AS Language, ISNULL(IS_MetaDataLinkDataObjects.MetaDataValue, '') AS MetaDataValue 
-	FROM IS_DataObjects 
-	INNER JOIN IS_MetaDataLinkAlbums ON IS_MetaDataLinkAlbums.Album_id = IS_DataObjects.Album_id 
-	INNER JOIN IS_MetaData ON IS_MetaData.MetaData_id = IS_MetaDataLinkAlbums.MetaData_id 
-	LEFT OUTER JOIN IS_MetaDataLinkDataObjects ON IS_MetaDataLinkDataObjects.MetaData_id = IS_MetaData.MetaData_id AND IS_MetaDataLinkDataObjects.DataObject_id = IS_DataObjects.DataObject_id 
-	WHERE IS_DataObjects.DataObject_id = " + obj.Id + @" 
-	ORDER BY IS_MetaData.MetaData_id, Language";
-            }
-
-            MetaDataList list = new MetaDataList();
-            try
-            {
-                PrepareSqlUtil( sql, delegate( SqlUtil sqlUtil )
-                {
-                    MetaData lastMetaData = null;
-                    while ( sqlUtil.Read() )
-                    {
-                        int metaDataId = sqlUtil.GetInt32( "MetaData_id" );
-                        if ( lastMetaData == null || lastMetaData.MetaDataId != metaDataId )
-                        {
-                            lastMetaData = new MetaData( metaDataId, obj.Id, sqlUtil.GetString( "MetaData" ), sqlUtil.GetString( "Description" ),
-                                sqlUtil.GetBit( "MustBeEntered" ), sqlUtil.GetBit( "DefaultShow" ), sqlUtil.GetInt32( "MetaDataTypeId" ) )
-                            {
-                                IptcKeyID = sqlUtil.GetInt32( "IptcKey_id", 0 ),
-                                UseAsSystemAltText = sqlUtil.GetBit( "UseAsSystemAltText" ),
-                                UseAsAltText = sqlUtil.GetBit( "UseAsAlbumAltText" ),
-                                AlbumMustBeEntered = sqlUtil.GetInt32( "AlbumMustBeEntered" ) > 0
-                            };
-                            list.Add( lastMetaData );
-                        }
-                        lastMetaData[sqlUtil.GetString( "Language" )] = sqlUtil.GetString( "MetaDataValue" );
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( ex );
-                return false;
-            }
-            obj.MetaData = list;
-            return true;
-        }
-
-        /// <summary>
-        /// Reads the categories of a data object into obj.Categories
-        /// </summary>
-        public bool PopulateCategories( DataObject obj )
-        {
-            string sql = @"SELECT IS_Categories.Category_id, IS_Categories.Name 
-	FROM IS_DataObjectCategories INNER JOIN IS_Categories ON IS_Categories.Category_id = IS_DataObjectCategories.Category_id 
-	WHERE IS_DataObjectCategories.DataObject_id = " + obj.Id + @" 
-	ORDER BY IS_Categories.Name";
-            CategoryList list = new CategoryList();
-            try
-            {
-                PrepareSqlUtil( sql, delegate( SqlUtil sqlUtil )
-                {
-                    while ( sqlUtil.Read() )
-                    {
-                        list.Add( new Category( sqlUtil.GetString( "Name" ), sqlUtil.GetInt32( "Category_id" ) ) );
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( ex );
-                return false;
-            }
-            obj.Categories = list;
-            return true;
-        }
-
-        /// <summary>
-        /// Reads the IPTC values stored for an image into image.IptcData (replacing what it held)
-        /// </summary>
-        public void GetIptcData( DataObject image )
-        {
-            string sql = @"SELECT IS_IptcValues.IptcKey_id, IS_IptcKeys.Name, IS_IptcValues.IptcValue 
-	FROM IS_IptcValues INNER JOIN IS_IptcKeys ON IS_IptcKeys.IptcKey_id = IS_IptcValues.IptcKey_id 
-	WHERE IS_IptcValues.DataObject_id = " + image.Id + @" 
-	ORDER BY IS_IptcKeys.Name";
-            List<IptcValue> values = new List<IptcValue>();
-            try
-            {
-                PrepareSqlUtil( sql, delegate( SqlUtil sqlUtil )
-                {
-                    while ( sqlUtil.Read() )
-                    {
-                        values.Add( new IptcValue( sqlUtil.GetInt32( "IptcKey_id" ), sqlUtil.GetString( "Name" ), sqlUtil.GetString( "IptcValue" ) ) );
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( ex );
-                throw;
-            }
-
-            IptcValueList iptcData = image.IptcData;
-            iptcData.Clear();
-            foreach ( IptcValue value in values )
-            {
-                iptcData.Add( value );
-            }
         }
 
         /// <summary>

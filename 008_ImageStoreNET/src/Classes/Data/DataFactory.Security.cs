@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text;
 using EPiServer.Personalization;
 using ImageStoreNET.CMS.Data;
 using ImageStoreNET.CMS.EPiServerInterfaces;
@@ -148,6 +149,121 @@ WHERE gr.RightsId = @RightsId AND ( " + groupCondition + " )";
                 }
             } );
             return rights;
+        }
+
+        /// <summary>
+        /// The id of a user (IS_Users) or group (IS_Groups) in the ImageVault database, -1 when it has none there
+        /// </summary>
+        internal int GetIdentityId( User identity )
+        {
+            int id = -1;
+            PrepareConnection( delegate( SqlConnection connection )
+            {
+                id = ExecuteScalarInt( connection, identity.IsGroup ? "SELECT ISNULL( MAX( Group_id ), -1 ) FROM IS_Groups WHERE ID = @Name" : "SELECT ISNULL( MAX( User_id ), -1 ) FROM IS_Users WHERE ID = @Name", identity.Name, null );
+            } );
+            return id;
+        }
+
+        /// <summary>
+        /// Adds the rights of a type (IS_Rights.TypeId, the id of a special album) to the list
+        /// </summary>
+        public void GetRightsOfType( int typeId, RightsList rights )
+        {
+            PrepareSqlUtil( "SELECT RightsId, Name, TypeId FROM IS_Rights WHERE TypeId = " + typeId + " ORDER BY RightsId", delegate( SqlUtil sqlUtil )
+            {
+                while ( sqlUtil.Read() )
+                {
+                    rights.Add( new Rights( sqlUtil.GetInt32( "RightsId" ), sqlUtil.GetString( "Name" ), sqlUtil.GetInt32( "TypeId" ) ) );
+                }
+            } );
+        }
+
+        /// <summary>
+        /// The id (IS_Users or IS_Groups) of the identity of album rights, which callers give by its name or its id
+        /// </summary>
+        private int GetIdentityId( AlbumRights albumRights )
+        {
+            int id = albumRights.SID;
+            PrepareConnection( delegate( SqlConnection connection )
+            {
+                id = GetIdentityId( connection, albumRights );
+            } );
+            return id;
+        }
+
+        /// <summary>
+        /// The name of the user with an id (IS_Users), null when there is none
+        /// </summary>
+        internal string GetIdentityName( int userId )
+        {
+            string name = null;
+            PrepareSqlUtil( "SELECT ID FROM IS_Users WHERE User_id = " + userId, delegate( SqlUtil sqlUtil )
+            {
+                if ( sqlUtil.Read() )
+                {
+                    name = sqlUtil.GetString( "ID" );
+                }
+            } );
+            return name;
+        }
+
+        /// <summary>
+        /// The users (or the groups) of a list of identities with their rights
+        /// </summary>
+        private static AlbumRightsList GetIdentitiesByIdentityType( AlbumRightsList identities, bool users )
+        {
+            AlbumRightsList list = new AlbumRightsList();
+            foreach ( AlbumRights identity in identities )
+            {
+                if ( identity.IsUser == users )
+                {
+                    list.Add( identity );
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// The identity of a list with a name, null when there is none
+        /// </summary>
+        private static AlbumRights GetIdentityById( AlbumRightsList identities, string name )
+        {
+            foreach ( AlbumRights identity in identities )
+            {
+                if ( identity.Username == name )
+                {
+                    return identity;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The identity of a list with an id (IS_Users or IS_Groups), null when there is none
+        /// </summary>
+        private static AlbumRights GetIdentityByIdentityId( AlbumRightsList identities, int identityId )
+        {
+            foreach ( AlbumRights identity in identities )
+            {
+                if ( identity.SID == identityId )
+                {
+                    return identity;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A select of the ids (IS_Groups) of the groups the CMS puts a user in, for SQL's IN ( )
+        /// </summary>
+        internal string GetGroupIdList( User user )
+        {
+            StringBuilder names = new StringBuilder( "N''" );
+            foreach ( User role in ISecurity.GetUserRoles( user.Name ) )
+            {
+                names.Append( ", N'" + SqlUtil.SqlEncode( role.Name ) + "'" );
+            }
+            return "SELECT Group_id FROM IS_Groups WHERE ID IN (" + names + ")";
         }
 
         /// <summary>
@@ -302,45 +418,19 @@ UNION SELECT IdentityName FROM IS_AlbumIdentityViewRights WHERE IdentityTypeId =
         }
 
         /// <summary>
-        /// Mails the user (through EPiServer's mail settings)
+        /// The CMS user's data that EPiServer mails to (EPiIdentity.EPiUserData in 2.x), null when the user has no e-mail address
         /// </summary>
-        public bool SendMail( User user, string mailSubject, string mailBody )
+        private static PersonalizedData GetEPiUserData( User user )
         {
-            UserList users = new UserList();
-            users.Add( user );
-            return SendMail( users, mailSubject, mailBody );
-        }
-
-        /// <summary>
-        /// Mails the users that have an e-mail address; false when none has one
-        /// </summary>
-        public bool SendMail( UserList users, string mailSubject, string mailBody )
-        {
-            List<PersonalizedData> receivers = new List<PersonalizedData>();
-            foreach ( User user in users )
+            if ( user == null || string.IsNullOrEmpty( user.Email ) )
             {
-                if ( user != null && !string.IsNullOrEmpty( user.Email ) )
-                {
-                    PersonalizedData data = new PersonalizedData();
-                    data.Email = user.Email;
-                    data.FirstName = user.FirstName;
-                    data.LastName = user.LastName;
-                    receivers.Add( data );
-                }
+                return null;
             }
-            if ( receivers.Count == 0 )
-            {
-                return false;
-            }
-            try
-            {
-                return EPiUtil.SendMail( receivers.ToArray(), EmailFromAdress, mailSubject, mailBody );
-            }
-            catch ( Exception ex )
-            {
-                Log.Error( "SendMail failed", ex );
-                return false;
-            }
+            PersonalizedData data = new PersonalizedData();
+            data.Email = user.Email;
+            data.FirstName = user.FirstName;
+            data.LastName = user.LastName;
+            return data;
         }
     }
 }

@@ -198,15 +198,22 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// The ICC profiles conversion formats may convert to: the files of the folder ICCProfiles beside the originals
+        /// The folder of the ICC profiles, ICCProfiles beside the originals
+        /// </summary>
+        public DirectoryInfo ICCProfileFolder
+        {
+            get { return GetFolder( Path.Combine( ImageFolderPath, "ICCProfiles" ) ); }
+        }
+
+        /// <summary>
+        /// The ICC profiles conversion formats may convert to: the files of ICCProfileFolder
         /// </summary>
         public ICCProfileList ICCProfiles
         {
             get
             {
                 ICCProfileList list = new ICCProfileList();
-                DirectoryInfo folder = GetFolder( Path.Combine( ImageFolderPath, "ICCProfiles" ) );
-                foreach ( FileInfo file in folder.GetFiles() )
+                foreach ( FileInfo file in ICCProfileFolder.GetFiles() )
                 {
                     list.Add( new ICCProfile( file ) );
                 }
@@ -285,172 +292,9 @@ namespace ImageStoreNET.Classes.Data
             return false;
         }
 
-        /// <summary>
-        /// Logs a user on in a session (IS_UserSessions), so that the uploader and the services find the user by the session id
-        /// </summary>
-        public bool Logon( User user, string sessionId )
-        {
-            if ( user == null || string.IsNullOrEmpty( user.Name ) || string.IsNullOrEmpty( sessionId ) )
-            {
-                Log.Warn( "Logon: no user or no session given" );
-                return false;
-            }
-            try
-            {
-                PrepareProcedure( "spLogon", delegate( SqlCommand cmd )
-                {
-                    cmd.Parameters.AddWithValue( "@ID", user.Name );
-                    cmd.Parameters.AddWithValue( "@SessionID", sessionId );
-                    cmd.ExecuteNonQuery();
-                } );
-                return true;
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( "Exception in DataFactory.Logon(" + user.Name + "): " + ex.Message, ex );
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The user logged on in a session (Logon), the system user for the session "system", null when none is
-        /// </summary>
-        public User GetIdentityBySession( string sessionId )
-        {
-            if ( string.IsNullOrEmpty( sessionId ) )
-            {
-                throw new ArgumentNullException( "sessionId", "must have a valid value" );
-            }
-            if ( sessionId.ToLower() == "system" )
-            {
-                return SystemUser;
-            }
-
-            string name = null;
-            PrepareProcedure( "spIsLoggedOn", delegate( SqlCommand cmd )
-            {
-                cmd.Parameters.AddWithValue( "@SessionID", sessionId );
-                int userId = Convert.ToInt32( cmd.ExecuteScalar() );
-                if ( userId > 0 )
-                {
-                    using ( SqlCommand select = new SqlCommand( "SELECT ID FROM IS_Users WHERE User_id = " + userId, cmd.Connection ) )
-                    {
-                        name = select.ExecuteScalar() as string;
-                    }
-                }
-            } );
-            if ( name == null )
-            {
-                return null;
-            }
-            User user = ISecurity.GetUser( name );
-            if ( user == null )
-            {
-                Log.Warn( "GetIdentityBySession: the user " + name + " of session " + sessionId + " is not known by the CMS" );
-            }
-            return user;
-        }
-
         #endregion
 
         #region Album tree
-
-        /// <summary>
-        /// Gets an album with its child albums as the album tree shows them to a user: the children the user has
-        /// rights to or has rights below (all of them for no user or the system user), each with the user's rights,
-        /// HasRightsBelow, HaveChildren and, when asked for, the number of its files (archived ones or the others)
-        /// and its categories with their numbers of files. The archive album (-2) is the root album with its archived
-        /// files; an album that doesn't exist has no children.
-        /// </summary>
-        public Album GetTreeAlbum( int albumId, User user, bool countCategories, bool countAlbumContents, bool includeArchivedFiles )
-        {
-            if ( albumId == Album.ArchiveAlbumIndex )
-            {
-                includeArchivedFiles = true;
-                albumId = RootAlbum.Id;
-            }
-            else if ( albumId <= 0 )
-            {
-                albumId = RootAlbum.Id;
-            }
-
-            Album treeAlbum = RootAlbum.GetIndexedAlbum( albumId );
-            if ( treeAlbum == null )
-            {
-                return new Album( null, albumId );
-            }
-
-            bool allRights = user == null || IsSystemUserName( user.Name );
-            Dictionary<int, int> rights = allRights ? null : GetUserAlbumRights( user );
-
-            Album result = CopyAlbum( treeAlbum, allRights ? (int)EffectiveAlbumRights.All : GetRights( rights, albumId ) );
-            foreach ( Album child in treeAlbum.ChildAlbums )
-            {
-                int childRights = allRights ? (int)EffectiveAlbumRights.All : GetRights( rights, child.Id );
-                bool rightsBelow = allRights || HasRightsBelow( child, rights );
-                if ( childRights == 0 && !rightsBelow )
-                {
-                    continue;
-                }
-                Album album = CopyAlbum( child, childRights );
-                album.HasRightsBelow = rightsBelow;
-                album.HaveChildren = child.ChildAlbums.Count > 0 && rightsBelow;
-                result.ChildAlbums.Add( album );
-            }
-
-            if ( countAlbumContents || countCategories )
-            {
-                string archived = ArchivedCondition( includeArchivedFiles );
-                foreach ( Album album in result.ChildAlbums )
-                {
-                    if ( countAlbumContents )
-                    {
-                        album.NrOfImages = ExecuteScalarInt( "SELECT COUNT(*) FROM IS_DataObjects WHERE Album_id = " + album.Id + " AND " + archived );
-                    }
-                    if ( countCategories )
-                    {
-                        CountCategories( album, archived );
-                    }
-                }
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// Gets the sub albums (recursive: with their sub albums) of an album that the user has any of the rights to
-        /// </summary>
-        public AlbumList GetAlbums( int albumId, User user, EffectiveAlbumRights rights, bool recursive )
-        {
-            AlbumList list = new AlbumList();
-            Album album = GetAlbum( albumId, user, rights, true );
-            if ( album != null )
-            {
-                foreach ( Album child in album.ChildAlbums )
-                {
-                    if ( !recursive )
-                    {
-                        child.ChildAlbums = new AlbumList();
-                    }
-                    list.Add( child );
-                }
-            }
-            return list;
-        }
-
-        /// <summary>
-        /// Adds the albums of a tree to a flat list, each before its sub albums
-        /// </summary>
-        public void MakeFlatAlbumList( AlbumList sourceList, AlbumList flatList )
-        {
-            foreach ( Album album in sourceList )
-            {
-                flatList.Add( album );
-                if ( album.ChildAlbums.Count > 0 )
-                {
-                    MakeFlatAlbumList( album.ChildAlbums, flatList );
-                }
-            }
-        }
 
         /// <summary>
         /// True when the user has one of the rights (EffectiveAlbumRights bits; 0 asks for none) on the album
@@ -593,88 +437,6 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// The orders as albums, one per order status with the number of orders: all orders for the shopping album's
-        /// administrators, the user's own for the others
-        /// </summary>
-        public bool GetShoppingAlbums( User user, AlbumList orderAlbums )
-        {
-            if ( user == null )
-            {
-                return false;
-            }
-            Rights admin = GetEffectiveRights( RightsType.ShoppingAlbumAdmin, user );
-            bool allOrders = IsSystemUserName( user.Name ) || ( admin != null && admin.Value > 0 );
-            string sql = @"SELECT IS_Orders.OrderStatus, IS_OrderStatus.OrderStatusName, COUNT(IS_Orders.OrderId) AS NrOfOrders 
-	FROM IS_Orders INNER JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id 
-	INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId" +
-                ( allOrders ? "" : " WHERE IS_Users.ID = N'" + SqlUtil.SqlEncode( user.Name ) + "'" ) + @" 
-	GROUP BY IS_Orders.OrderStatus, IS_OrderStatus.OrderStatusName 
-	ORDER BY IS_Orders.OrderStatus";
-            try
-            {
-                PrepareSqlUtil( sql, delegate( SqlUtil sqlUtil )
-                {
-                    while ( sqlUtil.Read() )
-                    {
-                        orderAlbums.Add( new Album( sqlUtil.GetString( "OrderStatusName" ), sqlUtil.GetInt32( "OrderStatus" ), sqlUtil.GetInt32( "NrOfOrders" ), 0 ) );
-                    }
-                } );
-                return true;
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( ex );
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The album's id and its user's rights in a new album without sub albums
-        /// </summary>
-        private static Album CopyAlbum( Album album, int rights )
-        {
-            Album copy = new Album( album.Name, album.Id, album.NrOfImages, album.NotifyDaysBeforeArchive, album.Description, album.CreatedDate, album.ChangedDate,
-                album.Personal, album.ParentAlbumId, (byte)rights, album.FileSizeRestriction );
-            copy.Left = album.Left;
-            copy.Right = album.Right;
-            return copy;
-        }
-
-        private static int GetRights( Dictionary<int, int> rights, int albumId )
-        {
-            int value;
-            return rights.TryGetValue( albumId, out value ) ? value : 0;
-        }
-
-        private static bool HasRightsBelow( Album album, Dictionary<int, int> rights )
-        {
-            foreach ( Album child in album.ChildAlbums )
-            {
-                if ( GetRights( rights, child.Id ) != 0 || HasRightsBelow( child, rights ) )
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        /// <summary>
-        /// The rights (EffectiveAlbumRights bits) the user has on each album, given to the user or to its groups
-        /// </summary>
-        private Dictionary<int, int> GetUserAlbumRights( User user )
-        {
-            Dictionary<int, int> rights = new Dictionary<int, int>();
-            PrepareSqlUtil( "SELECT userAlbumRights.Album_id, CAST(userAlbumRights.Rights AS int) AS Rights FROM " + BuildAlbumRightsTable( user ) + " AS userAlbumRights", delegate( SqlUtil sqlUtil )
-            {
-                while ( sqlUtil.Read() )
-                {
-                    rights[sqlUtil.GetInt32( "Album_id" )] = sqlUtil.GetInt32( "Rights", 0 );
-                }
-            } );
-            return rights;
-        }
-
-        /// <summary>
         /// The condition on IS_DataObjects that keeps the archived files (archived) or the others
         /// </summary>
         private static string ArchivedCondition( bool archived )
@@ -697,25 +459,6 @@ namespace ImageStoreNET.Classes.Data
                 }
             } );
             return counts;
-        }
-
-        private void CountCategories( Album album, string archivedCondition )
-        {
-            string sql = @"SELECT IS_Categories.Category_id, IS_Categories.Name, COUNT(IS_DataObjects.DataObject_id) AS NrOfImages 
-	FROM IS_Categories INNER JOIN IS_DataObjectCategories ON IS_DataObjectCategories.Category_id = IS_Categories.Category_id 
-	INNER JOIN IS_DataObjects ON IS_DataObjects.DataObject_id = IS_DataObjectCategories.DataObject_id 
-	WHERE IS_DataObjects.Album_id = " + album.Id + " AND " + archivedCondition + @" 
-	GROUP BY IS_Categories.Category_id, IS_Categories.Name ORDER BY IS_Categories.Name";
-            PrepareSqlUtil( sql, delegate( SqlUtil sqlUtil )
-            {
-                while ( sqlUtil.Read() )
-                {
-                    Category category = new Category( sqlUtil.GetString( "Name" ), sqlUtil.GetInt32( "Category_id" ) );
-                    category.NrOfImages = sqlUtil.GetInt32( "NrOfImages" );
-                    album.Categories.Add( category );
-                }
-            } );
-            album.NrOfCategories = album.Categories.Count;
         }
 
         /// <summary>
@@ -819,40 +562,6 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// Sets the conversion formats of an album: the selected ones of the list are added, the others removed
-        /// </summary>
-        public bool SetAlbumConversionFormats( int albumId, ConversionFormatList conversionFormats )
-        {
-            try
-            {
-                PrepareConnection( delegate( SqlConnection connection )
-                {
-                    for ( int i = 0; i < conversionFormats.Count; i++ )
-                    {
-                        using ( SqlCommand cmd = CreateProcedure( "spUpdateAlbumConversionFormat", connection ) )
-                        {
-                            cmd.Parameters.AddWithValue( "@Album_id", albumId );
-                            cmd.Parameters.AddWithValue( "@ConversionFormatId", conversionFormats[i].ConversionFormatId );
-                            cmd.Parameters.AddWithValue( "@Enabled", conversionFormats[i].Selected ? 1 : 0 );
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( "Exception in DataFactory.SetAlbumConversionFormats(" + albumId + "): " + ex.Message, ex );
-                return false;
-            }
-            Album album = RootAlbum.GetIndexedAlbum( albumId );
-            if ( album != null )
-            {
-                album.ConversionFormats = null;
-            }
-            return true;
-        }
-
-        /// <summary>
         /// True when the original format (the system format of type Original) is one of the album's conversion formats
         /// </summary>
         public bool AlbumHasOriginalFormat( int albumId )
@@ -893,134 +602,6 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// Gives users and groups their rights on an album (and its sub albums when recursive); on a special album
-        /// (albumId 0 or less) their rights of its type (AlbumRights.RightsList), the rights of that type others had
-        /// being cleared. With removeNotSetRights the album's other users and groups lose their rights.
-        /// </summary>
-        public void SetAlbumRights( int albumId, AlbumRightsList albumRightsList, bool recursive, bool removeNotSetRights )
-        {
-            try
-            {
-                PrepareConnection( delegate( SqlConnection connection )
-                {
-                    List<int> userIds = new List<int>();
-                    List<int> groupIds = new List<int>();
-                    if ( albumId <= 0 )
-                    {
-                        using ( SqlCommand cmd = CreateProcedure( "spClearRightsForType", connection ) )
-                        {
-                            cmd.Parameters.AddWithValue( "@TypeId", albumId );
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
-                    for ( int i = 0; i < albumRightsList.Count; i++ )
-                    {
-                        AlbumRights albumRights = albumRightsList[i];
-                        int id = GetIdentityId( connection, albumRights );
-                        ( albumRights.IsUser ? userIds : groupIds ).Add( id );
-                        if ( albumId > 0 )
-                        {
-                            using ( SqlCommand cmd = CreateProcedure( albumRights.IsUser ? "spAddImageStoreUser" : "spAddImageStoreGroup", connection ) )
-                            {
-                                cmd.Parameters.AddWithValue( "@AlbumID", albumId );
-                                cmd.Parameters.AddWithValue( albumRights.IsUser ? "@UserID" : "@GroupID", id );
-                                cmd.Parameters.AddWithValue( "@Rights", albumRights.Rights );
-                                cmd.ExecuteNonQuery();
-                            }
-                            continue;
-                        }
-                        for ( int j = 0; j < albumRights.RightsList.Count; j++ )
-                        {
-                            using ( SqlCommand cmd = CreateProcedure( albumRights.IsUser ? "spSetRightsForUser" : "spSetRightsForGroup", connection ) )
-                            {
-                                cmd.Parameters.AddWithValue( albumRights.IsUser ? "@User_Id" : "@Group_Id", id );
-                                cmd.Parameters.AddWithValue( "@RightsId", albumRights.RightsList[j].RightsId );
-                                cmd.Parameters.AddWithValue( "@Value", albumRights.RightsList[j].Value );
-                                cmd.ExecuteNonQuery();
-                            }
-                        }
-                    }
-                    if ( albumId > 0 && removeNotSetRights )
-                    {
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ImageStoreUsers WHERE Album_id = " + albumId + IdCondition( "User_id", userIds, false ) );
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ImageStoreGroups WHERE Album_id = " + albumId + IdCondition( "Group_id", groupIds, false ) );
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                throw new ApplicationException( "Exception in DataFactory.SetAlbumRights: " + ex.Message, ex );
-            }
-            ForEachSubAlbum( albumId, recursive, delegate( int subAlbumId ) { SetAlbumRights( subAlbumId, albumRightsList, false, removeNotSetRights ); } );
-        }
-
-        /// <summary>
-        /// Takes from the users and groups of the list their rights on an album (and its sub albums when recursive)
-        /// </summary>
-        public void RemoveRightsFromAlbum( int albumId, AlbumRightsList list, bool recursive )
-        {
-            if ( list.Count == 0 )
-            {
-                return;
-            }
-            try
-            {
-                PrepareConnection( delegate( SqlConnection connection )
-                {
-                    List<int> userIds = new List<int>();
-                    List<int> groupIds = new List<int>();
-                    for ( int i = 0; i < list.Count; i++ )
-                    {
-                        ( list[i].IsUser ? userIds : groupIds ).Add( GetIdentityId( connection, list[i] ) );
-                    }
-                    if ( userIds.Count > 0 )
-                    {
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ImageStoreUsers WHERE Album_id = " + albumId + IdCondition( "User_id", userIds, true ) );
-                    }
-                    if ( groupIds.Count > 0 )
-                    {
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ImageStoreGroups WHERE Album_id = " + albumId + IdCondition( "Group_id", groupIds, true ) );
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                throw new ApplicationException( "Exception in DataFactory.RemoveRightsFromAlbum: " + ex.Message, ex );
-            }
-            ForEachSubAlbum( albumId, recursive, delegate( int subAlbumId ) { RemoveRightsFromAlbum( subAlbumId, list, false ); } );
-        }
-
-        /// <summary>
-        /// Adds (increase) or takes away the rights of the list's users and groups on an album (and its sub albums when
-        /// recursive), leaving their other rights as they are
-        /// </summary>
-        public void ModifyAlbumRights( int albumId, AlbumRightsList list, bool recursive, bool increase )
-        {
-            try
-            {
-                PrepareConnection( delegate( SqlConnection connection )
-                {
-                    for ( int i = 0; i < list.Count; i++ )
-                    {
-                        string procedure = ( increase ? "spIncrease" : "spDecrease" ) + ( list[i].IsUser ? "UserAlbumRights" : "GroupAlbumRights" );
-                        using ( SqlCommand cmd = CreateProcedure( procedure, connection ) )
-                        {
-                            cmd.Parameters.AddWithValue( list[i].IsUser ? "@user_id" : "@group_id", GetIdentityId( connection, list[i] ) );
-                            cmd.Parameters.AddWithValue( "@album_id", albumId );
-                            cmd.Parameters.AddWithValue( "@rights", increase ? list[i].Rights : ~list[i].Rights & (int)EffectiveAlbumRights.All );
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                throw new ApplicationException( "Exception in DataFactory.ModifyAlbumRights: " + ex.Message, ex );
-            }
-            ForEachSubAlbum( albumId, recursive, delegate( int subAlbumId ) { ModifyAlbumRights( subAlbumId, list, false, increase ); } );
-        }
-
-        /// <summary>
         /// The IS_Users or IS_Groups id of the user or group of an AlbumRights (by its name; added when new)
         /// </summary>
         private static int GetIdentityId( SqlConnection connection, AlbumRights albumRights )
@@ -1044,20 +625,6 @@ namespace ImageStoreNET.Classes.Data
             return albumRights.SID;
         }
 
-        private static string IdCondition( string column, List<int> ids, bool inList )
-        {
-            if ( ids.Count == 0 )
-            {
-                return inList ? " AND 1 = 0" : "";
-            }
-            StringBuilder sb = new StringBuilder( " AND " + column + ( inList ? " IN (" : " NOT IN (" ) );
-            for ( int i = 0; i < ids.Count; i++ )
-            {
-                sb.Append( ( i > 0 ? "," : "" ) + ids[i] );
-            }
-            return sb.Append( ")" ).ToString();
-        }
-
         private static void ExecuteNonQuery( SqlConnection connection, string sql )
         {
             using ( SqlCommand cmd = new SqlCommand( sql, connection ) )
@@ -1066,57 +633,9 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
-        private void ForEachSubAlbum( int albumId, bool recursive, Action<int> action )
-        {
-            if ( !recursive || albumId <= 0 )
-            {
-                return;
-            }
-            Album album = RootAlbum.GetIndexedAlbum( albumId );
-            if ( album == null )
-            {
-                return;
-            }
-            List<int> ids = new List<int>();
-            AlbumEnumerator enumerator = album.ChildAlbums.GetAlbumEnumerator( true );
-            while ( enumerator.MoveNext() )
-            {
-                ids.Add( enumerator.CurrentAlbum.Id );
-            }
-            foreach ( int id in ids )
-            {
-                action( id );
-            }
-        }
-
         #endregion
 
         #region Files
-
-        /// <summary>
-        /// Deletes a file if the user may (delete rights on its album; in the upload album the upload album's rights)
-        /// and it is used on no page
-        /// </summary>
-        public bool DeleteDataObject( int dataObjectId, User currentUser )
-        {
-            DataObject dataObject;
-            if ( !GetDataObject( dataObjectId, out dataObject ) )
-            {
-                return false;
-            }
-            bool mayDelete = dataObject.AlbumId > 0 ? HasAccess( dataObject.AlbumId, (byte)EffectiveAlbumRights.Delete, currentUser ) : HasUploadAlbumAccess( dataObject, currentUser );
-            if ( !mayDelete )
-            {
-                Log.Warn( "DeleteDataObject: " + ( currentUser == null ? "no user" : currentUser.Name ) + " may not delete file " + dataObjectId );
-                return false;
-            }
-            if ( IsDataObjectInUse( dataObjectId ) )
-            {
-                Log.Info( "DeleteDataObject: file " + dataObjectId + " is used on a page" );
-                return false;
-            }
-            return DeleteDataObject( dataObjectId );
-        }
 
         /// <summary>
         /// Deletes a file although it may be used on pages: its usage goes with it
@@ -1134,100 +653,6 @@ namespace ImageStoreNET.Classes.Data
                 NotifyListeners( CachUpdateTypes.File, dataObject.Id );
             }
             return deleted;
-        }
-
-        /// <summary>
-        /// Adds the categories of each file to it
-        /// </summary>
-        public bool PopulateCategories( DataObjectList images )
-        {
-            bool result = true;
-            foreach ( DataObject image in images )
-            {
-                result &= PopulateCategories( image );
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// Adds the metadata of each file to it (see PopulateMetaData of a file)
-        /// </summary>
-        public bool PopulateMetaData( DataObjectList images, bool getAllMetaDataForTheObject )
-        {
-            bool result = true;
-            foreach ( DataObject image in images )
-            {
-                result &= PopulateMetaData( image, getAllMetaDataForTheObject );
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// Stores the metadata values of a file (every language each holds)
-        /// </summary>
-        public void UpdateImageMetadata( int imageId, MetaDataList metaData )
-        {
-            try
-            {
-                PrepareConnection( delegate( SqlConnection con )
-                {
-                    foreach ( MetaData md in metaData )
-                    {
-                        List<string> languages = md.GetDefinedLanguages();
-                        if ( languages.Count == 0 )
-                        {
-                            languages.Add( string.Empty );
-                        }
-                        foreach ( string language in languages )
-                        {
-                            AddMetaDataValue( con, imageId, md.MetaDataId, md[language] ?? string.Empty, language );
-                        }
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                throw new ApplicationException( "Exception in DataFactory.UpdateImageMetadata: " + ex.Message, ex );
-            }
-        }
-
-        /// <summary>
-        /// Sets the categories of a file
-        /// </summary>
-        public void UpdateImageCategories( int imageId, CategoryList categories )
-        {
-            try
-            {
-                PrepareConnection( delegate( SqlConnection con )
-                {
-                    using ( SqlCommand cmd = CreateProcedure( "spDeleteDataObjectCategories", con ) )
-                    {
-                        cmd.Parameters.AddWithValue( "@DataObjectID", imageId );
-                        cmd.ExecuteNonQuery();
-                    }
-                    foreach ( Category category in categories )
-                    {
-                        using ( SqlCommand cmd = CreateProcedure( "spAddCategories", con ) )
-                        {
-                            cmd.Parameters.AddWithValue( "@DataObject_id", imageId );
-                            cmd.Parameters.AddWithValue( "@Category_id", category.Id );
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
-                } );
-            }
-            catch ( Exception ex )
-            {
-                throw new ApplicationException( "Exception in DataFactory.UpdateImageCategories: " + ex.Message, ex );
-            }
-        }
-
-        /// <summary>
-        /// Gets a file in one of the image folders (the order id for shopping orders)
-        /// </summary>
-        public FileInfo GetFile( string filename, ImageStorageTypes storageType, int id )
-        {
-            return GetFile( filename, storageType, null, id );
         }
 
         /// <summary>
@@ -1262,17 +687,6 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// Copies a file of the user's temp folder into the folder of edited images; returns the new file's name
-        /// </summary>
-        public string CopyToEditedImageStore( string filename, User user )
-        {
-            FileInfo imageFile = GetFile( filename, ImageStorageTypes.Temporary, user );
-            FileInfo file = IOUtil.GetNewUniqueFileInfo( EditedImageFolder, 20, imageFile.Extension );
-            imageFile.CopyTo( file.FullName, true );
-            return file.Name;
-        }
-
-        /// <summary>
         /// Applies an image effect (unsharp mask, blur, contrast, auto levels, brightness) to a file of the user's temp
         /// folder; returns the name of the new file there
         /// </summary>
@@ -1283,46 +697,9 @@ namespace ImageStoreNET.Classes.Data
             return ResultName( ImageConverter.ApplyImageEffect( effect, parameters, imageFile.FullName, tempFile.FullName ), tempFile );
         }
 
-        /// <summary>
-        /// Flips, mirrors, rotates, crops or resizes an image (parameters: name=value pairs); returns the name of the new
-        /// file in the user's temp folder
-        /// </summary>
-        public string ImageManipulation( string filename, string effect, string parameters, ImageStorageTypes type, User user, ImageScopes scope )
-        {
-            FileInfo imageFile = GetFile( filename, type, user );
-            FileInfo tempFile = GetTempFile( user, imageFile.Name );
-            return ResultName( ImageConverter.ImageManipulation( effect, parameters, imageFile.FullName, tempFile.FullName, scope ), tempFile );
-        }
-
-        /// <summary>
-        /// Reduces the colors of an image to a palette; returns the name of the new file in the user's temp folder
-        /// </summary>
-        public string ReduceImageColors( string filename, string palette, int numberOfColors, ImageStorageTypes type, User user )
-        {
-            FileInfo imageFile = GetFile( filename, type, user );
-            FileInfo tempFile = GetTempFile( user, imageFile.Name );
-            return ResultName( ImageConverter.ReduceImageColors( imageFile.FullName, tempFile.FullName, palette, numberOfColors ), tempFile );
-        }
-
         private static string ResultName( string result, FileInfo tempFile )
         {
             return string.IsNullOrEmpty( result ) ? tempFile.Name : Path.GetFileName( result );
-        }
-
-        /// <summary>
-        /// The image formats the image editor converts to (IS_ImageFormats)
-        /// </summary>
-        public StringList GetSupportedImageFormats()
-        {
-            StringList formats = new StringList();
-            PrepareSqlUtil( "SELECT ImageFormat FROM IS_ImageFormats ORDER BY ImageFormat", true, delegate( SqlUtil sqlUtil )
-            {
-                while ( sqlUtil.Read() )
-                {
-                    formats.Add( sqlUtil.GetString( "ImageFormat" ) );
-                }
-            } );
-            return formats;
         }
 
         /// <summary>
@@ -1358,18 +735,6 @@ namespace ImageStoreNET.Classes.Data
         #endregion
 
         #region Categories, metadata fields, conversion formats and effects
-
-        /// <summary>
-        /// Adds all categories to the list
-        /// </summary>
-        public bool GetCategories( CategoryList categories )
-        {
-            foreach ( Category category in Categories )
-            {
-                categories.Add( new Category( category.Name, category.Id ) );
-            }
-            return true;
-        }
 
         /// <summary>
         /// Renames a category
@@ -1554,47 +919,6 @@ SELECT CAST(SCOPE_IDENTITY() AS int)";
             return conversionFormat.IsOriginal && conversionFormat.Width <= 0 && conversionFormat.Height <= 0 && conversionFormat.DPI <= 0
                 && conversionFormat.CompressionQuality <= 0 && conversionFormat.AspectRatio == 0 && string.IsNullOrEmpty( conversionFormat.ICCProfile )
                 && ( conversionFormat.ImageEffects == null || conversionFormat.ImageEffects.Count == 0 );
-        }
-
-        /// <summary>
-        /// True when an album has the conversion format
-        /// </summary>
-        public bool IsConversionFormatUsed( int conversionFormatId )
-        {
-            return ExecuteScalarInt( "SELECT COUNT(*) FROM IS_AlbumConversionFormats WHERE ConversionFormatId = " + conversionFormatId ) > 0;
-        }
-
-        /// <summary>
-        /// Deletes a conversion format with the images converted to it
-        /// </summary>
-        public bool DeleteConversionFormat( int conversionFormatId )
-        {
-            lock ( ConversionFormatsLock )
-            {
-                try
-                {
-                    PrepareConnection( delegate( SqlConnection connection )
-                    {
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ConvertedDataObjects WHERE ConversionFormatId = " + conversionFormatId );
-                        ExecuteNonQuery( connection, "DELETE FROM IS_AlbumConversionFormats WHERE ConversionFormatId = " + conversionFormatId );
-                        ExecuteNonQuery( connection, "DELETE FROM IS_AlbumIdentityConversionFormatsViewRights WHERE ConversionFormatId = " + conversionFormatId );
-                        ExecuteNonQuery( connection, "DELETE FROM IS_ConversionFormats WHERE ConversionFormatId = " + conversionFormatId );
-                    } );
-                }
-                catch ( Exception ex )
-                {
-                    ErrorHandler.Log( "Exception in DataFactory.DeleteConversionFormat(" + conversionFormatId + "): " + ex.Message, ex );
-                    return false;
-                }
-                finally
-                {
-                    _allConversionFormats = null;
-                }
-            }
-            ConvertedDataObjectCache.RemoveCacheBasedOnConversionFormatId( conversionFormatId );
-            DeleteDirectory( new DirectoryInfo( Path.Combine( ConversionFormatImageFolder.FullName, conversionFormatId.ToString() ) ), true, "DeleteConversionFormat(" + conversionFormatId + ")" );
-            RootAlbum.ClearCachedConversionFormats();
-            return true;
         }
 
         /// <summary>

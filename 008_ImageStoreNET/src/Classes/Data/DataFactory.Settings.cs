@@ -7,6 +7,7 @@ using ImageStoreNET.CMS.EPiServerInterfaces;
 using Se.AlteTec;
 using Se.AlteTec.Data;
 using Se.AlteTec.Web;
+using Se.Beldavia.EPiServer.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -21,7 +22,6 @@ namespace ImageStoreNET.Classes.Data
         private const string WebServerPathToken = "$webServerPath$";
 
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger( typeof( DataFactory ) );
-        private static readonly DataFactory _instance = new DataFactory();
         private static readonly object _configLock = new object();
         private static ImageVaultConfigurationHandler _configReader;
 
@@ -38,7 +38,20 @@ namespace ImageStoreNET.Classes.Data
         /// </summary>
         public static DataFactory Instance
         {
-            get { return _instance; }
+            get
+            {
+                if ( _instance == null )
+                {
+                    lock ( _configLock )
+                    {
+                        if ( _instance == null )
+                        {
+                            _instance = new DataFactory();
+                        }
+                    }
+                }
+                return _instance;
+            }
         }
 
         #region Configuration
@@ -496,9 +509,79 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
+        /// <summary>
+        /// The full path of the folder of the orders
+        /// </summary>
+        public string ShoppingOrderPath
+        {
+            get { return ShoppingOrderFolder.FullName; }
+        }
+
+        /// <summary>
+        /// The virtual path of the temp folder (below the site's folder, as the web server path of the image folders puts it)
+        /// </summary>
+        public string VirtualTemp
+        {
+            get
+            {
+                string root = IConfig.BaseDirectory().TrimEnd( '\\', '/' );
+                return ApplicationBasePath + TempImageFolder.FullName.Substring( root.Length + 1 ).Replace( '\\', '/' );
+            }
+        }
+
+        /// <summary>
+        /// The address of the image web service (WebServiceURL)
+        /// </summary>
+        public string WS
+        {
+            get { return GetStringSetting( "WebServiceURL" ).TrimEnd( '/' ); }
+        }
+
+        /// <summary>
+        /// Minutes after a user's last request before the user's temp folder may be cleaned up (TempTimeout, a session's 20 by default)
+        /// </summary>
+        public int TempTimeout
+        {
+            get { return ConfigReader.GetInt( "TempTimeout", 20 ); }
+        }
+
+        /// <summary>
+        /// The image masks of the scopes (the ImageMaskSettings setting); empty when none is set
+        /// </summary>
+        public ImageMaskSettingsList ImageMaskSettings
+        {
+            get { return Data.ImageMaskSettings.ParseSettings( ConfigurationManager.AppSettings["ImageMaskSettings"] ) ?? new ImageMaskSettingsList(); }
+        }
+
+        /// <summary>
+        /// True when errors are also written to the event log (LogErrorInEventLog)
+        /// </summary>
+        private bool LogErrorInEventLog
+        {
+            get { return GetBoolSetting( "LogErrorInEventLog", false ); }
+        }
+
+        /// <summary>
+        /// True when the debug log files are written (EnableFileLogg)
+        /// </summary>
+        private bool EnableFileLogg
+        {
+            get { return GetBoolSetting( "EnableFileLogg", false ); }
+        }
+
         #endregion
 
         #region Connection
+
+        private static readonly object GetUploadFileLock = new object();
+
+        /// <summary>
+        /// A new, closed connection to the CMS's database
+        /// </summary>
+        private SqlConnection EpiServerConnection
+        {
+            get { return new SqlConnection( EPiDataStore.EPsConnection ); }
+        }
 
         /// <summary>
         /// The connection string of the ImageVault database: ImageVaultConnStr of the configuration section,
@@ -665,24 +748,5 @@ namespace ImageStoreNET.Classes.Data
         }
 
         #endregion
-
-        /// <summary>
-        /// The file size in bytes, Kb or Mb
-        /// </summary>
-        public static string ConvertFileSize( long fileSize )
-        {
-            if ( fileSize < 1024 )
-            {
-                return fileSize + " bytes";
-            }
-            else if ( fileSize < 1024000 )
-            {
-                return Convert.ToInt16( fileSize / 1024 ) + " Kb";
-            }
-            else
-            {
-                return Math.Round( ( 1.0 * fileSize ) / 1024000, 2 ) + " Mb";
-            }
-        }
     }
 }

@@ -6,13 +6,13 @@ using System.IO;
 using System.Text;
 using System.Web;
 using WebSupergoo.ImageGlue5;
-using ImageVault.Faces;
 using ImageStoreNET.Classes.Handlers;
 using Se.AlteTec;
 using Se.AlteTec.Data;
 using Se.AlteTec.Drawing;
 using Se.AlteTec.IO;
 using Se.AlteTec.Xml;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -36,96 +36,22 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="type">Specifies where the imagefile can be found.</param>
         /// <param name="user">The user that requested this operation.</param>
         /// <returns>The filename of the converted image.</returns>
-        public string ConvertImage(string filename, ConversionFormat format, ImageStorageTypes type, Identity user, ImageScopes scope)
+        public string ConvertImage(string filename, ConversionFormat format, ImageStorageTypes type, User user, ImageScopes scope)
         {
             //Get image data and sort out physical paths of the involved images.
-            Graphic g = new Graphic();
-            Canvas canvas = new Canvas();
             System.IO.FileInfo origImage = this.GetFile(filename, type, user);
             string extension = ConversionFormatTypeFactory.GetFormatExtension(format.ConversionFormatType, origImage);
 
             //No extension were found to use in the converted file.
             if (extension == null) throw new NotSupportedException("Can not convert to format " + format.ConversionFormatType.ToString() + ". Operation aborted.");
 
-            g.SetFile(origImage.FullName);
-
-            //Calculate new width and height for the converted image.
-            int newWidth = Math.Min(g[1].Width, format.Width);
-            int newHeight = Math.Min(g[1].Height, format.Height);
-
-            if (newWidth > 0 && newHeight > 0)
-            {
-                if (((newWidth * g[1].Height) / g[1].Width) > newHeight && format.KeepAspectRatio)
-                {
-                    canvas.Width = (newHeight * g[1].Width) / g[1].Height;
-                    canvas.Height = newHeight;
-                }
-                else if (((newHeight * g[1].Width) / g[1].Height) > newWidth && format.KeepAspectRatio)
-                {
-                    canvas.Width = newWidth;
-                    canvas.Height = (newWidth * g[1].Height) / g[1].Width;
-                }
-                else
-                {
-                    canvas.Width = newWidth;
-                    canvas.Height = newHeight;
-                }
-            }
-            else if (newWidth > 0)
-            {
-                canvas.Width = newWidth;
-
-                if (format.KeepAspectRatio)
-                    canvas.Height = (newWidth * g[1].Height) / g[1].Width;
-                else
-                    canvas.Height = g[1].Height;
-            }
-            else if (newHeight > 0)
-            {
-                if (format.KeepAspectRatio)
-                    canvas.Width = (newHeight * g[1].Width) / g[1].Height;
-                else
-                    canvas.Width = g[1].Width;
-
-                canvas.Height = newHeight;
-            }
-            else
-            {
-                canvas.Width = g[1].Width;
-                canvas.Height = g[1].Height;
-            }
-            
-            //Copy the original image to another image in the converted size.
-            canvas.DrawFile(origImage.FullName, "size=" + canvas.Width + "," + canvas.Height);
-
             //Get logical path of final image
             System.IO.FileInfo convertedImageFile = this.GetTempFile(user, extension);
-            
-            //Apply image mask, if it's applicable
-            ApplyImageMask(canvas, scope);
 
-            //Create save parameters
-            string saveParams = "Quality=" + this.DefaultImageCompressionQuality;
-            
-            if (format.DPI != 0)
-                saveParams += " HRes=" + format.DPI + " VRes=" + format.DPI;
-
-            if (g.Format.ToLower().Equals("gif") && convertedImageFile.Extension != null && convertedImageFile.Extension.ToLower().EndsWith("gif"))
-            {
-                Bitmap bitmap = System.Drawing.Image.FromFile(origImage.FullName) as Bitmap;
-                //Preserve the transparent color.
-                if (bitmap != null && GifUtil.IsImageTransparent(bitmap))
-                {
-                    Point transparentPoint = GifUtil.GetFirstTransparentPoint(bitmap);
-                    
-                    if (transparentPoint.X > -1 && transparentPoint.Y > -1)
-                        saveParams += " Transparent=" + transparentPoint.X + "," + transparentPoint.Y;
-                }
-            }
-
-            //Save the converted image to the logical image folder.
-            canvas.SaveAs(convertedImageFile.FullName, saveParams);
-            canvas.Dispose();
+            //The image converter sizes the image, applies the format's effects and the image mask, and saves it
+            string converted = ImageConverter.ConvertImage(format, origImage.FullName, convertedImageFile.FullName, scope);
+            if (!string.IsNullOrEmpty(converted))
+                convertedImageFile = new FileInfo(converted);
 
             if(EnableICCProfiles && format.ICCProfile != null)
                  convertedImageFile = ApplyICCProfile(format, convertedImageFile, user, extension);
@@ -133,15 +59,15 @@ namespace ImageStoreNET.Classes.Data
             return convertedImageFile.Name;
         }
 
-        private FileInfo ApplyICCProfile(ConversionFormat format, FileInfo image, Identity user, string extension)
+        private FileInfo ApplyICCProfile(ConversionFormat format, FileInfo image, User user, string extension)
         {
             if (format.ICCProfile != null)
             {
                 string param = "colorspace=cmyk colorprofile='";
-                param += Instance.ICCProfileFolder.FullName + "\\" + format.ICCProfile;
+                param += Path.Combine(Instance.ICCProfileFolder.FullName, format.ICCProfile);
                 param += "'";
 
-                ImageGlue5.ICanvas canvas = new ImageGlue5.CanvasClass();
+                Canvas canvas = new Canvas();
                 FileInfo destImage = this.GetTempFile(user, extension);
                 
                 canvas.DrawFile(image.FullName, "");
@@ -164,7 +90,7 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="type"></param>
         /// <param name="user"></param>
         /// <returns></returns>
-        public string ImageManipulation(string filename, string effect, string parameters, ImageStorageTypes type, Identity user, ImageScopes scope)
+        public string ImageManipulation(string filename, string effect, string parameters, ImageStorageTypes type, User user, ImageScopes scope)
         {
             HashtableString paramTable = HashtableString.Parse(parameters, "=", ",");
             //Get image data and sort out physical paths of the involved images.
@@ -240,9 +166,6 @@ namespace ImageStoreNET.Classes.Data
 
         private void ApplyImageMask(Canvas canvas, ImageScopes scope)
         {
-            // The catalog scope is not using an image mask.
-            if (scope == ImageScopes.Catalog) return;
-
             ImageMaskSettings imageMask = this.ImageMaskSettings.GetSettingsForScope(scope);
 
             // Check if image mask is enabled and an image exists
@@ -322,7 +245,7 @@ namespace ImageStoreNET.Classes.Data
             int.Parse(paramTable["Height"]),
             int.Parse(paramTable["Width"]), 
             int.Parse(paramTable["dpi"]),
-            bool.Parse(paramTable["keepAspectRatio", "true"]), true);
+            bool.Parse(paramTable["keepAspectRatio", "true"]), false, true);
 
             //Does an image format exist with the same values?
             format = GetMatchingSystemConversionFormat(format);
@@ -337,11 +260,11 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="user">The user copying the file.</param>
         /// <param name="scope">The scope enum which tells what type of scope the current operation is in. (Used by imagemask to determine which image to use.)</param>
         /// <returns>FileInfo object relating to the copy operation.</returns>
-        public FileInfo CopyToTemp(FileInfo originalFile, Identity user, ImageScopes scope)
+        public FileInfo CopyToTemp(FileInfo originalFile, string username, ImageScopes scope)
         {
             if (!originalFile.Exists) throw new ArgumentException("File " + originalFile.FullName + " doesn't exists");
 
-            FileInfo fileToCopyTo = this.GetTempFile(user, originalFile.FullName);
+            FileInfo fileToCopyTo = this.GetTempFile(username, originalFile.FullName);
             ImageMaskSettings imageMask = DataFactory.Instance.ImageMaskSettings.GetSettingsForScope(scope);
                 
             // Check if image mask is enabled and an image exists
@@ -368,7 +291,7 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="type">Specifies what type of file it is.</param>
         /// <param name="user">The issuer requesting the data.</param>
         /// <returns>A dictionary containing the iptc tags and values.</returns>
-        public XMLSerializableDictionary GetImageIPTCData(string filename, ImageStorageTypes type, Identity user)
+        public XMLSerializableDictionary GetImageIPTCData(string filename, ImageStorageTypes type, User user)
         {
             XMLSerializableDictionary dictionary = new XMLSerializableDictionary();
             Graphic sourceImage = new Graphic();
@@ -405,7 +328,7 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="type">The requested storage type of the source image.</param>
         /// <param name="user">The issuer of the request.</param>
         /// <returns>The name of the converted image.</returns>
-        public string ReduceImageColors(string filename, string palette, int numberOfColors, ImageStorageTypes type, Identity user)
+        public string ReduceImageColors(string filename, string palette, int numberOfColors, ImageStorageTypes type, User user)
         {
             //Get the relevant paths
             FileInfo imageFile = GetFile(filename, type, user);
@@ -426,7 +349,7 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="filename">The file to copy.</param>
         /// <param name="user">The issuer of the request.</param>
         /// <returns>The name of the newly created file.</returns>
-        public string CopyToEditedImageStore(string filename, Identity user)
+        public string CopyToEditedImageStore(string filename, User user)
         {
             FileInfo imageFile = GetFile(filename, ImageStorageTypes.Temporary, user);
 
@@ -614,7 +537,7 @@ namespace ImageStoreNET.Classes.Data
         public bool PopulateDataObjectHistory(DataObject obj, DataObjectHistoryList historyList)
         {
             bool returnValue = false;
-            string sql = "select DataObjectHistory_id, Filename, FormatInfo, DateChanged, OriginalFilename from IS_DataObjectHistories where DataObject_id = @DataObject_id";
+            string sql = "select DataObjectHistory_id, Filename, DateChanged, OriginalFilename from IS_DataObjectHistories where DataObject_id = @DataObject_id";
             SqlConnection conn = ImageVaultConnection;
             SqlCommand command = conn.CreateCommand();
             command.CommandText = sql;
@@ -632,8 +555,8 @@ namespace ImageStoreNET.Classes.Data
                                                           obj.Id,
                                                           sqlUtil.GetString("Filename"),
                                                           sqlUtil.GetString("OriginalFilename"),
-                                                          sqlUtil.GetString("FormatInfo"),
-                                                          sqlUtil.GetNullableDateTime("DateChanged")));
+                                                          sqlUtil.GetNullableDateTime("DateChanged"),
+                                                          GetHistoryFormatInformation(obj.Id, sqlUtil.GetString("Filename"))));
                 }
                 returnValue = true;
             }
@@ -660,16 +583,13 @@ namespace ImageStoreNET.Classes.Data
         /// <param name="newOriginalFilename">The new name of the file.</param>
         /// <param name="user">The user doing the original change.</param>
         /// <returns>True if original was changed; False if not.</returns>
-        public bool ChangeOriginal(DataObject dataObject, string newFilename, string newOriginalFilename, Identity user)
+        public bool ChangeOriginal(DataObject dataObject, string newFilename, string newOriginalFilename, User user)
         {
             FileInfo newFile = GetFile(newFilename, ImageStorageTypes.Temporary, user);
 
             //Check if file exists
             if (!newFile.Exists) return false;
-            string formatInfo = null;
-
-            //Only get format info is the file is an image
-            if (GetImageGlueFormat(newFile.FullName) != null) formatInfo = GetImageInformation(newFile);
+            DataObjectFormatInformation formatInfo = GetImageInformation(newFile);
 
             //Get the file extension of the new file to use in the new filename...
             string extension = newFile.Extension;
@@ -690,15 +610,12 @@ namespace ImageStoreNET.Classes.Data
             setOriginalCommand.Parameters.Add("@newFilename", addNewOriginalFile.Name);
             setOriginalCommand.Parameters.Add("@newOriginalFilename", newOriginalFilename);
 
-            if(formatInfo != null)
-                setOriginalCommand.Parameters.Add("@newFormatInfo", formatInfo);
-            else
-                setOriginalCommand.Parameters.Add("@newFormatInfo", DBNull.Value);
-
             try
             {
                 conn.Open();
                 setOriginalCommand.ExecuteNonQuery();
+                formatInfo.DataObjectID = dataObject.Id;
+                StoreFormatInformation(conn, formatInfo);
             }
             catch (Exception ex)
             {
@@ -714,6 +631,7 @@ namespace ImageStoreNET.Classes.Data
             //Delete all old converted files
             DeleteConvertedDataObject(dataObject.Id, -1);
             // Reset history
+            dataObject.FormatInfo = formatInfo;
             dataObject.History = null;
             return true;
         }

@@ -4,7 +4,9 @@ using System.Web;
 using System.Data.SqlClient;
 using System.Runtime.CompilerServices;
 using Se.AlteTec.Data;
+using ImageStoreNET.Classes.Data.Cache;
 using Se.Beldavia.EPiServer.Data;
+using ImageStoreNET.CMS.Data;
 
 
 
@@ -14,24 +16,24 @@ namespace ImageStoreNET.Classes.Data
 	{
 		#region Rights
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		public bool PopulateRights(IdentityList identities)
+		public bool PopulateRights(AlbumRightsList identities)
 		{
 			bool result = true;
 			int i;
 			for(i=0;i < identities.Count;i++)
 			{
-				identities[i].Rights.Clear();
+				identities[i].RightsList.Clear();
 			}
 			
-			IdentityList users = identities.GetIdentitiesByIdentityType(IdentityType.User);
-			IdentityList groups = identities.GetIdentitiesByIdentityType(IdentityType.Group);
+			AlbumRightsList users = GetIdentitiesByIdentityType(identities, true);
+			AlbumRightsList groups = GetIdentitiesByIdentityType(identities, false);
 
 			
 			//Check if we need to get the Database id of the users
 			bool getUserId = false;
 			for(i=0;i < users.Count;i++)
 			{
-				if(users[i].IdentityId == -1)
+				if(users[i].SID == -1)
 				{
 					getUserId = true;
 					break;
@@ -62,7 +64,7 @@ namespace ImageStoreNET.Classes.Data
 				SqlCommand cmd = new SqlCommand(CommandText, conn);
 				for(i=0;i < users.Count;i++)
 				{
-					cmd.Parameters.AddWithValue("@ID" + i, users[i].ID);
+					cmd.Parameters.AddWithValue("@ID" + i, users[i].Username);
 				}
 
 				try
@@ -74,10 +76,10 @@ namespace ImageStoreNET.Classes.Data
 					{
 						int user_Id = sqlUtil.GetInt32("user_id");
 						string ID = sqlUtil.GetString("ID");
-						Identity user = users.GetIdentityById(ID, false);
+						AlbumRights user = GetIdentityById(users, ID);
 						if(user != null)
 						{
-							user.IdentityId = user_Id;
+							user.SID = user_Id;
 						}
 					}
 					result = true;
@@ -98,7 +100,7 @@ namespace ImageStoreNET.Classes.Data
 			bool getGroupId = false;
 			for(i=0;i < groups.Count;i++)
 			{
-				if(groups[i].IdentityId == -1)
+				if(groups[i].SID == -1)
 				{
 					getGroupId = true;
 					break;
@@ -131,7 +133,7 @@ namespace ImageStoreNET.Classes.Data
 				SqlCommand cmd = new SqlCommand(CommandText, conn);
 				for(i=0;i < groups.Count;i++)
 				{
-					cmd.Parameters.AddWithValue("@ID" + i, groups[i].ID);
+					cmd.Parameters.AddWithValue("@ID" + i, groups[i].Username);
 				}
 
 				try
@@ -143,10 +145,10 @@ namespace ImageStoreNET.Classes.Data
 					{
 						int group_Id = sqlUtil.GetInt32("group_id");
 						string ID = sqlUtil.GetString("ID");
-						Identity group = groups.GetIdentityById(ID, false);
+						AlbumRights group = GetIdentityById(groups, ID);
 						if(group != null)
 						{
-							group.IdentityId = group_Id;
+							group.SID = group_Id;
 						}
 					}
 					result = true;
@@ -170,14 +172,14 @@ namespace ImageStoreNET.Classes.Data
 				string CommandText = "SELECT IS_Rights.RightsId, IS_Rights.Name, IS_Rights.TypeId, IS_UserRights.Value, IS_UserRights.User_Id FROM IS_Rights INNER JOIN IS_UserRights ON IS_Rights.RightsId = IS_UserRights.RightsId where User_Id ";
 				if(users.Count == 1)
 				{
-					CommandText += "= " + users[0].IdentityId + " ";
+					CommandText += "= " + users[0].SID + " ";
 				}
 				else
 				{
 					CommandText += "in (";
 					for(i=0;i < users.Count;i++)
 					{
-						CommandText += users[i].IdentityId;
+						CommandText += users[i].SID;
 						if(i+1 < users.Count)
 						{
 							CommandText += ",";
@@ -190,7 +192,7 @@ namespace ImageStoreNET.Classes.Data
 				SqlConnection conn = this.ImageVaultConnection;
 				SqlCommand cmd = new SqlCommand(CommandText, conn);
 
-				Identity identity = null;
+				AlbumRights identity = null;
 				try
 				{
 					conn.Open();
@@ -201,13 +203,13 @@ namespace ImageStoreNET.Classes.Data
 						Rights rights = new Rights(sqlUtil.GetInt32("RightsId"), sqlUtil.GetString("Name"), sqlUtil.GetInt32("TypeId"));
 						rights.Value = sqlUtil.GetInt32("Value");
 						int User_Id = sqlUtil.GetInt32("User_Id");
-						if (identity == null || identity.IdentityId != User_Id)
+						if (identity == null || identity.SID != User_Id)
 						{
-							identity = users.GetIdentityByIdentityId(User_Id);
+							identity = GetIdentityByIdentityId(users, User_Id);
 						}
 						if (identity != null)
 						{
-							identity.Rights.Add(rights);
+							identity.RightsList.Add(rights);
 						}
 					}
 					result = true;
@@ -231,14 +233,14 @@ namespace ImageStoreNET.Classes.Data
 				string CommandText = "SELECT IS_Rights.RightsId, IS_Rights.Name, IS_Rights.TypeId, IS_GroupRights.Value, IS_GroupRights.Group_Id FROM IS_Rights INNER JOIN IS_GroupRights ON IS_Rights.RightsId = IS_GroupRights.RightsId where Group_Id ";
 				if(groups.Count == 1)
 				{
-					CommandText += "= " + groups[0].IdentityId + " ";
+					CommandText += "= " + groups[0].SID + " ";
 				}
 				else
 				{
 					CommandText += "in (";
 					for(i=0;i < groups.Count;i++)
 					{
-						CommandText += groups[i].IdentityId;
+						CommandText += groups[i].SID;
 						if(i+1 < groups.Count)
 						{
 							CommandText += ",";
@@ -251,7 +253,7 @@ namespace ImageStoreNET.Classes.Data
 				SqlConnection conn = this.ImageVaultConnection;
 				SqlCommand cmd = new SqlCommand(CommandText, conn);
 
-				Identity identity = null;
+				AlbumRights identity = null;
 				try
 				{
 					conn.Open();
@@ -262,13 +264,13 @@ namespace ImageStoreNET.Classes.Data
 						Rights rights = new Rights(sqlUtil.GetInt32("RightsId"), sqlUtil.GetString("Name"), sqlUtil.GetInt32("TypeId"));
 						rights.Value = sqlUtil.GetInt32("Value");
 						int Group_Id = sqlUtil.GetInt32("Group_Id");
-						if (identity == null || identity.IdentityId != Group_Id)
+						if (identity == null || identity.SID != Group_Id)
 						{
-							identity = groups.GetIdentityByIdentityId(Group_Id);
+							identity = GetIdentityByIdentityId(groups, Group_Id);
 						}
 						if (identity != null)
 						{
-							identity.Rights.Add(rights);
+							identity.RightsList.Add(rights);
 						}
 					}
 					result = true;
@@ -313,7 +315,6 @@ namespace ImageStoreNET.Classes.Data
 			finally
 			{
 				conn.Close();
-				this.Groups = null;
 			}
 			
 			return result;
@@ -334,7 +335,6 @@ namespace ImageStoreNET.Classes.Data
 			{
 				conn.Open();
 				cmd.ExecuteReader();
-				this.Users = null;
 				result = true;
 			}
 			catch(Exception ex)
@@ -349,7 +349,7 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		public bool SetsRightsForIdentities(IdentityList identities)
+		public bool SetsRightsForIdentities(AlbumRightsList identities)
 		{
 			bool result = true;
 
@@ -374,13 +374,13 @@ namespace ImageStoreNET.Classes.Data
 				int j;
 				for(i=0;i < identities.Count;i++)
 				{
-					SqlCommand cmd = identities[i].IdentityType == IdentityType.Group ? cmdUpdateGroup : cmdUpdateUser;
+					SqlCommand cmd = !identities[i].IsUser ? cmdUpdateGroup : cmdUpdateUser;
 						
-					cmd.Parameters[0].Value = identities[i].IdentityId;
-					for(j=0;j < identities[i].Rights.Count;j++)
+					cmd.Parameters[0].Value = identities[i].SID;
+					for(j=0;j < identities[i].RightsList.Count;j++)
 					{
-						cmd.Parameters[1].Value = identities[i].Rights[j].RightsId;
-						cmd.Parameters[2].Value = identities[i].Rights[j].Value;
+						cmd.Parameters[1].Value = identities[i].RightsList[j].RightsId;
+						cmd.Parameters[2].Value = identities[i].RightsList[j].Value;
 						cmd.ExecuteNonQuery();
 					}
 				}
@@ -393,8 +393,6 @@ namespace ImageStoreNET.Classes.Data
 			finally
 			{
 				conn.Close();
-				this.Users = null;
-				this.Groups = null;
 			}
 			
 			return result;
@@ -415,8 +413,6 @@ namespace ImageStoreNET.Classes.Data
 				cmd.ExecuteNonQuery();
 				
 				result = true;
-				this.Users = null;
-				this.Groups = null;
 			}
 			catch(Exception ex)
 			{
@@ -431,10 +427,10 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		public bool GetUserIdentity(IPrincipal user, out Identity iUser)
+		public bool GetUserIdentity(IPrincipal user, out AlbumRights iUser)
 		{
-			iUser = new Identity(user.Identity.Name, IdentityType.User, user);
-			IdentityList iUsers = new IdentityList();
+			iUser = GetIdentityFromEPiID(0, user.Identity.Name, Se.Beldavia.EPiServer.Data.IdentityType.User);
+			AlbumRightsList iUsers = new AlbumRightsList();
 			iUsers.Add(iUser);
 			return PopulateRights(iUsers);
 		}
@@ -508,37 +504,16 @@ namespace ImageStoreNET.Classes.Data
 			return result;
 		}
 		#endregion
-		public Identity GetIdentityFromEPiID(int epiId, string name, IdentityType type)
+		public AlbumRights GetIdentityFromEPiID(int epiId, string name, Se.Beldavia.EPiServer.Data.IdentityType type)
 		{
-			// Check if we already know user
-			Identity identity = null;
-			IdentityList identities = null;
-			switch(type)
-			{
-				case IdentityType.Group:
-					identities = this.Groups;
-					break;
-				case IdentityType.User:
-					identities = this.Users;
-					break;
-			}
-
-			if(identities != null)
-			{
-				for(int i=0;i < identities.Count;i++)
-				{
-					if(identities[i].EPiID == epiId)
-					{
-						identity = identities[i];
-					}
-				}
-			}
+			// The CMS keeps the users and groups: the procedures add the identity unless the database knows it
+			AlbumRights identity = null;
 
 			if(identity == null)
 			{
 				// Doesn't know user, need to add it to DB and retrieve its id. Then create an Identity-object
 				SqlConnection conn = this.ImageVaultConnection;
-				SqlCommand cmd = new SqlCommand(type == IdentityType.Group ? "spAddGroup" : "spAddUser", conn);
+				SqlCommand cmd = new SqlCommand(type == Se.Beldavia.EPiServer.Data.IdentityType.Group ? "spAddGroup" : "spAddUser", conn);
 
 				cmd.CommandType = System.Data.CommandType.StoredProcedure;
 				cmd.Parameters.Add("@name", name);
@@ -554,16 +529,8 @@ namespace ImageStoreNET.Classes.Data
 					int user_Id = Convert.ToInt32(resultParameter.Value);
 					if(user_Id > 0)
 					{
-						identity = new Identity(user_Id, epiId, name, type, null);
-					}
-					switch(type)
-					{
-						case IdentityType.Group:
-							this.Groups = null;
-							break;
-						case IdentityType.User:
-							this.Users = null;
-							break;
+						identity = new AlbumRights(0, user_Id, epiId, type != Se.Beldavia.EPiServer.Data.IdentityType.Group);
+						identity.Username = name;
 					}
 				}
 				catch(Exception ex)
@@ -580,7 +547,7 @@ namespace ImageStoreNET.Classes.Data
 		}
 		
 		#region Users and groups
-		public Identity GetIdentityBySession(string sessionId)
+		public User GetIdentityBySession(string sessionId)
 		{
 			if (sessionId == null || (sessionId.Length == 0))
 			{
@@ -589,31 +556,27 @@ namespace ImageStoreNET.Classes.Data
 
 			if (sessionId.ToLower() == "system")
 			{
-				return Identity.SystemUser;
+				return SystemUser;
 			}
 
-			int userid = GetLoggedOnUserId(sessionId);
-			if (userid <= 0)
+			string userid = GetLoggedOnUserId(sessionId);
+			if (userid == null)
 			{
 				return null;
 			}
 			
 			// reset the users cache if something does not match
 			int countUsersCacheReset = 0;
-			Identity retIdentity;
+			User retIdentity;
 			do
 			{
-				retIdentity = this.Users.GetIdentityByIdentityId(userid);
+				retIdentity = ISecurity.GetUser(userid);
 				if (retIdentity != null)
 				{
 					return retIdentity;
 				}
 				else 
 				{
-					if(countUsersCacheReset == 0)
-					{
-						this.Users = null;
-					}
 					countUsersCacheReset++;
 				}
 			}
@@ -649,7 +612,7 @@ namespace ImageStoreNET.Classes.Data
 			string CommandText = string.Format(@"
 				SELECT ConversionFormatId, Name, Format, 
 						ISNULL(Height,0) As Height, ISNULL(Width,0) AS Width, ISNULL(DPI,0) AS DPI, 
-						KeepAspectRatio, ISNULL(SystemFormat,0) AS SystemFormat, ICCProfile
+						KeepAspectRatio, ISNULL(SystemFormat,0) AS SystemFormat, ICCProfile, UnsharpMask, CompressionQuality, AspectRatio, ImageEffects
 					FROM IS_ConversionFormats 
 					ORDER BY Name");
 
@@ -662,7 +625,7 @@ namespace ImageStoreNET.Classes.Data
 
 				while(sqlUtil.Read())
 				{
-					conversionFormats.Add(new ConversionFormat(
+					ConversionFormat conversionFormat = new ConversionFormat(
 						sqlUtil.GetInt32("ConversionFormatId"),
 						sqlUtil.GetString("Name"),
 						ConversionFormatTypeFactory.GetConversionFormatType(sqlUtil.GetString("Format")),
@@ -670,9 +633,14 @@ namespace ImageStoreNET.Classes.Data
 						sqlUtil.GetInt32("Width"),
 						sqlUtil.GetInt32("DPI"),
 						sqlUtil.GetTinyInt("KeepAspectRatio") > 0,
+						sqlUtil.GetBit("UnsharpMask"),
 						sqlUtil.GetTinyInt("SystemFormat") > 0,
-						sqlUtil.GetString("ICCProfile")
-						));
+						sqlUtil.GetString("ICCProfile"),
+						sqlUtil.GetInt32("CompressionQuality"),
+						sqlUtil.GetDecimal("AspectRatio")
+						);
+					conversionFormat.ImageEffects = DeserializeImageEffects(sqlUtil.GetString("ImageEffects"));
+					conversionFormats.Add(conversionFormat);
 				}
 				result = true;
 			}
@@ -800,6 +768,14 @@ namespace ImageStoreNET.Classes.Data
 				conn.Open();
 				cmd.ExecuteNonQuery();
 				result = true;
+				if (imageId > 0 && conversionFormatId > 0 && convertedImagePath == "")
+				{
+					ConvertedDataObjectCache.RemoveCache(imageId, conversionFormatId);
+				}
+				else if (imageId > 0 && conversionFormatId > 0 && !DisableCache)
+				{
+					ConvertedDataObjectCache.Insert(new ConvertedDataObject(imageId, conversionFormatId, convertedImagePath));
+				}
 			}
 			catch(Exception ex)
 			{
@@ -861,6 +837,10 @@ namespace ImageStoreNET.Classes.Data
 			{
 				cmd.Parameters.Add("@ICCProfile", conversionFormat.ICCProfile);
 			}
+			cmd.Parameters.Add("@UnsharpMask", conversionFormat.UnsharpMask);
+			cmd.Parameters.Add("@CompressionQuality", conversionFormat.CompressionQuality);
+			cmd.Parameters.Add("@AspectRatio", conversionFormat.AspectRatio);
+			cmd.Parameters.Add("@ImageEffects", (object)SerializeImageEffects(conversionFormat.ImageEffects) ?? DBNull.Value);
 
 
 			try

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 using Se.AlteTec.Data;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -11,12 +12,12 @@ namespace ImageStoreNET.Classes.Data
 	/// </summary>
 	public partial class DataFactory
 	{
-		private string BuildAlbumSelectQuery( int albumId, Identity user, EffectiveAlbumRights rights, bool recursive, bool includeAlbumsWithNoRights )
+		private string BuildAlbumSelectQuery( int albumId, User user, EffectiveAlbumRights rights, bool recursive, bool includeAlbumsWithNoRights )
 		{
 			if( user == null )
-				user = Identity.SystemUser;
+				user = SystemUser;
 
-			bool isNormalUser = user.IdentityId!=Identity.SystemUser.IdentityId;
+			bool isNormalUser = !IsSystemUserName(user.Name);
 		
 			string selectQuery = @"SELECT DISTINCT 
 				
@@ -41,11 +42,10 @@ namespace ImageStoreNET.Classes.Data
 				// this is a normal user, join in album rights
 
 				selectQuery +=	@"	left join (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-								WHERE User_ID = " + user.IdentityId + @") as userRights 
+								WHERE User_ID = " + GetIdentityId(user) + @") as userRights 
 							on userRights.Album_id = t1.Album_id 
 						left join (SELECT Album_id, Rights FROM IS_ImageStoreGroups 
-									INNER JOIN IS_UsersGroups ON IS_UsersGroups.GroupID = IS_ImageStoreGroups.Group_ID
-									WHERE IS_UsersGroups.UserID = " + user.IdentityId + @") as groupRights
+									WHERE IS_ImageStoreGroups.Group_ID IN (" + GetGroupIdList(user) + @")) as groupRights
 							on groupRights.Album_ID = t1.Album_id 
 				";
 			}
@@ -68,18 +68,18 @@ namespace ImageStoreNET.Classes.Data
 			return selectQuery;
 		}
 
-		public Album GetAlbum(int albumId, Identity user, EffectiveAlbumRights rights, bool recursive)
+		public Album GetAlbum(int albumId, User user, EffectiveAlbumRights rights, bool recursive)
 		{
 			return GetAlbum(albumId, user, rights, recursive, false);
 		}
 
-		public Album GetAlbum(int albumId, Identity user, EffectiveAlbumRights rights, bool recursive, bool includeAlbumsWithNoRights)
+		public Album GetAlbum(int albumId, User user, EffectiveAlbumRights rights, bool recursive, bool includeAlbumsWithNoRights)
 		{
 			Album album = null;
 			if(user==null)
-				user = Identity.SystemUser;
+				user = SystemUser;
 
-			bool isNormalUser = user.IdentityId!=Identity.SystemUser.IdentityId;
+			bool isNormalUser = !IsSystemUserName(user.Name);
 
 			string selectQuery = BuildAlbumSelectQuery(albumId, user, rights, recursive, includeAlbumsWithNoRights);
 
@@ -138,15 +138,15 @@ namespace ImageStoreNET.Classes.Data
 			return album;
 		}
 
-		public AlbumList GetAlbums( int albumId, Identity user, EffectiveAlbumRights rights, bool recursive )
+		public AlbumList GetAlbums( int albumId, User user, EffectiveAlbumRights rights, bool recursive )
 		{
 			AlbumList albumList = new AlbumList();
 			if(user==null)
-				user = Identity.SystemUser;
+				user = SystemUser;
 
-			bool isNormalUser = user.IdentityId!=Identity.SystemUser.IdentityId;
+			bool isNormalUser = !IsSystemUserName(user.Name);
 
-			string selectQuery = BuildAlbumSelectQuery( albumId, user, rights, recursive );
+			string selectQuery = BuildAlbumSelectQuery( albumId, user, rights, recursive, false );
 
 			SqlConnection conn = ImageVaultConnection;
 			SqlCommand selectCmd = new SqlCommand( selectQuery, conn );
@@ -378,11 +378,11 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool GetShoppingAlbums( Identity iUser, AlbumList orderAlbums )
+		public bool GetShoppingAlbums( User iUser, AlbumList orderAlbums )
 		{
 			bool success = false;
 			string selectQuery;
-			if(iUser.GetEffectiveRight(RightsType.ShoppingAlbumAdmin).Value > 0)
+			if(GetEffectiveRights(RightsType.ShoppingAlbumAdmin, iUser).Value > 0)
 			{
 				selectQuery = 
 					"SELECT IS_Orders.OrderStatus, IS_OrderStatus.OrderStatusName, COUNT(IS_Orders.OrderId) AS nrOfOrders " +
@@ -404,7 +404,7 @@ namespace ImageStoreNET.Classes.Data
 
 			SqlConnection conn = ImageVaultConnection;
 			SqlCommand selectCmd = new SqlCommand( selectQuery, conn );
-			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.ID ?? DBNull.Value );
+			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.Name ?? DBNull.Value );
 
 			try
 			{
@@ -434,34 +434,34 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool GetOrderList(Identity iUser, int status, bool adminMode, ShoppingOrderList orderList )
+		public bool GetOrderList(User iUser, int status, bool adminMode, ShoppingOrderList orderList )
 		{
 			bool success = false;
 			string selectQuery;
 			if(iUser==null)
-				selectQuery = "SELECT IS_Orders.*, OrderDate, IS_OrderStatus.OrderStatusName, " + 
+				selectQuery = "SELECT IS_Orders.*, IS_Users.ID AS Username, OrderDate, IS_OrderStatus.OrderStatusName, " + 
 					"ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
 					"FROM IS_Orders INNER JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id " + 
 					"INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId " +
 					"LEFT JOIN (SELECT IS_OrderRows.OrderId, COUNT(IS_OrderRows.OrderRowId) AS NrOfFiles " + 
 					"FROM IS_OrderRows GROUP BY IS_OrderRows.OrderId) AS OrderRows ON IS_Orders.OrderId = OrderRows.OrderId ";
-			else if(iUser.GetEffectiveRight(RightsType.ShoppingAlbumAdmin).Value > 0 && adminMode != false)
+			else if(GetEffectiveRights(RightsType.ShoppingAlbumAdmin, iUser).Value > 0 && adminMode != false)
 			{
-				selectQuery = "SELECT IS_Orders.*, OrderDate, IS_OrderStatus.OrderStatusName, " +
+				selectQuery = "SELECT IS_Orders.*, IS_Users.ID AS Username, OrderDate, IS_OrderStatus.OrderStatusName, " +
 					"ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
 					"FROM IS_Orders INNER JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id " + 
 					"INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId " +
-					"AND IS_Users.User_id != " + iUser.IdentityId +
+					"AND IS_Users.User_id != " + GetIdentityId(iUser) +
 					" LEFT JOIN (SELECT IS_OrderRows.OrderId, COUNT(IS_OrderRows.OrderRowId) AS NrOfFiles " +
 					"FROM IS_OrderRows GROUP BY IS_OrderRows.OrderId) AS OrderRows ON IS_Orders.OrderId = OrderRows.OrderId ";
 			}
 			else
 			{
-				selectQuery = "SELECT IS_Orders.*, OrderDate, IS_OrderStatus.OrderStatusName, " + 
+				selectQuery = "SELECT IS_Orders.*, IS_Users.ID AS Username, OrderDate, IS_OrderStatus.OrderStatusName, " + 
 					"ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
 					"FROM IS_Orders INNER JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id " + 
 					"INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId " +
-					"AND IS_Users.User_id = " + iUser.IdentityId +
+					"AND IS_Users.User_id = " + GetIdentityId(iUser) +
 					" LEFT JOIN (SELECT IS_OrderRows.OrderId, COUNT(IS_OrderRows.OrderRowId) AS NrOfFiles " +
 					"FROM IS_OrderRows GROUP BY IS_OrderRows.OrderId) AS OrderRows ON IS_Orders.OrderId = OrderRows.OrderId ";
 
@@ -485,7 +485,7 @@ namespace ImageStoreNET.Classes.Data
 				{
 					orderList.Add( new ShoppingOrder(
 										sqlUtil.GetInt32( "OrderID" ),
-										sqlUtil.GetInt32("UserId"),
+										sqlUtil.GetString("Username"),
 										sqlUtil.GetNullableDateTime("OrderDate"), 
 										sqlUtil.GetInt32("NrOfFiles"),
 										sqlUtil.GetInt32("OrderStatus"),
@@ -533,8 +533,7 @@ namespace ImageStoreNET.Classes.Data
 						sqlUtil.GetString( "ImagePath" ),
 						sqlUtil.GetString( "ThumbNailPath" ),
 						sqlUtil.GetString( "ConversionFormatName" ),
-						sqlUtil.GetString( "Title" ),
-						sqlUtil.GetString( "FormatInfo" )
+						sqlUtil.GetString( "Title" )
 						));
 				}
 				success = true;
@@ -555,9 +554,9 @@ namespace ImageStoreNET.Classes.Data
 		{
 			bool success = false;
 			order = null;
-			string selectQuery = "SELECT IS_Orders.*, OrderDate, IS_OrderStatus.OrderStatusName, " + 
+			string selectQuery = "SELECT IS_Orders.*, IS_Users.ID AS Username, OrderDate, IS_OrderStatus.OrderStatusName, " + 
 				"ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
-				"FROM IS_Orders INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId " +
+				"FROM IS_Orders LEFT JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId " +
 				"LEFT JOIN (SELECT IS_OrderRows.OrderId, COUNT(IS_OrderRows.OrderRowId) AS NrOfFiles " +
 				"FROM IS_OrderRows GROUP BY IS_OrderRows.OrderId) AS OrderRows ON IS_Orders.OrderId = OrderRows.OrderId " +
 				"WHERE IS_Orders.OrderId = " + orderId;
@@ -574,7 +573,7 @@ namespace ImageStoreNET.Classes.Data
 				{
 					order = new ShoppingOrder(
 						sqlUtil.GetInt32( "OrderID" ),
-						sqlUtil.GetInt32("UserId"), 
+						sqlUtil.GetString("Username"), 
 						sqlUtil.GetNullableDateTime("OrderDate"), 
 						sqlUtil.GetInt32("NrOfFiles"),
 						sqlUtil.GetInt32("OrderStatus"),
@@ -600,7 +599,7 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool GetActiveOrder(Identity iUser, out ShoppingOrder order)
+		public bool GetActiveOrder(User iUser, out ShoppingOrder order)
 		{
 			bool success = false;
 			order = null;
@@ -616,7 +615,7 @@ namespace ImageStoreNET.Classes.Data
 		
 			SqlConnection conn = ImageVaultConnection;
 			SqlCommand selectCmd = new SqlCommand( selectQuery, conn );
-			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.ID ?? DBNull.Value );
+			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.Name ?? DBNull.Value );
 
 			try
 			{
@@ -627,7 +626,7 @@ namespace ImageStoreNET.Classes.Data
 				{
 					order = new ShoppingOrder(
 						sqlUtil.GetInt32( "OrderID" ),
-						sqlUtil.GetInt32("UserId"), 
+						iUser.Name, 
 						sqlUtil.GetNullableDateTime("OrderDate"), 
 						sqlUtil.GetInt32("NrOfFiles"),
 						sqlUtil.GetInt32("OrderStatus"),
@@ -652,7 +651,7 @@ namespace ImageStoreNET.Classes.Data
 			return success;
 		}
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool GetActiveOrderId(Identity iUser, out int orderId)
+		public bool GetActiveOrderId(User iUser, out int orderId)
 		{
 			bool success = false;
 			orderId = 0;
@@ -663,7 +662,7 @@ namespace ImageStoreNET.Classes.Data
 		
 			SqlConnection conn = ImageVaultConnection;
 			SqlCommand selectCmd = new SqlCommand( selectQuery, conn );
-			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.ID ?? DBNull.Value );
+			selectCmd.Parameters.AddWithValue( "@UserName", (object)iUser.Name ?? DBNull.Value );
 
 			try
 			{
@@ -688,7 +687,7 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool SetActiveOrderId(Identity iUser, int orderId)
+		public bool SetActiveOrderId(string username, int orderId)
 		{
 			bool success = false;
 
@@ -699,12 +698,11 @@ namespace ImageStoreNET.Classes.Data
 
 			SqlParameter param1 = cmd.Parameters.Add( "@OrderId", SqlDbType.Int );
 			SqlParameter param2 = cmd.Parameters.Add( "@UserName", SqlDbType.VarChar );
-			cmd.Parameters.Add( "@EPiID", iUser.EPiID);
 
 			param1.Direction = ParameterDirection.Input;
 			param2.Direction = ParameterDirection.Input;
 
-			param2.Value = SqlUtil.SqlEncode(iUser.ID);
+			param2.Value = SqlUtil.SqlEncode(username);
 			
 			param1.Value = orderId;
 
@@ -726,7 +724,7 @@ namespace ImageStoreNET.Classes.Data
 			return success;
 		}
 		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-		public bool AddOrder(Identity iUser, out int orderId )
+		public bool AddOrder(User iUser, out int orderId )
 		{
 			bool success = false;
 			orderId = 0;
@@ -742,7 +740,7 @@ namespace ImageStoreNET.Classes.Data
 			param1.Direction = ParameterDirection.Input;
 			param2.Direction = ParameterDirection.Output;
 
-			param1.Value = iUser.IdentityId;
+			param1.Value = GetIdentityId(iUser);
 			param2.Value = 0;
 
 			try

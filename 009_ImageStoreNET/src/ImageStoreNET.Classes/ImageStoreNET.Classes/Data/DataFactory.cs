@@ -6,19 +6,17 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-using ImageStoreNET.Classes.Configuration;
-using ImageStoreNET.Classes.Search;
 
 using Se.Beldavia.EPiServer.Data;
 using Se.AlteTec.Data;
+using ImageStoreNET.CMS.Data;
 
-using ImageVault.Core;
 
 namespace ImageStoreNET.Classes.Data
 {
 public partial class DataFactory
 {
-	public bool HaveRightsBelowAlbum(Identity user, int albumID)
+	public bool HaveRightsBelowAlbum(User user, int albumID)
 	{
 		bool haveRights = false;
 
@@ -30,11 +28,12 @@ public partial class DataFactory
 		// Get all groups of user.
 		string groupList = "";
 		ArrayList groups = new ArrayList();
-		for (int i = 0; i < user.Groups.Count; i++)
+		UserList userGroups = ISecurity.GetUserRoles(user.Name);
+		for (int i = 0; i < userGroups.Count; i++)
 		{
-			if (user.Groups[i].IdentityId > 0)
+			if (GetIdentityId(userGroups[i]) > 0)
 			{
-				groups.Add(user.Groups[i].IdentityId);
+				groups.Add(GetIdentityId(userGroups[i]));
 			}
 		}
 
@@ -56,7 +55,7 @@ public partial class DataFactory
 
 
 		retValue += @"	left join (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-							WHERE User_ID = " + user.IdentityId + @") as userRights 
+							WHERE User_ID = " + GetIdentityId(user) + @") as userRights 
 						on userRights.Album_id = t1.Album_id 
 					left join (SELECT Album_id, Rights FROM IS_ImageStoreGroups 
 							WHERE Group_id IN(" + groupList + @")) as groupRights
@@ -106,12 +105,7 @@ public partial class DataFactory
 		return haveRights;
 	}
 
-	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, int categoryId, bool populateCategories, bool populateMetadata, Identity searchingUser, bool recursive)
-	{
-		return GetImages(albumId, archivedOption, categoryId, populateCategories, populateMetadata, -1, searchingUser, recursive);
-	}
-	
-	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, int categoryId, bool populateCategories, bool populateMetadata, int userId, Identity searchingUser, bool recursive)
+	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, int categoryId, bool populateCategories, bool populateMetadata, int userId, User searchingUser, bool recursive)
 	{
 		Category category = this.Categories.GetCategoryById(categoryId);
 		CategoryList categoryList = null;
@@ -122,18 +116,13 @@ public partial class DataFactory
 		return GetImages(albumId, archivedOption, null, categoryList, SearchConditions.None, null, null, populateCategories, populateMetadata, userId, searchingUser, recursive);
 	}
 
-	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, Identity searchingUser, bool recursive)
-	{
-		return GetImages(albumId, archivedOption, null, null, SearchConditions.None, null, null, false, false, -1, searchingUser, recursive);
-	}
-
-	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, string searchString, CategoryList categories, SearchConditions categorySearchCondition, MetaDataList metaData, IptcKeyList iptcOptions, bool populateCategories, bool populateMetadata, int userId, Identity searchingUser, bool recursive)
+	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, string searchString, CategoryList categories, SearchConditions categorySearchCondition, MetaDataList metaData, IptcKeyList iptcOptions, bool populateCategories, bool populateMetadata, int userId, User searchingUser, bool recursive)
 	{
 		return GetImages(albumId, archivedOption, searchString, categories, categorySearchCondition, metaData, iptcOptions, null, AddedBySearchOptions.Invalid, populateCategories, populateMetadata, userId, searchingUser, recursive);
 	}
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, string searchString, CategoryList categories, SearchConditions categorySearchCondition, MetaDataList metaData, IptcKeyList iptcOptions, string addedBySearchString, AddedBySearchOptions addedBySearchOption, bool populateCategories, bool populateMetadata, int userId, Identity searchingUser, bool recursive)
+	public DataObjectList GetImages(int albumId, ArchiveSearchOptions archivedOption, string searchString, CategoryList categories, SearchConditions categorySearchCondition, MetaDataList metaData, IptcKeyList iptcOptions, string addedBySearchString, AddedBySearchOptions addedBySearchOption, bool populateCategories, bool populateMetadata, int userId, User searchingUser, bool recursive)
 	{
 		DataObjectList retValue = null;
 		
@@ -143,19 +132,19 @@ public partial class DataFactory
 		
 		if (albumId == -1)
 		{
-			if (searchingUser == Identity.SystemUser || searchingUser.GetEffectiveRight(RightsType.UploadAlbumAdmin).Value > 0)
+			if (IsSystemUserName(searchingUser.Name) || GetEffectiveRights(RightsType.UploadAlbumAdmin, searchingUser).Value > 0)
 			{
 				albumCondition = " IS NULL ";
 			}
-			else if (searchingUser.GetEffectiveRight(RightsType.UploadAlbumRight).Value > 0)
+			else if (GetEffectiveRights(RightsType.UploadAlbumRight, searchingUser).Value > 0)
 			{
 				albumCondition = " IS NULL ";
-				userId = searchingUser.IdentityId;
+				userId = GetIdentityId(searchingUser);
 			}
 		}
 		else
 		{
-			if (searchingUser == Identity.SystemUser)
+			if (IsSystemUserName(searchingUser.Name))
 			{
 				if (albumId <= 0)
 				{
@@ -170,7 +159,7 @@ public partial class DataFactory
 			{
 				if(albumId == -4)
 				{
-					userId = searchingUser.IdentityId;
+					userId = GetIdentityId(searchingUser);
 				}
 
 				if (recursive)
@@ -180,11 +169,10 @@ IN(
 	SELECT Album_id FROM (select ISNULL(userRights.Rights,0)|ISNULL(groupRights.[Rights],0) as CombinedRights, t1.Album_id 
 		FROM IS_ALbums as t1
 			LEFT JOIN (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-				WHERE User_ID = " + searchingUser.IdentityId + @") as userRights 
+				WHERE User_ID = " + GetIdentityId(searchingUser) + @") as userRights 
 			ON userRights.Album_id = t1.Album_id 
 			LEFT MERGE JOIN (SELECT IS_ImageStoreGroups.Album_id, IS_ImageStoreGroups.Rights FROM IS_ImageStoreGroups 
-				INNER JOIN IS_UsersGroups ON IS_UsersGroups.GroupID = IS_ImageStoreGroups.Group_ID
-					WHERE IS_UsersGroups.UserID = " + searchingUser.IdentityId + @") AS groupRights
+					WHERE IS_ImageStoreGroups.Group_ID IN (" + GetGroupIdList(searchingUser) + @")) AS groupRights
 			ON groupRights.Album_ID = t1.Album_id 
 		) AS X
 	WHERE CombinedRights &1>0 or CombinedRights&16>0
@@ -197,11 +185,10 @@ IN(
 	SELECT Album_id FROM (select ISNULL(userRights.Rights,0)|ISNULL(groupRights.[Rights],0) as CombinedRights, t1.Album_id 
 		FROM IS_ALbums as t1
 			LEFT JOIN (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-				WHERE Album_id = " + albumId + " AND User_ID = " + searchingUser.IdentityId + @") as userRights 
+				WHERE Album_id = " + albumId + " AND User_ID = " + GetIdentityId(searchingUser) + @") as userRights 
 			ON userRights.Album_id = t1.Album_id 
 			LEFT MERGE JOIN (SELECT IS_ImageStoreGroups.Album_id, IS_ImageStoreGroups.Rights FROM IS_ImageStoreGroups 
-				INNER JOIN IS_UsersGroups ON IS_UsersGroups.GroupID = IS_ImageStoreGroups.Group_ID
-					WHERE IS_ImageStoreGroups.Album_id = " + albumId + " AND IS_UsersGroups.UserID = " + searchingUser.IdentityId + @") AS groupRights
+					WHERE IS_ImageStoreGroups.Album_id = " + albumId + " AND IS_ImageStoreGroups.Group_ID IN (" + GetGroupIdList(searchingUser) + @")) AS groupRights
 			ON groupRights.Album_ID = t1.Album_id 
 		) AS X
 	WHERE CombinedRights &1>0 or CombinedRights&16>0
@@ -301,15 +288,15 @@ IN(
 							}
 
 							metaDataCondition += "convert(int,convert(varchar,convert(datetime,MetaDataValue, 121),112)) ";
-							metaDataCondition += " " + ImageStoreNET.Classes.Common.ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition)  + " ";
+							metaDataCondition += " " + ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition)  + " ";
 							metaDataCondition += " convert(int,convert(varchar," + SqlUtil.SqlEncodeDateTime(metaDataElement.DateValue.DateTime, true) + ",112)) ";
 						}
 						break;
 					case MetaDataTypeValueTypes.Text:
 						{
-							if (metaDataElement.SearchCondition == ImageStoreNET.Classes.Search.SearchConditions.Like)
+							if (metaDataElement.SearchCondition == SearchConditions.Like)
 							{
-								string searchOperator = ImageStoreNET.Classes.Common.ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition);
+								string searchOperator = ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition);
 								SearchPhraseList searchPhrases = new SearchPhraseList(metaDataElement.Value);
 			
 								for(int i = 0; i < searchPhrases.Count; i++)
@@ -327,7 +314,7 @@ IN(
 							else
 							{
 								metaDataCondition += "MetaDataValue";
-								metaDataCondition += " " + ImageStoreNET.Classes.Common.ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition)  + " ";
+								metaDataCondition += " " + ConstantStore.GetSearchConditionSQLSymbol(metaDataElement.SearchCondition)  + " ";
 								metaDataCondition += AddQueryParameter(queryParameters, metaDataElement.Value);
 							}
 						}
@@ -371,7 +358,7 @@ IN(
 				 * Handle all add types of users.
 				 * Note: remove all other options if we need more differences in the future.
 				 */ 
-				case AddedBySearchOptions.MatchAllWords:
+				case AddedBySearchOptions.MatchExactFrase:
 				default:
 					{
 						allAddedByPhrases = new string[1] { addedBySearchString };
@@ -389,13 +376,13 @@ IN(
 						continue;
 					}
 
-					int[] epiUserIds = this.EPiDataStore.GetUserIDs(currentPhrase.Trim());
+					int[] epiUserIds = EPiDataStore.Instance.GetUserIDs(currentPhrase.Trim());
 					for(int i = 0; epiUserIds != null && i < epiUserIds.Length; i++)
 					{
-						Identity user = this.Users.GetIdentityByEPiID(epiUserIds[i]);
-						if(user != null)
+						int user = ExecuteScalarInt("SELECT ISNULL(MAX(User_id), -1) FROM IS_Users WHERE EPiID = " + epiUserIds[i]);
+						if(user > 0)
 						{
-							addedByUserList.Append(user.IdentityId);
+							addedByUserList.Append(user);
 							addedByUserList.Append(",");
 						}
 					}
@@ -424,14 +411,14 @@ IN(
 			}
 		}
 
-		string queryPart1 = @"SELECT IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.User_id, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, 
-	IS_DataObjects.Name, IS_DataObjects.Flag, IS_DataObjects.FormatInfo, 
+		string queryPart1 = @"SELECT IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.Username, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, 
+	IS_DataObjects.Name, IS_DataObjects.Flag, f.Format, f.Width, f.Height, f.FileSize, f.Depth, f.Resolution, f.ColorSpace, f.Extension, f.Drawable, f.ContainsColorProfile, 
 		(SELECT TOP 1 IS_MetaDataLinkDataObjects.[MetaDataValue] 
 			FROM IS_MetaDataLinkDataObjects 
 				INNER JOIN IS_MetaData ON IS_MetaDataLinkDataObjects.[MetaData_id] = IS_MetaData.[MetaData_id] 
 			WHERE IS_MetaData.[DefaultShow] = 1 
 				AND IS_MetaDataLinkDataObjects.[DataObject_id] = IS_DataObjects.[DataObject_id]) AS MetaDataDefaultValue
- FROM IS_DataObjects 
+ FROM IS_DataObjects LEFT JOIN IS_FormatInformations f ON f.DataObject_id = IS_DataObjects.DataObject_id
 WHERE 1 = 1";
 		
 		string query = queryPart1;
@@ -446,7 +433,7 @@ WHERE 1 = 1";
 		}
 		if (userId > 0)
 		{
-			query += " AND IS_DataObjects.User_id = " + userId; 
+			query += " AND IS_DataObjects.Username = (SELECT ID FROM IS_Users WHERE User_id = " + userId + ")"; 
 		}
 		if (metaDataSearchCondition != null)
 		{
@@ -454,16 +441,16 @@ WHERE 1 = 1";
 		}
 		if (addedByConditions != null)
 		{
-			query += " AND IS_DataObjects.User_id IN(" + addedByConditions + ")";
+			query += " AND IS_DataObjects.Username IN(SELECT ID FROM IS_Users WHERE User_id IN(" + addedByConditions + "))";
 		}
 		
 		switch (archivedOption)
 		{
-			case ArchiveSearchOptions.OnlyArchived:
-			case ArchiveSearchOptions.OnlyCurrent:
+			case ArchiveSearchOptions.Archived:
+			case ArchiveSearchOptions.NotArchived:
 				{
 					query += " AND IS_DataObjects.DataObject_id ";
-					if(archivedOption == ArchiveSearchOptions.OnlyCurrent)
+					if(archivedOption == ArchiveSearchOptions.NotArchived)
 					{
 						query += " NOT ";
 					}
@@ -496,17 +483,7 @@ WHERE 1 = 1";
 
 			while (reader.Read())
 			{
-				DataObject dataObject = new DataObject(
-					reader.GetInt32("DataObject_id"),
-					reader.GetInt32("Album_id", albumId),
-					reader.GetInt32("User_id"),
-					reader.GetDateTime("DateAdded"),
-					reader.GetString("Path"),
-					reader.GetInt32("Type_id"),
-					reader.GetString("Name"),
-					reader.GetInt32("Flag"),
-					reader.GetString("FormatInfo"),
-					reader.GetString("MetaDataDefaultValue"));
+				DataObject dataObject = ReadDataObject(reader, albumId);
 				retValue.Add(dataObject);
 			}
 			reader.Close();
@@ -584,19 +561,19 @@ ORDER BY Y.DataObject_id";
 
 					if (currentDataObject != null)
 					{
-						MetaData metaData = new MetaData(
+						MetaData metaDataItem = new MetaData(
 							reader.GetInt32("MetaData_Id"),
 							reader.GetInt32("DataObject_id"),
 							reader.GetString("MetaData"),
 							reader.GetString("Description"),
 							reader.GetBit("MustBeEntered"),
 							reader.GetBit("DefaultShow"),
-							reader.GetInt32("MetaDataTypeId"),
-							reader.GetString("MetaDataValue"));
-						metaData.IptcKeyID = reader.GetInt32("IptcKey_id", 0);
-						metaData.UseAsSystemAltText = reader.GetBit("UseAsSystemAltText");
-						metaData.UseAsAltText = reader.GetBit("UseAsAlbumAltText");
-						currentDataObject.NoneAutoPopulatedMetaData.Add(metaData);
+							reader.GetInt32("MetaDataTypeId"));
+						metaDataItem[null] = reader.GetString("MetaDataValue");
+						metaDataItem.IptcKeyID = reader.GetInt32("IptcKey_id", 0);
+						metaDataItem.UseAsSystemAltText = reader.GetBit("UseAsSystemAltText");
+						metaDataItem.UseAsAltText = reader.GetBit("UseAsAlbumAltText");
+						currentDataObject.NoneAutoPopulatedMetaData.Add(metaDataItem);
 					}
 				}
 			}
@@ -649,11 +626,11 @@ WHERE 1=1";
 		}
 		if (createdByUserID > 0)
 		{
-			retValue += " AND IS_DataObjects.User_id = " + createdByUserID;
+			retValue += " AND IS_DataObjects.Username = (SELECT ID FROM IS_Users WHERE User_id = " + createdByUserID + ")";
 		}
 		if (addedByOption != null)
 		{
-			retValue += " AND IS_DataObjects.User_id IN(" + addedByOption + ")";
+			retValue += " AND IS_DataObjects.Username IN(SELECT ID FROM IS_Users WHERE User_id IN(" + addedByOption + "))";
 		}
 		retValue += @"	AND CONVERT(datetime, 
 	(CASE 
@@ -683,11 +660,11 @@ WHERE 1=1";
 		}
 		if (createdByUserID > 0)
 		{
-			retValue += " AND IS_DataObjects.User_id = " + createdByUserID;
+			retValue += " AND IS_DataObjects.Username = (SELECT ID FROM IS_Users WHERE User_id = " + createdByUserID + ")";
 		}
 		if (addedByOption != null)
 		{
-			retValue += " AND IS_DataObjects.User_id IN(" + addedByOption + ")";
+			retValue += " AND IS_DataObjects.Username IN(SELECT ID FROM IS_Users WHERE User_id IN(" + addedByOption + "))";
 		}
 		retValue += @"	AND CONVERT(datetime, 
 	(CASE 
@@ -706,7 +683,7 @@ WHERE 1=1";
 
 		dataObject = null;
 
-		string selectString = "SELECT IS_DataObjects.Album_id, IS_DataObjects.User_id, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, IS_DataObjects.Name, IS_DataObjects.Flag, IS_DataObjects.FormatInfo, 	(SELECT TOP 1 IS_MetaDataLinkDataObjects.[MetaDataValue] 		FROM IS_MetaDataLinkDataObjects 			INNER JOIN IS_MetaData ON IS_MetaDataLinkDataObjects.[MetaData_id] = IS_MetaData.[MetaData_id] 		WHERE IS_MetaData.[DefaultShow] = 1 			AND IS_MetaDataLinkDataObjects.[DataObject_id] = IS_DataObjects.[DataObject_id]) AS MetaDataDefaultValue  FROM IS_DataObjects WHERE IS_DataObjects.DataObject_id = " + dataObjectId + " ";
+		string selectString = "SELECT IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.Username, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, IS_DataObjects.Name, IS_DataObjects.Flag, f.Format, f.Width, f.Height, f.FileSize, f.Depth, f.Resolution, f.ColorSpace, f.Extension, f.Drawable, f.ContainsColorProfile, 	(SELECT TOP 1 IS_MetaDataLinkDataObjects.[MetaDataValue] 		FROM IS_MetaDataLinkDataObjects 			INNER JOIN IS_MetaData ON IS_MetaDataLinkDataObjects.[MetaData_id] = IS_MetaData.[MetaData_id] 		WHERE IS_MetaData.[DefaultShow] = 1 			AND IS_MetaDataLinkDataObjects.[DataObject_id] = IS_DataObjects.[DataObject_id]) AS MetaDataDefaultValue  FROM IS_DataObjects LEFT JOIN IS_FormatInformations f ON f.DataObject_id = IS_DataObjects.DataObject_id WHERE IS_DataObjects.DataObject_id = " + dataObjectId + " ";
 
 		SqlConnection conn = this.ImageVaultConnection;
 		SqlCommand command = new SqlCommand(selectString, conn);
@@ -718,17 +695,7 @@ WHERE 1=1";
 
 			if (reader.Read())
 			{
-				dataObject = new DataObject(
-					dataObjectId,
-					reader.GetInt32("Album_id", -1),
-					reader.GetInt32("User_id"),
-					reader.GetDateTime("DateAdded"),
-					reader.GetString("Path"),
-					reader.GetInt32("Type_id"),
-					reader.GetString("Name"),
-					reader.GetInt32("Flag"),
-					reader.GetString("FormatInfo"),
-					reader.GetString("MetaDataDefaultValue"));
+				dataObject = ReadDataObject(reader, -1);
 			}
 			retValue = true;
 		}
@@ -797,7 +764,7 @@ WHERE 1=1";
 	}
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public bool DeleteDataObject(int dataObjectId, Identity currentUser)
+	public bool DeleteDataObject(int dataObjectId, User currentUser)
 	{
 		// get the dataobject
 		DataObject dataObject = null;
@@ -815,7 +782,7 @@ WHERE 1=1";
 
 		// if unsorted (-1) and user is owner or album-admin
 		// or user have the delete access to the album.
-		if ((dataObject.AlbumId == -1 && (dataObject.UserId == currentUser.IdentityId || currentUser.GetEffectiveRight(RightsType.UploadAlbumAdmin).Value > 0)) ||
+		if ((dataObject.AlbumId == -1 && (dataObject.UserName == currentUser.Name || GetEffectiveRights(RightsType.UploadAlbumAdmin, currentUser).Value > 0)) ||
 				HasAccess(dataObject.AlbumId, 8, currentUser))
 		{
 			// Delete History files if any

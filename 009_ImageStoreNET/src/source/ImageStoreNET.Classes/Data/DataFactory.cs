@@ -6,10 +6,9 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Web;
 using ImageStoreNET.Classes;
-using ImageStoreNET.Classes.BaseClasses.Rights;
-using ImageStoreNET.Classes.BaseClasses.ShoppingCart;
-using ImageStoreNET.Classes.Config;
 using Se.AlteTec.Data;
+using Se.AlteTec.Xml.Serialization;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -129,7 +128,17 @@ namespace ImageStoreNET.Classes.Data
 			{
 				paramThumbNailPath.Value = image.ShoppingThumbPath;
 			}
-			paramFormatInfo.Value = image.FormatInfo;
+			if (image.FormatInfo == null)
+			{
+				paramFormatInfo.Value = System.DBNull.Value;
+			}
+			else
+			{
+				// the format as XML, as the 2.x FormatInfo was
+				StringWriter formatInfo = new StringWriter();
+				XmlSerializerUtil.GetSerializer(typeof(DataObjectFormatInformation)).Serialize(formatInfo, image.FormatInfo);
+				paramFormatInfo.Value = formatInfo.ToString();
+			}
 			paramTitle.Value = image.MetaDataDefaultValue;
 
 			try
@@ -204,13 +213,13 @@ namespace ImageStoreNET.Classes.Data
 
 			//Get the directory for the order
 			
-			string orderFolder = this.ShoppingOrderPath + @"\" + order.Id + @"\";
+			string orderFolder = Path.Combine(this.ShoppingOrderPath, order.Id.ToString());
 
 			//loop through every orderRow to get its file size
 			foreach (ShoppingOrderRow orderRow in order.OrderRows)
 			{   
 				//get the file info
-				FileInfo imageInfo = new FileInfo(orderFolder + orderRow.ImagePath);
+				FileInfo imageInfo = new FileInfo(Path.Combine(orderFolder, orderRow.ImagePath));
 
 				if (imageInfo.Exists)
 				{
@@ -231,7 +240,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			bool returnValue = false;
 			//Create the query to get the orders
-			string strQuery = "SELECT IS_Orders.*, OrderDate, IS_OrderStatus.OrderStatusName, ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
+			string strQuery = "SELECT IS_Orders.*, IS_Users.ID AS Username, OrderDate, IS_OrderStatus.OrderStatusName, ISNULL(OrderRows.nrOfFiles,0) AS NrOfFiles " +
 											  "FROM IS_Orders INNER JOIN IS_Users ON IS_Orders.UserId = IS_Users.User_id " +
 												"INNER JOIN IS_OrderStatus ON IS_Orders.OrderStatus = IS_OrderStatus.OrderStatusId LEFT JOIN (SELECT IS_OrderRows.OrderId, COUNT(IS_OrderRows.OrderRowId) AS NrOfFiles FROM IS_OrderRows GROUP BY IS_OrderRows.OrderId) AS OrderRows ON IS_Orders.OrderId = OrderRows.OrderId " +
 											  "WHERE IS_Orders.OrderStatus = 2";
@@ -247,7 +256,7 @@ namespace ImageStoreNET.Classes.Data
 				while (sqlUtil.Read())
 				{
 					orderList.Add(new ShoppingOrder(sqlUtil.GetInt32("OrderID"),
-																						sqlUtil.GetInt32("UserId"),
+																						sqlUtil.GetString("Username"),
 																						sqlUtil.GetNullableDateTime("OrderDate"),
 																						sqlUtil.GetInt32("NrOfFiles"),
 																						sqlUtil.GetInt32("OrderStatus"),
@@ -365,7 +374,7 @@ namespace ImageStoreNET.Classes.Data
 					sqlUtil = new SqlUtil(sqlSelect, myConnection, true);
 					while (sqlUtil.Read())
 					{
-						this.DeleteDataObject(sqlUtil.GetInt32(0), Identity.SystemUser);
+						this.DeleteDataObject(sqlUtil.GetInt32(0), SystemUser);
 						deletedFiles++;
 					}
 				}
@@ -477,8 +486,8 @@ namespace ImageStoreNET.Classes.Data
 																						sqlUtil.GetString("Description"),
 																						sqlUtil.GetBit("MustBeEntered"),
 																						sqlUtil.GetBit("DefaultShow"),
-																						sqlUtil.GetInt32("MetaDataTypeId"),
-																						sqlUtil.GetString("MetaDataValue"));
+																						sqlUtil.GetInt32("MetaDataTypeId"));
+						metaData[null] = sqlUtil.GetString("MetaDataValue");
 						metaData.IptcKeyID = sqlUtil.GetInt32("IptcKey_id", 0);
 						metaData.UseAsSystemAltText = sqlUtil.GetBit("UseAsSystemAltText");
 						metaData.UseAsAltText = sqlUtil.GetBit("UseAsAlbumAltText");
@@ -614,12 +623,12 @@ namespace ImageStoreNET.Classes.Data
 		/// <summary>
         ///  Returns the specified album with the number of images per album and, optionally, per category.
         /// </summary>
-        public Album GetAlbumWithItemCount(int albumId, Identity user, EffectiveAlbumRights rights, bool recursive, bool archived, bool countCategories)
+        public Album GetAlbumWithItemCount(int albumId, User user, EffectiveAlbumRights rights, bool recursive, bool archived, bool countCategories)
         {
             return this.GetAlbumWithItemCount(albumId, user, rights, recursive, archived, countCategories, false);
         }
 
-        public Album GetAlbumWithItemCount(int albumId, Identity user, EffectiveAlbumRights rights, bool recursive, bool archived, bool countCategories, bool includeAlbumWithNoRights)
+        public Album GetAlbumWithItemCount(int albumId, User user, EffectiveAlbumRights rights, bool recursive, bool archived, bool countCategories, bool includeAlbumWithNoRights)
         {
             Album returnValue = GetAlbum(albumId, user, rights, recursive, includeAlbumWithNoRights);
 
@@ -694,7 +703,7 @@ namespace ImageStoreNET.Classes.Data
         }
 
 
-		public Album GetTreeAlbum(int albumID, Identity user, bool countCategories, bool countAlbumContents, bool includeArchivedFiles)
+		public Album GetTreeAlbum(int albumID, User user, bool countCategories, bool countAlbumContents, bool includeArchivedFiles)
 		{
 			Album currentAlbum = new Album( null , albumID);
 			if (albumID == -2)
@@ -728,18 +737,17 @@ namespace ImageStoreNET.Classes.Data
 					"\r\n ) as NrOfCategories, ";
 
 
-				if ((user != null) && (user != Identity.SystemUser))
+				if ((user != null) && !IsSystemUserName(user.Name))
 				{
 					sql +=
 						@"
 ISNULL(userRights.Rights,0)|ISNULL(groupRights.[Rights],0) as CombinedRights
 from IS_Albums as a1
 left join (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-		WHERE User_ID = " + user.IdentityId + @" ) as userRights 
+		WHERE User_ID = " + GetIdentityId(user) + @" ) as userRights 
 	on userRights.Album_id = a1.Album_id 
 left join (SELECT Album_id, Rights FROM IS_ImageStoreGroups 
-			INNER JOIN IS_UsersGroups ON IS_UsersGroups.GroupID = IS_ImageStoreGroups.Group_ID
-		WHERE IS_UsersGroups.UserID = " + user.IdentityId + @") as groupRights
+		WHERE IS_ImageStoreGroups.Group_ID IN (" + GetGroupIdList(user) + @")) as groupRights
 	on groupRights.Album_ID = a1.Album_id ";
 				}
 				else
@@ -778,7 +786,7 @@ order by ParentAlbumID, AlbumName
 						{
 							byte rights = sqlUtil.GetTinyInt("CombinedRights", 0);
 							//thes users can't see albums that they don't have any rights to
-							if ((rights != 0) || (user == null) || (user == Identity.SystemUser) || (HaveRightsBelowAlbum(user, id)))
+							if ((rights != 0) || (user == null) || IsSystemUserName(user.Name) || (HaveRightsBelowAlbum(user, id)))
 							{							
 								Album album = list.GetAlbumById(id, false);
 								if (album == null)
@@ -836,8 +844,8 @@ order by ParentAlbumID, AlbumName
 				}
 				else
 				{
-					string sqlBase = @"SELECT IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.User_id, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, 
-	IS_DataObjects.Name, IS_DataObjects.Flag, IS_DataObjects.FormatInfo, 
+					string sqlBase = @"SELECT IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.Username, IS_DataObjects.DateAdded, IS_DataObjects.Path, IS_DataObjects.Type_id, 
+	IS_DataObjects.Name, IS_DataObjects.Flag, 
 		(SELECT TOP 1 IS_MetaDataLinkDataObjects.[MetaDataValue] 
 			FROM IS_MetaDataLinkDataObjects 
 				INNER JOIN IS_MetaData ON IS_MetaDataLinkDataObjects.[MetaData_id] = IS_MetaData.[MetaData_id] 
@@ -850,11 +858,10 @@ IN(
 	SELECT Album_id FROM (select ISNULL(userRights.Rights,0)|ISNULL(groupRights.[Rights],0) as CombinedRights, t1.Album_id 
 		FROM IS_ALbums as t1
 			LEFT JOIN (SELECT Album_id, Rights FROM IS_ImageStoreUsers 
-				WHERE User_ID = " + user.IdentityId + @") as userRights 
+				WHERE User_ID = " + GetIdentityId(user) + @") as userRights 
 			ON userRights.Album_id = t1.Album_id 
 			LEFT MERGE JOIN (SELECT IS_ImageStoreGroups.Album_id, IS_ImageStoreGroups.Rights FROM IS_ImageStoreGroups 
-				INNER JOIN IS_UsersGroups ON IS_UsersGroups.GroupID = IS_ImageStoreGroups.Group_ID
-					WHERE IS_UsersGroups.UserID = " + user.IdentityId + @") AS groupRights
+					WHERE IS_ImageStoreGroups.Group_ID IN (" + GetGroupIdList(user) + @")) AS groupRights
 			ON groupRights.Album_ID = t1.Album_id 
 		) AS X
 	WHERE CombinedRights &1>0 or CombinedRights&16>0
@@ -862,8 +869,8 @@ IN(
 					sqlBase += albumQuery;
 					sql = sqlBase;
 
-                    sql += " AND IS_DataObjects.User_id = " + user.IdentityId + " AND IS_DataObjects.DataObject_id NOT IN(" +
-                        GetImagesDataObjectFilterQueryPart(albumQuery, null, 1, null, user.IdentityId, null) + ")";
+                    sql += " AND IS_DataObjects.Username = N'" + SqlUtil.SqlEncode(user.Name) + "' AND IS_DataObjects.DataObject_id NOT IN(" +
+                        GetImagesDataObjectFilterQueryPart(albumQuery, null, 1, null, GetIdentityId(user), null) + ")";
 
 					//nrOfImages
                     comm.CommandText =

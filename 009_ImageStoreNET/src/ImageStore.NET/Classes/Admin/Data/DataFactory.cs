@@ -1,6 +1,8 @@
 using Se.Beldavia.EPiServer.Data;
 using System;
 using System.Collections;
+using System.Collections.Specialized;
+using System.Web;
 using System.Data.SqlClient;
 using System.Data;
 using System.IO;
@@ -12,6 +14,7 @@ using Se.AlteTec.Data;
 using Se.AlteTec.IO;
 using Se.AlteTec.Diagnostics;
 using ImageStoreNET.Classes.ImageVaultNETServices;
+using ImageStoreNET.CMS.Data;
 
 namespace ImageStoreNET.Classes.Data
 {
@@ -66,9 +69,9 @@ namespace ImageStoreNET.Classes.Data
 			if(unusedImages==null)allImages=true;
 			else if(unusedImages.Count<1)return true;
 
-			string sql = "DELETE FROM IS_UsedImages WHERE PageId = " + pageId;
-			if (workPageId > 0)
-				sql += " AND workPageId = " + workPageId;
+			string sql = "DELETE FROM IS_UsedImages WHERE PageIdentity LIKE '" + SqlUtil.SqlEncode(GetPageIdentityPrefix(pageId, workPageId)) + "%'";
+			if (!string.IsNullOrEmpty(SitePrefix))
+				sql += " AND SiteId = '" + SqlUtil.SqlEncode(SitePrefix) + "'";
 			if(!allImages)
 			{
 				string unused ="";
@@ -102,7 +105,9 @@ namespace ImageStoreNET.Classes.Data
 		public bool GetUsedImages(int pageId, int workPageId, UsedImageList usedImages)
 		{
 			bool done=false;
-			string sql="SELECT UsedImageId, PageDefinitionId, OriginalId, Url FROM IS_UsedImages WHERE PageId = " +pageId + " AND workPageId = " + workPageId;
+			string sql="SELECT UsedImageId, PageIdentity, OriginalId, Url, SiteId FROM IS_UsedImages WHERE PageIdentity LIKE '" + SqlUtil.SqlEncode(GetPageIdentityPrefix(pageId, workPageId)) + "%'";
+			if (!string.IsNullOrEmpty(SitePrefix))
+				sql += " AND SiteId = '" + SqlUtil.SqlEncode(SitePrefix) + "'";
 			try
 			{
 				SqlUtil sqlUtil = new SqlUtil(sql, ImageVaultConnection, true);
@@ -110,10 +115,10 @@ namespace ImageStoreNET.Classes.Data
 				{
 					usedImages.Add(new UsedImage(
 						sqlUtil.GetInt32("UsedImageId"), 
-						pageId, workPageId, 
-						sqlUtil.GetInt32("PageDefinitionId"), 
+						sqlUtil.GetString("PageIdentity"), 
 						sqlUtil.GetInt32("OriginalId"),
-						sqlUtil.GetString("Url")
+						sqlUtil.GetString("Url"),
+						sqlUtil.GetString("SiteId")
 						));
 				}
 				done=true;
@@ -132,7 +137,7 @@ namespace ImageStoreNET.Classes.Data
 		public bool GetUsedImages(int dataObject_id, UsedImageList usedImages, UsedImageType usedImageType)
 		{
 			bool done=false;
-			string sql="SELECT UsedImageId, PageId, WorkPageId, PageDefinitionId, Url FROM IS_UsedImages WHERE 1=1 ";
+			string sql="SELECT UsedImageId, PageIdentity, Url, SiteId FROM IS_UsedImages WHERE 1=1 ";
 			
 			switch(usedImageType)
 			{
@@ -160,11 +165,10 @@ namespace ImageStoreNET.Classes.Data
 				{
 					usedImages.Add(new UsedImage(
 						sqlUtil.GetInt32("UsedImageId"), 
-						sqlUtil.GetInt32("PageId"), 
-						sqlUtil.GetInt32("WorkPageId"), 
-						sqlUtil.GetInt32("PageDefinitionId"), 
+						sqlUtil.GetString("PageIdentity"), 
 						dataObject_id,
-						sqlUtil.GetString("Url")
+						sqlUtil.GetString("Url"),
+						sqlUtil.GetString("SiteId")
 						));
 				}
 				done=true;
@@ -204,11 +208,10 @@ namespace ImageStoreNET.Classes.Data
 			SqlCommand cmd = new SqlCommand("spUpdateUsedImages", con);
 			cmd.CommandType=CommandType.StoredProcedure;
 			cmd.Parameters.Add("@UsedImageId", -1);
-			cmd.Parameters.Add("@PageId", image.PageId);
-			cmd.Parameters.Add("@WorkPageId",image.WorkPageId);
-			cmd.Parameters.Add("@PageDefinitionId", image.PageDefinitionId);
+			cmd.Parameters.Add("@SiteId", (object)image.SitePrefix ?? DBNull.Value);
+			cmd.Parameters.Add("@PageIdentity", image.PageIdentity);
 			cmd.Parameters.Add("@OriginalId", image.OriginalId);
-			cmd.Parameters.Add("@Url", image.Url);
+			cmd.Parameters.Add("@Url", (object)image.Url ?? DBNull.Value);
 
 			try
 			{
@@ -239,9 +242,11 @@ namespace ImageStoreNET.Classes.Data
 		{
 			for (int i=0;i<usedImages.Count;i++)
 			{
-				int pageId=usedImages[i].PageId;
-				int workPageId=usedImages[i].WorkPageId;
-				if(IsWorkPageDeleted(pageId, workPageId))
+				// the page version is the start of PageIdentity (UsedImage.GetPageIdentity); only this site's pages are known
+				NameValueCollection page = HttpUtility.ParseQueryString(usedImages[i].PageIdentity);
+				int pageId=StringUtil.ToInt32(page["id"], 0);
+				int workPageId=StringUtil.ToInt32(page["workid"], 0);
+				if(usedImages[i].SitePrefix==SitePrefix && IsWorkPageDeleted(pageId, workPageId))
 				{
 					ClearUsedImages(pageId, workPageId, null);
 					usedImages.RemoveAt(i);
@@ -249,7 +254,7 @@ namespace ImageStoreNET.Classes.Data
 					//remove all other used images stored for this workPage
 					for (int j=i;j<usedImages.Count;j++)
 					{
-						if(usedImages[j].WorkPageId==workPageId && usedImages[j].PageId==pageId)
+						if(usedImages[j].PageIdentity.StartsWith(GetPageIdentityPrefix(pageId, workPageId)) && usedImages[j].SitePrefix==SitePrefix)
 						{
 							usedImages.RemoveAt(j);j--;
 						}
@@ -381,13 +386,15 @@ namespace ImageStoreNET.Classes.Data
 		public bool GetImageListImages(int ImageListId, DataObjectList images, bool populateMetaData )
 		{
 			bool ok=false;
-			string sql="SELECT IS_MetaDataLinkDataObjects.MetaDataValue, IS_Albums.AlbumName, IS_DataObjects.Type_id, IS_DataObjects.Flag, IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.User_id, IS_DataObjects.DateAdded, IS_DataObjects.Name, IS_DataObjects.FormatInfo, IS_DataObjects.Path AS OriginalPath "+
+			string sql="SELECT IS_MetaDataLinkDataObjects.MetaDataValue AS MetaDataDefaultValue, IS_Albums.AlbumName, IS_DataObjects.Type_id, IS_DataObjects.Flag, IS_DataObjects.DataObject_id, IS_DataObjects.Album_id, IS_DataObjects.Username, IS_DataObjects.DateAdded, IS_DataObjects.Name, IS_DataObjects.Path, " +
+                       "f.Format, f.Width, f.Height, f.FileSize, f.Depth, f.Resolution, f.ColorSpace, f.Extension, f.Drawable, f.ContainsColorProfile " +
                        "FROM IS_ImageListImages " +
                        "INNER JOIN IS_DataObjects ON IS_ImageListImages.DataObjectId = IS_DataObjects.DataObject_id " +
+                       "LEFT JOIN IS_FormatInformations f ON f.DataObject_id = IS_DataObjects.DataObject_id " +
                        "INNER JOIN IS_MetaDataLinkDataObjects ON IS_MetaDataLinkDataObjects.DataObject_id = IS_DataObjects.DataObject_id AND IS_MetaDataLinkDataObjects.MetaData_id = 1 " +
                        "INNER JOIN IS_Albums ON IS_DataObjects.Album_id = IS_Albums.Album_id " +
                        "WHERE IS_ImageListImages.ImageListId=" + ImageListId +
-                       " ORDER BY IS_Albums.AlbumName,IS_MetaDataLinkDataObjects.MetaDataValue";
+                       " ORDER BY IS_Albums.AlbumName,IS_MetaDataLinkDataObjects.MetaDataValue, IS_DataObjects.DataObject_id";
 
 			SqlConnection con = ImageVaultConnection;
 			SqlCommand cmd= new SqlCommand(sql, con);
@@ -398,17 +405,7 @@ namespace ImageStoreNET.Classes.Data
 				SqlUtil sqlHelper = new SqlUtil(cmd.ExecuteReader());
 				while(sqlHelper.Read())
 				{
-                    DataObject temp = new DataObject(
-                           sqlHelper.GetInt32("DataObject_id"),
-                           sqlHelper.GetInt32("Album_id"),
-                           sqlHelper.GetInt32("User_id"),
-                           sqlHelper.GetDateTime("DateAdded"),
-                           sqlHelper.GetString("OriginalPath"),
-                           sqlHelper.GetInt32("Type_id"),
-                           sqlHelper.GetString("Name"),
-                           sqlHelper.GetInt32("flag"),
-                           sqlHelper.GetString("FormatInfo"),
-                           sqlHelper.GetString("MetaDataValue"));
+                    DataObject temp = ReadDataObject(sqlHelper, -1);
 
 					images.Add(temp);
 				}
@@ -567,7 +564,8 @@ namespace ImageStoreNET.Classes.Data
 				if(ex!=null)msg+=ex.Message +"\n" +ex.StackTrace;
 				if(msg.Length>0)
 				{
-					EventLogUtil.WriteEntry(msg, System.Diagnostics.EventLogEntryType.Error);
+					using(EventLogUtil eventLog = new EventLogUtil("ImageVault"))
+						eventLog.WriteEntry(msg, System.Diagnostics.EventLogEntryType.Error);
 				}
 			}
 
@@ -619,23 +617,23 @@ namespace ImageStoreNET.Classes.Data
 
 		#region Send Mail
 
-		public bool SendMail(IdentityList users, string mailSubject, string mailBody)
+		public bool SendMail(UserList users, string mailSubject, string mailBody)
 		{
 			ArrayList arr=new ArrayList();
-			foreach (Identity id in users)
+			foreach (User id in users)
 			{
-				if(id.EPiUserData!=null)
+				if(GetEPiUserData(id)!=null)
 				{
-					arr.Add(id.EPiUserData);
+					arr.Add(GetEPiUserData(id));
 				}
 			}
 			return arr.Count>0 && EPiUtil.SendMail((EPiServer.Personalization.PersonalizedData[])arr.ToArray(typeof(EPiServer.Personalization.PersonalizedData)),  EmailFromAdress, mailSubject, mailBody);
 		}
 
 		
-		public bool SendMail(Identity user, string mailSubject, string mailBody)
+		public bool SendMail(User user, string mailSubject, string mailBody)
 		{
-			return EPiUtil.SendMail(user.EPiUserData,  EmailFromAdress, mailSubject, mailBody);
+			return EPiUtil.SendMail(GetEPiUserData(user),  EmailFromAdress, mailSubject, mailBody);
 		}
 
 		#endregion
@@ -704,9 +702,9 @@ namespace ImageStoreNET.Classes.Data
 		}
 
 
-		public void CleanUpTemp(Identity user)
+		public void CleanUpTemp(User user)
 		{
-			DirectoryInfo fi = new DirectoryInfo(TempImageFolder + "/" + user.ID);
+			DirectoryInfo fi = new DirectoryInfo(Path.Combine(TempImageFolder.FullName, user.Name));
 			if(IsReadyToDeleteTempFolder(user))
 			{
 				fi.Refresh();
@@ -731,7 +729,7 @@ namespace ImageStoreNET.Classes.Data
 			}
 		}
 
-		private bool IsReadyToDeleteTempFolder(Identity user)
+		private bool IsReadyToDeleteTempFolder(User user)
 		{
 			string sql = "SELECT MAX(LastLogon) AS MaxLastLogon, MAX(LastAccessed) AS MaxLastAccessed " + 
 					     "FROM IS_Users INNER JOIN IS_UserSessions ON IS_Users.[User_ID] = IS_UserSessions.[User_ID] " + 
@@ -739,7 +737,7 @@ namespace ImageStoreNET.Classes.Data
 
 			SqlConnection con = ImageVaultConnection;
 			SqlCommand cmd = new SqlCommand(sql, con);
-			cmd.Parameters.Add("@ID", user.ID);
+			cmd.Parameters.Add("@ID", user.Name);
 
 			try
 			{
@@ -767,29 +765,22 @@ namespace ImageStoreNET.Classes.Data
 		#endregion
 
 		#region Logon/Logoff
-		public bool Logon(Identity currentUser, string SessionID)
+		public bool Logon(User currentUser, string SessionID)
 		{
 			//Update/add user
 			SqlCommand cmd= new SqlCommand("spLogon", ImageVaultConnection);
 			cmd.CommandType=CommandType.StoredProcedure;
-			cmd.Parameters.Add("@ID", currentUser.ID);
+			cmd.Parameters.Add("@ID", currentUser.Name);
 			cmd.Parameters.Add("@SessionID", SessionID);
-			cmd.Parameters.Add("@EPiID", currentUser.EPiID);
 
 			try
 			{
 				int id = SqlUtil.GetScalarIntValue(cmd);
-				if(currentUser.IdentityId<0)currentUser.IdentityId=id;
 
-				Identity id2 = Users.GetIdentityByIdentityId(id);
+				string id2 = GetIdentityName(id);
 				if(id2==null)
 				{
-					Users=null;
-					id2 = Users.GetIdentityByIdentityId(id);
-					if(id2==null)
-					{
-						throw new ApplicationException("User with id " + id +" couldn't be found in the db.");
-					}
+					throw new ApplicationException("User with id " + id +" couldn't be found in the db.");
 				}
 
 				//Clear & add user groups
@@ -803,7 +794,7 @@ namespace ImageStoreNET.Classes.Data
 			return false;
 		}
 
-		private void AddUserGroups(Identity currentUser)
+		private void AddUserGroups(User currentUser)
 		{
 			SqlConnection con = ImageVaultConnection;
 			try
@@ -812,7 +803,7 @@ namespace ImageStoreNET.Classes.Data
 				cmd.CommandType=CommandType.StoredProcedure;
 
 				cmd.CommandText="spClearUsersGroups";
-				cmd.Parameters.Add("@UserID", currentUser.IdentityId);
+				cmd.Parameters.Add("@UserID", GetIdentityId(currentUser));
 
 				con.Open();
 
@@ -820,21 +811,16 @@ namespace ImageStoreNET.Classes.Data
 				cmd.Parameters.Clear();
 
 				cmd.CommandText="spAddUserGroup";
-				cmd.Parameters.Add("@UserID", currentUser.IdentityId);
+				cmd.Parameters.Add("@UserID", GetIdentityId(currentUser));
 				SqlParameter groupId = cmd.Parameters.Add("@GroupID", SqlDbType.Int);
 
 
-				IdentityList ids = currentUser.Groups;
+				UserList ids = ISecurity.GetUserRoles(currentUser.Name);
 				for (int i=0;i<ids.Count;i++)
 				{
-					Identity group = (Identity)ids[i];
-					if(group.IdentityId<0)
-					{
-						//Group didn't exist when user was added, get or add it now
-						group=GetIdentityFromEPiID(group.EPiID, group.Name,Se.Beldavia.EPiServer.Data.IdentityType.GroupType);
-						ids[i]=group;
-					}
-					groupId.Value=group.IdentityId;
+					User group = (User)ids[i];
+					//Group didn't exist when user was added, get or add it now
+					groupId.Value=GetIdentityFromEPiID(0, group.Name,Se.Beldavia.EPiServer.Data.IdentityType.Group).SID;
 					cmd.ExecuteNonQuery();
 				}
 				cmd.Dispose();
@@ -853,7 +839,7 @@ namespace ImageStoreNET.Classes.Data
 			}
 		}
 		
-		public int GetLoggedOnUserId(string sessionId)
+		public string GetLoggedOnUserId(string sessionId)
 		{
 			SqlCommand cmd= new SqlCommand("spIsLoggedOn", ImageVaultConnection);
 			cmd.CommandType=CommandType.StoredProcedure;
@@ -862,28 +848,28 @@ namespace ImageStoreNET.Classes.Data
 				 
 			try
 			{
-				return SqlUtil.GetScalarIntValue(cmd);
+				return GetIdentityName(SqlUtil.GetScalarIntValue(cmd));
 			}
 			catch(Exception ex)
 			{
 				ReportError(ex);
 			}
-			return -1;
+			return null;
 		}
 		#endregion
 
 		#region Files
 
-		public FileInfo GetTempFile(Identity user, string originalFilename)
+		public FileInfo GetTempFile(User user, string originalFilename)
 		{
 			return GetUploadFile(user, null, originalFilename);
 		}
 
-		public FileInfo GetUploadFile(Identity user, string uploadId, string filename)
+		public FileInfo GetUploadFile(User user, string uploadId, string filename)
 		{
 			lock(GetUploadFileLock)
 			{
-				DirectoryInfo di = new DirectoryInfo(TempImageFolder.FullName +"/"+ user.ID);
+				DirectoryInfo di = new DirectoryInfo(Path.Combine(TempImageFolder.FullName, user.Name));
 				FileInfo fi=null;
                 if (!di.Exists)
                 {
@@ -921,24 +907,24 @@ namespace ImageStoreNET.Classes.Data
 				return fi;
 			}
 		}
-		internal string GetFolderPath(ImageStorageTypes type, Identity user, int id)
+		public string GetFolderPath(ImageStorageTypes type, User user, int id)
 		{
 			switch (type)
 			{
 				case ImageStorageTypes.Original:
 					return ImagePath;
 				case ImageStorageTypes.Converted:
-					return ImagePath + "\\ConversionFormats\\" + id;
+					return Path.Combine(Path.Combine(ImagePath, "ConversionFormats"), id.ToString());
 				case ImageStorageTypes.Edited:
-					return ImagePath + "\\Edited";
+					return Path.Combine(ImagePath, "Edited");
 				case ImageStorageTypes.External:
-					return ImagePath + "\\External";
+					return Path.Combine(ImagePath, "External");
 				case ImageStorageTypes.Temporary:
-					return ImagePath + "\\Temp\\" +user.ID;
+					return Path.Combine(Path.Combine(ImagePath, "Temp"), user.Name);
 				case ImageStorageTypes.ShoppingOrder:
-					return ShoppingOrderPath +"\\"+ id;
+					return Path.Combine(ShoppingOrderPath, id.ToString());
                 case ImageStorageTypes.Extensions:
-                    return ImagePath + "\\Extensions";
+                    return Path.Combine(ImagePath, "Extensions");
                 default:
 					throw new System.NotSupportedException("ImageStorageType " + type + " is not supported");
 			}
@@ -948,7 +934,7 @@ namespace ImageStoreNET.Classes.Data
 			return GetFile(filename, type, null, 0);
 		}
 
-		internal FileInfo GetFile(string filename, ImageStorageTypes type, Identity user)
+		public FileInfo GetFile(string filename, ImageStorageTypes type, User user)
 		{
 			return GetFile(filename, type, user, 0);
 		}
@@ -958,7 +944,7 @@ namespace ImageStoreNET.Classes.Data
 			return GetFile(filename, type, null, id);
 		}
 
-		internal FileInfo GetFile(string filename, ImageStorageTypes type, Identity user, int id)
+		public FileInfo GetFile(string filename, ImageStorageTypes type, User user, int id)
 		{
 			FileInfo fi;
 			if(System.IO.File.Exists(filename))
@@ -968,8 +954,8 @@ namespace ImageStoreNET.Classes.Data
 			else
 			{
 				string folder = GetFolderPath(type, user, id);
-				ValidatePath(folder, folder+"\\"+filename);
-				fi=new FileInfo(folder + "\\" + filename);
+				ValidatePath(folder, Path.Combine(folder, filename));
+				fi=new FileInfo(Path.Combine(folder, filename));
 			}
 
 			if(!fi.Exists) throw new ArgumentException("File " + fi.FullName + " does not exist");

@@ -429,7 +429,6 @@ namespace Se.AlteTec.License.RestrictionTypes
             }
 
             // The adapters are read through System.Net.NetworkInformation (WMI's Win32_NetworkAdapter is not on Mono)
-            try
             {
                 foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
@@ -458,9 +457,6 @@ namespace Se.AlteTec.License.RestrictionTypes
                         }
                     }
                 }
-            }
-            finally
-            {
             }
 
             base.Setup();

@@ -125,19 +125,6 @@ BOOL_SETTING(PSPDFInfo)
 BOOL_SETTING(APSPDFImport)
 BOOL_SETTING(TXTImport)
 
-/* The .NET layer registers itself before it uses the settings; there is nothing to refuse it. */
-void NSettings_register_NET(int *outIsOk)
-{
-	if (outIsOk != NULL)
-		*outIsOk = 1;
-}
-
-/* No licence key is checked here, so there is no licence error and no trial key. */
-int NSettings_get_LicError(void)
-{
-	return 0;
-}
-
 wchar16 *NSettings_get_TrialKey(void)
 {
 	return make_bstr(NULL);

@@ -131,9 +131,6 @@ namespace ImageVault.Tests
 		[Fact]
 		public void ImageGlue6SettingsAreSetAndReadBack()
 		{
-			int isOk;
-			interfaceNET.NSettings_register_NET(out isOk);
-			Assert.Equal(1, isOk);
 			interfaceNET.NSettings_put_License("IG6-Lïcense-42");
 			interfaceNET.NSettings_put_MaxSize(8000);
 			interfaceNET.NSettings_put_LogErrors(true);
@@ -144,7 +141,6 @@ namespace ImageVault.Tests
 			Assert.True(interfaceNET.NSettings_get_LogErrors());
 			Assert.False(interfaceNET.NSettings_get_VetJPEGs());
 			Assert.Equal("/var/log/imageglue", interfaceNET.NSettings_get_LogDirectory());
-			Assert.Equal(0, interfaceNET.NSettings_get_LicError());
 		}
 	}
 }

@@ -24,6 +24,8 @@ stop() {
 }
 [ "${1:-}" = stop ] && { stop; exit 0; }
 stop
+# A kill or Ctrl-C while it starts (and, in the foreground, while it runs) stops what was started.
+trap 'stop; exit 0' INT TERM
 mkdir -p "$STATE/nginx"
 [ -f web/bin/ImageStoreNET.dll ] || dotnet build ImageVault.sln >/dev/null
 [ -f stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll ] || dotnet build stubs/SqlServer/SqlServer.csproj >/dev/null
@@ -83,8 +85,9 @@ for i in $(seq 1 120); do
 	[ "$code" != 000 ] && [ "$code" != 502 ] && break
 	sleep 1
 done
-echo "ImageVault: http://127.0.0.1:$HTTP_PORT/ (logs in $STATE)"
-if [ "${1:-}" != start ]; then
-	trap 'stop; exit 0' INT TERM
+echo "ImageVault: http://127.0.0.1:$HTTP_PORT/Templates/AlbumExample.aspx (logs in $STATE)"
+if [ "${1:-}" = start ]; then
+	trap - INT TERM
+else
 	wait
 fi

@@ -102,8 +102,11 @@ namespace ImageVault.Tests
 		public void InstallationCreatesFoldersAndVirtualDirectoriesAndMergesWebConfig()
 		{
 			string folder = SelectNewSite("Installed");
-			File.WriteAllText(Path.Combine(folder, "web.config"),
-				"<configuration><appSettings><add key=\"ImagePathOriginal\" value=\"old\" /><add key=\"Other\" value=\"kept\" /></appSettings></configuration>");
+			File.WriteAllText(Path.Combine(folder, "web.config"), "<configuration><appSettings><add key=\"Other\" value=\"kept\" /></appSettings>" +
+				"<system.web><httpModules><add name=\"SiteModule\" type=\"Site.Module, Site\" /></httpModules></system.web></configuration>");
+			// the wizard's copy of Files/www beside Setup.exe (Backup_DeleteExpiredFiles; its folder is the test host's here)
+			IOUtil.CopyDirectory(Path.Combine(RepositoryFolder, "005_Setup/bin/Debug/net48/Files/www"), folder, true, true, null);
+			Assert.True(File.Exists(Path.Combine(folder, "bin/ImageStoreNET.dll")));
 
 			Assert.Equal("", Errors(Perform(new SelectWebSiteControl(), InstallationProcedureSteps.Backup_CreateDirectories,
 				InstallationProcedureSteps.Backup_CreateVirtualDirecories, InstallationProcedureSteps.Configuration_ConfigureIIS)));
@@ -116,10 +119,13 @@ namespace ImageVault.Tests
 			Assert.Equal(folder + "/ImageStoreNET", webFolder.PhysicalPath);
 
 			XmlDocument webConfig = Load(Path.Combine(folder, "web.config"));
-			Assert.Equal(1, webConfig.SelectNodes("/configuration/appSettings").Count);
-			Assert.Equal(folder + "/ImageStoreNET/Data/ImageDB", Setting(webConfig, "ImagePathOriginal"));
-			Assert.Equal(folder + "/ImageStoreNET/Data/Orders", Setting(webConfig, "ShoppingOrderPath"));
 			Assert.Equal("kept", Setting(webConfig, "Other"));
+			Assert.Equal(1, webConfig.SelectNodes("/configuration/system.web").Count);
+			Assert.Equal("Site.Module, Site", webConfig.SelectSingleNode("//httpModules/add[@name='SiteModule']/@type").Value);
+			Assert.Equal("ImageStoreNET.PluginStartup, ImageStoreNET", webConfig.SelectSingleNode("//httpModules/add[@name='ImageVaultPluginStartup']/@type").Value);
+			XmlElement imageVault = (XmlElement)webConfig.SelectSingleNode("/configuration/se.beldavia.epiServer.extensions/imageVault");
+			Assert.Equal(folder + "/ImageStoreNET/Data/ImageDB", imageVault.GetAttribute("ImagePathOriginal"));
+			Assert.Equal(folder + "/ImageStoreNET/Data/Orders", imageVault.GetAttribute("ShoppingOrderPath"));
 		}
 
 		[Fact]

@@ -208,6 +208,7 @@ namespace ImageStoreNET
 					if(!currentPage.IsClientScriptBlockRegistered(CID))
 					{
 						currentPage.RegisterClientScriptBlock(CID, "<Script language='JavaScript' src='" + EPiBasePath + "ImageStoreNet/Scripts/editpanel.js'></Script>");
+						currentPage.RegisterClientScriptBlock(CID + "DialogManager", "<script src='" + EPiBasePath + "ImageStoreNet/Scripts/DialogManager.js' type='text/javascript'></script>");
 					}
 	
 					string script = "<Script language='JavaScript'>new " + 

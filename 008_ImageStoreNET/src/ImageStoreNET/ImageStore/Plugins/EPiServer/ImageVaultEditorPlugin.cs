@@ -64,8 +64,9 @@ namespace ImageStoreNET.Plugins
         #region IInitializableTool Members
         void IInitializableTool.Initialize(HtmlEditor editor)
         {
-            base.ClientScriptKey = "ImageVaultEditorPlugin.js";
+            base.ClientScriptKey = EPiBasePath + "ImageStoreNet/Scripts/ImageVaultEditorPlugin.js";
             base.ClientScriptBlock = editor.GetScriptTag(ClientScriptKey);
+            base.ClientScriptBlock += editor.GetScriptTag(EPiBasePath + "ImageStoreNet/Scripts/DialogManager.js");
             
             base.Label = Context.Server.HtmlEncode(TranslateClass.Translate(
                 "/ImageStoreEPi/EditorPlugin/ButtonToolTip", "Insert/edit image with ImageVault"));

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
@@ -124,10 +125,15 @@ namespace ImageVault.Tests
 		}
 
 		[Fact]
-		public void IvLauncherLogsNoOneInWithAKeyItCannotRead()
+		public void IvLauncherLogsInOnlyWithAKeyOfTheSitesCryptoUtil()
 		{
-			string body = Get("/ImageStoreNET/IvLauncher.aspx?key=" + HttpUtility.UrlEncode("not a key"));
-			Assert.Contains("<p>ImageVault", body);
+			SiteClient visitor = new SiteClient(mSite);
+			Assert.Contains("<p>ImageVault", Get(visitor, "/ImageStoreNET/IvLauncher.aspx?key=" + HttpUtility.UrlEncode("not a key")));
+			Assert.Contains(NoAccess, Get(visitor, "/ImageStoreNET/Edit/Top.aspx"));
+
+			string key = new CryptoUtil(SiteClient.ServiceCryptoKey(mSite)).EncryptIdentity(SiteClient.Admin, SiteClient.Password(mSite, SiteClient.Admin));
+			Assert.Contains("<p>ImageVault", Get(visitor, "/ImageStoreNET/IvLauncher.aspx?key=" + HttpUtility.UrlEncode(key)));
+			Assert.Contains(LicenceMessage, Get(visitor, "/ImageStoreNET/Edit/Top.aspx"));
 		}
 
 		[Fact]
@@ -192,6 +198,13 @@ namespace ImageVault.Tests
 			string body;
 			Assert.True(HttpStatusCode.OK == mSite.Request(path, null, out body), path + ": " + body);
 			return body;
+		}
+
+		private static string Get(SiteClient client, string path)
+		{
+			byte[] data;
+			Assert.Equal(HttpStatusCode.OK, client.Get(path, out data));
+			return Encoding.UTF8.GetString(data);
 		}
 
 		/// <summary>

@@ -394,6 +394,11 @@ namespace ImageVault.Tests
 			return WebConfig(site).SelectSingleNode("/configuration/se.beldavia.epiServer.extensions/imageVault/@CryptoIV").Value;
 		}
 
+		public static string ServiceCryptoKey(SiteFixture site)
+		{
+			return WebConfig(site).SelectSingleNode("/configuration/se.beldavia.epiServer.extensions/imageVault/@ServiceCryptoKey").Value;
+		}
+
 		/// <summary>
 		/// The password web.config's forms credentials give the user
 		/// </summary>

@@ -25,9 +25,10 @@ namespace ImageVault.Tests
 		}
 
 		[Fact]
-		public void AFileUsedOnAPageIsKeptUntilThePageIsDeleted()
+		public void AFileUsedOnAPageIsKeptUntilItsPropertyOrThePageIsDeleted()
 		{
 			int file = _database.AddFile("logo.png");
+			int banner = _database.AddFile("banner.png");
 			PluginStartup startup = new PluginStartup();
 			startup.Init(null);
 			try
@@ -37,19 +38,29 @@ namespace ImageVault.Tests
 				PropertyImageVaultFile logo = new PropertyImageVaultFile();
 				logo.Value = file;
 				page.Property.Add("Logo", logo);
+				PropertyImageVaultFile bannerProperty = new PropertyImageVaultFile();
+				bannerProperty.Value = banner;
+				page.Property.Add("Banner", bannerProperty);
 				PageReference link = Global.EPDataFactory.Save(page, SaveAction.Publish);
 
 				UsedImageList used = new UsedImageList();
 				Assert.True(DataFactory.Instance.GetUsedImages(link.ID, link.WorkID, used));
-				Assert.Equal(file, ((UsedImage)Assert.Single(used)).OriginalId);
+				Assert.Equal(2, used.Count);
 				Assert.True(DataFactory.Instance.IsDataObjectInUse(file));
 				Assert.Throws<ApplicationException>(() => IVDataFactory.DeleteFile(file));
 
-				Global.EPDataFactory.Delete(link, true);
+				// the page loses its logo property: the logo's file is no longer used, the banner's still is
+				PageData saved = Global.EPDataFactory.GetPage(link);
+				saved.Property.Remove("Logo");
+				Global.EPDataFactory.Save(saved, SaveAction.Publish);
 				Assert.False(DataFactory.Instance.IsDataObjectInUse(file));
-				IVDataFactory.DeleteFile(file);
+				Assert.True(DataFactory.Instance.IsDataObjectInUse(banner));
+
+				Global.EPDataFactory.Delete(link, true);
+				Assert.False(DataFactory.Instance.IsDataObjectInUse(banner));
+				IVDataFactory.DeleteFile(banner);
 				DataObject deleted;
-				Assert.False(DataFactory.Instance.GetDataObject(file, out deleted));
+				Assert.False(DataFactory.Instance.GetDataObject(banner, out deleted));
 			}
 			finally
 			{

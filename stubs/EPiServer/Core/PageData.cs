@@ -299,11 +299,14 @@ namespace EPiServer.Core
 	}
 
 	/// <summary>
-	/// The properties of a page, in order, reached by index or by name (case-insensitive).
+	/// The properties of a page, in order, reached by index or by name (case-insensitive). A page's own property gets
+	/// the id of its page definition: one for each name in each page type (PageTypeName), given on first use.
 	/// </summary>
 	[Serializable]
 	public class PropertyDataCollection : IEnumerable
 	{
+		private static readonly Dictionary<string, int> _pageDefinitionIds = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+
 		private List<PropertyData> _list = new List<PropertyData>();
 		private Dictionary<string, PropertyData> _byName = new Dictionary<string, PropertyData>(StringComparer.OrdinalIgnoreCase);
 
@@ -351,8 +354,27 @@ namespace EPiServer.Core
 				throw new ArgumentException("The page already has a property " + name, "name");
 			}
 			property.Name = name;
+			if (property.PageDefinitionID == 0 && property.IsPropertyData)
+			{
+				property.PageDefinitionID = PageDefinitionID(this["PageTypeName"] == null ? null : (string)this["PageTypeName"].Value, name);
+			}
 			_list.Add(property);
 			_byName[name] = property;
+		}
+
+		private static int PageDefinitionID(string pageTypeName, string name)
+		{
+			lock (_pageDefinitionIds)
+			{
+				int id;
+				string key = pageTypeName + "/" + name;
+				if (!_pageDefinitionIds.TryGetValue(key, out id))
+				{
+					id = _pageDefinitionIds.Count + 1;
+					_pageDefinitionIds[key] = id;
+				}
+				return id;
+			}
 		}
 
 		public void Remove(string name)

@@ -372,7 +372,8 @@ namespace EPiServer
 		#endregion
 
 		/// <summary>
-		/// The remote site of that name (or address), or null; sites are added with RemoteSite.Save.
+		/// The remote site of that name (or address), or null; sites are added with RemoteSite.Save, or named in the
+		/// settings (EPsRemoteSite.<name>: the site's address).
 		/// </summary>
 		public RemoteSite LookupRemoteSite(string name)
 		{
@@ -386,7 +387,15 @@ namespace EPiServer
 					}
 				}
 			}
-			return null;
+			string url = ApplicationConfiguration.Setting("EPsRemoteSite." + name, null);
+			if (url == null)
+			{
+				return null;
+			}
+			RemoteSite configured = new RemoteSite();
+			configured.Name = name;
+			configured.Url = url;
+			return configured;
 		}
 
 		internal void SaveRemoteSite(RemoteSite site)

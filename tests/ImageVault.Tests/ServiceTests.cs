@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -161,15 +162,44 @@ namespace ImageVault.Tests
 			}
 			Assert.Equal("Cached", AlbumNameInTree(admin, album));
 
-			// a sender that is no cache listener of the site is not listened to (CacheService), nor a site of another
-			// database; the other site is (AuthenticationService, through its CacheClient)
-			admin.Soap("CacheService.asmx", "http://schemas.episerver.com/WebServices/v4/", "Remove", "<type>6</type><id>" + album + "</id>");
+			// a sender that is no remote site of the site's cache listeners is not listened to (CacheService), nor a site
+			// of another database (AuthenticationService, through its CacheClient)
+			string remove = "<type>6</type><id>" + album + "</id>";
+			Assert.Contains("200 OK", SoapFrom("127.0.0.2", "CacheService.asmx", "http://schemas.episerver.com/WebServices/v4/", "Remove", remove));
 			Assert.Equal("Cached", AlbumNameInTree(admin, album));
 			CacheClient client = new CacheClient("http://127.0.0.1:" + SiteFixture.HttpPort, "other site", "", "");
 			client.Remove(Guid.NewGuid(), 6, album, null);
 			Assert.Equal("Cached", AlbumNameInTree(admin, album));
-			client.Remove(databaseGuid, 6, album, null);
+
+			// the remote site of web.config's cache listeners is (at 127.0.0.1), and so is a site of the same database
+			admin.Soap("CacheService.asmx", "http://schemas.episerver.com/WebServices/v4/", "Remove", remove);
 			Assert.Equal("Renamed", AlbumNameInTree(admin, album));
+			using (SqlConnection connection = new SqlConnection(SiteDatabase))
+			{
+				connection.Open();
+				new SqlCommand("UPDATE IS_Albums SET AlbumName = N'Renamed again' WHERE Album_id = " + album, connection).ExecuteNonQuery();
+			}
+			client.Remove(databaseGuid, 6, album, null);
+			Assert.Equal("Renamed again", AlbumNameInTree(admin, album));
+		}
+
+		/// <summary>
+		/// Calls a method of a SOAP service under ImageStoreNET/WS from another address of this machine; returns the answer
+		/// </summary>
+		private static string SoapFrom(string address, string service, string ns, string method, string parameters)
+		{
+			byte[] envelope = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" +
+				method + " xmlns=\"" + ns + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>");
+			using (TcpClient tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(address), 0)))
+			{
+				tcp.Connect(IPAddress.Loopback, SiteFixture.HttpPort);
+				NetworkStream stream = tcp.GetStream();
+				byte[] head = Encoding.ASCII.GetBytes("POST /ImageStoreNET/WS/" + service + " HTTP/1.0\r\nHost: 127.0.0.1\r\nContent-Type: text/xml; charset=utf-8\r\nSOAPAction: \"" +
+					ns + method + "\"\r\nContent-Length: " + envelope.Length + "\r\n\r\n");
+				stream.Write(head, 0, head.Length);
+				stream.Write(envelope, 0, envelope.Length);
+				return new StreamReader(stream).ReadToEnd();
+			}
 		}
 
 		private static string AlbumNameInTree(SiteClient client, int album)

@@ -14,7 +14,8 @@ namespace EPiServer
 {
 	/// <summary>
 	/// The site-wide objects of EPiServer 4: settings, the page store and the translations. As the site's application
-	/// class (Global.asax) it starts the scheduler, which runs the due scheduled jobs every SchedulerInterval.
+	/// class (Global.asax) it switches on the scheduled plug-ins of the settings and starts the scheduler, which runs
+	/// the due scheduled jobs every SchedulerInterval.
 	/// </summary>
 	public class Global : HttpApplication
 	{
@@ -32,6 +33,7 @@ namespace EPiServer
 			{
 				if (_scheduler == null)
 				{
+					ScheduledJob.EnablePlugInsOfSettings();
 					_scheduler = new Timer(RunDueJobs, null, SchedulerInterval, SchedulerInterval);
 				}
 			}

@@ -22,7 +22,8 @@ namespace EPiServer.DataAbstraction
 	/// <summary>
 	/// A method the scheduler calls: TypeName.MethodName in AssemblyName (static, or on a new instance), every
 	/// IntervalLength IntervalType from NextExecution on. The store holds the jobs that were saved; a class with
-	/// [ScheduledPlugIn] that no saved job calls gets a new, disabled job for its static Execute from Load.
+	/// [ScheduledPlugIn] that no saved job calls gets a new, disabled job for its static Execute from Load, unless the
+	/// settings switch it on.
 	/// </summary>
 	[Serializable]
 	public class ScheduledJob
@@ -196,6 +197,29 @@ namespace EPiServer.DataAbstraction
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Switches on the scheduled plug-ins that the settings name (EPsScheduledPlugIn.<type name>: the interval,
+		/// e.g. "1 Days"), as an administrator does in admin mode: each is first due now.
+		/// </summary>
+		internal static void EnablePlugInsOfSettings()
+		{
+			foreach (PlugInDescriptor plugIn in PlugInLocator.Search(typeof(ScheduledPlugInAttribute)))
+			{
+				string interval = ApplicationConfiguration.Setting("EPsScheduledPlugIn." + plugIn.PlugInType.FullName, null);
+				if (interval == null)
+				{
+					continue;
+				}
+				string[] parts = interval.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				ScheduledJob job = Load("Execute", plugIn.PlugInType.FullName, plugIn.PlugInType.Assembly.GetName().Name);
+				job._intervalLength = Int32.Parse(parts[0]);
+				job._intervalType = (ScheduledIntervalType)Enum.Parse(typeof(ScheduledIntervalType), parts[1], true);
+				job._isEnabled = true;
+				job._nextExecution = DateTime.Now;
+				job.Save();
+			}
 		}
 
 		/// <summary>

@@ -1,8 +1,10 @@
-// Stand-in for EPiServer CMS 4.6/5 (not the real product): the membership provider of the site's users, which the
-// site's web.config names (system.web/membership). The users come from the site's settings: web.config's forms
-// credentials hold their names and passwords, and the setting EPsUserGroups.<user name> the groups (comma separated)
-// each is in; the directory of users and groups (Sid) holds them from its start.
+// Stand-in for EPiServer CMS 4.6/5 (not the real product): the membership and role providers of the site's users
+// and their groups, which the site's web.config names (system.web/membership, system.web/roleManager). The users
+// come from the site's settings: web.config's forms credentials hold their names and passwords, and the setting
+// EPsUserGroups.<user name> the groups (comma separated) each is in; the directory of users and groups (Sid) holds
+// them from its start.
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Web.Configuration;
@@ -261,6 +263,102 @@ namespace EPiServer.Security
 		public override bool UnlockUser(string userName)
 		{
 			throw new NotSupportedException("The users are set in web.config");
+		}
+	}
+
+	/// <summary>
+	/// Gives the groups of the directory as roles (EPiServer 5 asks ASP.NET's Roles): a user's roles are the groups its
+	/// UserSid is in.
+	/// </summary>
+	public class SidRoleProvider : RoleProvider
+	{
+		private string _applicationName = "/";
+
+		public override string ApplicationName
+		{
+			get { return _applicationName; }
+			set { _applicationName = value; }
+		}
+
+		public override string[] GetRolesForUser(string username)
+		{
+			List<string> roles = new List<string>();
+			UserSid user = UserSid.Load(username);
+			if (user != null)
+			{
+				foreach (Sid group in user.MemberOfGroups)
+				{
+					roles.Add(group.Name);
+				}
+			}
+			return roles.ToArray();
+		}
+
+		public override bool IsUserInRole(string username, string roleName)
+		{
+			foreach (string role in GetRolesForUser(username))
+			{
+				if (String.Compare(role, roleName, true) == 0)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public override bool RoleExists(string roleName)
+		{
+			return GroupSid.Load(roleName) != null;
+		}
+
+		public override string[] GetAllRoles()
+		{
+			List<string> roles = new List<string>();
+			foreach (Sid group in Sid.List(SecurityIdentityType.AnyGroupSid))
+			{
+				roles.Add(group.Name);
+			}
+			return roles.ToArray();
+		}
+
+		public override string[] GetUsersInRole(string roleName)
+		{
+			List<string> users = new List<string>();
+			GroupSid group = GroupSid.Load(roleName);
+			if (group != null)
+			{
+				foreach (Sid user in group.GroupMembers)
+				{
+					users.Add(user.Name);
+				}
+			}
+			return users.ToArray();
+		}
+
+		// The groups are the site's settings: they are changed in web.config, not through the provider.
+		public override string[] FindUsersInRole(string roleName, string usernameToMatch)
+		{
+			throw new NotSupportedException("The groups are set in web.config");
+		}
+
+		public override void CreateRole(string roleName)
+		{
+			throw new NotSupportedException("The groups are set in web.config");
+		}
+
+		public override bool DeleteRole(string roleName, bool throwOnPopulatedRole)
+		{
+			throw new NotSupportedException("The groups are set in web.config");
+		}
+
+		public override void AddUsersToRoles(string[] usernames, string[] roleNames)
+		{
+			throw new NotSupportedException("The groups are set in web.config");
+		}
+
+		public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames)
+		{
+			throw new NotSupportedException("The groups are set in web.config");
 		}
 	}
 }

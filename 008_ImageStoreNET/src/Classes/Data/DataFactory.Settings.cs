@@ -640,11 +640,11 @@ namespace ImageStoreNET.Classes.Data
         }
 
         /// <summary>
-        /// Creates the class of the CMS implementation (ImageVault.EPiServer4) that implements T
+        /// Creates the class of the CMS implementation (CmsImplementation of the section, else ImageVault.EPiServer4) that implements T
         /// </summary>
         private static T CreateCmsImplementation<T>( string className ) where T : class
         {
-            string typeName = CmsImplementationNamespace + "." + className;
+            string typeName = ( ConfigSection == null ? CmsImplementationNamespace : ConfigSection.CmsImplementation ) + "." + className;
             Type type = typeof( DataFactory ).Assembly.GetType( typeName );
             if ( type == null )
             {

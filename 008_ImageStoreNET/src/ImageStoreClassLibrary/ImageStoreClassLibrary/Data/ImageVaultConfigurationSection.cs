@@ -360,6 +360,18 @@ namespace ImageStoreNET.Classes.Data
             }
         }
 
+        /// <summary>
+        /// The namespace of the CMS implementation (IConfig, IPage, ISecurity, ...): the EPiServer 4 or 5 bridge
+        /// </summary>
+        [ConfigurationProperty("CmsImplementation", DefaultValue = "ImageVault.EPiServer4", IsRequired = false)]
+        public string CmsImplementation
+        {
+            get
+            {
+                return (string)this["CmsImplementation"];
+            }
+        }
+
         [ConfigurationProperty("UseLegacyUrls", IsRequired = false)]
         [StringValidator(InvalidCharacters = "~!@#$%^&*()[]{}/;'\"|", MinLength = 0, MaxLength = 255)]
         public string UseLegacyUrls

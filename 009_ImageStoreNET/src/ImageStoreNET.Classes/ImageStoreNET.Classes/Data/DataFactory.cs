@@ -31,9 +31,10 @@ public partial class DataFactory
 		UserList userGroups = ISecurity.GetUserRoles(user.Name);
 		for (int i = 0; i < userGroups.Count; i++)
 		{
-			if (GetIdentityId(userGroups[i]) > 0)
+			int groupId = GetIdentityId(userGroups[i]);
+			if (groupId > 0)
 			{
-				groups.Add(GetIdentityId(userGroups[i]));
+				groups.Add(groupId);
 			}
 		}
 

@@ -39,54 +39,5 @@ namespace ImageStoreNET.Classes.Data
             }
             return "id=" + pageId + "&";
         }
-
-        private bool ClearUsedImages( string pageIdentityPrefix, UsedImageList unusedImages )
-        {
-            if ( unusedImages != null && unusedImages.Count < 1 )
-            {
-                return true;
-            }
-
-            StringBuilder sql = new StringBuilder( "DELETE FROM IS_UsedImages WHERE PageIdentity LIKE @PageIdentity + '%'" );
-            if ( !string.IsNullOrEmpty( SitePrefix ) )
-            {
-                sql.Append( " AND SiteId = @SiteId" );
-            }
-            if ( unusedImages != null )
-            {
-                sql.Append( " AND UsedImageId IN (" );
-                for ( int i = 0; i < unusedImages.Count; i++ )
-                {
-                    if ( i > 0 )
-                    {
-                        sql.Append( "," );
-                    }
-                    sql.Append( unusedImages[i].UsedImageId );
-                }
-                sql.Append( ")" );
-            }
-
-            try
-            {
-                PrepareConnection( delegate( SqlConnection connection )
-                {
-                    using ( SqlCommand cmd = new SqlCommand( sql.ToString(), connection ) )
-                    {
-                        cmd.Parameters.AddWithValue( "@PageIdentity", pageIdentityPrefix );
-                        if ( !string.IsNullOrEmpty( SitePrefix ) )
-                        {
-                            cmd.Parameters.AddWithValue( "@SiteId", SitePrefix );
-                        }
-                        cmd.ExecuteNonQuery();
-                    }
-                } );
-                return true;
-            }
-            catch ( Exception ex )
-            {
-                ErrorHandler.Log( ex );
-                return false;
-            }
-        }
     }
 }

@@ -171,17 +171,13 @@ namespace ImageVault.Tests
 		/// </summary>
 		public static IVCategory NewCategory(string name)
 		{
-			int categoryId = 0;
-			DataFactory.Instance.PrepareProcedure("spAddCategory", delegate(SqlCommand cmd)
+			Assert.True(DataFactory.Instance.UpdateCategory(0, name));
+			foreach (Category category in DataFactory.Instance.Categories)
 			{
-				SqlParameter id = cmd.Parameters.Add("@ID", SqlDbType.Int);
-				id.Direction = ParameterDirection.Output;
-				cmd.Parameters.AddWithValue("@Name", name);
-				cmd.ExecuteNonQuery();
-				categoryId = (int)id.Value;
-			});
-			DataFactory.Instance.Categories = null;
-			return new IVCategory(categoryId);
+				if (category.Name == name)
+					return new IVCategory(category.Id);
+			}
+			throw new InvalidOperationException("The category " + name + " was not added");
 		}
 
 		private static int AddGroup(string group)

@@ -51,6 +51,19 @@ namespace ImageVault.Tests
 		}
 
 		[Fact]
+		public void UpdateCategoryAddsANewCategoryAndRenamesAnExistingOne()
+		{
+			// the category administration saves a new category with the id -1 (AjaxAlbumProperties) or 0 (Categories.aspx)
+			Assert.True(DataFactory.Instance.UpdateCategory(-1, "Harbours"));
+			Category added = DataFactory.Instance.Categories.Cast<Category>().Single(category => category.Name == "Harbours");
+			int count = DataFactory.Instance.Categories.Count;
+
+			Assert.True(DataFactory.Instance.UpdateCategory(added.Id, "Ports"));
+			Assert.Equal("Ports", DataFactory.Instance.Categories.GetCategoryById(added.Id).Name);
+			Assert.Equal(count, DataFactory.Instance.Categories.Count);
+		}
+
+		[Fact]
 		public void UpdateFileGivesAFileItsAlbumCategoriesAndMetaData()
 		{
 			int album = IVDataFactory.NewAlbum("Boats", IVDataFactory.RootAlbumId, null);

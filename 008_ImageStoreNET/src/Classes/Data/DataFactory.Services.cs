@@ -737,15 +737,19 @@ namespace ImageStoreNET.Classes.Data
         #region Categories, metadata fields, conversion formats and effects
 
         /// <summary>
-        /// Renames a category
+        /// Renames a category, or adds it when it is new (an id of 0 or less, as the category administration saves it)
         /// </summary>
         public bool UpdateCategory( int categoryId, string name )
         {
             try
             {
-                PrepareProcedure( "spUpdateCategory", delegate( SqlCommand cmd )
+                PrepareProcedure( categoryId > 0 ? "spUpdateCategory" : "spAddCategory", delegate( SqlCommand cmd )
                 {
-                    cmd.Parameters.AddWithValue( "@ID", categoryId );
+                    SqlParameter id = cmd.Parameters.AddWithValue( "@ID", categoryId );
+                    if ( categoryId <= 0 )
+                    {
+                        id.Direction = ParameterDirection.Output;
+                    }
                     cmd.Parameters.AddWithValue( "@Name", name );
                     cmd.ExecuteNonQuery();
                 } );

@@ -72,7 +72,7 @@ namespace ImageVault.Tests
 			string source = MakeImage("source.png", ImageFormat.Png);
 			ConversionFormat format = new ConversionFormat(1, "Thumbnail", ConversionFormatTypes.Jpeg, 100, 100, 150, true, false, false, null, 90, 0);
 
-			string converted = mConverter.ConvertImage(format, source, Path.Combine(mFolder, "converted.png"), ImageScopes.None);
+			string converted = mConverter.ConvertImage(format, source, Path.Combine(mFolder, "converted.jpg"), ImageScopes.None);
 
 			Assert.Equal(Path.Combine(mFolder, "converted.jpg"), converted);
 			DataObjectFormatInformation info = mConverter.LoadDataObjectFormatInformation(converted);
@@ -96,7 +96,12 @@ namespace ImageVault.Tests
 			ConversionFormat format = new ConversionFormat(2, "Square", ConversionFormatTypes.Png, 80, 80, 72, false, true, false, null, 90, 1m);
 			ImageEffect grayScale = new ImageEffect();
 			grayScale.Type = "QuasaRo.ImageEffects.GrayScale, QuasaRo.ImageEffects";
-			format.ImageEffects = new List<ImageEffect>(new ImageEffect[] { grayScale });
+			AlphaMaskEffect alphaMask = new AlphaMaskEffect();
+			alphaMask.MaskImage = MakeMask();
+			ImageEffect corners = new ImageEffect();
+			corners.Type = "QuasaRo.ImageEffects.AlphaMaskEffect, QuasaRo.ImageEffects";
+			corners.Xml = ToXml(alphaMask);
+			format.ImageEffects = new List<ImageEffect>(new ImageEffect[] { grayScale, corners });
 
 			string converted = mConverter.ConvertImage(format, source, Path.Combine(mFolder, "square.png"), ImageScopes.Default);
 
@@ -107,6 +112,9 @@ namespace ImageVault.Tests
 			// The centre of the image, made grey: red (luminance 76) on the left, white on the right.
 			AssertNear(Color.FromArgb(76, 76, 76), PixelOf(converted, 15, 40));
 			AssertNear(Color.White, PixelOf(converted, 65, 40));
+			// The alpha mask's corners stay transparent in the png.
+			Assert.Equal(0, PixelOf(converted, 2, 2).A);
+			Assert.Equal(0, PixelOf(converted, 77, 77).A);
 		}
 
 		[Fact]
@@ -118,6 +126,11 @@ namespace ImageVault.Tests
 			Assert.Equal(new Size(50, 50), SizeOf(cropped));
 			AssertNear(Color.Red, PixelOf(cropped, 10, 25));
 			AssertNear(Color.White, PixelOf(cropped, 40, 25));
+
+			// Crop-and-zoom then converts the crop into a format, into the file it names after the crop.
+			ConversionFormat format = new ConversionFormat(1, "Zoomed", ConversionFormatTypes.Jpeg, 25, 25, 72, true, false, false, null, 90, 0);
+			Assert.Equal(Path.Combine(mFolder, "zoomed.gif"), mConverter.ConvertImage(format, cropped, Path.Combine(mFolder, "zoomed.gif"), ImageScopes.None));
+			Assert.Equal(new Size(25, 25), SizeOf(Path.Combine(mFolder, "zoomed.gif")));
 
 			string rotated = mConverter.ImageManipulation("ROTATE", "Angle=90", source, Path.Combine(mFolder, "rotated.gif"), ImageScopes.None);
 			Assert.Equal(new Size(200, 400), SizeOf(rotated));

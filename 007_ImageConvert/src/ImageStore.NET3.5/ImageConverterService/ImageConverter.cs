@@ -23,7 +23,7 @@ namespace ImageConverterService
     /// Reads, converts and manipulates images with ImageGlue 6 and runs raster effects (ImageVault's own and the
     /// IRasterImageEffect plug-ins) with LEADTOOLS. The source and the result are files given by full path; the
     /// methods that write a file return the full path written, which only differs from the one asked for in its
-    /// extension when the result's file format calls for another.
+    /// extension when an effect leaves the image in another file format.
     /// </summary>
     public class ImageConverter : IImageConverter
     {
@@ -274,7 +274,7 @@ namespace ImageConverterService
         /// image's aspect ratio kept if the format says so, or cut to the format's aspect ratio), DPI and compression
         /// quality, unsharp mask and effects; then the image mask of the scope is applied.
         /// </summary>
-        /// <returns>The file written: tempFilename, with the extension of the format's file type.</returns>
+        /// <returns>The file written, tempFilename (its extension, which the caller chooses, gives the file type).</returns>
         public string ConvertImage(ConversionFormat format, string fullFilename, string tempFilename, ImageScopes scope)
         {
             FileInfo orgFile = new FileInfo(fullFilename);
@@ -282,8 +282,6 @@ namespace ImageConverterService
 
             //No extension were found to use in the converted file.
             if (extension == null) throw new NotSupportedException("Can not convert to format " + format.ConversionFormatType.ToString() + ". Operation aborted.");
-
-            string target = String.Equals(Path.GetExtension(tempFilename), extension, StringComparison.OrdinalIgnoreCase) ? tempFilename : Path.ChangeExtension(tempFilename, extension);
 
             Graphic graphic = new Graphic();
             graphic.SetFile(orgFile.FullName);
@@ -310,7 +308,7 @@ namespace ImageConverterService
 
                 if (format.UnsharpMask || (format.ImageEffects != null && format.ImageEffects.Count > 0))
                 {
-                    canvas = ApplyRasterEffects(canvas, format, target);
+                    canvas = ApplyRasterEffects(canvas, format, tempFilename);
                 }
 
                 //Apply image mask, if it's applicable
@@ -320,14 +318,15 @@ namespace ImageConverterService
                     DrawImageMask(canvas, imageMask);
                 }
 
-                //Save the converted image.
-                canvas.SaveAs(target, ConvertImageUtil.GetSaveImageParamsDelegate(graphic, extension)(orgFile, format, graphic));
+                //Save the converted image; a png keeps its transparency (the alpha mask effect leaves the image a png)
+                string saveParams = ConvertImageUtil.GetSaveImageParamsDelegate(graphic, extension)(orgFile, format, graphic);
+                canvas.SaveAs(tempFilename, String.Equals(Path.GetExtension(tempFilename), ".png", StringComparison.OrdinalIgnoreCase) ? "alpha=true " + saveParams : saveParams);
             }
             finally
             {
                 canvas.Dispose();
             }
-            return target;
+            return tempFilename;
         }
 
         /// <summary>

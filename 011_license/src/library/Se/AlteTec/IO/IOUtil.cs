@@ -11,7 +11,7 @@ namespace Se.AlteTec.IO
 
 		/// <summary>
 		/// A file in directory that does not exist yet, named by nameLength random letters and digits and extension
-		/// (with or without its dot).
+		/// (with or without its dot), all in lower case (the callers find the files by lower-cased names).
 		/// </summary>
 		public static FileInfo GetNewUniqueFileInfo(DirectoryInfo directory, int nameLength, string extension)
 		{
@@ -21,7 +21,7 @@ namespace Se.AlteTec.IO
 				extension = "." + extension;
 			while (true)
 			{
-				FileInfo file = new FileInfo(Path.Combine(directory.FullName, StringUtil.GenerateRandomLetterAndDigitString(nameLength) + extension));
+				FileInfo file = new FileInfo(Path.Combine(directory.FullName, (StringUtil.GenerateRandomLetterAndDigitString(nameLength) + extension).ToLower()));
 				if (!file.Exists)
 					return file;
 			}

@@ -103,6 +103,12 @@ namespace ImageVault.Tests
 			Assert.Equal(200, mirror.Width);
 			AssertNear(Color.White, mirror.GetColor(new Point(20, 50)));
 			AssertNear(Color.Red, mirror.GetColor(new Point(180, 50)));
+
+			// The editor's grey-scale tool asks for the palette 'grayscale' (DataFactory.ReduceImageColors)
+			mirror.ReduceColors("grayscale", 256, true);
+			Color grey = mirror.GetColor(new Point(180, 50));
+			Assert.True(grey.R == grey.G && grey.G == grey.B && grey.R < 128, "not dark grey: " + grey);
+			AssertNear(Color.White, mirror.GetColor(new Point(20, 50)));
 		}
 
 		[Fact]

@@ -374,7 +374,7 @@ namespace WebSupergoo.ImageGlue5.COM
 			Pixels.Set(mBitmap, pixels);
 		}
 
-		/// <summary>Reduces the colors to a palette (WINDOWS_GRAY, WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE) of at most theColors.</summary>
+		/// <summary>Reduces the colors to a palette (WINDOWS_GRAY, GRAYSCALE, WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE) of at most theColors.</summary>
 		public void ReduceColors(object thePalette, int theColors, bool theDither)
 		{
 			if (mBitmap == null) return;

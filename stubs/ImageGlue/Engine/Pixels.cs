@@ -57,7 +57,7 @@ namespace WebSupergoo.Drawing
 			return unchecked((int)0xFF000000) | (r << 16) | (g << 8) | b;
 		}
 
-		/// <summary>A palette by ImageGlue's names: WINDOWS_GRAY, WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE (the default).</summary>
+		/// <summary>A palette by ImageGlue's names: WINDOWS_GRAY, GRAYSCALE (as many greys as colors), WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE (the default).</summary>
 		internal static int[] MakePalette(string theName, int theColors, int[] thePixels)
 		{
 			int colors = Math.Max(2, Math.Min(256, theColors));
@@ -65,6 +65,8 @@ namespace WebSupergoo.Drawing
 			List<int> palette = new List<int>();
 			if (name == "WINDOWS_GRAY") {
 				for (int i = 0; i < 16; i++) palette.Add(Rgb(i * 17, i * 17, i * 17));
+			} else if (name == "GRAYSCALE") {
+				for (int i = 0; i < colors; i++) palette.Add(Rgb(i * 255 / (colors - 1), i * 255 / (colors - 1), i * 255 / (colors - 1)));
 			} else if (name == "WINDOWS_PAL") {
 				int[] vga = new int[] {0x000000, 0x800000, 0x008000, 0x808000, 0x000080, 0x800080, 0x008080, 0xC0C0C0,
 					0x808080, 0xFF0000, 0x00FF00, 0xFFFF00, 0x0000FF, 0xFF00FF, 0x00FFFF, 0xFFFFFF};

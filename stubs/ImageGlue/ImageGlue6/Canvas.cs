@@ -42,7 +42,7 @@ namespace WebSupergoo.ImageGlue6
 			mCanvas.SetChannel(theChannel, theCanvas.mCanvas.Image);
 		}
 
-		/// <summary>Reduces the colors to a palette: WINDOWS_GRAY, WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE.</summary>
+		/// <summary>Reduces the colors to a palette: WINDOWS_GRAY, GRAYSCALE, WINDOWS_PAL, SHADES, COLORS_216 or ADAPTIVE.</summary>
 		public void ReduceColors(string thePalette, int theColors, bool theDither)
 		{
 			mCanvas.ReduceColors(thePalette, theColors, theDither);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Configuration;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -27,8 +26,6 @@ namespace ImageConverterService
     /// </summary>
     public class ImageConverter : IImageConverter
     {
-        private static ImageMaskSettingsList _imageMaskSettings;
-        private static bool _imageMaskSettingsRead;
 
         #region IImageConverter Members
 
@@ -569,8 +566,8 @@ namespace ImageConverterService
         #region Image mask
 
         /// <summary>
-        /// The image mask of the scope, or null if it has none (the scope None never has one). The masks are the
-        /// appSetting "ImageMaskSettings", as ImageMaskSettings.ParseSettings reads it
+        /// The image mask of the scope, or null if it has none (the scope None never has one). The masks are
+        /// DataFactory's ImageMaskSettings, the appSetting "ImageMaskSettings"
         /// ("imagepath=~/mask.png;scope=Default;operation=corners;mode=alpha;backgroundcolor=white|...").
         /// </summary>
         private static ImageMaskSettings GetImageMask(ImageScopes scope)
@@ -579,12 +576,7 @@ namespace ImageConverterService
             {
                 return null;
             }
-            if (!_imageMaskSettingsRead)
-            {
-                _imageMaskSettings = ImageMaskSettings.ParseSettings(ConfigurationManager.AppSettings["ImageMaskSettings"]);
-                _imageMaskSettingsRead = true;
-            }
-            ImageMaskSettings imageMask = _imageMaskSettings != null ? _imageMaskSettings.GetSettingsForScope(scope) : null;
+            ImageMaskSettings imageMask = DataFactory.Instance.ImageMaskSettings.GetSettingsForScope(scope);
 
             // Check if image mask is enabled and an image exists
             if (imageMask == null ||

@@ -86,7 +86,7 @@ namespace Leadtools
 		}
 	}
 
-	public class RasterImage
+	public class RasterImage : IDisposable
 	{
 		private Bitmap mBitmap;
 		private int mBitsPerPixel;
@@ -146,6 +146,11 @@ namespace Leadtools
 			copy.mOrder = mOrder;
 			copy.Transparent = Transparent;
 			return copy;
+		}
+
+		public void Dispose()
+		{
+			mBitmap.Dispose();
 		}
 
 		/// <summary>An 8-bit grey image of this image's alpha channel.</summary>

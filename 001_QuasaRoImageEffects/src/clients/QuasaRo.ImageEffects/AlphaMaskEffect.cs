@@ -43,7 +43,8 @@ namespace QuasaRo.ImageEffects
                     return;
                 }
                 using (var ms = new MemoryStream(value))
-                    MaskImage = new Bitmap(ms);
+                using (var loaded = new Bitmap(ms))
+                    MaskImage = new Bitmap(loaded);
             }
         }
 
@@ -80,15 +81,25 @@ namespace QuasaRo.ImageEffects
             {
                 painter.Graphics.FillRectangle(Brushes.White, 0,0, image.Width, image.Height);
             }
-            new AlphaBlendCommand(img1.CreateAlphaImage(), new LeadPoint(), new LeadRect(0, 0, hw, hh), 255).Run(alphaImage);
-            new AlphaBlendCommand(img2.CreateAlphaImage(), new LeadPoint(), new LeadRect(image.Width - hw, 0, hw, hh), 255)
-                .Run(alphaImage);
-            new AlphaBlendCommand(img3.CreateAlphaImage(), new LeadPoint(),
-                new LeadRect(0, image.Height - hh, hw, hh), 255).Run(alphaImage);
-            new AlphaBlendCommand(img4.CreateAlphaImage(), new LeadPoint(),
-                new LeadRect(image.Width - hw, image.Height - hh, hw, hh), 255).Run(alphaImage);
+            using (var alpha1 = img1.CreateAlphaImage())
+                new AlphaBlendCommand(alpha1, new LeadPoint(), new LeadRect(0, 0, hw, hh), 255).Run(alphaImage);
+            using (var alpha2 = img2.CreateAlphaImage())
+                new AlphaBlendCommand(alpha2, new LeadPoint(), new LeadRect(image.Width - hw, 0, hw, hh), 255)
+                    .Run(alphaImage);
+            using (var alpha3 = img3.CreateAlphaImage())
+                new AlphaBlendCommand(alpha3, new LeadPoint(),
+                    new LeadRect(0, image.Height - hh, hw, hh), 255).Run(alphaImage);
+            using (var alpha4 = img4.CreateAlphaImage())
+                new AlphaBlendCommand(alpha4, new LeadPoint(),
+                    new LeadRect(image.Width - hw, image.Height - hh, hw, hh), 255).Run(alphaImage);
 
             image.SetAlphaImage(alphaImage);
+            alphaImage.Dispose();
+            img1.Dispose();
+            img2.Dispose();
+            img3.Dispose();
+            img4.Dispose();
+            maskImage.Dispose();
         }
     }
 }

@@ -42,8 +42,7 @@ namespace QuasaRo.ImageEffects
                     MaskImage = null;
                     return;
                 }
-                using (var ms = new MemoryStream(value))
-                    MaskImage = new Bitmap(ms);
+                MaskImage = new Bitmap(new MemoryStream(value));
             }
         }
 
@@ -62,15 +61,18 @@ namespace QuasaRo.ImageEffects
 		        var newWidth = (int)(image.Height*maskImageRatio);
 		        var newOffsetX = (image.Width - newWidth)/2;
 		        new SizeCommand(newWidth, image.Height, RasterSizeFlags.Bicubic).Run(maskImage);
-		        new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(newOffsetX, 0, maskImage.Width, maskImage.Height), maskImage.CreateAlphaImage()).Run(image);
+		        using (var alphaImage = maskImage.CreateAlphaImage())
+		            new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(newOffsetX, 0, maskImage.Width, maskImage.Height), alphaImage).Run(image);
 	        }
 	        else
 	        {
 		        var newHeight = (int) (image.Width / maskImageRatio);
 		        var newOffsetY = (image.Height - newHeight) / 2;
 		        new SizeCommand(image.Width, newHeight, RasterSizeFlags.Bicubic).Run(maskImage);
-		        new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(0, newOffsetY, maskImage.Width, maskImage.Height), maskImage.CreateAlphaImage()).Run(image);
+		        using (var alphaImage = maskImage.CreateAlphaImage())
+		            new FeatherAlphaBlendCommand(maskImage, new LeadPoint(0, 0), new LeadRect(0, newOffsetY, maskImage.Width, maskImage.Height), alphaImage).Run(image);
 	        }
+	        maskImage.Dispose();
         }
     }
 }

@@ -48,7 +48,21 @@ namespace ImageVault.Services
 
             if (_channel != null)
             {
-                _channel.Close();
+                try
+                {
+                    if (_channel.State == CommunicationState.Faulted)
+                        _channel.Abort();
+                    else
+                        _channel.Close();
+                }
+                catch (CommunicationException)
+                {
+                    _channel.Abort();
+                }
+                catch (TimeoutException)
+                {
+                    _channel.Abort();
+                }
                 _channel = null;
             }
         }

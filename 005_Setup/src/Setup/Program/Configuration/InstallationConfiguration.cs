@@ -218,6 +218,7 @@ namespace Installation.Configuration
 			catch( Exception ex )
 			{
 				string dummy = ex.Message;
+				throw;
 			}
 		}
 	}

@@ -391,7 +391,7 @@ namespace ImageStoreNET.Developer.Core
             } else if ("ImageType".Equals(property.GetType().ToString()) || "ImageStoreNET.ImageType".Equals(property.GetType().ToString()))
 			{
                 //Unfortunatly it is not posible to cast to ImageStoreNET.ImageType because it is internal
-                url = ((PropertyString)property).Value.ToString();
+                url = ((PropertyString)property).Value != null ? ((PropertyString)property).Value.ToString() : null;
                 if (url != null && url.IndexOf("?") > -1) {
                     string queryString = url.Substring(url.IndexOf("?") + 1);
                     string[] values = queryString.Split('~');

@@ -159,6 +159,11 @@ namespace ImageVault.EPiServer5.Mirroring
                         attribute = h.Attributes["src"];
                     }
 
+                    if (attribute != null && attribute.Value.IndexOf("?exp=") < 0)
+                    {
+                        continue;
+                    }
+
                     if (attribute != null)
                     {
                         attribute.Value = attribute.Value.Substring(0, attribute.Value.IndexOf("?exp="));

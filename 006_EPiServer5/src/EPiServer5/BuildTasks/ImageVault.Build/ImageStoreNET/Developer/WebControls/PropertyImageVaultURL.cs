@@ -54,7 +54,7 @@ namespace ImageStoreNET.Developer.WebControls
 		{
 			if( urlControl != null )
 			{
-				return urlControl;
+				return new PropertyURLControl();
 			}
 			return new PropertyURLControl();
 		}

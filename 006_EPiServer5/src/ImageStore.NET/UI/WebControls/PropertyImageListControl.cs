@@ -177,7 +177,7 @@ namespace ImageStoreNET
 		#region Overrides of BaseEditControl
 		public override void ApplyEditChanges()
 		{
-			base.SetValue(hi_propertyId.Value + "1");
+			base.SetValue(hi_propertyId.Value);
 		}
 
 		protected override void CreateChildControls()
@@ -469,6 +469,17 @@ namespace ImageStoreNET
 				if (this.Page.Request[tb_nrOfCols.UniqueID] != null)
 					tb_nrOfCols.Text = this.Page.Request[tb_nrOfCols.UniqueID];
 			}
+		}
+
+		protected override void OnUnload(EventArgs e)
+		{
+			EPiServer.DataFactory.Instance.SavingPage -= new EPiServer.PageEventHandler(this.SavingPage);
+			EPiServer.DataFactory.Instance.SavedPage -= new EPiServer.PageEventHandler(this.SavedPage);
+
+			EPiServer.DataFactory.Instance.CreatingPage -= new EPiServer.PageEventHandler(this.SavingPage);
+			EPiServer.DataFactory.Instance.CreatedPage -= new EPiServer.PageEventHandler(this.SavedPage);
+
+			base.OnUnload(e);
 		}
 
 		#endregion

@@ -203,10 +203,12 @@ namespace ImageStoreNET.Developer.WebControls
 				this._fileDataCollection = new IVFileDataCollection();
 				this.AddFilesFromDataSource(this._fileDataCollection);
 				this.PopulateFiles(this._fileDataCollection);
+				IVFileFilterEventHandler handlers = this._filterEventHandler;
 				this.CreatePreSortFilters();
 				this.CreateSortFilters();
 				this.CreatePostSortFilters();
 				this.ExecFilters(this._fileDataCollection);
+				this._filterEventHandler = handlers;
 			}
 		}
 

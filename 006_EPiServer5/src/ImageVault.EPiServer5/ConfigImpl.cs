@@ -77,7 +77,11 @@ namespace ImageVault.EPiServer5
         public bool VerifyRemoteSender(string remoteAddress) {
             if (remoteAddress != null) {
                 foreach (RemoteSitesConfigurationElement site in ImageStoreNET.Classes.Data.DataFactory.Instance.RemoteSites) {
-                    if (site.Url.IndexOf(remoteAddress) > -1) {
+                    Uri siteUri;
+                    if (remoteAddress.Length > 0 && site.Url != null
+                        && (string.Equals(site.Url.Trim(), remoteAddress, StringComparison.OrdinalIgnoreCase)
+                            || (Uri.TryCreate(site.Url, UriKind.Absolute, out siteUri)
+                                && string.Equals(siteUri.DnsSafeHost, remoteAddress, StringComparison.OrdinalIgnoreCase)))) {
                         return true;
                     }
                 }

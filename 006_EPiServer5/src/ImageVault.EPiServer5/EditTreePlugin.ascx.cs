@@ -174,7 +174,7 @@ namespace ImageStoreNET.Plugins{
 								string title = ds.Tables[1].Rows[0]["title"].ToString();
 
 								//set the text for headLabel
-								RssFeed.Text = title + "<hr/>";
+								RssFeed.Text = System.Web.HttpUtility.HtmlEncode(title) + "<hr/>";
 				
 								//go thorugh the entries in the feed and put them in a place where they can be seen
 								for(int x = 0; x < ds.Tables[2].Rows.Count && x < 5; x++)
@@ -183,9 +183,11 @@ namespace ImageStoreNET.Plugins{
 									DateTime dt= DateTime.Parse(ds.Tables[2].Rows[x]["date"].ToString());
 
 									//set the text for the l2.text-label
-									RssFeed.Text += "<a href=\"" + ds.Tables[2].Rows[x]["link"] + "\" target=\"_blank" + "\">" + ds.Tables[2].Rows[x]["title"] + "</a><br />";
+									string link = ds.Tables[2].Rows[x]["link"].ToString();
+									if (!link.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !link.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) link = "#";
+									RssFeed.Text += "<a href=\"" + System.Web.HttpUtility.HtmlAttributeEncode(link) + "\" target=\"_blank" + "\">" + System.Web.HttpUtility.HtmlEncode(ds.Tables[2].Rows[x]["title"].ToString()) + "</a><br />";
 									RssFeed.Text += "<i>" + dt.ToShortDateString() + "</i><br />";
-									RssFeed.Text += ds.Tables[2].Rows[x]["description"] + "<br />";
+									RssFeed.Text += System.Web.HttpUtility.HtmlEncode(ds.Tables[2].Rows[x]["description"].ToString()) + "<br />";
 									RssFeed.Text += "<hr />";
 
 								}

@@ -207,7 +207,7 @@ namespace ImageStoreNET.Developer.WebControls {
 
 					if(files[i].IsImage) {
 						_imageTemplate.InstantiateIn(container);
-					} else {
+					} else if(_documentTemplate!=null) {
 						_documentTemplate.InstantiateIn(container);
 					}
 

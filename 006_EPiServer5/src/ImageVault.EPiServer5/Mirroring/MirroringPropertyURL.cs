@@ -22,7 +22,7 @@ namespace ImageVault.EPiServer5.Mirroring
 		
 			string url = rawProperty.Value;
 
-			if(!url.Contains("ImageVaultHandler.aspx")) {
+			if(string.IsNullOrEmpty(url) || !url.Contains("ImageVaultHandler.aspx")) {
 				return null;
 			}
 			else {

@@ -97,7 +97,7 @@ namespace ImageStoreNET.Developer.WebControls
 		{
             if (fileListControl != null)
             {
-                return fileListControl;
+                return new PropertyFileListControl();
             }
             return new PropertyFileListControl();
 		}

@@ -478,10 +478,10 @@ namespace ImageStoreNET.Developer
             {
                 album.FileSizeRestriction = fileSizeRestriction;
 
-                global::ImageStoreNET.Classes.Data.Album parentAlbum = DataFactory.Instance.RootAlbum.GetIndexedAlbum(parentAlbumId);
+                global::ImageStoreNET.Classes.Data.Album parentAlbum = DataFactory.Instance.RootAlbum.GetIndexedAlbum(album.ParentAlbumId);
                 //length restriction on parent? we do not allow a child a with larger allowed total size
                 //than its parent. So in that case we set it to 0
-                if (parentAlbum.FileSizeRestriction > 0 && album.FileSizeRestriction > parentAlbum.FileSizeRestriction)
+                if (parentAlbum != null && parentAlbum.FileSizeRestriction > 0 && album.FileSizeRestriction > parentAlbum.FileSizeRestriction)
                     album.FileSizeRestriction = 0;
             }
 

@@ -27,9 +27,9 @@ namespace ImageStoreNET.Admin
                     OutuptLabel.Text += item.Url + ": ";
                     try {
                         TestClient client = new TestClient(site, "/ImageStoreNET/WS/AuthenticationService/AuthenticationService.asmx");
-                        OutuptLabel.Text += "<span style=\"color:green;\">" + client.Test() + "</span><br />";
+                        OutuptLabel.Text += "<span style=\"color:green;\">" + HttpUtility.HtmlEncode(client.Test()) + "</span><br />";
                     } catch(Exception err) {
-                        OutuptLabel.Text += "<span style=\"color:red;\">" + err.Message + "</span><br />";
+                        OutuptLabel.Text += "<span style=\"color:red;\">" + HttpUtility.HtmlEncode(err.Message) + "</span><br />";
                     }
                     OutuptLabel.Text += "";
                 }

@@ -36,11 +36,11 @@ namespace ImageStoreNET.Admin
                     {
                         TestClient client = new TestClient(site, "/ImageStoreNET/WS/AuthenticationService/AuthenticationService.asmx");
 
-                        OutuptLabel.Text += "<span style=\"color:green;\">" + client.Test() + "</span><br />";
+                        OutuptLabel.Text += "<span style=\"color:green;\">" + System.Web.HttpUtility.HtmlEncode(client.Test()) + "</span><br />";
                     }
                     catch (Exception exc)
                     {
-                        OutuptLabel.Text += "<span style=\"color:red;\">" + exc.Message + "</span><br />";
+                        OutuptLabel.Text += "<span style=\"color:red;\">" + System.Web.HttpUtility.HtmlEncode(exc.Message) + "</span><br />";
                     }
 
                     OutuptLabel.Text = OutuptLabel.Text ?? "";

@@ -14,7 +14,12 @@ namespace Leadtools
 		Gif,
 		Jpeg,
 		Png,
-		Tif
+		Tif,
+		Jpeg411,
+		Jpeg422,
+		TifLzw,
+		TifPackBits,
+		TifJpeg
 	}
 
 	public enum RasterMemoryFlags

@@ -8,8 +8,12 @@ using System.IO;
 
 namespace Leadtools.Codecs
 {
-	public class RasterCodecs
+	public class RasterCodecs : IDisposable
 	{
+		public void Dispose()
+		{
+		}
+
 		public RasterImage Load(string fileName)
 		{
 			using (FileStream stream = File.OpenRead(fileName)) {

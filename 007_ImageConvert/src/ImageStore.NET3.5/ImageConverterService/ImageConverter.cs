@@ -196,14 +196,16 @@ namespace ImageConverterService
         /// <returns>The file written: tempFilename, with the extension of the format the effect left the image in.</returns>
         public string ApplyImageEffect(string effect, string settings, string fullFilename, string tempFilename)
         {
-            RasterCodecs codecs = new RasterCodecs();
-            RasterImage image = codecs.Load(fullFilename);
-            ApplyRasterEffect(effect, settings, image, codecs);
+            using (RasterCodecs codecs = new RasterCodecs())
+            using (RasterImage image = codecs.Load(fullFilename))
+            {
+                ApplyRasterEffect(effect, settings, image, codecs);
 
-            RasterImageFormat format = image.OriginalFormat != RasterImageFormat.Unknown ? image.OriginalFormat : GetRasterFormat(tempFilename);
-            string target = GetRasterFormat(tempFilename) == format ? tempFilename : Path.ChangeExtension(tempFilename, GetExtension(format));
-            codecs.Save(image, target, format, 0);
-            return target;
+                RasterImageFormat format = image.OriginalFormat != RasterImageFormat.Unknown ? image.OriginalFormat : GetRasterFormat(tempFilename);
+                string target = GetRasterFormat(tempFilename) == format ? tempFilename : Path.ChangeExtension(tempFilename, GetExtension(format));
+                codecs.Save(image, target, format, 0);
+                return target;
+            }
         }
 
         /// <summary>
@@ -450,19 +452,21 @@ namespace ImageConverterService
                 canvas.Dispose();
 
                 RasterCodecs codecs = new RasterCodecs();
-                RasterImage image = codecs.Load(workFile);
-                if (format.UnsharpMask)
+                using (RasterImage image = codecs.Load(workFile))
                 {
-                    ApplyRasterEffect("UNSHARP MASK", null, image, codecs);
-                }
-                if (format.ImageEffects != null)
-                {
-                    foreach (ImageEffect imageEffect in format.ImageEffects)
+                    if (format.UnsharpMask)
                     {
-                        ApplyRasterEffect(imageEffect, image, codecs);
+                        ApplyRasterEffect("UNSHARP MASK", null, image, codecs);
                     }
+                    if (format.ImageEffects != null)
+                    {
+                        foreach (ImageEffect imageEffect in format.ImageEffects)
+                        {
+                            ApplyRasterEffect(imageEffect, image, codecs);
+                        }
+                    }
+                    codecs.Save(image, workFile, RasterImageFormat.Png, 32);
                 }
-                codecs.Save(image, workFile, RasterImageFormat.Png, 32);
 
                 Canvas result = new Canvas();
                 result.DrawFile(workFile, "");
@@ -551,10 +555,15 @@ namespace ImageConverterService
                 case RasterImageFormat.Gif:
                     return ".gif";
                 case RasterImageFormat.Jpeg:
+                case RasterImageFormat.Jpeg411:
+                case RasterImageFormat.Jpeg422:
                     return ".jpg";
                 case RasterImageFormat.Bmp:
                     return ".bmp";
                 case RasterImageFormat.Tif:
+                case RasterImageFormat.TifLzw:
+                case RasterImageFormat.TifPackBits:
+                case RasterImageFormat.TifJpeg:
                     return ".tif";
                 default:
                     throw new NotSupportedException("No file type for the image format " + format + ".");

@@ -328,7 +328,7 @@ namespace ImageStoreNET.WS.Ajax
 			sb.Append("</tr>");
 
 			sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/MetaDataAdmin/MetaDataTitle") + "</td>");
-			sb.Append("<td colspan=\"3\"><input type=\"text\" name=\"propForm\" id=\"MetaData\"  value=\"" + name + "\"");
+			sb.Append("<td colspan=\"3\"><input type=\"text\" name=\"propForm\" id=\"MetaData\"  value=\"" + Server.HtmlEncode(name) + "\"");
 			if (TranslateClass.GetTranslatedMetaDataName(id) != null)
 				sb.Append(" disabled=\"true\" ");
 			sb.Append("maxlength=\"100\" columns=\"30\" /></td>");
@@ -340,7 +340,7 @@ namespace ImageStoreNET.WS.Ajax
 			sb.Append("<td colspan=\"2\">" + iptcKeys + "</td>");
 			sb.Append("</tr><tr>");
 			sb.Append("<td>" + TranslateClass.Translate("/ImageStoreEPi/MetaDataAdmin/DescriptionTitle") + "</td>");
-			sb.Append("<td><input type=\"text\" name=\"propForm\" id=\"MetaDataDesc\"  value=\"" + desc + "\" maxlength=\"100\" columns=\"60\" /></td><td></td>");
+			sb.Append("<td><input type=\"text\" name=\"propForm\" id=\"MetaDataDesc\"  value=\"" + Server.HtmlEncode(desc) + "\" maxlength=\"100\" columns=\"60\" /></td><td></td>");
 			sb.Append("</tr><tr>");
 			sb.Append("<td>" + TranslateClass.Translate("/ImageStoreEPi/MetaDataAdmin/MustBeEnteredTitle") + "</td>");
 			sb.Append("<td><input type=\"checkbox\" name=\"propForm\" id=\"MustBeEntered\" " + mustBeEntered + " /></td><td></td>");
@@ -387,7 +387,7 @@ namespace ImageStoreNET.WS.Ajax
 			for (int i = 0; i < 15 && i < dol.Count; i++)
 			{
 				DataObject do1 = dol[i];
-				sb.Append("<nobr>" + do1.TranslatedAlbumName + "<b> / " + Server.HtmlEncode(do1.MetaDataDefaultValue) + "</b> (" + do1.Id + ")</nobr><br>");
+				sb.Append("<nobr>" + Server.HtmlEncode(do1.TranslatedAlbumName) + "<b> / " + Server.HtmlEncode(do1.MetaDataDefaultValue) + "</b> (" + do1.Id + ")</nobr><br>");
 			}
 			return sb.ToString();
 		}
@@ -405,7 +405,7 @@ namespace ImageStoreNET.WS.Ajax
 
 			foreach (string md in mds)
 			{
-				string[] param = md.Split(':');
+				string[] param = md.Split(new[] { ':' }, 2);
 
 				switch (param[0].ToLower())
 				{
@@ -1058,7 +1058,7 @@ namespace ImageStoreNET.WS.Ajax
 
 			foreach (var size in avrp.GetAlbumsWithMaxSize(sizeId))
 			{
-				list += size.IS_Album.AlbumName + " (" + size.IS_Album.Album_id + ")<br />";
+				list += HttpUtility.HtmlEncode(size.IS_Album.AlbumName) + " (" + size.IS_Album.Album_id + ")<br />";
 			}
 
 			if (list != string.Empty)

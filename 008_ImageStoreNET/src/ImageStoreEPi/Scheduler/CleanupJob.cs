@@ -48,6 +48,11 @@ namespace ImageStoreNET.Scheduler
                 {
                     var sObj = shoppingOrder[i];
 
+                    if (DataFactory.Instance.FinishedOrdersRemoveAfterDays <= 0)
+                    {
+                        shoppingOrder.RemoveAt(i);
+                        continue;
+                    }
                     if (sObj.CreateDate.IsNull) continue;
 
                     DateTime compareDate = sObj.CreateDate.DateTime.AddDays(DataFactory.Instance.FinishedOrdersRemoveAfterDays);

@@ -37,7 +37,11 @@ namespace ImageStoreNET.Scheduler
                 for (var i = allUnfinishedOrders.Count - 1; i >= 0; i--)
                 {
                     var o = allUnfinishedOrders[i];
-                    if (!o.CreateDate.IsNull)
+                    if (DataFactory.Instance.FinishedOrdersRemoveAfterDays <= 0)
+                    {
+                        allUnfinishedOrders.RemoveAt(i);
+                    }
+                    else if (!o.CreateDate.IsNull)
                     {
                         var removeDate = o.CreateDate.DateTime.AddDays(DataFactory.Instance.FinishedOrdersRemoveAfterDays);
                         if (DataFactory.Instance.FinishedOrdersRemoveAfterDays <= 0

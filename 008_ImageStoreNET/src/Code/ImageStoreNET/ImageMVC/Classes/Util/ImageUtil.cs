@@ -279,7 +279,19 @@ namespace ImageStoreNET.Classes.Util {
 				conversionFormatId = ConversionFormat.Original.ConversionFormatId;
 				string append = "";
 				int nr = 0;
-				string metaDataDefaultValue = image.MetaDataDefaultValue ?? image.Filename;
+				string metaDataDefaultValue = image.MetaDataDefaultValue;
+				if(metaDataDefaultValue != null) {
+					metaDataDefaultValue = metaDataDefaultValue.Replace("\\", "_")
+						.Replace("/", "_")
+						.Replace(":", "_")
+						.Replace("*", "_")
+						.Replace("?", "_")
+						.Replace("\"", "_")
+						.Replace("<", "_")
+						.Replace(">", "_")
+						.Replace("|", "_");
+				}
+				metaDataDefaultValue = metaDataDefaultValue ?? image.Filename;
 				do {
 					originalFilename = metaDataDefaultValue + append + originalImage.Extension;
 					nr++;

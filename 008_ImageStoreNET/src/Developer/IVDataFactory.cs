@@ -118,6 +118,10 @@ namespace ImageStoreNET.Developer
 		public static IVAlbumDataCollection GetChildAlbums(int albumId, IVAccessLevel accessLevel)
 		{
 			ImageStoreNET.Classes.Data.Album album = ImageStoreNET.Classes.Data.DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (album == null)
+			{
+				throw new IVAlbumNotFoundException(String.Format("Album with id {0} was not found", albumId));
+			}
 			IVAlbumDataCollection result = new IVAlbumDataCollection(album.ChildAlbums);
 			for (int i = 0; i < result.Count; i++)
 			{
@@ -165,9 +169,13 @@ namespace ImageStoreNET.Developer
 		{
 			IVAlbumDataCollection result = new IVAlbumDataCollection();
 			ImageStoreNET.Classes.Data.Album rootAlbum = ImageStoreNET.Classes.Data.DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (rootAlbum == null)
+			{
+				throw new IVAlbumNotFoundException(String.Format("Album with id {0} was not found", albumId));
+			}
 			IVAlbumData rootData = new IVAlbumData(rootAlbum, 0);
 			int rootLevel = rootAlbum.Level;
-			if (accessLevel != IVAccessLevel.IgnoreAccess && !rootData.QueryDistinctAccess(IVAccessLevel.ReadAccess))
+			if (accessLevel != IVAccessLevel.IgnoreAccess && !rootData.QueryDistinctAccess(accessLevel))
 			{
 				return result;
 			}
@@ -220,9 +228,13 @@ namespace ImageStoreNET.Developer
 		{
 			IVAlbumDataCollection result = new IVAlbumDataCollection();
 			ImageStoreNET.Classes.Data.Album rootAlbum = ImageStoreNET.Classes.Data.DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (rootAlbum == null)
+			{
+				throw new IVAlbumNotFoundException(String.Format("Album with id {0} was not found", albumId));
+			}
 			IVAlbumData rootData = new IVAlbumData(rootAlbum, 0);
 			int rootLevel = rootAlbum.Level;
-			if (accessLevel != IVAccessLevel.IgnoreAccess && !rootData.QueryDistinctAccess(IVAccessLevel.ReadAccess))
+			if (accessLevel != IVAccessLevel.IgnoreAccess && !rootData.QueryDistinctAccess(accessLevel))
 			{
 				return result;
 			}
@@ -258,7 +270,7 @@ namespace ImageStoreNET.Developer
 					return;
 				}
 				IVAlbumData albumData = new IVAlbumData(album, level);
-				if (accessLevel == IVAccessLevel.IgnoreAccess || albumData.QueryDistinctAccess(IVAccessLevel.ReadAccess))
+				if (accessLevel == IVAccessLevel.IgnoreAccess || albumData.QueryDistinctAccess(accessLevel))
 				{
 					albumDataCollection.Add(albumData);
 					if (ignorePath || (selectedPath.Count > 0 && albumData.Id == selectedPath[selectedPath.Count - 1]))

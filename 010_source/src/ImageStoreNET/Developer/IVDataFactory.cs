@@ -539,6 +539,12 @@ namespace ImageStoreNET.Developer
 		public static IVAlbumDataCollection GetChildAlbums(int albumId, IVAccessLevel accessLevel)
 		{
 			Album album = DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (album == null)
+			{
+				throw new IVAlbumNotFoundException(string.Format(
+					"Album with id {0} was not found",
+					albumId));
+			}
 			IVAlbumDataCollection albumData = new IVAlbumDataCollection(album.ChildAlbums);
 
 			for (int i = 0; i < albumData.Count; i++)
@@ -584,6 +590,12 @@ namespace ImageStoreNET.Developer
 		{
 			IVAlbumDataCollection collection = new IVAlbumDataCollection();
 			Album album = DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (album == null)
+			{
+				throw new IVAlbumNotFoundException(string.Format(
+					"Album with id {0} was not found",
+					albumId));
+			}
 
 			IVAlbumData vAlbumData = new IVAlbumData(album, 0);
 
@@ -633,6 +645,12 @@ namespace ImageStoreNET.Developer
 		{
 			IVAlbumDataCollection collection = new IVAlbumDataCollection();
 			Album album = DataFactory.Instance.RootAlbum.GetIndexedAlbum(albumId);
+			if (album == null)
+			{
+				throw new IVAlbumNotFoundException(string.Format(
+					"Album with id {0} was not found",
+					albumId));
+			}
 
 			IVAlbumData vAlbumData = new IVAlbumData(album, 0);
 

@@ -127,7 +127,7 @@ namespace ImageStoreNET.Edit
 		#region Page_Load
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			if(ImageID > 0)
+			if(Image != null)
 			{
 				// Create a table with a cell to hold the current image
 				HtmlTable table = new HtmlTable();

@@ -155,6 +155,16 @@ namespace ImageStoreNET.Scheduler
 								if (numFileDeleteAccessDenied < 1)
 									result.Errors.Add("Error importing file from " + fileIn.Directory.FullName + " to ImageVault (" + ex.Message + ")");
 								numFileDeleteAccessDenied++;
+								try
+								{
+									tempFileInfo.Refresh();
+									if (tempFileInfo.Exists && !File.Exists(fileIn.FullName))
+										tempFileInfo.CopyTo(fileIn.FullName);
+								}
+								catch (Exception)
+								{
+									result.Errors.Add("Error restoring " + fileIn.FullName + " from " + tempFileInfo.Directory.FullName);
+								}
 							}
 						}
 					} 

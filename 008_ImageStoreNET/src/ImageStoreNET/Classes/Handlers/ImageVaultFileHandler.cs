@@ -414,7 +414,7 @@ namespace ImageStoreNET.Classes.Handlers
         {
             lock (EditedViewRightCacheLock)
             {
-                if (EditedViewRightCache.ContainsKey(filePath))
+                if (EditedViewRightCache.ContainsKey(filePath) && EditedViewRightCache[filePath])
                 {
                     if (EditedViewRightCache[filePath])
                     {
@@ -439,12 +439,18 @@ namespace ImageStoreNET.Classes.Handlers
 
                 if (rights == ImageRight.Forbidden)
                 {
-                    EditedViewRightCache[filePath] = false;
+                    lock (EditedViewRightCacheLock)
+                    {
+                        EditedViewRightCache[filePath] = false;
+                    }
                     throw new ForbiddenException("Authentication missing.");
                 }
                 if ((rights & ImageRight.EveryoneAllowed) > 0)
                 {
-                    EditedViewRightCache[filePath] = true;
+                    lock (EditedViewRightCacheLock)
+                    {
+                        EditedViewRightCache[filePath] = true;
+                    }
                 }
             }
             if (Log.IsDebugEnabled)

@@ -382,7 +382,12 @@ namespace ImageStoreNET.Developer.Core
             }
             else if (property is ImageType)
             {
-                url = ((EPiServer.Core.PropertyData)property).Value.ToString();
+                object value = ((EPiServer.Core.PropertyData)property).Value;
+                if (value == null)
+                {
+                    return null;
+                }
+                url = value.ToString();
 
                 if (url != null && url.IndexOf("?") > -1)
                 {

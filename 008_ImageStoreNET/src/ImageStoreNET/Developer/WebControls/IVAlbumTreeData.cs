@@ -143,13 +143,16 @@ namespace ImageStoreNET.Developer.WebControls
                 if (DataSource != null)
                 {
                     IEnumerator ien = ((IEnumerable)DataSource).GetEnumerator();
-                    ien.Reset();
 
                     while(ien.MoveNext())
                     {
                         _albumDataCollection.Add((IVAlbumData)ien.Current);
                     }
-                    ien.Reset();
+                    IDisposable disposableEnumerator = ien as IDisposable;
+                    if (disposableEnumerator != null)
+                    {
+                        disposableEnumerator.Dispose();
+                    }
 
                     return;
                 }

@@ -186,10 +186,8 @@ namespace ImageStoreNET.Developer.WebControls
 			    if (DataSource != null)
 			    {
 				    IEnumerator enumerator = ((IEnumerable) this._dataSource).GetEnumerator();
-				    enumerator.Reset();
 				    while(enumerator.MoveNext())
 					    _albumDataCollection.Add((IVAlbumData)enumerator.Current);
-				    enumerator.Reset();
 			    }
 			    else if (this.AlbumId > 0)
 			    {

@@ -309,10 +309,10 @@ namespace ImageStoreNET.Edit
 				System.Web.UI.HtmlControls.HtmlTableRow tableRow = new System.Web.UI.HtmlControls.HtmlTableRow();
 				System.Web.UI.HtmlControls.HtmlTableCell tableCell = new System.Web.UI.HtmlControls.HtmlTableCell();
 				tableCell.VAlign = "top";
-				tableCell.InnerHtml = "<b>" + data[i].KeyName + "</b>";
+				tableCell.InnerHtml = "<b>" + Server.HtmlEncode(data[i].KeyName) + "</b>";
 				tableRow.Cells.Add( tableCell );
 				tableCell = new System.Web.UI.HtmlControls.HtmlTableCell();
-				tableCell.InnerHtml = data[i].Value.Replace("\r\n","<br>").Replace("\n","<br>").Replace("\r", "<br>");
+				tableCell.InnerHtml = Server.HtmlEncode(data[i].Value).Replace("\r\n","<br>").Replace("\n","<br>").Replace("\r", "<br>");
 				tableRow.Cells.Add( tableCell );
 				table.Rows.Add( tableRow );
 			}
@@ -359,7 +359,7 @@ namespace ImageStoreNET.Edit
 						tableCell.InnerHtml = "<b>" + m.TranslatedName + "</b>";
 						tableRow.Cells.Add( tableCell );
 						tableCell = new System.Web.UI.HtmlControls.HtmlTableCell();
-						tableCell.InnerHtml = m.Value;
+						tableCell.InnerHtml = Server.HtmlEncode(m.Value);
 						tableRow.Cells.Add( tableCell );
 						table.Rows.Add( tableRow );
 					}

@@ -37,7 +37,7 @@ namespace ImageStoreNET.Classes.Util
             if (urlData == null) throw new ArgumentException("The supplied url '" + url + "' is not a valid LegacyUrlBuilder url.");
 
             Filename = urlData.Substring(urlData.LastIndexOf("/") + 1);
-            HashtableString hash = HashtableString.Parse(urlData.Replace(Filename, ""), "_", "/", HttpUtility.UrlDecode);
+            HashtableString hash = HashtableString.Parse(Filename.Length == 0 ? urlData : urlData.Replace(Filename, ""), "_", "/", HttpUtility.UrlDecode);
 
             Id = StringUtil.ToInt(hash[ParameterId], 0);
 

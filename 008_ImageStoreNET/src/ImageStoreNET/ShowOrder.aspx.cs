@@ -113,7 +113,7 @@ namespace ImageStoreNET.Edit
 
 		private void Page_Load(object sender, EventArgs e)
 		{
-			if(Request[PARAMETER_REMOVE_ORDERROW]!=null && Request[PARAMETER_REMOVE_ORDERROW].Equals("true"))
+			if(IsShoppingAlbumRight && Request[PARAMETER_REMOVE_ORDERROW]!=null && Request[PARAMETER_REMOVE_ORDERROW].Equals("true"))
 			{
 				RemoveOrderRows();
 				Response.Redirect("ShowOrder.aspx?orderId="+OrderID+"&ApplicationMode="+AppMode+"&orderRowWasRemoved=true", true);
@@ -123,7 +123,7 @@ namespace ImageStoreNET.Edit
 				ShoppingOrder order;
 				ImageStoreNET.Classes.Data.DataFactory.Instance.GetOrder(OrderID, out order);
 
-				if(order.Status == 1)
+				if(order != null && order.Status == 1)
 				{
 					resumeButton.Text = Translate("/ImageStoreEPi/EditImageStore/Toolbar/OrderResume");
 					deleteButton.Text = Translate("/ImageStoreEPi/EditImageStore/Toolbar/OrderDelete");
@@ -143,7 +143,7 @@ namespace ImageStoreNET.Edit
 				if(IsShoppingAlbumRight)
 				{
 					// Render orderinfo
-					if(OrderID>0)
+					if(OrderID>0 && Order!=null)
 					{
 						RenderOrderInfo();
 
@@ -187,7 +187,7 @@ namespace ImageStoreNET.Edit
 							}
 							else
 							{
-								orderRowsHtml += "<tr><td colspan=\"2\">"+rowList[i].Title+"</td></tr>";
+								orderRowsHtml += "<tr><td colspan=\"2\">"+Server.HtmlEncode(rowList[i].Title)+"</td></tr>";
 							}
 							orderRowsHtml += "<tr><td colspan=\"2\"><a href=\"javascript:location='ShowOrder.aspx?orderRowId="+rowList[i].Id+"&removeOrderRow=true&orderId="+OrderID+"';\">"+this.Translate("/ImageStoreEPi/EditImageStore/Toolbar/OrderItemDelete")+"</a></td></tr>";
 							orderRowsHtml += "</table></span>";
@@ -268,7 +268,7 @@ namespace ImageStoreNET.Edit
 				orderInfoHtml+=@"
 <tr>
 	<td valign=""top""><b>" + EPiTranslate("DeliveryAddress") + @":</b></td>
-	<td>" + Order.DeliveryAdress.Replace("\r\n", "<br>").Replace("\n", "<br>").Replace("\r", "<br>") + @"</td>
+	<td>" + Server.HtmlEncode(Order.DeliveryAdress).Replace("\r\n", "<br>").Replace("\n", "<br>").Replace("\r", "<br>") + @"</td>
 </tr>";
 			}
 			orderInfoHtml+=@"

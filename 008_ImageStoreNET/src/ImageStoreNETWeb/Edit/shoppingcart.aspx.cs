@@ -160,7 +160,7 @@ namespace ImageStoreNET.Edit
                         foreach (DataObject image in Images)
                         {
                             tempFile = ImageUtil.ConvertDataObject(ConversionFormatId, image.Id);
-                            imagePath = tempFile.Directory.FullName;
+                            imagePath = tempFile.FullName;
                             if (DataFactory.WebServiceIsOnDedicatedServer)
                             {
                                 formatInformation = ImageService.GetImageInformation(imagePath, false, Session.SessionID);
@@ -233,7 +233,7 @@ namespace ImageStoreNET.Edit
                                 {
                                     selectValue = row.ConversionFormatName;
                                 }
-                                select = select + "<option value=" + row.Id + ">" + row.Title + " (" + selectValue + ")</option>";
+                                select = select + "<option value=" + row.Id + ">" + Server.HtmlEncode(row.Title) + " (" + selectValue + ")</option>";
                             }
                         }
                         else

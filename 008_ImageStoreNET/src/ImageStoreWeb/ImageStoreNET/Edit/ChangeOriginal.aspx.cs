@@ -335,7 +335,7 @@ namespace ImageStoreNET.Edit
 
 						DataObjectFormatInformation info = ImageUtil.GetImageInformation(fileInfo);
 						String imgFileType = DataFactory.Instance.GetImageFormat(fileInfo.FullName);
-						if (info.Drawable && (DataFactory.Instance.NoneConvertableFileTypes.GetIndex(imgFileType.ToLower()) == -1)) {
+						if (info != null && info.Drawable && (DataFactory.Instance.NoneConvertableFileTypes.GetIndex(imgFileType.ToLower()) == -1)) {
 							if (Image.IsImage) {
 								plhErrorInvalidChangeFormat.Visible = false;
 							} else {

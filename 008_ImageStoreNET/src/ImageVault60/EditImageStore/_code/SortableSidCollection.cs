@@ -66,6 +66,9 @@ namespace ImageStoreNET.Classes.Data
         public void Remove( User sid )
         {
             List.Remove( sid );
+            string check = sid.Name+"_"+(int)sid.userType;
+            if ((object)this.nameHash[check] == (object)sid)
+                this.nameHash.Remove(check);
         }
 
         public int GetIndex( User sid )

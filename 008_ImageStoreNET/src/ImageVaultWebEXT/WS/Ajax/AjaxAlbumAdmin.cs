@@ -378,7 +378,7 @@ namespace ImageStoreNET.WS.Ajax
             else
             {
                 sb.Append("<td>" + TranslateClass.Translate("/ImageStoreEPi/AlbumsAdmin/PathTitle") + "</td>");
-                sb.Append("<td>" + albumFromId.AlbumTranslatedPath + "</td>");
+                sb.Append("<td>" + HttpUtility.HtmlEncode(albumFromId.AlbumTranslatedPath) + "</td>");
             }
 
             sb.Append("</tr><tr>");

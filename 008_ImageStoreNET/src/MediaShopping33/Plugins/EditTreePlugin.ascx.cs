@@ -167,13 +167,16 @@ namespace ImageStoreNET.Plugins
                                 DataSet ds = new DataSet();
                                 ds.ReadXml(xtr);
                                 string headline = ds.Tables[1].Rows[0]["title"].ToString();
-                                RssFeed.Text = headline + "<hr/>";
+                                RssFeed.Text = Server.HtmlEncode(headline) + "<hr/>";
                                 for (int i = 0; i < ds.Tables[2].Rows.Count && i < 5; i++)
                                 {
-                                    RssFeed.Text += "<a href=\"" + ds.Tables[2].Rows[i]["link"] + "\" target=\"_blank\">" + ds.Tables[2].Rows[i]["title"] + "</a><br />";
+                                    string link = ds.Tables[2].Rows[i]["link"].ToString();
+                                    if (!link.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !link.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                                        link = "#";
+                                    RssFeed.Text += "<a href=\"" + Server.HtmlEncode(link) + "\" target=\"_blank\">" + Server.HtmlEncode(ds.Tables[2].Rows[i]["title"].ToString()) + "</a><br />";
                                     DateTime dt = DateTime.Parse(ds.Tables[2].Rows[i]["date"].ToString());
                                     RssFeed.Text += "<i>" + dt.ToShortDateString() + "</i><br />";
-                                    RssFeed.Text += ds.Tables[2].Rows[i]["description"] + "<br />";
+                                    RssFeed.Text += Server.HtmlEncode(ds.Tables[2].Rows[i]["description"].ToString()) + "<br />";
                                     RssFeed.Text += "<hr />";
                                 }
                                 RssFeed.Text += "<br/>";

@@ -121,7 +121,20 @@ namespace ImageStoreNET.Classes.Handlers
         /// <param name="e">The FileSystemEventArgs passed. Will read e.FullName as filename to add.</param>
         private void FswCreated(object sender, FileSystemEventArgs e)
         {
-            ImageDataUsedBytes += new FileInfo(e.FullPath).Length;
+            lock (_bytesLock)
+            {
+                if (!_bytesInUse.HasValue || _bytesInUse.Value < 0)
+                {
+                    return;
+                }
+                try
+                {
+                    _bytesInUse += new FileInfo(e.FullPath).Length;
+                }
+                catch (IOException)
+                {
+                }
+            }
         }
         #endregion === </ Event Handlers > ===
     }

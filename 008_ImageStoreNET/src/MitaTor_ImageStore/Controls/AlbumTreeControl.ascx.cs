@@ -63,7 +63,7 @@ namespace ImageStoreNET.Controls
 
         protected override void OnPreRender(EventArgs e)
         {
-            bool hasItems = RootNode.Count >= 0;
+            bool hasItems = RootNode.Count > 0;
             Label1.Visible = !hasItems;
             TreeView1.Visible = hasItems;
 

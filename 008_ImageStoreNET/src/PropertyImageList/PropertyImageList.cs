@@ -114,9 +114,17 @@ namespace ImageStoreNET
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
+                throw new EPiServer.Core.EPiServerException("Failed to store image list: " + ex.Message, ex);
             }
         }
+        private void DetachPageEvents(object sender, EventArgs e)
+        {
+            EPiServer.Global.EPDataFactory.SavingPage -= new EPiServer.PageEventHandler(SavingPage);
+            EPiServer.Global.EPDataFactory.CreatingPage -= new EPiServer.PageEventHandler(SavingPage);
+            EPiServer.Global.EPDataFactory.SavedPage -= new EPiServer.PageEventHandler(SavedPage);
+            EPiServer.Global.EPDataFactory.CreatedPage -= new EPiServer.PageEventHandler(SavedPage);
+        }
+
         void SavedPage(object sender, EPiServer.PageEventArgs e)
         {
             EPiServer.Core.PageData pageData = e.Page;
@@ -145,6 +153,7 @@ namespace ImageStoreNET
                         EPiServer.Global.EPDataFactory.CreatedPage += new EPiServer.PageEventHandler(SavedPage);
 
                         EPiServer.PageBase page = (EPiServer.PageBase)container.Parent.Page;
+                        page.Unload += new EventHandler(DetachPageEvents);
                         EPiServer.Core.PageData pageData = page.CurrentPage;
 
                         int propId = Number, nrOfCols, nrOfRows;

@@ -453,4 +453,13 @@ namespace EPiServer.Core
 		{
 		}
 	}
+
+	[Serializable]
+	public class EPiServerException : Exception
+	{
+		public EPiServerException(string message, Exception innerException)
+			: base(message, innerException)
+		{
+		}
+	}
 }

@@ -136,8 +136,9 @@ namespace ImageStoreNET
 				}
 
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				throw new EPiServer.Core.EPiServerException("Failed to store image list: " + ex.Message, ex);
 			}
 
 		}

@@ -167,10 +167,7 @@ namespace ImageStoreNET.Edit
 
             this.RenderCategories(DataFactory.Instance.Categories);
 
-            if (!this.IsPostBack)
-            {
-                this.RenderMetaData();
-            }
+            this.RenderMetaData();
 
             if (DataFactory.Instance.IptcKeys.Count > 0)
             {
@@ -248,7 +245,7 @@ namespace ImageStoreNET.Edit
                         input.Attributes.Add("searchid", data.MetaDataId.ToString());
                         if (conditionData != null)
                         {
-                            input.Value = data.Value;
+                            input.Value = conditionData.Value;
                         }
                         try
                         {

@@ -96,7 +96,7 @@ namespace ImageStoreNET.Developer.WebControls {
 			}
 			
 			//use the extended name if no alt tag is provided
-			if(tmp.Attributes["alt"] == null){
+			if(tmp.Attributes["alt"] == null && CurrentFile != null){
 				tmp.AlternateText = CurrentFile.AltText;
 			}
 			Controls.Add(tmp);

@@ -223,12 +223,12 @@ namespace ImageStoreNET.Developer.WebControls {
 		var ret = window.showModalDialog( url, '', 'dialogWidth:750px;dialogHeight:710px;edge:raised;resizable:yes;scroll:yes;status:no;help:no');
 		if( ret && ret.length > 0 ){
 			displayInput.value = ret[ 0 ].title + ' (' + ret[ 0 ].id + ')(' + ret[ 0 ].originalFileExtension + ')';
-			displayInput.fileID = ret[ 0 ].id;
+			displayInput.setAttribute( 'fileID', ret[ 0 ].id );
 			" + container.ClientID+@"complexMediaSetValues();
 		} else {
 			// IV-1269 
 			displayInput.value = '';
-			displayInput.fileID = '';
+			displayInput.setAttribute( 'fileID', '' );
 			" + container.ClientID+@"complexMediaSetValues();
 		}
 	}

@@ -8,7 +8,7 @@
 	<asp:Panel ID="pnlViewImage" runat="server">
 		<asp:PlaceHolder ID="plhPreview" runat="server"><asp:Image ID="imgPreview" runat="server" /></asp:PlaceHolder>
 		<asp:PlaceHolder ID="plhMediaPreview" runat="server" />
-		<asp:LinkButton ID="btnChangeView" runat="server" />
+		<asp:LinkButton ID="btnChangeView" runat="server" OnClick="ShowImageChangeView_Click" />
 	</asp:Panel>
 </form>
 </body>

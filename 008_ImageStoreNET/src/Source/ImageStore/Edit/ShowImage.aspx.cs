@@ -339,6 +339,11 @@ namespace ImageStoreNET.Edit
         {
             if (!plhFileInformation.Visible)
                 DisplayFileInformation();
+            else if (QbrickUtil.IsMediaFile(Image))
+            {
+                MediaIdentifier = QbrickUtil.GetMediaIdentifier(Image);
+                DisplayMediaPreview();
+            }
             else
                 DisplayImagePreview();
 

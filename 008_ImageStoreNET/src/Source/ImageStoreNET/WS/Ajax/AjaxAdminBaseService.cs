@@ -54,7 +54,7 @@ namespace ImageStoreNET.WS.Ajax
 						if( Uri.TryCreate( url, UriKind.RelativeOrAbsolute, out uri) && uri.AbsolutePath != null)
 						{
 							string absPath = uri.AbsolutePath.ToLower();
-							if (absPath.IndexOf("imagestorenet/admin/") == -1)
+							if (absPath.IndexOf("imagestorenet/admin/") == -1 || !string.Equals(uri.Host, request.Url.Host, StringComparison.OrdinalIgnoreCase))
 								throw new ImageStoreNET.Classes.Handlers.AccessDeniedException("This service can not be called outside of ImageVault");
 
 							if( !absPath.EndsWith("imagestorenet/admin/albumadministration.aspx") && !absPath.EndsWith("imagestorenet/admin/properties.aspx") && !absPath.EndsWith("imagestorenet/admin/systemconfiguration.aspx"))

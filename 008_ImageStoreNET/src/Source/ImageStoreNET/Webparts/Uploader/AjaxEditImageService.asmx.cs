@@ -166,6 +166,7 @@ namespace ImageStoreNET.WS.Ajax
                 if (DataFactory.Instance.AddIdToContentDisposition)
                 {
                     string path = DataFactory.Instance.GetFolderPath(ImageStorageTypes.Temporary, CurrentUser, -1);
+                    Filename = Path.GetFileName(Filename);
                     FileInfo tmpFile = new FileInfo(Path.Combine(path, Filename));
                     try
                     {
@@ -211,7 +212,7 @@ namespace ImageStoreNET.WS.Ajax
             if (Log.IsDebugEnabled) Log.Debug(info + ", " + resize);
             try
             {
-                var sFilename = info.Filename.ToLower();
+                var sFilename = Path.GetFileName(info.Filename).ToLower();
 
                 /*
                  * If the source image is not WebSafe, we should convert it.
@@ -227,7 +228,7 @@ namespace ImageStoreNET.WS.Ajax
 
                     var workFolder = DataFactory.Instance.GetFolderPath(ImageStorageTypes.Temporary, DataFactory.Instance.ISecurity.CurrentUser(), 0) + "/";
 
-                    DataFactory.Instance.ImageConverter.ConvertImage(WebSafeFormat, workFolder + info.Filename, workFolder + sFilename, ImageScopes.None);
+                    DataFactory.Instance.ImageConverter.ConvertImage(WebSafeFormat, workFolder + Path.GetFileName(info.Filename), workFolder + sFilename, ImageScopes.None);
                 }
 
                 //Put the image in the edited image store
@@ -441,7 +442,7 @@ namespace ImageStoreNET.WS.Ajax
                                 sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/ImageFormat/Resolution") + "</td><td>" + dataObject.FormatInfo.Resolution + "</td></tr>");
                                 sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/ImageFormat/Depth") + "</td><td>" + dataObject.FormatInfo.Depth + "</td></tr>");
                             }
-                            sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/ImageFormat/OriginalName") + "</td><td>" + dataObject.OriginalFilename + "</td></tr>");
+                            sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/ImageFormat/OriginalName") + "</td><td>" + HttpUtility.HtmlEncode(dataObject.OriginalFilename) + "</td></tr>");
                             if (dataObject.FormatInfo != null)
                             {
                                 sb.Append("<tr><td>" + TranslateClass.Translate("/ImageStoreEPi/ImageFormat/Filesize") + "</td><td>" + DataFactory.ConvertFileSize(dataObject.FormatInfo.FileSize) + "</td></tr>");

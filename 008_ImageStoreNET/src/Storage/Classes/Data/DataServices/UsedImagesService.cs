@@ -523,6 +523,10 @@ namespace ImageStoreNET.Classes.Data
 
                     // The file is only deleted if exactly one used image references it.
                     string sqlItemsFound = "select COUNT(usedimageid) FROM IS_UsedImages where originalid = " + urlBuilder.Id + " AND Url LIKE '%" + EscapeSqlString(EscapeLikeWildcards(urlBuilder.Filename)) + "%'";
+                    if (sqlUtilItemsFound != null)
+                    {
+                        sqlUtilItemsFound.Close();
+                    }
                     sqlUtilItemsFound = new SqlUtil(sqlItemsFound, ImageVaultConnection, true);
                     if (!sqlUtilItemsFound.Read())
                     {

@@ -327,7 +327,7 @@ namespace ImageStoreNET.Controls
 							string[] values = Request.QueryString.GetValues( keys[ i ] );
 							foreach( string value in values )
 							{
-								_hitsPerPageURL += keys[ i ] + "=" + Server.UrlEncode( value ) + "&";
+								_hitsPerPageURL += Server.UrlEncode( keys[ i ] ) + "=" + Server.UrlEncode( value ) + "&";
 							}
 						}
 					}
@@ -357,7 +357,7 @@ namespace ImageStoreNET.Controls
 							string[] values = Request.QueryString.GetValues( keys[ i ] );
 							foreach( string value in values )
 							{
-								_stepUrl += keys[ i ] + "=" + Server.UrlEncode( value ) + "&";
+								_stepUrl += Server.UrlEncode( keys[ i ] ) + "=" + Server.UrlEncode( value ) + "&";
 							}
 						}
 					}
@@ -674,7 +674,7 @@ function getAlbumRights( albumID ){
 			{
 				if( keys[ i ] != null && ! keys[ i ].ToLower().Equals( "sortby" ) && ! keys[ i ].ToLower().Equals( "reverse" ) )
 				{
-					queryString += keys[ i ] + "=" + this.Request.QueryString[ keys[ i ] ] + "&";
+					queryString += Server.UrlEncode( keys[ i ] ) + "=" + Server.UrlEncode( this.Request.QueryString[ keys[ i ] ] ) + "&";
 				}
 			}
 			queryString += "reverse=" + (( RevertSortOrder )?"false":"true" );
@@ -809,7 +809,7 @@ function getAlbumRights( albumID ){
                     "?timestamp=" + ClientTimeStamp + "\" border=\"0\" unselectable=\"on\" alt=\"" + GetFileToolTip(image) +
                     "\"></td></tr><tr unselectable=\"on\"><td style=\"width: " + ImageStoreNET.Classes.Data.DataFactory.Instance.SmallThumbnailFormat.Width +
                     "px; OVERFLOW: hidden; white-space: nowrap;\" align=\"center\" valign=\"bottom\" height=\"100%\" unselectable=\"on\">" +
-                    image.MetaDataDefaultValue + "</td></tr></table></span>\n";
+                    Server.HtmlEncode(image.MetaDataDefaultValue) + "</td></tr></table></span>\n";
                 this.Controls.Add(new LiteralControl(imageInfo));
             }
         }
@@ -830,15 +830,15 @@ function getAlbumRights( albumID ){
                 sb.Append("oncontextmenu=\"contextMenuOnObject(this," + image.Id + ")\" ");
                 sb.Append("isfileobjectcontainer=\"true\" ");
             }
-            sb.Append("imagetitle=\"" + image.MetaDataDefaultValue + "\" ");
+            sb.Append("imagetitle=\"" + HttpUtility.HtmlEncode(image.MetaDataDefaultValue) + "\" ");
             sb.Append("IsEditable=\"" + (image.IsEditable ? "true" : "false") + "\" ");
             sb.Append("IsImage=\"" + (image.IsImage ? "true" : "false") + "\" ");
-            sb.Append("AltText=\"" + image.AltText + "\" ");
+            sb.Append("AltText=\"" + HttpUtility.HtmlEncode(image.AltText) + "\" ");
             if (addId)
             {
                 sb.Append("id=\"" + image.Id + "\" ");
             }
-            sb.Append("AlbumName=\"" + image.TranslatedAlbumName + "\" ");
+            sb.Append("AlbumName=\"" + HttpUtility.HtmlEncode(image.TranslatedAlbumName) + "\" ");
             sb.Append("FileAlbumID=\"" + image.AlbumId + "\" ");
             if (image.IsImage)
             {
@@ -847,7 +847,7 @@ function getAlbumRights( albumID ){
             }
 
             sb.Append("IsNoneConvertable=\"" + (image.IsNoneConvertable ? "true" : "false") + "\" ");
-            sb.Append("OriginalFileName=\"" + image.OriginalFilename + "\" ");
+            sb.Append("OriginalFileName=\"" + HttpUtility.HtmlEncode(image.OriginalFilename) + "\" ");
             sb.Append("OriginalFileExtension=\"" + image.OriginalFileExtension + "\" ");
 
             return sb.ToString();

@@ -226,7 +226,7 @@ namespace ImageStoreNET.WS.Ajax {
                     result.Append( "<li id=\"" + favClientID + "\">" );
                     result.Append( "<img src=\"../Images/Tree/Empty.gif\" alt=\"\" />" );
                     if( adminMode ) {
-                        result.Append( "<a class=\"normalFavoriteAlbum\" id=\"link" + favClientID + "\" href=\"#\" href=\"" + controlClientID + "NodeClicked( 'link" + favClientID + "', " + Album.FavoriteAlbumIndex + ", '' ); return false;\">" + TranslateClass.Translate( "/ImageStoreEPi/EditImageStore/Menu/FavoritesAlbum" ) + "</a>" );
+                        result.Append( "<a class=\"normalFavoriteAlbum\" id=\"link" + favClientID + "\" href=\"#\" onclick=\"" + controlClientID + "NodeClicked( 'link" + favClientID + "', " + Album.FavoriteAlbumIndex + ", '' ); return false;\">" + TranslateClass.Translate( "/ImageStoreEPi/EditImageStore/Menu/FavoritesAlbum" ) + "</a>" );
                     } else {
                         result.Append( "<a class=\"normalFavoriteAlbum\" id=\"link" + favClientID + "\" href=\"#\" onclick=\"" + controlClientID + "NodeClicked( 'link" + favClientID + "', " + Album.FavoriteAlbumIndex + ", '' ); return false;\">" + TranslateClass.Translate( "/ImageStoreEPi/EditImageStore/Menu/FavoritesAlbum" ) + "</a>" );
                     }
@@ -448,7 +448,7 @@ namespace ImageStoreNET.WS.Ajax {
                             result.DisplayName = result.DisplayName + " (" + albumCount + ")" + sizelimit;
                         }
 
-                        string isLink = "<a class=\"normal\" id=\"link" + clientId + "\" albumID=\"" + album.Id + "\" href=\"#\" onclick=\"" + controlClientID + "NodeClicked( 'link" + clientId + "', " + album.Id + ", '" + Server.HtmlEncode(album.TranslatedName).Replace(@"\", @"\\") + "' ); return false;\">" + Server.HtmlEncode( result.DisplayName ) + "</a>";
+                        string isLink = "<a class=\"normal\" id=\"link" + clientId + "\" albumID=\"" + album.Id + "\" href=\"#\" onclick=\"" + controlClientID + "NodeClicked( 'link" + clientId + "', " + album.Id + ", '" + Server.HtmlEncode(album.TranslatedName.Replace(@"\", @"\\").Replace("'", @"\'").Replace("\"", "\\\"")) + "' ); return false;\">" + Server.HtmlEncode( result.DisplayName ) + "</a>";
 
                         albumIcon.Append( isLink );
                         result.LinkClientID = "link" + clientId;
@@ -481,7 +481,7 @@ namespace ImageStoreNET.WS.Ajax {
                 else
                     path += "/";
             }
-            result.HTML = path.Substring( 0, path.Length - 1 );
+            result.HTML = path.Length > 0 ? path.Substring( 0, path.Length - 1 ) : path;
 
             return result;
         }
@@ -513,7 +513,9 @@ namespace ImageStoreNET.WS.Ajax {
         public AjaxResponse PasteAlbum( int cutAlbum, int parentAlbum ) {
             AjaxResponse result = new AjaxResponse();
             result.HTML = "";
-            if( cutAlbum == parentAlbum ) {
+            if( cutAlbum == parentAlbum
+                || !DataFactory.Instance.HasAccess( cutAlbum, AlbumAdministratorRight, this.CurrentUser )
+                || !DataFactory.Instance.HasAccess( parentAlbum, AlbumAdministratorRight, this.CurrentUser ) ) {
                 return result;
             }
 
@@ -553,7 +555,7 @@ namespace ImageStoreNET.WS.Ajax {
             AlbumAjaxResponse result = new AlbumAjaxResponse();
             result.AlbumID = 0;
 
-            if( albumId == DataFactory.Instance.RootAlbum.Id ) {
+            if( albumId == DataFactory.Instance.RootAlbum.Id || !DataFactory.Instance.HasAccess( albumId, AlbumAdministratorRight, this.CurrentUser ) ) {
                 result.HTML = TranslateClass.Translate( "/ImageStoreEPi/AlbumsAdmin/ErrorDeleting" );
                 return result;
             }
@@ -620,7 +622,7 @@ namespace ImageStoreNET.WS.Ajax {
         [WebMethod]
         public AjaxResponse RenameAlbum( int albumId, string newName ) {
             Album a = DataFactory.Instance.RootAlbum.GetIndexedAlbum( albumId );
-            if( a == DataFactory.Instance.RootAlbum ) {
+            if( a == DataFactory.Instance.RootAlbum || !DataFactory.Instance.HasAccess( albumId, AlbumAdministratorRight, this.CurrentUser ) ) {
                 return null;
             }
 

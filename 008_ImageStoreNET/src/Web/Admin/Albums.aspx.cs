@@ -361,6 +361,7 @@ namespace ImageStoreNET.Admin
 			{
 				tblValidationError.Visible = true;
 				txtValidationError.Text = TranslateClass.Translate("/ImageStoreEPi/AlbumsAdmin/ErrorValidatingAlbumName");
+				LoadAlbumSelect();
 			}
 		}
 

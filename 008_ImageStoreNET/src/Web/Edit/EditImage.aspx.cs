@@ -63,7 +63,7 @@ namespace ImageStoreNET.Edit
             {
                 if( Request[PARAMETER_IMAGEID] != null )
                 {
-                    _dataObjectId = Int32.Parse( Request[PARAMETER_IMAGEID] );
+                    _dataObjectId = Int32.Parse( Request[PARAMETER_IMAGEID].Split(',')[0] );
                     ViewState[PARAMETER_IMAGEID] = _dataObjectId;
                 }
                 else if( ViewState[PARAMETER_IMAGEID] != null )
@@ -1039,6 +1039,7 @@ namespace ImageStoreNET.Edit
 			
 			bool updated = false;
 			bool updateNavigationNeccessary = false;
+			Hashtable movedImages = new Hashtable();
 
 			string errorMessages = "";
 
@@ -1087,6 +1088,7 @@ namespace ImageStoreNET.Edit
 							}else{
 								// successfull move
 								DataFactory.Instance.MoveImage( image.Id, this.TargetAlbumID );
+								movedImages[ image.Id ] = true;
 								updated = true;
 								Session[ "ReloadMenu" ] = "true";
 								Session[ "TargetAlbumID" ] = TargetAlbumID;
@@ -1115,7 +1117,7 @@ namespace ImageStoreNET.Edit
 				// This must be done for every image in case it has been multiselected. They might all have different checks.
 				foreach( DataObject image in this.Images ){
 					// check if the image is moved. If it was moved, metadata must be edited in the new album, If so, this operation is not necessary
-					if( !updateNavigationNeccessary && image.AlbumId > 0 ){ // a moved image can not come from the root
+					if( !movedImages.Contains( image.Id ) && image.AlbumId > 0 ){ // a moved image can not come from the root
 						Album currentParentAlbum = this.GetSourceAlbum( image.AlbumId );
 						if( !currentParentAlbum.HasRight( EffectiveAlbumRights.Change ) ){
 							//error in user rights.
@@ -1149,7 +1151,7 @@ namespace ImageStoreNET.Edit
 				}
 
 				foreach( DataObject image in this.Images ){
-					if( !updateNavigationNeccessary ){
+					if( !movedImages.Contains( image.Id ) ){
 						// check if the image is moved. If it was moved, categories must be edited in the new album, If so, this operation is not necessary
 						Album sourceAlbum = this.GetSourceAlbum( image.AlbumId );
 						if( sourceAlbum != null && !sourceAlbum.HasRight( EffectiveAlbumRights.Change ) ){
@@ -1399,7 +1401,7 @@ window.parent.parent.frames[""IS_Menu""].document.location = menuURL;
                         if( a.Equals( "showpage" ) || a.Equals(PARAMETER_COMMAND) || a.Equals( PARAMETER_RELOADMENUALBUM.ToLower() ) || a.Equals( PARAMETER_APPLICATIONMODE.ToLower() ) || a.Equals( "imagescope" ) ){
                             //don't copy
                         }else{
-                            queryString += allKeys[i] + "=" + Request.QueryString[ allKeys[i] ] + "&";
+                            queryString += Server.UrlEncode( allKeys[i] ) + "=" + Server.UrlEncode( Request.QueryString[ allKeys[i] ] ) + "&";
                         }
                     }
                 }

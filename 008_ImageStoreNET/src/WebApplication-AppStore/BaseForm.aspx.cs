@@ -272,6 +272,10 @@ namespace ImageStoreNET
                         {
                             ApplicationMode = ApplicationModes.DefaultAdministrationMode;
                         }
+                        else
+                        {
+                            _applicationMode = (ApplicationModes)(int)ViewState[PARAMETER_APPLICATIONMODE];
+                        }
                     }
                 }
                 return _applicationMode;
@@ -578,7 +582,7 @@ try{
                 }
 			}else{
                 Response.Clear();
-                Response.Redirect(DataFactory.Instance.EPsRootDir + "util/login.aspx?ReturnUrl=" + Request.Url);
+                Response.Redirect(DataFactory.Instance.EPsRootDir + "util/login.aspx?ReturnUrl=" + Server.UrlEncode(Request.Url.ToString()));
                 Response.End();
            }
 			base.OnLoad (e);

@@ -26,6 +26,7 @@ namespace ImageStoreNET.WS.Ajax
       ub.Height = StringUtil.ToInt32(height);
       ub.ConversionFormatId = StringUtil.ToInt32(conversionFormatId);
       ub.ConversionFormatType = type;
+      ub.Download = isDownload;
       ub.AddImageScope(scope);
       return ub.ToString();
     }

@@ -98,7 +98,7 @@ namespace ImageStoreNET.Classes.Handlers
 				// Support for internal post requests for debugging and maintainance purposes
 				string qs = context.Request.QueryString.ToString();
 
-				if (qs != null && qs.IndexOf("internalIVDebug") > -1)
+				if (qs != null && qs.IndexOf("internalIVDebug") > -1 && DataFactory.Instance.ISecurity.IsCurrentUserAuthenticated())
 				{
 					internalIVDebug = true;
 
@@ -201,7 +201,7 @@ namespace ImageStoreNET.Classes.Handlers
 				context.Response.Clear();
 				context.Response.ClearHeaders();
 				context.Response.StatusCode = 401;
-				context.Response.Status = ex.Message;
+				context.Response.Status = "401 " + ex.Message;
 				context.Response.StatusDescription = ex.Message;
 			}
 			catch (InternalIVDebugException ivDebugEx)

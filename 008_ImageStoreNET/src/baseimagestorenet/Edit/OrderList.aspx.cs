@@ -261,7 +261,7 @@ namespace ImageStoreNET.Edit
                         + statusText + "</b></nobr></td>";
                     if (DataFactory.Instance.EnableShoppingOrderCD)
                     {
-                        s += "<td unselectable=on><b unselectable=on>" + l[i].DeliveryAdress + "</b></td>";
+                        s += "<td unselectable=on><b unselectable=on>" + HttpUtility.HtmlEncode(l[i].DeliveryAdress) + "</b></td>";
                     }
                     else
                     {
@@ -277,7 +277,7 @@ namespace ImageStoreNET.Edit
                         + statusText + "</nobr></td>";
                     if (DataFactory.Instance.EnableShoppingOrderCD)
                     {
-                        s += "<td unselectable=on>" + l[i].DeliveryAdress + "</td>";
+                        s += "<td unselectable=on>" + HttpUtility.HtmlEncode(l[i].DeliveryAdress) + "</td>";
                     }
                     else
                     {
@@ -324,7 +324,7 @@ namespace ImageStoreNET.Edit
                 + zipStatusText + "</nobr></td>";
                 if (DataFactory.Instance.EnableShoppingOrderCD)
                 {
-                    s += "<td unselectable=on>" + l[i].DeliveryAdress + "</td>";
+                    s += "<td unselectable=on>" + HttpUtility.HtmlEncode(l[i].DeliveryAdress) + "</td>";
                 }
                 else
                 {

@@ -178,7 +178,7 @@ namespace ImageStoreNET.Edit
 						builder.Filename = targetFile.Name;
 						string url = "EditMainFrameset.aspx?showPage=ShowImage2.aspx&applicationMode=" + (int)ApplicationMode;
 						if (Request["ReturnValuesEpiStyle"] != null)
-							url += "&ReturnValuesEpiStyle=" + Request["ReturnValuesEpiStyle"];	
+							url += "&ReturnValuesEpiStyle=" + HttpUtility.UrlEncode(Request["ReturnValuesEpiStyle"]);	
 
 						url += "&imageScope=" + (int)ImageScope + "&imageId=0&ImageFilePath=" + builder.ToString() + "&callingFrom=ivButton&editimage=true";
 						string script = "<script language=\"JavaScript\">parent.parent.frames[\"IS_Main\"].document.location = \"" + url + "\";</script>";

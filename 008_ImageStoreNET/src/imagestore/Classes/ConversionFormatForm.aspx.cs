@@ -283,7 +283,7 @@ namespace ImageStoreNET.Admin
 			if(EnableICCProfiles)
 			{
 				ICCProfile = Request["ICCProfile"];
-				if(ICCProfile != null && ICCProfile.Trim().Length == 0)
+				if(ICCProfile == null || ICCProfile.Trim().Length == 0)
 				{
 					ICCProfile = null;
 				}
@@ -301,6 +301,10 @@ namespace ImageStoreNET.Admin
 				txtValidationError.Text = errorMessage;
 				txtValidationError.Visible = true;
 				tblValidationError.Visible = true;
+				if(EnableICCProfiles)
+				{
+					plhIccProfiles.Controls.Add(new System.Web.UI.LiteralControl(BuildICCProfileSelect(ICCProfile)));
+				}
 				return null;
 			}
             
@@ -309,6 +313,22 @@ namespace ImageStoreNET.Admin
 				cft , height, width, dpi, cb_keepAspectRatio.Checked, false, false, ICCProfile, compressionQuality, 0m);
 
 			return cf;
+		}
+
+		private string BuildICCProfileSelect(string selectedProfile)
+		{
+			string sel = "<select size=\"1\" name=\"ICCProfile\" onchange=\"toggleIccProfileFormat(this)\"><option value=\"\"></option>";
+			foreach(ICCProfile profil in DataFactory.Instance.ICCProfiles)
+			{
+				sel += "<option value=\"" + profil.Filename + "\"";
+				if(profil.Filename.Equals(selectedProfile))
+				{
+					sel += " selected";
+				}
+				sel += ">" + profil.DisplayName + "</option>";
+			}
+			sel += "</select>";
+			return sel;
 		}
 
 

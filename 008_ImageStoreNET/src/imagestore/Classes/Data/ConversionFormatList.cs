@@ -243,6 +243,7 @@ namespace ImageStoreNET.Classes.Data
 
             this._userFormats = null;
             this._systemFormats = null;
+            this._webSafeFormats = null;
 
         }
         protected override void OnRemove(int index, Object value)
@@ -254,6 +255,7 @@ namespace ImageStoreNET.Classes.Data
 
             this._userFormats = null;
             this._systemFormats = null;
+            this._webSafeFormats = null;
         }
         protected override void OnSet(int index, Object oldValue, Object newValue)
         {
@@ -264,6 +266,7 @@ namespace ImageStoreNET.Classes.Data
 
             this._userFormats = null;
             this._systemFormats = null;
+            this._webSafeFormats = null;
         }
         protected override void OnValidate(Object value)
         {

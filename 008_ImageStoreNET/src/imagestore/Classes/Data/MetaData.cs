@@ -33,7 +33,7 @@ namespace ImageStoreNET.Classes.Data
             get
             {
                 var lang = language ?? "";
-                if (_metaDataType.ValueType == MetaDataTypeValueTypes.Date)
+                if (MetaDataType.ValueType == MetaDataTypeValueTypes.Date)
                     lang = "";
                 if (!_values.ContainsKey(lang))
                     return null;
@@ -261,7 +261,8 @@ namespace ImageStoreNET.Classes.Data
             MetaData md = null;
             if (metaDataTemp != null)
             {
-                md = new MetaData(metaDataTemp.MetaDataId, dataObjectId, metaDataTemp.Name, metaDataTemp.Description, metaDataTemp.MustBeEntered, metaDataTemp.DefaultShow, metaDataTemp.MetaDataType.MetaDataTypeId) {_values = metaDataTemp._values};
+                md = new MetaData(metaDataTemp.MetaDataId, dataObjectId, metaDataTemp.Name, metaDataTemp.Description, metaDataTemp.MustBeEntered, metaDataTemp.DefaultShow, metaDataTemp.MetaDataType.MetaDataTypeId) {_values = new Dictionary<string, string>(metaDataTemp._values)};
+                md[null] = value;
             }
             return md;
         }

@@ -162,7 +162,7 @@ namespace ImageStoreNET.Controls
 					} else if (control is DropDownList) {
 						return ((DropDownList) control).SelectedValue;
 					} else if (control is CheckBox) {
-						return ((CheckBox) control).Text;
+						return ((CheckBox) control).Checked.ToString();
 					} else if (control is DatePicker) {
 						return ((DatePicker) control).Date.ToString(((DatePicker) control).FormatString);
 					}

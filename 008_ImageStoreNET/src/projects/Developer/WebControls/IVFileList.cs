@@ -234,9 +234,9 @@ namespace ImageStoreNET.Developer.WebControls
 			if (_itemTemplate == null && _imageTemplate == null && _documentTemplate == null)
 				return false;
 			if (_documentTemplate == null)
-				_documentTemplate = _itemTemplate;	
+				_documentTemplate = (_itemTemplate != null) ? _itemTemplate : _imageTemplate;	
 			if (_imageTemplate == null)
-				_imageTemplate = _itemTemplate;	
+				_imageTemplate = (_itemTemplate != null) ? _itemTemplate : _documentTemplate;	
 			return true;
 		}
 	}

@@ -37,6 +37,8 @@ namespace ImageStoreNET.Developer.WebControls
 		private object _dataSource;
 		// File filters (added by clients)
 		private IVFileFilterEventHandler _filterEventHandler;
+		// Filters added by the control itself in the last AddFiles() call
+		private IVFileFilterEventHandler _createdFilters;
 
 		/// <summary>
 		/// Constructor
@@ -285,12 +287,17 @@ namespace ImageStoreNET.Developer.WebControls
 				AddFilesFromDataSource(_fileDataCollection);
 				PopulateFiles(_fileDataCollection);
 				
+				// Drop the filters created on an earlier pass before creating them again
+				_filterEventHandler -= _createdFilters;
+				IVFileFilterEventHandler clientFilters = _filterEventHandler;
+				
 				// Create customizable pre sort filters
 				CreatePreSortFilters();
 				// Apply the sorting filters
 				CreateSortFilters();
 				// Create customizable post sort filters
 				CreatePostSortFilters();
+				_createdFilters = (IVFileFilterEventHandler)Delegate.Remove(_filterEventHandler, clientFilters);
 				
 				// And finally, exec the files sort and skip/paginate filters 
 				ExecFilters(_fileDataCollection);

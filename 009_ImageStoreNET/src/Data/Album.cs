@@ -459,6 +459,7 @@ namespace ImageStoreNET.Classes.Data
 			_path = a.AlbumPath;
 			_translatedPath = a.AlbumTranslatedPath;
 			_rights = a.Rights;
+			_fileSizeRestriction = a.FileSizeRestriction;
 			_conversionFormats = a.ConversionFormats;
 		}
 		/// <summary>

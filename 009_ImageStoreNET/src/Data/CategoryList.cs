@@ -34,7 +34,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			if (csvCategoryId != null)
 			{
-				string[] Ids = csvCategoryId.Split(',');
+				string[] Ids = csvCategoryId.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 				foreach (string s in Ids)
 				{
 					int id = int.Parse(s);

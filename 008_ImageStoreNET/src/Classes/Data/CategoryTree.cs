@@ -30,7 +30,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			if(csvCategoryId != null)
 			{
-				string[] categoryIds = csvCategoryId.Split(',');
+				string[] categoryIds = csvCategoryId.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
 
 				foreach (string id in categoryIds)
 				{

@@ -23,7 +23,9 @@ namespace ImageStoreNET.Classes.Data
             var parent = new DirectoryInfo(parentPath);
             var f = new FileInfo(fileName);
 
-            if (!f.DirectoryName.ToLower().StartsWith(parent.FullName.ToLower()))
+            var parentDir = parent.FullName.TrimEnd(Path.DirectorySeparatorChar).ToLower();
+            var fileDir = f.DirectoryName.ToLower();
+            if (fileDir != parentDir && !fileDir.StartsWith(parentDir + Path.DirectorySeparatorChar))
                 throw new ApplicationException("Security exception! File " + f.FullName + " is not in the " + parent.FullName + " folder");
         }
 

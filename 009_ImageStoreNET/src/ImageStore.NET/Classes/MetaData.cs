@@ -265,6 +265,11 @@ namespace ImageStoreNET.Classes.Data
             if (metaData != null)
             {
                 metaDataObject = new MetaData(metaData.MetaDataId, dataObject_id, metaData.Name, metaData.Description, metaData.MustBeEntered, metaData.DefaultShow, metaData.MetaDataType.MetaDataTypeId, value);
+                metaDataObject.UseAsAltText = metaData.UseAsAltText;
+                metaDataObject.UseAsSystemAltText = metaData.UseAsSystemAltText;
+                metaDataObject.AlbumMustBeEntered = metaData.AlbumMustBeEntered;
+                metaDataObject.SearchCondition = metaData.SearchCondition;
+                metaDataObject.IptcKeyID = metaData.IptcKeyID;
             }
 
             return metaDataObject;

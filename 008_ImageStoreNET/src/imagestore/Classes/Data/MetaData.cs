@@ -263,6 +263,11 @@ namespace ImageStoreNET.Classes.Data
             {
                 md = new MetaData(metaDataTemp.MetaDataId, dataObjectId, metaDataTemp.Name, metaDataTemp.Description, metaDataTemp.MustBeEntered, metaDataTemp.DefaultShow, metaDataTemp.MetaDataType.MetaDataTypeId) {_values = new Dictionary<string, string>(metaDataTemp._values)};
                 md[null] = value;
+                md.UseAsAltText = metaDataTemp.UseAsAltText;
+                md.UseAsSystemAltText = metaDataTemp.UseAsSystemAltText;
+                md.AlbumMustBeEntered = metaDataTemp.AlbumMustBeEntered;
+                md.SearchCondition = metaDataTemp.SearchCondition;
+                md.IptcKeyID = metaDataTemp.IptcKeyID;
             }
             return md;
         }

@@ -303,7 +303,7 @@ namespace ImageStoreNET.Classes.Data
 					case CompareFieldFlags.DateAdded:
 						return a.DateAdded.CompareTo(b.DateAdded);
 					case CompareFieldFlags.Username:
-						return a.UserName.CompareTo(b.UserName);
+						return string.Compare(a.UserName, b.UserName);
 				}
 			}
 			else if(a==null)

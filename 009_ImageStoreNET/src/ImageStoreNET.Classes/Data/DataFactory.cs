@@ -142,7 +142,7 @@ namespace ImageStoreNET.Classes.Data
             string saveParams = "Quality=100";
             if (sourceImage.Format.ToLower().Equals("gif") && modifiedImage.Extension != null && modifiedImage.Extension.ToLower().EndsWith("gif"))
             {
-                Bitmap bitmap = System.Drawing.Image.FromFile(imageFile.FullName) as Bitmap;
+                using (Bitmap bitmap = System.Drawing.Image.FromFile(imageFile.FullName) as Bitmap)
 
                 //Preserve transparent color.
                 if (bitmap != null && GifUtil.IsImageTransparent(bitmap))
@@ -727,6 +727,7 @@ namespace ImageStoreNET.Classes.Data
             {
                 formats.Add(sqlUtil.GetString("ImageFormat"));
             }
+            sqlUtil.Close();
             return formats;
         }
     }

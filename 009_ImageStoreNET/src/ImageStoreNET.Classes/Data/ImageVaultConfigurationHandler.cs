@@ -124,6 +124,7 @@ namespace ImageStoreNET.Classes.Data
 				catch (Exception e)
 				{
 					string message = e.Message;
+					throw new ApplicationException("Exception in ImageVaultConfigurationHandler.InitDBSettings: " + message, e);
 				}
 				finally
 				{

@@ -794,9 +794,11 @@ WHERE 1=1";
 
 			// Also remove the converted dataobject.
 			DeleteConvertedDataObject(dataObject.Id, -1);
+
+			return true;
 		}
 
-		return true;
+		return false;
 
 	}
 

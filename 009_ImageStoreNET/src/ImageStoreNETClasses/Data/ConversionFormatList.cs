@@ -197,6 +197,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			if( ! ( value.GetType() == typeof( ConversionFormat ) ) )
 				throw new ArgumentException( "value must be of type ConversionFormat.", "value" );
+			_webSafeFormats = null;
 			_systemFormats = null;
 			_userFormats = null;
 		}
@@ -205,6 +206,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			if( ! ( value.GetType() == typeof( ConversionFormat ) ) )
 				throw new ArgumentException( "value must be of type ConversionFormat.", "value" );
+			_webSafeFormats = null;
 			_systemFormats = null;
 			_userFormats = null;
 		}
@@ -213,6 +215,7 @@ namespace ImageStoreNET.Classes.Data
 		{
 			if( ! ( newValue.GetType() == typeof( ConversionFormat ) ) )
 				throw new ArgumentException( "newValue must be of type ConversionFormat.", "newValue" );
+			_webSafeFormats = null;
 			_systemFormats = null;
 			_userFormats = null;
 		}

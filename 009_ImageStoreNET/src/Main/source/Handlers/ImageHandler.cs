@@ -264,13 +264,29 @@ namespace ImageStoreNET.Classes.Handlers
 						else
 						{
 							ZipFile zf = new ZipFile(zipFile.FullName);
-							ZipEntry zipEntry = zf.GetEntry(ub.Filename);
-							if (zipEntry == null)
+							try
 							{
-								throw new ApplicationException("File " + ub.Filename + " is not part of the zip file " + zf.Name);
+								ZipEntry zipEntry = zf.GetEntry(ub.Filename);
+								if (zipEntry == null)
+								{
+									throw new ApplicationException("File " + ub.Filename + " is not part of the zip file " + zf.Name);
+								}
+								Stream zs = zf.GetInputStream(zipEntry);
+								MemoryStream ms = new MemoryStream();
+								byte[] zbuf = new byte[StreamBufferSize];
+								int read;
+								while ((read = zs.Read(zbuf, 0, zbuf.Length)) > 0)
+								{
+									ms.Write(zbuf, 0, read);
+								}
+								zs.Close();
+								ms.Position = 0;
+								fw = new FileWrapper(ms, ub.Filename, ub.Download, zipFile);
 							}
-							Stream zs = zf.GetInputStream(zipEntry);
-							fw = new FileWrapper(zs, ub.Filename, ub.Download, zipFile);
+							finally
+							{
+								zf.Close();
+							}
 						}
 						fw.IsOrder = (ub.StorageType == ImageStorageTypes.ShoppingOrder);
 					}

@@ -5,17 +5,19 @@ namespace Se.AlteTec.IO.Compress.Zip
 {
 	/// <summary>
 	/// Reads the entries of a zip file (with SharpZipLib). The file stays open while a stream of an entry is read,
-	/// and is closed when neither is used any more.
+	/// until Close.
 	/// </summary>
 	public class ZipFile
 	{
 		string _name;
 		ICSharpCode.SharpZipLib.Zip.ZipFile _zipFile;
+		FileStream _file;
 
 		public ZipFile(string name)
 		{
 			_name = name;
-			_zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(File.OpenRead(name));
+			_file = File.OpenRead(name);
+			_zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(_file);
 			// The entry streams read the file stream: it must not be closed with this object.
 			_zipFile.IsStreamOwner = false;
 		}
@@ -43,6 +45,15 @@ namespace Se.AlteTec.IO.Compress.Zip
 		public Stream GetInputStream(ZipEntry entry)
 		{
 			return _zipFile.GetInputStream(entry.ZipFileIndex);
+		}
+
+		/// <summary>
+		/// Closes the zip file; the streams of its entries can't be read after.
+		/// </summary>
+		public void Close()
+		{
+			_zipFile.Close();
+			_file.Close();
 		}
 	}
 }

@@ -818,13 +818,27 @@ namespace ImageStoreNET.Classes.Handlers
 							else
 							{
 								var zf = new ZipFile(fi.FullName);
-								ZipEntry ze = zf.GetEntry(ub.Filename);
-								if (ze == null)
-									throw new ApplicationException("File " + ub.Filename + " is not part of the zip file " + zf.Name);
+								try
+								{
+									ZipEntry ze = zf.GetEntry(ub.Filename);
+									if (ze == null)
+										throw new ApplicationException("File " + ub.Filename + " is not part of the zip file " + zf.Name);
 
-								Stream stream = zf.GetInputStream(ze);
+									Stream stream = zf.GetInputStream(ze);
+									MemoryStream ms = new MemoryStream();
+									byte[] buffer = new byte[81920];
+									int read;
+									while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+										ms.Write(buffer, 0, read);
+									stream.Close();
+									ms.Position = 0;
 
-								w = new FileWrapper(stream, ub.Filename, ub.Download, fi);
+									w = new FileWrapper(ms, ub.Filename, ub.Download, fi);
+								}
+								finally
+								{
+									zf.Close();
+								}
 							}
 							w.IsOrder = (ub.StorageType == ImageStorageTypes.ShoppingOrder);
 						}

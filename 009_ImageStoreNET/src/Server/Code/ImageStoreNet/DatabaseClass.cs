@@ -53,9 +53,15 @@ namespace ImageStoreNET.Classes
 				{
 					MyDM.SelectCommand.Parameters.AddRange(parameters);
 				}
-				conn.Open();
-				MyDM.Fill (MyDS);
-				conn.Close();
+				try
+				{
+					conn.Open();
+					MyDM.Fill (MyDS);
+				}
+				finally
+				{
+					conn.Close();
+				}
 			}
 			return MyDS;
 		}

@@ -27,7 +27,7 @@ namespace ImageStoreNET.Classes
 				+ "ON IS_Categories.Category_id = IS_DataObjectCategories.Category_id "
 				+ "WHERE IS_Categories.Category_id = " + CategoryID;
 			DataSet ds = databaseClass.GetDataSet(sql, databaseClass.GetImageStoreConnStr());
-			if (ds.Tables[0].Rows[0]["UsedCount"].Equals(0))
+			if (!ds.Tables[0].Rows[0]["UsedCount"].Equals(0))
 			{
 				return true;
 			}

@@ -193,6 +193,14 @@ namespace ImageStoreNET
             ImageStoreNET.Classes.Data.DataFactory.Instance.SetImageListPageIDs(this.Number, pd.PageLink.ID, pd.WorkPageID);
         }
 
+        private void DetachPageEvents(object sender, EventArgs e)
+        {
+            Global.EPDataFactory.SavingPage -= new PageEventHandler(SavingPage);
+            Global.EPDataFactory.CreatingPage -= new PageEventHandler(SavingPage);
+            Global.EPDataFactory.SavedPage -= new PageEventHandler(SavedPage);
+            Global.EPDataFactory.CreatedPage -= new PageEventHandler(SavedPage);
+        }
+
         #region IImageVaultTraceableContent Members
 
         private string _currentUICultureName;
@@ -227,6 +235,7 @@ namespace ImageStoreNET
                     Global.EPDataFactory.CreatedPage += new PageEventHandler(SavedPage);
 
                     PageBase p = (PageBase)container.Parent.Page;
+                    p.Unload += new EventHandler(DetachPageEvents);
                     
                     //get the image list
                     int idx = this.Number;

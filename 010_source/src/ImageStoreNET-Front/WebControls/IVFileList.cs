@@ -219,11 +219,11 @@ namespace ImageStoreNET.Developer.WebControls
 
             if (_documentTemplate == null)
             {
-                _documentTemplate = _itemTemplate;
+                _documentTemplate = _itemTemplate ?? _imageTemplate;
             }
             if (_imageTemplate == null)
             {
-                _imageTemplate = _itemTemplate;
+                _imageTemplate = _itemTemplate ?? _documentTemplate;
             }
             return true;
         }

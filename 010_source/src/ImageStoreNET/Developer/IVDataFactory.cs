@@ -420,8 +420,8 @@ namespace ImageStoreNET.Developer
             {
                 album.FileSizeRestriction = fileSizeRestriction;
 
-                Album parent = DataFactory.Instance.RootAlbum.GetIndexedAlbum(parentAlbumId);
-                if (parent.FileSizeRestriction > 0 && album.FileSizeRestriction > parent.FileSizeRestriction)
+                Album parent = DataFactory.Instance.RootAlbum.GetIndexedAlbum(album.ParentAlbumId);
+                if (parent != null && parent.FileSizeRestriction > 0 && album.FileSizeRestriction > parent.FileSizeRestriction)
                 {
                     album.FileSizeRestriction = 0;
                 }

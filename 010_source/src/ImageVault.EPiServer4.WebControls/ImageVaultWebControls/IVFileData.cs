@@ -402,7 +402,7 @@ namespace ImageStoreNET.Developer.Core
 				tmp = property as string;
 			else if("ImageType".Equals(property.GetType().ToString()) || "ImageStoreNET.ImageType".Equals(property.GetType().ToString()))
 			{
-				tmp = ((EPiServer.Core.PropertyString)property).Value.ToString( );
+				tmp = ((EPiServer.Core.PropertyString)property).Value == null ? null : ((EPiServer.Core.PropertyString)property).Value.ToString( );
 				if(tmp != null && tmp.IndexOf("?") > -1)
 				{
 					

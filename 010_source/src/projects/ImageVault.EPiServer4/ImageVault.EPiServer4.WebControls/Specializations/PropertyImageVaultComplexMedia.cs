@@ -306,13 +306,13 @@ namespace ImageStoreNET.Developer.WebControls
 		var displayInput = document.getElementById( '" + inputFileSelectionDisplay.ClientID + @"' );
 		if( ret && ret.length > 0 ){
 			displayInput.value = ret[ 0 ].Title + ' (' + ret[ 0 ].ID + ')(' + ret[ 0 ].OriginalFileExtension + ')';
-			displayInput.fileID = ret[ 0 ].ID;
+			displayInput.setAttribute( 'fileID', ret[ 0 ].ID );
 			" + container.ClientID + @"complexMediaSetValues();
 		} else {
 
 			// IV-1269 
 			displayInput.value = '';
-			displayInput.fileID = '';
+			displayInput.setAttribute( 'fileID', '' );
 			" + container.ClientID + @"complexMediaSetValues();
 		}
 	}
@@ -333,7 +333,7 @@ namespace ImageStoreNET.Developer.WebControls
 		var loopInput = document.getElementById( '" + loopInput.ClientID + @"' );
 	
 		displayInput.value = '';
-		displayInput.fileID = '';
+		displayInput.setAttribute( 'fileID', '' );
 		hiddenInput.value = '';
 		widthInput.value = '';
 		heightInput.value = '';

@@ -125,11 +125,11 @@ namespace ImageStoreNET.Developer.WebControls {
 		var displayInput = document.getElementById( '" + displayInput.ClientID + @"' );
 		if( ret && ret.length > 0 ){
 			displayInput.value = ret[ 0 ].Title + ' (' + ret[ 0 ].ID + ')(' + ret[ 0 ].OriginalFileExtension + ')';
-			displayInput.fileID = ret[ 0 ].ID;
+			displayInput.setAttribute( 'fileID', ret[ 0 ].ID );
 			" + container.ClientID + @"imageVaultFileSetValues();
 		}else if( ret && ret.clearImage ){
 			displayInput.value = '';
-			displayInput.fileID = '';
+			displayInput.setAttribute( 'fileID', '' );
 			" + container.ClientID + @"imageVaultFileSetValues();
 		}
 	}

@@ -212,13 +212,13 @@ function " + container.ClientID + @"UpdatePreviewFile(thisform){
 			if(info){
 				im_preview.alt = info;
 			}else{
-				im_preview.alt = '" + Translate("/ImageStoreEPi/Edit/FileList/PreviewFile") + @"';
+				im_preview.alt = '" + JsEscape(Translate("/ImageStoreEPi/Edit/FileList/PreviewFile")) + @"';
 			}
 			im_preview.style.display = '';
 		}
 		else{
 			im_preview.src = '" + DataFactory.Instance.IConfig.RootDir() + @"imagestorenet/images/previewimage.gif';
-			alert('" + Translate("/ImageStoreEPi/Edit/FileList/NoAccess") + @"');
+			alert('" + JsEscape(Translate("/ImageStoreEPi/Edit/FileList/NoAccess")) + @"');
 		}
 	}else{
 		im_preview.src = '" + DataFactory.Instance.IConfig.RootDir() + @"imagestorenet/images/previewimage.gif';
@@ -266,6 +266,13 @@ function " + container.ClientID + @"UpdatePreviewFile(thisform){
 					+ DataFactory.ConvertFileSize(file.Length) + "\n";
 			}
 			return tip.Trim();
+		}
+
+		private static string JsEscape( string s ) {
+			if( s == null ) {
+				return "";
+			}
+			return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
 		}
 
 		public IEnumerator GetEnumerator() {

@@ -313,9 +313,12 @@ namespace ImageStoreNET.Developer.WebControls
 
                 PopulateFiles(_fileDataCollection);
 
+                _filterEventHandler -= _createdFilterHandler;
+                IVFileFilterEventHandler handlersBefore = _filterEventHandler;
                 CreatePreSortFilters();
                 CreateSortFilters();
                 CreatePostSortFilters();
+                _createdFilterHandler = (IVFileFilterEventHandler)Delegate.Remove(_filterEventHandler, handlersBefore);
 
                 ExecFilters(_fileDataCollection);
             }
@@ -447,6 +450,9 @@ namespace ImageStoreNET.Developer.WebControls
 
         // Delegate holding all filter event subscribers
         private IVFileFilterEventHandler _filterEventHandler = null;
+
+        // Filter handlers added by the Create*Filters methods in the last run
+        private IVFileFilterEventHandler _createdFilterHandler = null;
 
         /// <summary>
         /// Event triggered after all files are added and before sorting is made

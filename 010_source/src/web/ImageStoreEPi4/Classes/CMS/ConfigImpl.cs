@@ -150,7 +150,9 @@ namespace ImageVault.EPiServer4
 
                 foreach (CacheClient j in cacheClients)
                 {
-                    if (j.Url.IndexOf(remoteAddress) > -1)
+                    Uri listenerUri;
+                    if (Uri.TryCreate(j.Url, UriKind.Absolute, out listenerUri) &&
+                        string.Equals(listenerUri.DnsSafeHost, remoteAddress, StringComparison.OrdinalIgnoreCase))
                     {
                         return true;
                     }

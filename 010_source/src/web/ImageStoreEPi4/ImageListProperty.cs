@@ -159,7 +159,7 @@ namespace ImageStoreNET
                         MetaData MD = Images[LoopCounter].MetaData.GetMetaDataByMetaDataId(ML.MetaDataId);
 
                         if ((MD != null) && (MD.Value != null))
-                            TCell2.InnerHtml = MD.Value;
+                            TCell2.InnerHtml = System.Web.HttpUtility.HtmlEncode(MD.Value);
                         else
                             TCell2.InnerHtml = "&nbsp;";
                         

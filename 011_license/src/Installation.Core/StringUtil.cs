@@ -99,7 +99,11 @@ namespace Se.AlteTec
 				int nextIdx = startIndex + startDelimiter.Length;
 				if(startAfterNewLine)
 				{
-					nextIdx = source.IndexOf(Environment.NewLine, nextIdx) + 1;
+					int newLineIdx = source.IndexOf(Environment.NewLine, nextIdx);
+					if(newLineIdx > -1)
+					{
+						nextIdx = newLineIdx + Environment.NewLine.Length;
+					}
 				}
 
 				int endIndex = source.IndexOf(endDelimiter, nextIdx);
@@ -117,10 +121,10 @@ namespace Se.AlteTec
 					{
 						if(startAfterNewLine)
 						{
-							int tempIdx = source.IndexOf(Environment.NewLine, nextIdx) + 1;
-							if(tempIdx > nextIdx)
+							int tempIdx = source.IndexOf(Environment.NewLine, nextIdx);
+							if(tempIdx > -1)
 							{
-								nextIdx = tempIdx;
+								nextIdx = tempIdx + Environment.NewLine.Length;
 							}
 						}
 						if(nextIdx < source.Length)
@@ -154,8 +158,7 @@ namespace Se.AlteTec
 				{
 					separator += "|";
 				}
-				string tmpSeparator = Regex.Replace(sep, @"\\", @"\\");
-				tmpSeparator = Regex.Replace(tmpSeparator, @"([\(\)])", @"\$1");
+				string tmpSeparator = Regex.Escape(sep);
 
 				separator += @"(?:" + tmpSeparator + @")";
 

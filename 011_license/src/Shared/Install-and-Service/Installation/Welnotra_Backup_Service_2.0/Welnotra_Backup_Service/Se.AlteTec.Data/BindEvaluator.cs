@@ -297,7 +297,10 @@ namespace Se.AlteTec.Data
 				return "[BindDataString:No Data Bound]";
 
 			if (_dataObject is HashtableString)
-				return ((HashtableString)_dataObject)[propertyName];
+			{
+				_value = ((HashtableString)_dataObject)[propertyName];
+				return String.Empty;
+			}
 
 			PropertyInfo prop = _dataObject.GetType().GetProperty(propertyName);
 

@@ -57,6 +57,7 @@ namespace Se.AlteTec.Installation
 
 		private static void MergeChildren(XmlElement target, XmlElement source, ElementInsertPosition position)
 		{
+			XmlNode previous = null;
 			foreach (XmlNode node in source.ChildNodes)
 			{
 				XmlElement element = node as XmlElement;
@@ -83,9 +84,22 @@ namespace Se.AlteTec.Installation
 				else
 				{
 					XmlNode copy = target.OwnerDocument.ImportNode(element, true);
-					if (position == ElementInsertPosition.First || element.LocalName == "configSections")
+					if (element.LocalName == "configSections")
 					{
 						target.PrependChild(copy);
+					}
+					else if (position == ElementInsertPosition.First)
+					{
+						XmlNode after = previous != null ? previous : target["configSections"];
+						if (after != null)
+						{
+							target.InsertAfter(copy, after);
+						}
+						else
+						{
+							target.PrependChild(copy);
+						}
+						previous = copy;
 					}
 					else
 					{

@@ -182,6 +182,10 @@ namespace Se.Beldavia.EPiServer.Data
                 {
                     return result1.CompareTo(result2);
                 }
+                else if (result1 == null && result2 == null)
+                {
+                    return 0;
+                }
                 else if (result1 == null)
                 {
                     return 1;

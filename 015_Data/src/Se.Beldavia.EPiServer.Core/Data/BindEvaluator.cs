@@ -126,7 +126,7 @@ namespace Se.AlteTec.Data
 			try
 			{
 				string argValues = m.Groups[2].Value;
-				string[] argArray = argValues.Split(new char[]{','});
+				string[] argArray = argValues.Trim().Length == 0 ? new string[0] : argValues.Split(new char[]{','});
 				types = new Type[argArray.Length];
 				args = new object[argArray.Length];
 				for ( int i = 0; i < argArray.Length; i++ ) 
@@ -193,7 +193,7 @@ namespace Se.AlteTec.Data
 			string propertyName=m.Groups[1].Value;
 			if ( propertyName.Length == 0 ) return "";
 			if ( this._dataObject==null ) return "[BindDataString:No Data Bound]";
-			if ( _dataObject is HashtableString ) return ((HashtableString)_dataObject)[ propertyName ];
+			if ( _dataObject is HashtableString ) { _value = ((HashtableString)_dataObject)[ propertyName ]; string restHt = m.Groups[2].Value; if ( restHt.Length > 0 ) _value = GetValue( restHt, _value ); return ""; }
 			PropertyInfo p = _dataObject.GetType().GetProperty(propertyName);
 			if ( p == null ) return "[BindDataString:Property "+propertyName+" not found]";			
 			if ( !p.CanRead ) return "[BindDataString:Can't read from "+propertyName+", not gettable!]";						

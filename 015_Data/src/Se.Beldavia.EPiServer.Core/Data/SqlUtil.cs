@@ -115,6 +115,7 @@ namespace Se.AlteTec.Data
 				if ( _dataTablePosition < _dataSet.Tables.Count ) 
 				{
 					_dataTable = _dataSet.Tables[_dataTablePosition];
+					_position = -1;
 					return true;
 				} 
 			}

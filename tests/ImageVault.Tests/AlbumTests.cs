@@ -72,9 +72,32 @@ namespace ImageVault.Tests
 			Assert.Null(DataFactory.Instance.RootAlbum.GetIndexedAlbum(archive));
 			Assert.Null(DataFactory.Instance.RootAlbum.GetIndexedAlbum(year));
 			Assert.Throws<IVAlbumNotFoundException>(() => IVDataFactory.DeleteAlbum(year));
+			Assert.Throws<IVAlbumNotFoundException>(() => IVDataFactory.GetCompleteAlbumTree(year, -1, IVAccessLevel.IgnoreAccess));
+			Assert.Throws<IVAlbumNotFoundException>(() => IVDataFactory.GetChildAlbums(year, IVAccessLevel.IgnoreAccess));
 			DataObject moved;
 			DataFactory.Instance.GetDataObject(file, out moved);
 			Assert.True(moved.AlbumId <= 0);
+		}
+
+		[Fact]
+		public void AnAlbumsSizeLimitIsSetAloneAndStaysWithinItsParents()
+		{
+			IntegrationTests.SetDatabaseSetting("EnableAlbumSizeRestriction", "true");
+			try
+			{
+				int limited = IVDataFactory.NewAlbum("Limited", IVDataFactory.RootAlbumId, null);
+				int within = IVDataFactory.NewAlbum("Within", limited, null);
+				IVDataFactory.UpdateAlbum(limited, 1000);
+				IVDataFactory.UpdateAlbum(within, 500);
+				Assert.Equal(500, DataFactory.Instance.RootAlbum.GetIndexedAlbum(within).FileSizeRestriction);
+				IVDataFactory.UpdateAlbum(within, 2000);
+				Assert.Equal(0, DataFactory.Instance.RootAlbum.GetIndexedAlbum(within).FileSizeRestriction);
+				IVDataFactory.UpdateAlbum(IVDataFactory.RootAlbumId, 0);
+			}
+			finally
+			{
+				IntegrationTests.SetDatabaseSetting("EnableAlbumSizeRestriction", "false");
+			}
 		}
 
 		/// <summary>

@@ -113,6 +113,7 @@ namespace ImageVault.Tests
 			Assert.Equal("first.png", former.OriginalFilename);
 			Assert.Equal(Path.GetFileName(first), former.Filename);
 
+			Assert.False(DataFactory.Instance.DeleteDataObject(id, Database.NewUser("nodeleter")));
 			Assert.True(DataFactory.Instance.DeleteDataObject(id, DataFactory.Instance.SystemUser));
 			DataFactory.Instance.GetDataObject(id, out file);
 			Assert.Null(file);

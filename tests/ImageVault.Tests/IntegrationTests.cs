@@ -163,8 +163,11 @@ namespace ImageVault.Tests
 			FileInfo temp = DataFactory.Instance.GetTempFile(DataFactory.Instance.SystemUser, "old.tmp");
 			File.WriteAllText(temp.FullName, "old");
 			File.SetLastWriteTime(temp.FullName, DateTime.Now.AddDays(-2));
+			// removal of finished orders is off (no FinishedOrdersRemoveAfterDays): an order without a date stays too
+			DataFactory.Instance.ExecuteSql("UPDATE IS_Orders SET OrderDate = NULL WHERE OrderId = " + order);
 			Assert.StartsWith("CleanupJob finished", Run("CleanupJob"));
 			Assert.False(File.Exists(temp.FullName));
+			Assert.True(File.Exists(Path.Combine(orderFolder.FullName, placed.ZipPath)));
 
 			int album = IVDataFactory.NewAlbum("Synchronised", IVDataFactory.RootAlbumId, null);
 			Database.GrantAlbumRights("GroupRemovedFromEPiServer", album, EffectiveAlbumRights.View);
@@ -394,7 +397,7 @@ namespace ImageVault.Tests
 		/// <summary>
 		/// Changes a setting kept in the database as the settings screen does, through DataFactory's reader of them
 		/// </summary>
-		private static void SetDatabaseSetting(string name, string value)
+		internal static void SetDatabaseSetting(string name, string value)
 		{
 			ImageVaultConfigurationHandler reader = (ImageVaultConfigurationHandler)typeof(DataFactory).GetProperty("ConfigReader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
 			foreach (ImageVaultConfigurationSetting setting in reader.DatabaseSettings)

@@ -47,6 +47,13 @@ namespace ImageVault.Tests
 			Assert.Contains("\"Items\":[]", visitor);
 			string unknown = admin.Json("TreeService.asmx/GetChildren", "{\"controlClientID\":\"tree\",\"parentAlbumID\":999999,\"requiredRightsToSelectAlbum\":0,\"adminMode\":false}");
 			Assert.Contains("\"Items\":[]", unknown);
+
+			// a user without administrator rights on it can neither rename nor delete it
+			SiteClient user = SiteClient.LogOn(mSite, SiteClient.User);
+			user.Json("TreeService.asmx/RenameAlbum", "{\"albumId\":" + parent + ",\"newName\":\"Bushes\"}");
+			user.Json("TreeService.asmx/DeleteAlbum", "{\"albumId\":" + parent + ",\"deleteFilesAndSubAlbums\":true,\"forceDelete\":true}");
+			Assert.Contains("Trees", admin.Json("TreeService.asmx/GetAlbumNamePath", "{\"albumId\":" + parent + "}"));
+			Assert.Contains("\"Name\":\"Oaks\"", admin.Json("TreeService.asmx/GetChildren", "{\"controlClientID\":\"tree\",\"parentAlbumID\":" + parent + ",\"requiredRightsToSelectAlbum\":16,\"adminMode\":false}"));
 		}
 
 		[Fact]

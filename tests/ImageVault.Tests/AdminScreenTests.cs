@@ -9,7 +9,7 @@ using Xunit;
 namespace ImageVault.Tests
 {
 	/// <summary>
-	/// The admin screens and the remaining pages (issue 13) in the running site: every page opens, and the pages outside
+	/// The admin screens and the remaining pages in the running site: every page opens, and the pages outside
 	/// BaseForm run for real (the database updater installs the scripts again and runs the scheduled jobs by hand). The site
 	/// has no login: AdminBaseForm sends the anonymous visitor to NotAuthorized.aspx, which shows BaseForm's licence
 	/// message; EditBaseForm (the shopping pages) turns the visitor away before the licence check.

@@ -6,7 +6,7 @@ using Xunit;
 namespace ImageVault.Tests
 {
 	/// <summary>
-	/// The edit-mode screens (issue 12) in the running site: every page opens, and the rules the pages run before the
+	/// The edit-mode screens in the running site: every page opens, and the rules the pages run before the
 	/// licence check of BaseForm.OnLoad (or without it) answer. A request without a login comes from an
 	/// anonymous visitor: EditBaseForm turns a visitor outside the ImageVault editor groups away before BaseForm's
 	/// licence check, AdminBaseForm sends one outside the admin groups to NotAuthorized.aspx.

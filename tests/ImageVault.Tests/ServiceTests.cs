@@ -13,7 +13,7 @@ using Xunit;
 namespace ImageVault.Tests
 {
 	/// <summary>
-	/// The web services and handlers of the running site (issue 11), over HTTP, on data made through the services: the
+	/// The web services and handlers of the running site, over HTTP, on data made through the services: the
 	/// album tree, the image URLs, the uploads, the Office add-in's service and the cache invalidation between sites.
 	/// </summary>
 	[Collection("Site")]

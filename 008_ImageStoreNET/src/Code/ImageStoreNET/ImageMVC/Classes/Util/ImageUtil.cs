@@ -281,15 +281,9 @@ namespace ImageStoreNET.Classes.Util {
 				int nr = 0;
 				string metaDataDefaultValue = image.MetaDataDefaultValue;
 				if(metaDataDefaultValue != null) {
-					metaDataDefaultValue = metaDataDefaultValue.Replace("\\", "_")
-						.Replace("/", "_")
-						.Replace(":", "_")
-						.Replace("*", "_")
-						.Replace("?", "_")
-						.Replace("\"", "_")
-						.Replace("<", "_")
-						.Replace(">", "_")
-						.Replace("|", "_");
+					foreach(char invalidChar in "\\/:*?\"<>|") {
+						metaDataDefaultValue = metaDataDefaultValue.Replace(invalidChar, '_');
+					}
 				}
 				metaDataDefaultValue = metaDataDefaultValue ?? image.Filename;
 				do {

@@ -330,6 +330,18 @@ namespace ImageVault.Tests
 			StringWriter html = new StringWriter();
 			list.RenderControl(new HtmlTextWriter(html));
 			Assert.Equal("[blue][red]", html.ToString());
+
+			// with only an image template, a document is shown through it too
+			string notes = Path.Combine(_database.Folder, "notes.txt");
+			File.WriteAllText(notes, "notes");
+			DataFactory.Instance.MoveImage(DataFactory.Instance.FinalizeUpload(new FileInfo(notes), DataFactory.Instance.SystemUser.Name, "notes.txt"), album);
+			list = new IVFileList();
+			list.AlbumId = album;
+			list.ImageTemplate = new TitleTemplate();
+			list.DataBind();
+			html = new StringWriter();
+			list.RenderControl(new HtmlTextWriter(html));
+			Assert.Equal("[blue][notes][red]", html.ToString());
 		}
 
 		private class TitleTemplate : ITemplate

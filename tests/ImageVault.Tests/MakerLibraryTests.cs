@@ -29,6 +29,8 @@ namespace ImageVault.Tests
 			Assert.Equal("Summer", BindEvaluator.GetValue("Name", new Album()));
 			HashtableString data = HashtableString.Parse("title=Sea", "=", ",");
 			Assert.Equal("Image: Sea", BindEvaluator.Eval("Image: <%#title%>", data));
+			Assert.Equal("Sea", BindEvaluator.GetValue("title", data));
+			Assert.Equal(typeof(Album), BindEvaluator.GetValue("GetType()", new Album()));
 			Assert.Contains("Missing not found", BindEvaluator.Eval("<%#Missing%>", new Album()));
 		}
 

@@ -89,6 +89,14 @@ namespace ImageVault.Tests
 			// a visitor has no view rights on the album; there is no such file
 			Assert.Equal(HttpStatusCode.Forbidden, new SiteClient(mSite).Get(url, out data));
 			Assert.Equal(HttpStatusCode.Forbidden, admin.Get("/ImageVaultFiles/id_999999/cf_2/none.png", out data));
+
+			// an edited copy: a visitor refused first doesn't refuse who may view it
+			string edited = "edited-" + image + ".png";
+			string editedFolder = Path.Combine(mSite.Root, "web/ImageStoreNET/Data/ImageDB/Edited");
+			Directory.CreateDirectory(editedFolder);
+			File.WriteAllBytes(Path.Combine(editedFolder, edited), NewImage(40, 20));
+			Assert.Equal(HttpStatusCode.Forbidden, new SiteClient(mSite).Get("/ImageVaultFiles/id_" + image + "/st_edited/" + edited, out data));
+			Assert.Equal(HttpStatusCode.OK, admin.Get("/ImageVaultFiles/id_" + image + "/st_edited/" + edited, out data));
 		}
 
 		[Fact]

@@ -414,7 +414,7 @@ namespace ImageStoreNET.Classes.Handlers
         {
             lock (EditedViewRightCacheLock)
             {
-                if (EditedViewRightCache.ContainsKey(filePath) && EditedViewRightCache[filePath])
+                if (EditedViewRightCache.ContainsKey(filePath))
                 {
                     if (EditedViewRightCache[filePath])
                     {
@@ -439,10 +439,6 @@ namespace ImageStoreNET.Classes.Handlers
 
                 if (rights == ImageRight.Forbidden)
                 {
-                    lock (EditedViewRightCacheLock)
-                    {
-                        EditedViewRightCache[filePath] = false;
-                    }
                     throw new ForbiddenException("Authentication missing.");
                 }
                 if ((rights & ImageRight.EveryoneAllowed) > 0)

@@ -56,8 +56,17 @@ namespace ImageVault.Tests
 				Assert.False(DataFactory.Instance.IsDataObjectInUse(file));
 				Assert.True(DataFactory.Instance.IsDataObjectInUse(banner));
 
+				// the banner property gets another file: that file is used in its place
+				int poster = _database.AddFile("poster.png");
+				saved = Global.EPDataFactory.GetPage(link);
+				saved.Property["Banner"].Value = poster;
+				Global.EPDataFactory.Save(saved, SaveAction.Publish);
+				Assert.True(DataFactory.Instance.IsDataObjectInUse(poster));
+				Assert.False(DataFactory.Instance.IsDataObjectInUse(banner));
+
 				Global.EPDataFactory.Delete(link, true);
 				Assert.False(DataFactory.Instance.IsDataObjectInUse(banner));
+				Assert.False(DataFactory.Instance.IsDataObjectInUse(poster));
 				IVDataFactory.DeleteFile(banner);
 				DataObject deleted;
 				DataFactory.Instance.GetDataObject(banner, out deleted);

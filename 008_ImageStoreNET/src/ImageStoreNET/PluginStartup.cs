@@ -225,7 +225,7 @@ namespace ImageStoreNET
             for (int i = 0; i < usedImages.Count; i++)
             {
                 UsedImage usedImg = usedImages[i];
-                UsedImage imgToRemove = images.GetMatchingImage(-1, usedImg.PageIdentity, usedImg.Url);
+                UsedImage imgToRemove = images.GetMatchingImage(-1, usedImg.PageIdentity, usedImg.OriginalId, usedImg.Url);
 
                 if (imgToRemove != null)
                 {

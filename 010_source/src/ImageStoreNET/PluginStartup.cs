@@ -259,7 +259,7 @@ namespace ImageStoreNET {
 			for (int i = 0; i < removeList.Count; i++)
 			{
 				UsedImage toRemove = removeList[i];
-				UsedImage matchingImage = addList.GetMatchingImage(-1, toRemove.PageId, toRemove.WorkPageId, toRemove.PageDefinitionId, toRemove.Url);
+				UsedImage matchingImage = addList.GetMatchingImage(-1, toRemove.PageId, toRemove.WorkPageId, toRemove.PageDefinitionId, toRemove.OriginalId, toRemove.Url);
 				if (matchingImage != null)
 				{
 					addList.Remove(matchingImage);

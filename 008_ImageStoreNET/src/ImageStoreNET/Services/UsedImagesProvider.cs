@@ -275,7 +275,7 @@ namespace ImageStoreNET.Services
 			{
 				// For each db image, see if it corresponds to any of the new images
 				UsedImage del = dbUsedImages[i];
-				UsedImage que = usedImages.GetMatchingImage(-1, pageIdentity, del.Url);
+				UsedImage que = usedImages.GetMatchingImage(-1, pageIdentity, del.OriginalId, del.Url);
 				if (que != null)
 				{
 					// If it does, remove that and the new one as well

@@ -78,11 +78,11 @@ namespace ImageStoreNET.Classes.Data
             return -1;
         }
 
-        public UsedImage GetMatchingImage(int usedImageId, string pageIdentity, string url)
+        public UsedImage GetMatchingImage(int usedImageId, string pageIdentity, int originalId, string url)
         {
             for (int i = 0; i < Count; i++)
             {
-                if ((this[i].UsedImageId == usedImageId) && (this[i].PageIdentity == pageIdentity) && (this[i].Url == url))
+                if ((this[i].UsedImageId == usedImageId) && (this[i].PageIdentity == pageIdentity) && (this[i].Url == url) && (!string.IsNullOrEmpty(url) || this[i].OriginalId == originalId))
                 {
                     return this[i];
                 }

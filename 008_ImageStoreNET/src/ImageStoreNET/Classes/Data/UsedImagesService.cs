@@ -102,7 +102,7 @@ namespace ImageStoreNET.Classes.Data
             for (int i = 0; i < origUsedImages.Count; i++)
             {
                 UsedImage origImage = origUsedImages[i];
-                UsedImage inUseImage = usedImages.GetMatchingImage(-1, pageIdentity, origImage.Url);
+                UsedImage inUseImage = usedImages.GetMatchingImage(-1, pageIdentity, origImage.OriginalId, origImage.Url);
 
                 if (inUseImage != null)
                 {

@@ -64,12 +64,12 @@ namespace ImageStoreNET.Classes.Data
             return -1;
         }
 
-        public UsedImage GetMatchingImage( int usedImageId, int pageId, int workPageId, int pageDefinitionId, string url )
+        public UsedImage GetMatchingImage( int usedImageId, int pageId, int workPageId, int pageDefinitionId, int originalId, string url )
         {
 
             for ( int i=0; i<this.Count; i++ ) 
             {
-                if ( this[i].UsedImageId == usedImageId && this[i].PageDefinitionId == pageDefinitionId && this[i].PageId == pageId && this[i].WorkPageId == workPageId && this[i].Url == url ) return this[i];
+                if ( this[i].UsedImageId == usedImageId && this[i].PageDefinitionId == pageDefinitionId && this[i].PageId == pageId && this[i].WorkPageId == workPageId && this[i].Url == url && (!string.IsNullOrEmpty(url) || this[i].OriginalId == originalId) ) return this[i];
             }
             return null;
         }

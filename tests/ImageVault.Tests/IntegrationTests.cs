@@ -154,6 +154,12 @@ namespace ImageVault.Tests
 				cmd.ExecuteNonQuery();
 			});
 			Assert.Contains("1 orders was processed", Run("ShoppingJob"));
+			// the jobs mail through the site's SMTP server (EPsSmtpServer), not through localhost
+			UserSid mailed = new UserSid(0, SecurityIdentityType.ExtranetUser, "mailed", "mailed");
+			mailed.Email = "mailed@example.com";
+			mailed.Save();
+			System.Web.HttpException mail = Assert.Throws<System.Web.HttpException>(() => DataFactory.Instance.SendMail(DataFactory.Instance.ISecurity.GetUser("mailed"), "Order", "Ready"));
+			Assert.Contains("smtp.invalid", mail.Message);
 			ShoppingOrder placed;
 			DataFactory.Instance.GetOrder(order, out placed);
 			Assert.Equal((int)ShoppingOrderStatus.Finished, placed.Status);

@@ -77,7 +77,8 @@ namespace Se.Beldavia.EPiServer.Data
                 oMessage.BodyEncoding = System.Text.Encoding.Default;
                 oMessage.Body = body;
                 EPConfig.InitSmtpServer();
-                SmtpMail.SmtpServer = "localhost";
+                if (String.IsNullOrEmpty(SmtpMail.SmtpServer))
+                    SmtpMail.SmtpServer = "localhost";
                 SmtpMail.Send(oMessage);
                 ret = true;
             }

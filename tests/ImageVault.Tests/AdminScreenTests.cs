@@ -134,6 +134,13 @@ namespace ImageVault.Tests
 			string key = new CryptoUtil(SiteClient.ServiceCryptoKey(mSite)).EncryptIdentity(SiteClient.Admin, SiteClient.Password(mSite, SiteClient.Admin));
 			Assert.Contains("<p>ImageVault", Get(visitor, "/ImageStoreNET/IvLauncher.aspx?key=" + HttpUtility.UrlEncode(key)));
 			Assert.Contains(LicenceMessage, Get(visitor, "/ImageStoreNET/Edit/Top.aspx"));
+
+			// each key of the same identity is another string, and each logs in
+			string second = new CryptoUtil(SiteClient.ServiceCryptoKey(mSite)).EncryptIdentity(SiteClient.Admin, SiteClient.Password(mSite, SiteClient.Admin));
+			Assert.NotEqual(key, second);
+			visitor = new SiteClient(mSite);
+			Assert.Contains("<p>ImageVault", Get(visitor, "/ImageStoreNET/IvLauncher.aspx?key=" + HttpUtility.UrlEncode(second)));
+			Assert.Contains(LicenceMessage, Get(visitor, "/ImageStoreNET/Edit/Top.aspx"));
 		}
 
 		[Fact]

@@ -7,7 +7,8 @@ namespace ImageVault
 {
     /// <summary>
     /// Encrypts and decrypts strings (e.g. user credentials passed between ImageVault sites and services)
-    /// with TripleDES, using a key and IV derived from a shared secret (the ServiceCryptoKey setting).
+    /// with AES and a new IV for each string, signed with HMAC-SHA256; both keys are derived from a shared secret
+    /// (the ServiceCryptoKey setting).
     /// </summary>
     public class CryptoUtil
     {
@@ -15,7 +16,7 @@ namespace ImageVault
         private const char IdentitySeparator = '\n';
 
         private readonly byte[] _key;
-        private readonly byte[] _iv;
+        private readonly byte[] _macKey;
 
         public CryptoUtil(string secret)
         {
@@ -25,20 +26,53 @@ namespace ImageVault
             }
 
             Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(secret, Salt, 1000);
-            _key = deriveBytes.GetBytes(24);
-            _iv = deriveBytes.GetBytes(8);
+            _key = deriveBytes.GetBytes(32);
+            _macKey = deriveBytes.GetBytes(32);
         }
 
         public string Encrypt(string data)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(data ?? string.Empty);
-            return Convert.ToBase64String(Transform(bytes, true));
+            byte[] iv = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(iv);
+            }
+            byte[] encrypted = Transform(bytes, iv, true);
+            byte[] message = new byte[iv.Length + encrypted.Length];
+            Buffer.BlockCopy(iv, 0, message, 0, iv.Length);
+            Buffer.BlockCopy(encrypted, 0, message, iv.Length, encrypted.Length);
+            byte[] mac = Sign(message);
+            byte[] result = new byte[message.Length + mac.Length];
+            Buffer.BlockCopy(message, 0, result, 0, message.Length);
+            Buffer.BlockCopy(mac, 0, result, message.Length, mac.Length);
+            return Convert.ToBase64String(result);
         }
 
         public string Decrypt(string data)
         {
             byte[] bytes = Convert.FromBase64String(data);
-            return Encoding.UTF8.GetString(Transform(bytes, false));
+            if (bytes.Length < 16 + 32)
+            {
+                throw new CryptographicException("The data is too short");
+            }
+            byte[] message = new byte[bytes.Length - 32];
+            Buffer.BlockCopy(bytes, 0, message, 0, message.Length);
+            byte[] mac = Sign(message);
+            int difference = 0;
+            for (int i = 0; i < mac.Length; i++)
+            {
+                difference |= mac[i] ^ bytes[message.Length + i];
+            }
+            if (difference != 0)
+            {
+                throw new CryptographicException("The data is not signed with this key");
+            }
+            byte[] iv = new byte[16];
+            Buffer.BlockCopy(message, 0, iv, 0, iv.Length);
+            byte[] encrypted = new byte[message.Length - iv.Length];
+            Buffer.BlockCopy(message, iv.Length, encrypted, 0, encrypted.Length);
+            return Encoding.UTF8.GetString(Transform(encrypted, iv, false));
         }
 
         /// <summary>
@@ -91,11 +125,19 @@ namespace ImageVault
             return true;
         }
 
-        private byte[] Transform(byte[] data, bool encrypt)
+        private byte[] Sign(byte[] message)
         {
-            using (TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider())
+            using (HMACSHA256 hmac = new HMACSHA256(_macKey))
             {
-                ICryptoTransform transform = encrypt ? provider.CreateEncryptor(_key, _iv) : provider.CreateDecryptor(_key, _iv);
+                return hmac.ComputeHash(message);
+            }
+        }
+
+        private byte[] Transform(byte[] data, byte[] iv, bool encrypt)
+        {
+            using (Aes provider = Aes.Create())
+            {
+                ICryptoTransform transform = encrypt ? provider.CreateEncryptor(_key, iv) : provider.CreateDecryptor(_key, iv);
                 using (MemoryStream stream = new MemoryStream())
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))

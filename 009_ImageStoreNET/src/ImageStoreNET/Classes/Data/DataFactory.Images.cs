@@ -66,9 +66,6 @@ namespace ImageStoreNET.Classes.Data
             if(sessionID == null)
                 return false;
 
-            if (sessionID.Equals("SYSTEM"))
-                return true;
-
 
             string sql = "SELECT count(*) as c FROM IS_Users INNER JOIN IS_UserSessions ON IS_Users.[User_ID] = IS_UserSessions.[User_ID] " +
 						 "WHERE IS_UserSessions.[SessionID] = @SessionID";

@@ -146,9 +146,9 @@ namespace ImageStoreNET.Classes.ImageVaultNETServices {
         }
 
         /// <remarks/>
-        public string EndGetImageInformation(System.IAsyncResult asyncResult) {
+        public ImageStoreNET.Classes.Data.DataObjectFormatInformation EndGetImageInformation(System.IAsyncResult asyncResult) {
             object[] results = this.EndInvoke(asyncResult);
-            return ((string)(results[0]));
+            return ((ImageStoreNET.Classes.Data.DataObjectFormatInformation)(results[0]));
         }
 
         /// <remarks/>

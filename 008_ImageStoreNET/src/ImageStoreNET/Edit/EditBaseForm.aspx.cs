@@ -216,7 +216,7 @@ namespace ImageStoreNET.Edit
         {
             if (!DataFactory.WebServiceIsOnDedicatedServer)
             {
-                return ImageStoreNET.Classes.Data.DataFactory.Instance.ImageServiceGetImageInformation(pFilename, ImageStoreNET.Classes.Data.ImageStorageTypes.Temporary, this.CurrentUser);
+                return ImageStoreNET.Classes.Data.DataFactory.Instance.ImageServiceGetImageInformation(pFilename, pTemp ? ImageStoreNET.Classes.Data.ImageStorageTypes.Temporary : ImageStoreNET.Classes.Data.ImageStorageTypes.Original, this.CurrentUser);
             }
             return this.ImageService.GetImageInformation(pFilename, pTemp, this.Session.SessionID);
             
